@@ -37,10 +37,10 @@ public class BeginnersPackItem : MonoBehaviour
 
 	private void ItemPressed() 
 	{
-		if (SingletonMonoBehaviour<ShellManager>.Instance != null
-			&& SingletonMonoBehaviour<ShellManager>.Instance.popupManager != null) 
+		if (SingletonMonoBehavior<ShellManager>.Instance != null
+			&& SingletonMonoBehavior<ShellManager>.Instance.popupManager != null) 
 		{
-			SingletonMonoBehaviour<ShellManager>.Instance.popupManager.ShowBeginnersPackPopup();
+			SingletonMonoBehavior<ShellManager>.Instance.popupManager.ShowBeginnersPackPopup();
 		}
 	}
 }

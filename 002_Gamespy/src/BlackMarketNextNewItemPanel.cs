@@ -39,7 +39,7 @@ public class BlackMarketNextNewItemPanel : UnityEngine.MonoBehaviour
         {
             // A next level equal to the last level index means nothing is left to unlock in this
             // category.
-            if(nextNewItemLevel == Singleton<LevelData>.Instance.GetLevelCount()-1)
+            if(nextNewItemLevel == SingletonClass<LevelData>.Instance.GetLevelCount()-1)
             {
                 string noMoreText = Localization.instance.Get("BlackMarket_NoNewItemFooter");
                 footerLabel.text = noMoreText;
@@ -54,7 +54,7 @@ public class BlackMarketNextNewItemPanel : UnityEngine.MonoBehaviour
         
         if(headerLabel != null)
         {
-            if(nextNewItemLevel == Singleton<LevelData>.Instance.GetLevelCount()-1)
+            if(nextNewItemLevel == SingletonClass<LevelData>.Instance.GetLevelCount()-1)
             {
                 headerLabel.text = Localization.instance.Get("BlackMarket_NoNewItemHeader");
             }

@@ -522,7 +522,7 @@ public class BroListManager
         profile.Level = defaultBro.level;
         profile.SetBroCharacter(defaultBro.character);
         profile.ProfilePic = defaultBro.profilePic;
-        profile.AddStat("HPB", Singleton<LevelData>.Instance.GetHPForLevel(defaultBro.level));
+        profile.AddStat("HPB", SingletonClass<LevelData>.Instance.GetHPForLevel(defaultBro.level));
         profile.AddStat("DEF", defaultBro.defense);
         profile.AddStat("SPD", defaultBro.speed);
         InventoryItem gun1 = InventoryAddItem(profile, defaultBro.gun1.gun);

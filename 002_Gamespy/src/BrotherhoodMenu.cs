@@ -211,7 +211,7 @@ public class BrotherhoodMenu : ShellMenu, BroListListener, ListSelectionListener
 			{
 				loadRemoteProfile = null;
 				StateMachine sm = displayBro.GetComponent<StateMachine>();
-				SingletonMonoBehaviour<ShellManager>.Instance.MoveBro(sm, transitionDuration, bro2Pos2);
+				SingletonMonoBehavior<ShellManager>.Instance.MoveBro(sm, transitionDuration, bro2Pos2);
 				currentIndex = nextIndex;
 				broPreviewState = BroPreviewState.MovingOffscreen;
 				broPreviewTimer = 0.0f;
@@ -263,7 +263,7 @@ public class BrotherhoodMenu : ShellMenu, BroListListener, ListSelectionListener
 			if(broPreviewTimer >= this.postLoadDuration)
 			{
 				StateMachine sm = displayBro.GetComponent<StateMachine>();
-				SingletonMonoBehaviour<ShellManager>.Instance.MoveBro(sm, transitionDuration, bro2Pos);
+				SingletonMonoBehavior<ShellManager>.Instance.MoveBro(sm, transitionDuration, bro2Pos);
 				broPreviewTimer = 0.0f;
 				broPreviewState = BroPreviewState.MovingOnscreen;
 			}

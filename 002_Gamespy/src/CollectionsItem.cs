@@ -61,7 +61,7 @@ public class CollectionsItem : MonoBehaviour
 				frameSprite.color = collectedColor;
 			if (iconSprite != null)
 			{
-				iconSprite.atlas = SingletonMonoBehaviour<UIPrefabsManager>.Instance.GetAtlasForItemIcon(targetItem);
+				iconSprite.atlas = SingletonMonoBehavior<UIPrefabsManager>.Instance.GetAtlasForItemIcon(targetItem);
 				iconSprite.spriteName = targetItem.itemIconName;
                 iconSprite.MakePixelPerfect();
 				// Collected icons are drawn at two thirds of their pixel-perfect size;
@@ -75,7 +75,7 @@ public class CollectionsItem : MonoBehaviour
 				frameSprite.color = unknownColor;
 			if (iconSprite != null)
 			{
-				iconSprite.atlas = SingletonMonoBehaviour<UIPrefabsManager>.Instance.GetAtlasForItemIcon(targetItem);
+				iconSprite.atlas = SingletonMonoBehavior<UIPrefabsManager>.Instance.GetAtlasForItemIcon(targetItem);
 				// Uncollected items show only a generic silhouette for their slot; anything not
 				// head, torso or legs falls back to the mod picture.
 				if (targetItem.RelatesToCategory("TORSO"))

@@ -171,7 +171,7 @@ public class FriendBroListItem : BroListItem, BroStatusListener, ListSelectionLi
 
 	private void BankPressed(System.Object id)
 	{
-		SingletonMonoBehaviour<ShellManager>.Instance.BankPressed();
+		SingletonMonoBehavior<ShellManager>.Instance.BankPressed();
 		// Set after the bank opens, so the popup has to read it later rather than while it opens.
 		BankPopup.whereWeCameFrom = "Brotherhood";
 	}

@@ -100,7 +100,7 @@ public class InitScript : MonoBehaviour
 
 		InitIAP();
 		
-		Singleton<LevelData>.Instance.LoadXP();
+		SingletonClass<LevelData>.Instance.LoadXP();
 		
 	    // Starts the login check here; WaitForLoginCompletion polls its result much later, after
 	    // loading and the intro.

@@ -106,7 +106,7 @@ public class InsufficientPowerPopup : MonoBehaviour {
 
 		//check for money.
 		if (! profileManager.PlayerProfile.PlayerData.IsEnoughMoney(costToUpgrade)) {
-			SingletonMonoBehaviour<ShellManager>.Instance.popupManager.ShowYesNoPopup(Localization.instance.Get("Low_Funds"), BankPressed);
+			SingletonMonoBehavior<ShellManager>.Instance.popupManager.ShowYesNoPopup(Localization.instance.Get("Low_Funds"), BankPressed);
 
 			return;
 		}
@@ -120,7 +120,7 @@ public class InsufficientPowerPopup : MonoBehaviour {
 	}
 	
 	void BankPressed(object notUsed) {
-		SingletonMonoBehaviour<ShellManager>.Instance.BankPressed();
+		SingletonMonoBehavior<ShellManager>.Instance.BankPressed();
 		// Marks the bank popup's origin as this screen.
 		BankPopup.whereWeCameFrom = "ModTooPowerfulScreen";
 	}

@@ -321,7 +321,7 @@ public class ItemBuyConfirmPopup : YesNoPopup
 				assetBundleIconSprite.gameObject.SetActiveRecursively(false);
 			}
 
-			itemIconSprite.atlas = SingletonMonoBehaviour<UIPrefabsManager>.Instance.GetAtlasForItemIcon(receivedItemData);
+			itemIconSprite.atlas = SingletonMonoBehavior<UIPrefabsManager>.Instance.GetAtlasForItemIcon(receivedItemData);
 			itemIconSprite.spriteName = receivedItemData.itemIconName;
 			// The scale is applied after MakePixelPerfect because that call resets the scale to
 			// the sprite's native size.

@@ -5,7 +5,7 @@ using UnityEngine;
 /// has loaded.
 /// </summary>
 public class LevelData
-	:	Singleton< LevelData >
+	:	SingletonClass< LevelData >
 {
     private int countXP;
     private int[] totalXP;

@@ -247,8 +247,8 @@ public class LocalProfile : Profile
 		torso.EquipOntoPlayer("TORSO", 0);
 
 		// Grant bonus	
-		if (Singleton<LevelData>.Instance != null && Singleton<LevelData>.Instance.GetLevelCount() > 0)
-			AddStat("HPB", Singleton<LevelData>.Instance.GetHPForLevel(0));
+		if (SingletonClass<LevelData>.Instance != null && SingletonClass<LevelData>.Instance.GetLevelCount() > 0)
+			AddStat("HPB", SingletonClass<LevelData>.Instance.GetHPForLevel(0));
 			
 		playerData.AddHardCurrency(32, GWalletTransaction.CREDIT_NEW_PLAYER_CURRENCY, "LocalProfile SetupNewProfile");
 	}
@@ -509,7 +509,7 @@ public class LocalProfile : Profile
 
 	public bool AddXP(int value)
 	{
-		LevelData levelData = Singleton<LevelData>.Instance;
+		LevelData levelData = SingletonClass<LevelData>.Instance;
 		if (levelData == null)
 			return false;
 
@@ -596,7 +596,7 @@ public class LocalProfile : Profile
 
 	public int GetXPToNextLevel()
 	{
-		LevelData levelData = Singleton<LevelData>.Instance;
+		LevelData levelData = SingletonClass<LevelData>.Instance;
 		if (levelData == null)
 			return int.MaxValue;
 
@@ -608,7 +608,7 @@ public class LocalProfile : Profile
 		// With no unlock level between the current level and the last one, the last level index is
 		// returned. Items that unlock at the last level itself are skipped because the comparison
 		// is strict.
-		int minLevel = Singleton<LevelData>.Instance.GetLevelCount() - 1;
+		int minLevel = SingletonClass<LevelData>.Instance.GetLevelCount() - 1;
 		List<ItemData> items = itemDataManager.GetCategoryItems(category);
 		foreach (ItemData itemData in items)
 		{

@@ -201,7 +201,7 @@ public class MainV2Menu : ShellMenu
 						{
 							// set the icon
 							SetFeaturedItemIcon(
-								SingletonMonoBehaviour<UIPrefabsManager>.Instance.GetAtlasForItemIcon(featuredItemData),
+								SingletonMonoBehavior<UIPrefabsManager>.Instance.GetAtlasForItemIcon(featuredItemData),
 								featuredItemData.itemIconName);
 						}
 					}

@@ -295,7 +295,7 @@ public class MissionProgressManager
 				// live value, so a resumed mission never starts near death.
 				if (DebugMenu.invincible)
 				{
-					playerHealth = Singleton<LevelData>.Instance.GetHPForLevel(profileManager.PlayerProfile.Level);
+					playerHealth = SingletonClass<LevelData>.Instance.GetHPForLevel(profileManager.PlayerProfile.Level);
 				}
 
 				// player pos
@@ -321,7 +321,7 @@ public class MissionProgressManager
 				// full level HP instead of the live value.
 				if (!DebugMenu.aiBroOn)
                {
-					aiHealth = Singleton<LevelData>.Instance.GetHPForLevel(profileManager.AiProfile.Level);
+					aiHealth = SingletonClass<LevelData>.Instance.GetHPForLevel(profileManager.AiProfile.Level);
 				}
 
 				// ai pos

@@ -929,7 +929,7 @@ public class Multiplayer : SingletonMonoBehavior<Multiplayer>
 	private void ShowPairingFailedPopup(string text)
 	{
 
-		m_AutoMatchStatusPopUp =  SingletonMonoBehaviour<ShellManager>.Instance.GetPopWindow();
+		m_AutoMatchStatusPopUp =  SingletonMonoBehavior<ShellManager>.Instance.GetPopWindow();
 	
 		if(m_AutoMatchStatusPopUp != null)
 		{
@@ -955,7 +955,7 @@ public class Multiplayer : SingletonMonoBehavior<Multiplayer>
 		yield return new WaitForSeconds(waitTime);
 
 		//Just reupdate to make sure pairing pop up is not null
-		m_AutoMatchStatusPopUp =  SingletonMonoBehaviour<ShellManager>.Instance.GetPopWindow();
+		m_AutoMatchStatusPopUp =  SingletonMonoBehavior<ShellManager>.Instance.GetPopWindow();
 		
 		ControlStateController control = m_AutoMatchStatusPopUp != null ? m_AutoMatchStatusPopUp.GetComponent<ControlStateController>() : null;
 		// the pop up may be gone again - so we need to check
@@ -972,7 +972,7 @@ public class Multiplayer : SingletonMonoBehavior<Multiplayer>
 			control.Dismiss();
 		
 		//create new pop up
-		SingletonMonoBehaviour<ShellManager>.Instance.popupManager.ShowCancelPopup(text);
+		SingletonMonoBehavior<ShellManager>.Instance.popupManager.ShowCancelPopup(text);
 	}
 
 	public void SetPlayerProfile(byte[] playerProfile, bool voiceChatOnStartup)

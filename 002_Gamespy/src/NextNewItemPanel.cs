@@ -41,7 +41,7 @@ public class NextNewItemPanel : MonoBehaviour
 		{	
 			// The last level index means nothing more unlocks, so the "none" text is shown and the
 			// header hidden.
-			if(nextNewItemLevel == Singleton<LevelData>.Instance.GetLevelCount()-1) 
+			if(nextNewItemLevel == SingletonClass<LevelData>.Instance.GetLevelCount()-1) 
 			{
 				string levelString = Localization.instance.Get("Armory_Next_Item_None");
 			
@@ -58,7 +58,7 @@ public class NextNewItemPanel : MonoBehaviour
 			
 		if(headerLabel!=null) 
 		{
-			if(nextNewItemLevel == Singleton<LevelData>.Instance.GetLevelCount()-1) 
+			if(nextNewItemLevel == SingletonClass<LevelData>.Instance.GetLevelCount()-1) 
 			{
 				headerLabel.enabled = false;
 			}

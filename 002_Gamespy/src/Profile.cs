@@ -150,7 +150,7 @@ public abstract class Profile {
 		// so the next load skips the addition.
 		bool collectedHpNew = GServeUtil.GetBoolAttributeValue(user, ATTR_COLLECTED_HEALTH_NEW, GServeUtil.COLLECTION_SUMMARY, false, ref ec);
 		if(!collectedHpNew) {
-			collectedHealth += Singleton<LevelData>.Instance.GetHPForLevel(Level);
+			collectedHealth += SingletonClass<LevelData>.Instance.GetHPForLevel(Level);
 		}
 		return ec;
 	}

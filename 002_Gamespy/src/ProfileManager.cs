@@ -824,7 +824,7 @@ public class ProfileManager
         // Get the higher power
         float bestCurrentPower = Mathf.Max( gun_1.GetStatValue( "Power" ), ( gun_2 != null ) ? gun_2.GetStatValue( "Power" ) : 0f );
 
-        List<ItemData> gunsList = itemDataManager.GetCategoryItems( "GUNS", Singleton<LevelData>.Instance.GetLevelCount() );
+        List<ItemData> gunsList = itemDataManager.GetCategoryItems( "GUNS", SingletonClass<LevelData>.Instance.GetLevelCount() );
         int levelUnlockingItemFrom = FindLastUnlockLevel( playerProfile.Level, gunsList );
 
         // Loop through all the guns.

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 
 [AddComponentMenu("")]
-public class ShellManager : SingletonMonoBehaviour<ShellManager>
+public class ShellManager : SingletonMonoBehavior<ShellManager>
 {
 	public Camera camera2dOverlays;
 	public Camera camera2d;

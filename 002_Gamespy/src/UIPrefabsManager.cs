@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// Used To Store UI Prefabs in One Common Place To be Easily Implemented 
 /// </summary>
-public class UIPrefabsManager : SingletonMonoBehaviour<UIPrefabsManager>
+public class UIPrefabsManager : SingletonMonoBehavior<UIPrefabsManager>
 {//class UIPrefabsManager
 
 	[System.Serializable]

@@ -108,7 +108,7 @@ public class WrapupV2ItemPopup : YesNoPopup
 		itemNameLabel.text = receivedItemData.itemName;
 		if (null != itemIconSprite)
 		{
-			itemIconSprite.atlas = SingletonMonoBehaviour<UIPrefabsManager>.Instance.GetAtlasForItemIcon(receivedItemData);
+			itemIconSprite.atlas = SingletonMonoBehavior<UIPrefabsManager>.Instance.GetAtlasForItemIcon(receivedItemData);
 			itemIconSprite.spriteName = receivedItemData.itemIconName;
 			itemIconSprite.MakePixelPerfect();
 			itemIconSprite.transform.localScale *= itemIconScale;

@@ -212,7 +212,7 @@ public class WrapupV2Menu : ShellMenu
 		experienceCounter.Reset();
 
 		// make sure xp doesn't go over the maximum
-		int maxLevelXP = Singleton<LevelData>.Instance.GetLevelXP(Singleton<LevelData>.Instance.GetLevelCount() - 1);
+		int maxLevelXP = SingletonClass<LevelData>.Instance.GetLevelXP(SingletonClass<LevelData>.Instance.GetLevelCount() - 1);
 		if(xpCurrent + progress.TotalMissionXP > maxLevelXP)
 		{
 			progress.TotalMissionXP = maxLevelXP - xpCurrent;
@@ -224,8 +224,8 @@ public class WrapupV2Menu : ShellMenu
 		
 		// adjust XP and level for this mission...
 		int currentXp = experienceCurrent - progress.TotalMissionXP;
-		playerLevel = playerLevelForLevelUp = Singleton<LevelData>.Instance.GetLevelForXP(currentXp);
-		int adjustedXP = currentXp - Singleton<LevelData>.Instance.GetLevelXP(playerLevel);
+		playerLevel = playerLevelForLevelUp = SingletonClass<LevelData>.Instance.GetLevelForXP(currentXp);
+		int adjustedXP = currentXp - SingletonClass<LevelData>.Instance.GetLevelXP(playerLevel);
 		SetupExperienceCounter(adjustedXP);
 			
 		// register any level-ups the player laid claim to duing this menu's visibility (these will show when the shellmenu is dismissed)
@@ -594,7 +594,7 @@ public class WrapupV2Menu : ShellMenu
 		int to = from + experienceEarned;
 		
 		// check to see if we leveled up
-		int levelMax = Singleton<LevelData>.Instance.GetTotalLevelXP(playerLevel);
+		int levelMax = SingletonClass<LevelData>.Instance.GetTotalLevelXP(playerLevel);
 		if (levelMax < to)
 		{
 			// still some xp to be gained, level up!

@@ -1,0 +1,111 @@
+// Stand-in for UnityEngine.GUI, the immediate-mode GUI, which draws nothing here.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	// A button answers true once for each press of its label that a host or a test queued with
+	// GUI.Press; every other control hands back the value it was given.
+	public static class GUI
+	{
+		static readonly List<string> presses = new List<string>();
+		static GUISkin currentSkin;
+		static GUISkin defaultSkin;
+		static int scrollDepth;
+
+		public static bool enabled = true;
+
+		public static GUISkin skin
+		{
+			get
+			{
+				if (currentSkin != null)
+					return currentSkin;
+				if (defaultSkin == null)
+					defaultSkin = new GUISkin { name = "GameSkin" };
+				return defaultSkin;
+			}
+			set { currentSkin = value; }
+		}
+
+		// Queues a press of the button with this label; the first enabled button drawn with it takes the press.
+		public static void Press(string text) { presses.Add(text ?? ""); }
+
+		// Takes a queued press of this label, labels compared without surrounding whitespace.
+		internal static bool TakePress(string text)
+		{
+			if (!enabled)
+				return false;
+			string label = (text ?? "").Trim();
+			int index = presses.FindIndex(p => p.Trim() == label);
+			if (index < 0)
+				return false;
+			presses.RemoveAt(index);
+			return true;
+		}
+
+		public static void Label(Rect position, string text) { }
+		public static void Label(Rect position, string text, GUIStyle style) { }
+		public static void Label(Rect position, Texture image) { }
+		public static void Box(Rect position, string text) { }
+
+		public static bool Button(Rect position, string text) { return TakePress(text); }
+		public static bool Button(Rect position, GUIContent content) { return TakePress(content == null ? "" : content.text); }
+
+		public static bool Toggle(Rect position, bool value, string text) { return value; }
+
+		public static string TextField(Rect position, string text) { return TextField(position, text, -1); }
+		public static string TextField(Rect position, string text, int maxLength) { return Limit(text, maxLength); }
+		public static string TextArea(Rect position, string text, int maxLength) { return Limit(text, maxLength); }
+
+		// A text control cuts its text to maxLength when one is given, as Unity's does.
+		static string Limit(string text, int maxLength)
+		{
+			text = text ?? "";
+			return maxLength >= 0 && text.Length > maxLength ? text.Substring(0, maxLength) : text;
+		}
+
+		public static int Toolbar(Rect position, int selected, string[] texts) { return selected; }
+		public static int SelectionGrid(Rect position, int selected, string[] texts, int xCount) { return selected; }
+
+		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) { return BeginScroll(scrollPosition); }
+		public static void EndScrollView() { EndScroll(); }
+
+		internal static Vector2 BeginScroll(Vector2 scrollPosition)
+		{
+			scrollDepth++;
+			return scrollPosition;
+		}
+
+		internal static void EndScroll()
+		{
+			if (scrollDepth == 0)
+			{
+				Debug.LogError("EndScrollView called without a matching BeginScrollView");
+				return;
+			}
+			scrollDepth--;
+		}
+
+		// Called by the frame loop after OnGUI: checks that scroll views were closed and resets the per-frame state.
+		internal static void EndFrame()
+		{
+			if (scrollDepth != 0)
+			{
+				Debug.LogError("GUI Error: You are pushing more GUIClips than you are popping. Make sure they are balanced");
+				scrollDepth = 0;
+			}
+			enabled = true;
+			currentSkin = null;
+		}
+
+		// Forgets queued presses and the skin, as a new start of the player.
+		internal static void ResetState()
+		{
+			presses.Clear();
+			scrollDepth = 0;
+			enabled = true;
+			currentSkin = null;
+			defaultSkin = null;
+		}
+	}
+}

@@ -1,0 +1,17 @@
+// Stand-in for a fresh start of the player, for the device and network stand-ins in this folder.
+namespace UnityEngine
+{
+	internal static class SystemsState
+	{
+		// Stops any in-process server or connection, forgets queued presses and keys, and restores the default screen, device and quality.
+		internal static void Reset()
+		{
+			Network.ResetState();
+			GUI.ResetState();
+			Input.ResetState();
+			Screen.ResetState();
+			SystemInfo.ResetState();
+			QualitySettings.ResetState();
+		}
+	}
+}
