@@ -66,6 +66,13 @@ namespace UnityEngine
 			return go;
 		}
 
+		/// <summary>Leaves no serialized array, string or class field of a new script null, as Unity's serializer does.</summary>
+		internal static void Normalize(Component c)
+		{
+			if (c is MonoBehaviour)
+				CopyFields(c, c, new Dictionary<object, object>());
+		}
+
 		internal static void CopyFields(Component from, Component to, Dictionary<object, object> map)
 		{
 			if (from is Behaviour b)
@@ -100,7 +107,7 @@ namespace UnityEngine
 				return t.GetArrayRank() == 1 && IsSerializableType(t.GetElementType());
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
 				return IsSerializableType(t.GetGenericArguments()[0]);
-			if (t.IsGenericType || t.IsInterface || t.IsAbstract || typeof(Delegate).IsAssignableFrom(t))
+			if (t == typeof(object) || t.IsGenericType || t.IsInterface || t.IsAbstract || typeof(Delegate).IsAssignableFrom(t))
 				return false;
 			return t.Namespace == "UnityEngine" && t.IsValueType || t.IsSerializable;
 		}

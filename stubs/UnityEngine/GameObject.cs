@@ -68,6 +68,7 @@ namespace UnityEngine
 		public Component AddComponent(Type componentType)
 		{
 			Component c = AddComponentInternal(componentType);
+			Cloner.Normalize(c);
 			if (inScene)
 				Engine.ComponentAdded(c);
 			return c;

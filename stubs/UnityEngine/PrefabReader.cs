@@ -33,11 +33,9 @@ namespace UnityEngine
 					root = Build(doc.RootElement, null, assign, assets);
 					foreach (Action a in assign)
 						a();
-					// Unity's serializer leaves no serialized array, string or class field null.
-					Dictionary<object, object> none = new Dictionary<object, object>();
 					foreach (GameObject go in Engine.Tree(root))
 						foreach (MonoBehaviour mb in go.components.OfType<MonoBehaviour>())
-							Cloner.CopyFields(mb, mb, none);
+							Cloner.Normalize(mb);
 				}
 				finally { Engine.loadingAsset = wasAsset; }
 				return root;

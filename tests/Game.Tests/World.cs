@@ -16,11 +16,14 @@ public abstract class World : IDisposable
 		Engine.Reset();
 	}
 
+	/// <summary>Fails the test if a script threw, which Unity would only have logged.</summary>
 	public virtual void Dispose()
 	{
+		string thrown = string.Join("\n", Engine.Exceptions);
 		Engine.Reset();
 		if (Directory.Exists(dataDir))
 			Directory.Delete(dataDir, true);
+		Assert.True(thrown.Length == 0, thrown);
 	}
 
 	/// <summary>Makes objects as a scene holds them: Awake runs when the build ends.</summary>
