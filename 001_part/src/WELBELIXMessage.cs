@@ -18,6 +18,7 @@ public class WELBELIXMessage
 		LAUNCH_URL,
 		PROMPT,
 		MSG_MULTIPLE,
+		MSG_TYPE_ALERT,
 	}
 	public enum PriorityType
 	{
@@ -26,11 +27,15 @@ public class WELBELIXMessage
 		LAUNCH_ONLY,
 		RESUME,
 		DEFERRED,
+		TurnBased,
+		High,
 	}
 	public enum TargetLayerType
 	{
 		CLIENT,
 		SYSTEM,
+		ClientOnly,
+		PluginOnly,
 	}
 	private const string m_ExternalFileName = "ngserv";
 	protected IntPtr m_instPtr;

@@ -294,7 +294,7 @@ public class WELBELIXUser : WELBELIXServerObject
     {
         // The error is thrown away; use the ref overload to tell a missing attribute apart from
         // other failures, since both give null here.
-        WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.NO_ERROR;
+        WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
         return GetAttribute (  ref error, attributeName,  collectionName );
     }
 
@@ -307,10 +307,10 @@ public class WELBELIXUser : WELBELIXServerObject
     public WELBELIXAttribute GetAttribute( ref WELBELIXAttribute.ErrorCode error, string attributeName, string collectionName )
     {
         // The starting value is IntPtr.Zero. It is only wrapped when the native call reports
-        // NO_ERROR, so a failed lookup never yields a wrapper around a stale pointer.
+        // None, so a failed lookup never yields a wrapper around a stale pointer.
         IntPtr attribute = new IntPtr();
         error = NGSUser_GetAttribute( m_ptr, attributeName, ref attribute, collectionName );
-        if(error == WELBELIXAttribute.ErrorCode.NO_ERROR)
+        if(error == WELBELIXAttribute.ErrorCode.None)
             return new WELBELIXAttribute(attribute);
         else
             return null;

@@ -103,9 +103,9 @@ public class AchievementManager : MonoBehaviour
 #region Profile Persistence
 	public WELBELIXAttribute.ErrorCode LoadProfile(WELBELIXUser user)
 	{
-		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.NONE;
+		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
 		// The loop stops at the first error, so later entries keep their in-memory values.
-		for (int i = 0; error == WELBELIXAttribute.ErrorCode.NONE && i < achievementDetails.Length; ++i)
+		for (int i = 0; error == WELBELIXAttribute.ErrorCode.None && i < achievementDetails.Length; ++i)
 		{
 			// Stored keys are the id plus a suffix, so id "X" is saved as "XPercent" and
 			// "XNeedsSync". Renaming an id drops its stored progress. A missing attribute loads as
@@ -114,7 +114,7 @@ public class AchievementManager : MonoBehaviour
 			achievementDetails[i].NeedsSync = GServeUtil.GetBoolAttributeValue(user, achievementDetails[i].id + ATTR_ACHIEVEMENT_SYNC, GServeUtil.COLLECTION_PLAYER_DATA, false, ref error);
 		}
 		
-		if (error != WELBELIXAttribute.ErrorCode.NONE)
+		if (error != WELBELIXAttribute.ErrorCode.None)
 		{
 		}
 		
@@ -126,15 +126,15 @@ public class AchievementManager : MonoBehaviour
 		// Sync runs first so any flags it changes are written in this save.
 		SyncOfflineAchievements();
 
-		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.NONE;
-		for (int i = 0; error == WELBELIXAttribute.ErrorCode.NONE && i < achievementDetails.Length; ++i)
+		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
+		for (int i = 0; error == WELBELIXAttribute.ErrorCode.None && i < achievementDetails.Length; ++i)
 		{
 			string attrName = ATTR_ACHIEVEMENT_BASE + i.ToString();			
 			GServeUtil.SetFloatAttributeValue(user, achievementDetails[i].id + ATTR_ACHIEVEMENT_PERCENT, achievementDetails[i].Percent, GServeUtil.COLLECTION_PLAYER_DATA, ref error);
 			GServeUtil.SetBoolAttributeValue(user, achievementDetails[i].id + ATTR_ACHIEVEMENT_SYNC, achievementDetails[i].NeedsSync, GServeUtil.COLLECTION_PLAYER_DATA, ref error);
 		}
 		
-		if (error != WELBELIXAttribute.ErrorCode.NONE)
+		if (error != WELBELIXAttribute.ErrorCode.None)
 		{
 		}
 		

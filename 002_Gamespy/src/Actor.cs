@@ -257,7 +257,7 @@ public class Actor : Entity
         get
         {
             if (performanceMods != null)
-                return performanceMods.GetModifiedPerformanceValue(PerformanceModification.PerformanceModificationCategory.Speed, speed);
+                return speed + performanceMods.GetModifiedPerformanceValue(PerformanceModification.PerformanceModificationCategory.Speed, speed);
             return speed;
         }
         set { speed = Mathf.Min(value, speedMax); }

@@ -65,7 +65,7 @@ public class ArcadePlanetMenu : ShellMenu
 			for (int j = 0; j < numMissions; j++)
 			{
 				MissionStatus.Status missionStatus = GameApp.Instance.ProfileManager.PlayerProfile.MissionStatusInfo.GetMissionStatus(i, j, PlanetGameMode.Arcade);
-				if (missionStatus == MissionStatus.Status.INVALID && !data.IsMissionUnlocked(i, j, PlanetGameMode.Arcade))
+				if (missionStatus == MissionStatus.Status.Locked && !data.IsMissionUnlocked(i, j, PlanetGameMode.Arcade))
 				{
 					planetInfo[i] = SingletonMonoBehavior<Loader>.Instance.InstantiateObject(lockedPlanetPrefab) as ArcadePlanetInfo;
 				}

@@ -645,7 +645,7 @@ public class ArmoryMenu : MonoBehaviour
 	{
 		if (armoryGunManager != null)
 		{
-			armoryGunManager.UnEquip(destroyGun: false);
+			armoryGunManager.UnEquip(false);
 			armoryGunManager.enabled = false;
 		}
 	}

@@ -778,7 +778,7 @@ public class ArmoryV2Menu : ShellMenu
 		foreach (ItemData item in items)
 		{
 			int foundColumn = 0; int foundRow = 0;
-			bool found = table.Find(item.itemId, out foundColumn, out foundRow);
+			bool found = table.Find(item.itemId, ref foundColumn, ref foundRow);
 
 			if(!found)
 			{
@@ -805,7 +805,7 @@ public class ArmoryV2Menu : ShellMenu
 		foreach (InventoryItem item in items)
 		{
 			int foundColumn = 0; int foundRow = 0;
-			bool found = table.Find((object)item.UniqueId, out foundColumn, out foundRow);
+			bool found = table.Find((object)item.UniqueId, ref foundColumn, ref foundRow);
 
 			// Equipped items are removed from the table and unequipped ones are added, so repeated
 			// calls bring the column in line with the inventory without duplicates.
@@ -862,7 +862,7 @@ public class ArmoryV2Menu : ShellMenu
 				// Shop rows are keyed by the string item id and owned rows by the int UniqueId, so
 				// finding an owned item's ItemId in this column means a shop row for gear the
 				// player already owns, which is removed.
-				if(table.Find((object) inventoryItems[i].ItemId, out foundColumn, out foundRow) && foundColumn == column)
+				if(table.Find((object) inventoryItems[i].ItemId, ref foundColumn, ref foundRow) && foundColumn == column)
 				{
 					table.RemoveItem(foundColumn, foundRow);
 				}
@@ -894,7 +894,7 @@ public class ArmoryV2Menu : ShellMenu
 			int foundColumn = 0;
 			int foundRow = 0;
 			
-			if(!table.Find(storeItems[i].itemId, out foundColumn, out foundRow))
+			if(!table.Find(storeItems[i].itemId, ref foundColumn, ref foundRow))
 			{
 				InsertShopItem(storeItems[i], table, column, storeItemPrefab);
 			}
@@ -906,7 +906,7 @@ public class ArmoryV2Menu : ShellMenu
 			int foundColumn = 0;
 			int foundRow = 0;
 			
-			if(!inventoryItems[i].IsEquippedToAnything && !table.Find((object) inventoryItems[i].UniqueId, out foundColumn, out foundRow))
+			if(!inventoryItems[i].IsEquippedToAnything && !table.Find((object) inventoryItems[i].UniqueId, ref foundColumn, ref foundRow))
 			{
 				InsertInventoryItem(inventoryItems[i], table, column, inventoryItemPrefab);
 			}
@@ -1083,12 +1083,12 @@ public class ArmoryV2Menu : ShellMenu
 		profileManager.Sell(item);
 
 		int foundColumn = 0; int foundRow = 0;
-		if (gunsXTable.Find(id, out foundColumn, out foundRow))
+		if (gunsXTable.Find(id, ref foundColumn, ref foundRow))
 		{
 			gunsXTable.RemoveItem(foundColumn, foundRow);
 			OnSelectionChange(gunsXTable);
 		}
-		if (armorXTable.Find(id, out foundColumn, out foundRow))
+		if (armorXTable.Find(id, ref foundColumn, ref foundRow))
 		{
 			armorXTable.RemoveItem(foundColumn, foundRow);
 			OnSelectionChange(armorXTable);
@@ -1448,7 +1448,7 @@ public class ArmoryV2Menu : ShellMenu
 			int row = 0; int column = 0;
 			
 			// select it so we can see it updated
-			if(gunsXTable.Find(attach.UniqueId, out column, out row))
+			if(gunsXTable.Find(attach.UniqueId, ref column, ref row))
 			{
 				gunsXTable.SetSelection(column, row);
 			}
@@ -1559,7 +1559,7 @@ public class ArmoryV2Menu : ShellMenu
 
 		int row = 0; int column = 0;
 		
-		table.GetSelection(out row, out column);
+		table.GetSelection(ref row, ref column);
 		
 		// GetSelection fills row then column, and GetItemId is called here with that order and
 		// column minus one; when the column is zero this asks for index -1, so the null check

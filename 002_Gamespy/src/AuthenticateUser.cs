@@ -57,7 +57,7 @@ public class AuthenticateUser : MonoBehaviour
 		{
 			// Report the event result if the Authenticate process is complete
 			// and we haven't reported the event yet.
-			if(account.Authenticate_Result != Results.Success)
+			if(account.Authenticate_Result != Result.NoError)
 			{
 				Debug.Log("Authentication Failed: " + account.Authenticate_Result);
 				if(!String.IsNullOrEmpty(account.ResultMessage))

@@ -82,7 +82,7 @@ public class AutoMatchStatusPopUp : MonoBehaviour
     {
         // Dismiss immediately only if the popup is not already dismissed; Instance is cleared
         // either way.
-        if (control.State != ControlStateController.ControlState.Dismissed)
+        if (!control.Dismissed())
         {
             control.DismissImmediate();
         }

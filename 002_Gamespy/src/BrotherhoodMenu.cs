@@ -333,7 +333,7 @@ public class BrotherhoodMenu : ShellMenu, BroListListener, ListSelectionListener
 	private void BuildList()
 	{
 		// Friend rows appear only when logged in; the login row is always appended last.
-		if(WELBELIX.GetNetworkConnectionState() == WELBELIXConnection.NetworkConnectionState.LoggedIn)
+		if(WELBELIX.GetNetworkConnectionState() == WELBELIXConnection.NetworkConnectionState.Online)
 		{
 			for(int i=0; i<broListManager.Count; i++)
 			{

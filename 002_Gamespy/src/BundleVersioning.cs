@@ -149,7 +149,7 @@ public class BundleVersioning
 			bool fileExisted = false;
 			
 			string fullPathVersionFile = Application.temporaryCachePath + "/" + BundleVersioning.BundleVersionIntegrityFileName;
-            WELBELIXTamperPrevention WriteProtectionMechanism = WELBELIXTamperPrevention.Create (fullPathVersionFile, out valid, out fileExisted);
+            WELBELIXTamperPrevention WriteProtectionMechanism = WELBELIXTamperPrevention.Create (fullPathVersionFile, ref valid, ref fileExisted);
 
 			byte[] byteArray = Encoding.ASCII.GetBytes(text);
 			
@@ -191,7 +191,7 @@ public class BundleVersioning
 		string fullPathVersionFile = Application.temporaryCachePath + "/" + BundleVersioning.BundleVersionIntegrityFileName;
 		// The digest is written after Version.txt, so a crash between the two leaves a text file
 		// whose digest check fails on the next load.
-		WELBELIXTamperPrevention WriteProtectionMechanism = WELBELIXTamperPrevention.Create (fullPathVersionFile, out valid, out fileExisted);
+		WELBELIXTamperPrevention WriteProtectionMechanism = WELBELIXTamperPrevention.Create (fullPathVersionFile, ref valid, ref fileExisted);
 		
 		if ( WriteProtectionMechanism != null )
 		{

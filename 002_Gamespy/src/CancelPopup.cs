@@ -83,7 +83,7 @@ public class CancelPopup : MonoBehaviour
 	/// </summary>
 	public void Dismiss()
 	{
-		if(control.State != ControlState.Idle)
+		if(control.State != ControlStateController.ControlState.Inactive)
 		{
 			control.Dismiss();
 		}

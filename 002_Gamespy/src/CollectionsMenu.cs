@@ -43,7 +43,7 @@ public class CollectionsMenu : ShellMenu
 
 		// Opening the menu clears the "new collections" flag on the saved profile.
 		profileManager.PlayerProfile.PlayerData.CollectionsNew = false;
-		SingletonMonoBehavior<PlayHavenHandler>.Instance.ShowPlacement("collections_launch");
+		SingletonMonoBehavior<PlayHavenHandler>.Instance.ShowPlacement("collections_launch", false);
 	}
 
 	/// <summary>

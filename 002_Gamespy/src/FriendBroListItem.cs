@@ -398,10 +398,10 @@ public class FriendBroListItem : BroListItem, BroStatusListener, ListSelectionLi
 			if (remoteProfile.IsFromSocialNetwork(GameApp.Instance.GServeManager.GetGameCenterNetworkId()))
 			{
 				// If player completed mission 1-1 or it is unlocked, allow the invite button
-				PlayerProfile playerProfile = GameApp.Instance.ProfileManager.PlayerProfile;
-				MissionStatus	missionStatus = playerProfile.MissionStatusInfo.GetMissionStatus(0,0,PlanetGameMode.Arcade);
+				LocalProfile playerProfile = GameApp.Instance.ProfileManager.PlayerProfile;
+				MissionStatus.Status	missionStatus = playerProfile.MissionStatusInfo.GetMissionStatus(0,0,PlanetGameMode.Arcade);
 				PlanetDataManager planetManager = SingletonClass<PlanetDataManager>.Instance;
-				if (missionStatus != MissionStatus.Incomplete || planetManager.IsMissionUnlocked(0,0,PlanetGameMode.Arcade))
+				if (missionStatus != MissionStatus.Status.Locked || planetManager.IsMissionUnlocked(0,0,PlanetGameMode.Arcade))
 				{
 					canInvite = true;
 				}				

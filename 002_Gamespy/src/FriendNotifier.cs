@@ -12,7 +12,7 @@ public class FriendNotifier :  WELBELIXUserDelegateInterface {
 	    // The cast assumes these notifications come only for remote users. Any other WELBELIXUser
 	    // would throw InvalidCastException here.
 	    WELBELIXRemoteUser remote = (WELBELIXRemoteUser)srcObject;
-	    if( error == WELBELIXServerObject.ErrorCode.None )
+	    if( error == WELBELIXServerObject.ErrorCode.SUCCESS )
 	    {
 	        WELBELIXPlatform.ShowGenericAlertPopup("User " + remote.GetNickName() +" Summary Data Loaded");
 	    }
@@ -25,7 +25,7 @@ public class FriendNotifier :  WELBELIXUserDelegateInterface {
 	  public void ReceiveNotifyPublicDataLoadedFromServer(WELBELIXUser srcObject, WELBELIXServerObject.ErrorCode error)
 	  {
 	    WELBELIXRemoteUser remote = (WELBELIXRemoteUser)srcObject;
-	    if( error == WELBELIXServerObject.ErrorCode.None )
+	    if( error == WELBELIXServerObject.ErrorCode.SUCCESS )
 	    {
 	        WELBELIXPlatform.ShowGenericAlertPopup("User " + remote.GetNickName() +" Public Data Loaded");
 	    }
@@ -38,7 +38,7 @@ public class FriendNotifier :  WELBELIXUserDelegateInterface {
 	  public void ReceiveNotifyPrivateDataLoadedFromServer(WELBELIXUser srcObject, WELBELIXServerObject.ErrorCode error)
 	  {
 	    WELBELIXRemoteUser remote = (WELBELIXRemoteUser)srcObject;
-	    if( error == WELBELIXServerObject.ErrorCode.None )
+	    if( error == WELBELIXServerObject.ErrorCode.SUCCESS )
 	    {
 	        WELBELIXPlatform.ShowGenericAlertPopup("User " + remote.GetNickName() +" Private Data Loaded");
 	    }

@@ -124,7 +124,7 @@ public class GServeAnonymous : GServeSocialNetwork
                     if ( NativeUtils.IsNetworkAvailable() )
                     {
                         WELBELIXServerObject.ErrorCode loginResult = WELBELIX.LocalUser.Login( networkId );
-                        if ( loginResult == WELBELIXServerObject.ErrorCode.NoError )
+                        if ( loginResult == WELBELIXServerObject.ErrorCode.SUCCESS )
                         {
                             SetState( GServeAnonymousState.LoggedIn );
                         }

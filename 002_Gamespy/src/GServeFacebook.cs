@@ -123,7 +123,7 @@ public class GServeFacebook : GServeSocialNetwork
                     if ( NativeUtils.IsNetworkAvailable() )
                     {
                         WELBELIXServerObject.ErrorCode loginResult = WELBELIX.LocalUser.Login( networkId );
-                        if ( loginResult == WELBELIXServerObject.ErrorCode.NoError )
+                        if ( loginResult == WELBELIXServerObject.ErrorCode.SUCCESS )
                         {
                             SetState( GServeFacebookState.LoggedIn );
                         }
@@ -205,7 +205,7 @@ public class GServeFacebook : GServeSocialNetwork
                 return null;
              
             int lowestMs = 0;       
-            pic = this.socialInterface.GetFriendPicWithID(uid, ref lowestMs);
+            pic = this.socialInterface.GetFriendPicWithID(uid, out lowestMs);
             
             if(pic != null)
             {

@@ -207,7 +207,7 @@ public class GServeGameCenter : GServeSocialNetwork
                         if (NativeUtils.IsNetworkAvailable())
                         {
                             WELBELIXServerObject.ErrorCode loginResult = WELBELIX.LocalUser.Login(networkId);
-                            if (loginResult == WELBELIXServerObject.ErrorCode.NoError)
+                            if (loginResult == WELBELIXServerObject.ErrorCode.SUCCESS)
                             {
                                 SetState(GServeGameCenterState.LoggedIn);
                             }

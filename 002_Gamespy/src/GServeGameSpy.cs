@@ -178,7 +178,7 @@ public class GServeGameSpy : GServeSocialNetwork
                     if (NativeUtils.IsNetworkAvailable())
                     {
                         WELBELIXServerObject.ErrorCode loginResult = WELBELIX.LocalUser.Login(networkId);
-                        if (loginResult == WELBELIXServerObject.ErrorCode.NoError)
+                        if (loginResult == WELBELIXServerObject.ErrorCode.SUCCESS)
                         {
                             SetState(GServeGameSpyState.LoggedIn);
                         }
@@ -360,7 +360,7 @@ public class GServeGameSpy : GServeSocialNetwork
             (result, data) => 
             {
                 //Record found
-                if(result == GripNetwork.Result.HAVE_DATA && data.GetLength(0) > 0 && data.GetLength(1) == 3){
+                if(result == GripNetwork.Result.Success && data.GetLength(0) > 0 && data.GetLength(1) == 3){
                     SendFriendInvite(data[0,0].mInt.Value, data[0,1].mString, data[0,2].mString);
                 }
                 //No records found

@@ -569,7 +569,7 @@ public class GServeManager : MonoBehaviour, WELBELIXLocalUserDelegateInterface
         if (WELBELIX.LocalUser.IsValid() && WELBELIX.LocalUser.IsAuthenticated())
         {
             WELBELIX.LocalUser.ShowDebugLoginWindow();
-            return WELBELIXServerObject.ErrorCode.OK;
+            return WELBELIXServerObject.ErrorCode.SUCCESS;
         }
 
         return WELBELIXServerObject.ErrorCode.WELBELIX_NOT_LOGGED_IN;
@@ -665,7 +665,7 @@ public class GServeManager : MonoBehaviour, WELBELIXLocalUserDelegateInterface
 
         // A plain anonymous login reports WELBELIX_ANONYMOUS_LOGIN instead of OK and still counts as
         // success.
-        bool success = socialNetworkResultCode == WELBELIXServerObject.ErrorCode.OK || socialNetworkResultCode == WELBELIXServerObject.ErrorCode.WELBELIX_ANONYMOUS_LOGIN;
+        bool success = socialNetworkResultCode == WELBELIXServerObject.ErrorCode.SUCCESS || socialNetworkResultCode == WELBELIXServerObject.ErrorCode.WELBELIX_ANONYMOUS_LOGIN;
 
         if (success)
         {
@@ -699,7 +699,7 @@ public class GServeManager : MonoBehaviour, WELBELIXLocalUserDelegateInterface
         // Handle result codes from the server
         switch (socialNetworkResultCode)
         {
-            case WELBELIXServerObject.ErrorCode.OK:
+            case WELBELIXServerObject.ErrorCode.SUCCESS:
                 // The message queue is created once per avatar and stored on the local user. A
                 // cached queue for a different avatar is swapped for the user's own queue, which
                 // is then re-targeted.

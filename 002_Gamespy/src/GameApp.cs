@@ -522,7 +522,7 @@ public class GameApp : MonoBehaviour
 
 	private void LoadSpecials()
 	{
-		Loader.Instance.LoadObject("SpecialsManager", Loader.BundleType.Special, OnSpecialsLoadComplete);
+		Loader.Instance.LoadObject("SpecialsManager", Loader.BundleType.Special, OnSpecialsLoadComplete, false);
 	}
 
   	private void OnSpecialsLoadComplete(GameObject instance, object notUsed)

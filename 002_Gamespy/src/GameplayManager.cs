@@ -1,5 +1,5 @@
 using UnityEngine;
-using AJavaTools;
+using static AJavaTools;
 using System.Collections;
 using System.Collections.Generic;
 

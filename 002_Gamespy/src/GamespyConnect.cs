@@ -211,7 +211,7 @@ public class GamespyConnect : MonoBehaviour
     void HostUpdate()
     {
         // Bad request
-        if (hostRequestState == HostRequestState.Complete && hostingSession.Result != MatchmakingResult.None)
+        if (hostRequestState == HostRequestState.Complete && hostingSession.Result != Result.NoError)
         {
             // a error occurred with the last request so move to the idle state
             mState = GamespyConnectState.Idle;
@@ -283,7 +283,7 @@ public class GamespyConnect : MonoBehaviour
                 }
             }
         }
-        else if (hostingSession.Result != MatchmakingResult.None)
+        else if (hostingSession.Result != Result.NoError)
         {
             if (!errorLogged)
             {

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using Gamespy;
 using Gamespy.Common;
 using Gamespy.MetricsAndRankings;
-using Gamespy.Authentication.Account;
+using Gamespy.Auth;
 	
 public class GamespyLeaderBoardReporter : MonoBehaviour
 {

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using Gamespy;
+using Common = Gamespy.Common;
 using System;
 using System.Text;
 

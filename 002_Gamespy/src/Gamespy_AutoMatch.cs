@@ -368,7 +368,7 @@ public class Gamespy_AutoMatch : MonoBehaviour
 
     void HostUpdate()
     {
-        if ((hostRequestState == HostRequestState.Complete) && (hostingSession.Result != GamespyResult.NoError) && !errorLogged)
+        if ((hostRequestState == HostRequestState.Complete) && (hostingSession.Result != Result.NoError) && !errorLogged)
         {
             errorLogged = true;
             errorMessage = (int)hostingSession.Result;
@@ -492,7 +492,7 @@ public class Gamespy_AutoMatch : MonoBehaviour
         }
         else
         {
-            if (serverBrowsingSession.Result != GamespyResult.NoError && !errorLogged)
+            if (serverBrowsingSession.Result != Result.NoError && !errorLogged)
             {
                 errorLogged = true;
                 errorMessage = (int)serverBrowsingSession.Result;
@@ -796,7 +796,7 @@ public class Gamespy_AutoMatch : MonoBehaviour
                 }
             }
 
-            if (gameSession.Result == GamespyResult.NoError)
+            if (gameSession.Result == Result.NoError)
             {
                 sessionId = localPlayerInfo.sessionId = gameSession.Create_SessionId;
             }
@@ -816,7 +816,7 @@ public class Gamespy_AutoMatch : MonoBehaviour
             }
         }
 
-        if (gameSession.Result == GamespyResult.NoError)
+        if (gameSession.Result == Result.NoError)
         {
             connectionID = localPlayerInfo.connectionId = gameSession.Join_ConnectionId;
 

@@ -256,13 +256,13 @@ public class Gun : AttackBehaviorInterface
                 // read directly.
                 if (multiGunList.Length == 0)
                 {
-                    rendererManager.AddRendererObject(gameObject, SingletonClass<QualityManager>.Instance.GetQuality() > QualityManager.QualityLevels.Low, true);
+                    rendererManager.AddRendererObject(gameObject, SingletonClass<QualityManager>.Instance.GetQuality() > QualityManager.Quality.LOW_RES, true);
                 }
                 else
                 {
                     for (int a = 0; a < multiGunList.Length; a++)
                     {
-                        rendererManager.AddRendererObject(multiGunList[a], SingletonClass<QualityManager>.Instance.GetQuality() > QualityManager.QualityLevels.Low, true);
+                        rendererManager.AddRendererObject(multiGunList[a], SingletonClass<QualityManager>.Instance.GetQuality() > QualityManager.Quality.LOW_RES, true);
                     }
                 }
         }
@@ -494,7 +494,7 @@ public class Gun : AttackBehaviorInterface
                         gunAttachment.AttackInterface.TargetingInterface = targetingInterface;
                     }
                     attachments[index] = gunAttachment;
-                    rendererManager.AddRendererObject(gunAttachment.gameObject, SingletonClass<QualityManager>.Instance.GetQuality() > QualityManager.QualityLevels.Low, true);
+                    rendererManager.AddRendererObject(gunAttachment.gameObject, SingletonClass<QualityManager>.Instance.GetQuality() > QualityManager.Quality.LOW_RES, true);
 
                     // Optimize content for lower quality
                     SingletonClass<QualityManager>.Instance.SwitchToOptimizedOrFullTextures(gunAttachment.gameObject, "Attachments");

@@ -16,7 +16,7 @@ public class GunManager : AttackBehaviorInterface
 		/// Numbering continues after the base class variables so that one index space covers both
 		/// sets without overlapping.
 		/// </summary>
-		SwitchGuns = AttackStateVariables.VariableCount,
+		SwitchGuns = AttackBaseStateVariables.VariableCount,
 		AttachmentActive,
 		OverHeated,
 		IdleWhenOverHeated,
@@ -238,7 +238,7 @@ public class GunManager : AttackBehaviorInterface
 	
 	public override string GetVariableName(int index)
 	{
-		if(index >= (int)AttackStateVariables.VariableCount && index < (int)GunManagerStateVariables.VariableCount)
+		if(index >= (int)AttackBaseStateVariables.VariableCount && index < (int)GunManagerStateVariables.VariableCount)
 		{
 			return ((GunManagerStateVariables)index).ToString();
 		}
@@ -248,7 +248,7 @@ public class GunManager : AttackBehaviorInterface
 	
 	public override int GetVariableIndex(string variableName)
 	{
-		for(int i = (int)AttackStateVariables.VariableCount; i < (int)GunManagerStateVariables.VariableCount; ++i)
+		for(int i = (int)AttackBaseStateVariables.VariableCount; i < (int)GunManagerStateVariables.VariableCount; ++i)
 		{
 			if(((GunManagerStateVariables)i).ToString() == variableName)
 			{

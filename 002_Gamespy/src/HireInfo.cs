@@ -45,7 +45,7 @@ public class HireInfo
 	
 	private WELBELIXAttribute.ErrorCode LoadBrotherhoodStatus(WELBELIXUser user, int index)
 	{
-		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.OK;
+		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
 		
 		// Attributes are keyed by name plus slot index, so each hired slot has its own pair in the
 		// collection; a missing value reads as 0.
@@ -57,7 +57,7 @@ public class HireInfo
 
 	public WELBELIXAttribute.ErrorCode SaveBrotherhoodStatus(WELBELIXUser user, int index)
 	{
-		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.OK;
+		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
 		
 		GServeUtil.SetIntegerAttributeValue(user, ATTR_AVATAR_ID + "_" + index, 						avatarId, 					GServeUtil.COLLECTION_HIRED_BROS, ref error);
 		GServeUtil.SetIntegerAttributeValue(user, ATTR_HIRED_ON_NETWORK_TIME_SECONDS + "_" + index, 	hiredOnNetworkTimeSeconds, 	GServeUtil.COLLECTION_HIRED_BROS, ref error);
@@ -71,13 +71,13 @@ public class HireInfo
 		
 		// An error already set by an earlier load skips this one, so a chain of loads stops at the
 		// first failure.
-		if (error == WELBELIXAttribute.ErrorCode.OK)
+		if (error == WELBELIXAttribute.ErrorCode.None)
 		{
 			hireInfo = new HireInfo();
 			
 			error = hireInfo.LoadBrotherhoodStatus(user, index);
 			
-			if (error != WELBELIXAttribute.ErrorCode.OK)
+			if (error != WELBELIXAttribute.ErrorCode.None)
 			{
 				// A partly loaded record is discarded; callers get null whenever the returned
 				// error is not OK.

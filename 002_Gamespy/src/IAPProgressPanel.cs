@@ -80,7 +80,7 @@ public class IAPProgressPanel : MonoBehaviour {
                     break;
             }
         }
-        else if (control == null || control.State == ControlStateController.ControlState.DismissImmediate)
+        else if (control == null || control.State == ControlStateController.ControlState.Inactive)
                 Send(state);
     }
 

@@ -23,7 +23,7 @@ public class InteractiveProp : Prop {
 	protected float radius;
 
 	protected enum InteractivePropStateVariables {							// These are the variables for the interactive prop that can be used in a MissionScriptEvent
-		DamageReceived	= Prop.StateVariables.VariableCount,				// Did this thing just get damaged?
+		DamageReceived	= Prop.EntityStateVariables.VariableCount,				// Did this thing just get damaged?
 		/// <summary>
 		/// Derived enums must begin at this value so their indices continue past these.
 		/// </summary>
@@ -274,7 +274,7 @@ public class InteractiveProp : Prop {
 	public override string GetVariableName(int index) {
 
 		// Only indices in this class's range are named here; lower ones go to the base class.
-		if (index >= (int)StateVariables.VariableCount && index < ExposedVariablesCount)			return ((InteractivePropStateVariables)index).ToString();
+		if (index >= (int)EntityStateVariables.VariableCount && index < ExposedVariablesCount)			return ((InteractivePropStateVariables)index).ToString();
 		return base.GetVariableName(index);
 	}
 
@@ -283,7 +283,7 @@ public class InteractiveProp : Prop {
 	//-------------------------------------------------------------------------
 	public override int	GetVariableIndex(string variableName) {
 
-		for (int i = (int)StateVariables.VariableCount; i < ExposedVariablesCount; i++) {
+		for (int i = (int)EntityStateVariables.VariableCount; i < ExposedVariablesCount; i++) {
 			if (((InteractivePropStateVariables)i).ToString() == variableName)			return i;
 		}
 		return base.GetVariableIndex(variableName);

@@ -108,7 +108,7 @@ public class InventoryItem
 	
 	WELBELIXAttribute.ErrorCode LoadProfile(WELBELIXUser user, string collectionName, int itemIndex)
 	{
-		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.OK;
+		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
 		
 		// The item name attribute carries every other field as meta values, so it must be read
 		// first.
@@ -138,7 +138,7 @@ public class InventoryItem
 
 	public WELBELIXAttribute.ErrorCode SaveProfile(WELBELIXUser user, string collectionName, int itemIndex)
 	{
-		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.OK;
+		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
 
 		GServeUtil.SetStringAttributeValue(user, ATTR_ITEM_NAME + "_" + itemIndex, itemId, collectionName, ref error);
 
@@ -384,14 +384,14 @@ public class InventoryItem
 	{
 		InventoryItem item = null;
 
-		if (error == WELBELIXAttribute.ErrorCode.OK)
+		if (error == WELBELIXAttribute.ErrorCode.None)
 		{
 			// The private constructor leaves the item blank; LoadProfile fills every field.
 			item = new InventoryItem(itemDataManager, parentInventory);
 			
 			error = item.LoadProfile(user, collectionName, itemIndex);
 			
-			if (error != WELBELIXAttribute.ErrorCode.OK)
+			if (error != WELBELIXAttribute.ErrorCode.None)
 			{
 				item = null;
 			}

@@ -143,7 +143,7 @@ public class LoadingScreen : MonoBehaviour
                 }
             }
         }
-        else if(state == ControlStateController.ControlState.Dismissed)
+        else if(state == ControlStateController.ControlState.Inactive)
         {
             // Once dismissed the object frees its image material and removes itself; this runs
             // every frame until destroyed.

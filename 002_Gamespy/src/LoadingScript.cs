@@ -72,7 +72,7 @@ public class LoadingScript : MonoBehaviour {
 		
 		if( settings.LoadingToGameplay )
 		{
-			if(SingletonClass<QualityManager>.Instance.GetQuality() == QualityManager.Quality.Low)
+			if(SingletonClass<QualityManager>.Instance.GetQuality() == QualityManager.Quality.LOW_RES)
 			{
 				SingletonMonoBehavior<PlayHavenHandler>.Instance.Destroy();
 			}
@@ -123,7 +123,7 @@ public class LoadingScript : MonoBehaviour {
 			yield return StartCoroutine(WaitForLoaderFinish());
 			// On low quality every PlayRandomAudio, including inactive ones found via
 			// FindObjectsOfTypeAll, is told to optimize.
-			if(SingletonClass<QualityManager>.Instance.GetQuality() == QualityManager.Quality.Low)
+			if(SingletonClass<QualityManager>.Instance.GetQuality() == QualityManager.Quality.LOW_RES)
 			{
 				PlayRandomAudio[] randomAudio = Resources.FindObjectsOfTypeAll(typeof(PlayRandomAudio)) as PlayRandomAudio[];
 				for(int i = 0; i < randomAudio.Length; ++i)

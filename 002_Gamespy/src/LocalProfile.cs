@@ -70,7 +70,7 @@ public class LocalProfile : Profile
 	
 	public override bool GServeDataExists()
 	{
-		WELBELIXAttribute.ErrorCode ec = WELBELIXAttribute.ErrorCode.WELBELIX_SUCCESS;
+		WELBELIXAttribute.ErrorCode ec = WELBELIXAttribute.ErrorCode.None;
 		WELBELIXAttributeCollection attribs = GServeUtil.GetCollection(localUser, GServeUtil.COLLECTION_SUMMARY, ref ec);
     	if(attribs == null || attribs.GetAttributeCount() == 0)
 		{ return false; }
@@ -86,10 +86,10 @@ public class LocalProfile : Profile
 		if(ec == WELBELIXAttribute.ErrorCode.WELBELIX_ERR_LIMIT_EXCEEDED) return ec;
 		if(ec == WELBELIXAttribute.ErrorCode.WELBELIX_ERR_EXPIRED) return ec;
 		
-		if(ec == WELBELIXAttribute.ErrorCode.WELBELIX_SUCCESS)
+		if(ec == WELBELIXAttribute.ErrorCode.None)
 			ec = playerData.LoadProfile(localUser);
 
-		if(ec == WELBELIXAttribute.ErrorCode.WELBELIX_SUCCESS)
+		if(ec == WELBELIXAttribute.ErrorCode.None)
 		 	ec = playerStatistics.LoadProfile(localUser);
 
 		return ec;
@@ -99,10 +99,10 @@ public class LocalProfile : Profile
 	{
 		// Saves stop at the first step that fails and return its error.
 		WELBELIXAttribute.ErrorCode ec = SaveProfile(localUser);
-		if(ec == WELBELIXAttribute.ErrorCode.WELBELIX_SUCCESS)
+		if(ec == WELBELIXAttribute.ErrorCode.None)
 			ec = playerData.SaveProfile(localUser);
 
-		if(ec == WELBELIXAttribute.ErrorCode.WELBELIX_SUCCESS)
+		if(ec == WELBELIXAttribute.ErrorCode.None)
 			ec = playerStatistics.SaveProfile(localUser);
 		
 		return ec;
@@ -110,9 +110,9 @@ public class LocalProfile : Profile
 	
 	public WELBELIXAttribute.ErrorCode LoadDeviceNameAndModel()
 	{
-		WELBELIXAttribute.ErrorCode ec = WELBELIXAttribute.ErrorCode.WELBELIX_SUCCESS;
+		WELBELIXAttribute.ErrorCode ec = WELBELIXAttribute.ErrorCode.None;
 		
-		if(ec == WELBELIXAttribute.ErrorCode.WELBELIX_SUCCESS)
+		if(ec == WELBELIXAttribute.ErrorCode.None)
 			ec = playerData.LoadDeviceNameAndModel(localUser);
 		
 		return ec;
@@ -120,9 +120,9 @@ public class LocalProfile : Profile
 	
 	public WELBELIXAttribute.ErrorCode SaveDeviceNameAndModel()
 	{
-		WELBELIXAttribute.ErrorCode ec = WELBELIXAttribute.ErrorCode.WELBELIX_SUCCESS;
+		WELBELIXAttribute.ErrorCode ec = WELBELIXAttribute.ErrorCode.None;
 		
-		if(ec == WELBELIXAttribute.ErrorCode.WELBELIX_SUCCESS)
+		if(ec == WELBELIXAttribute.ErrorCode.None)
 			ec = playerData.SaveDeviceNameAndModel(localUser);
 		
 		return ec;
@@ -130,9 +130,9 @@ public class LocalProfile : Profile
 
 	public WELBELIXAttribute.ErrorCode LoadMissionProgress()
 	{
-		WELBELIXAttribute.ErrorCode ec = WELBELIXAttribute.ErrorCode.WELBELIX_SUCCESS;
+		WELBELIXAttribute.ErrorCode ec = WELBELIXAttribute.ErrorCode.None;
 		
-		if(ec == WELBELIXAttribute.ErrorCode.WELBELIX_SUCCESS)
+		if(ec == WELBELIXAttribute.ErrorCode.None)
         	ec = localMissionProgress.LoadMissionProgress(localUser);
 		
 		return ec;
@@ -140,11 +140,11 @@ public class LocalProfile : Profile
 	
 	public WELBELIXAttribute.ErrorCode SaveMissionProgress()
 	{
-		WELBELIXAttribute.ErrorCode ec = WELBELIXAttribute.ErrorCode.WELBELIX_SUCCESS;
+		WELBELIXAttribute.ErrorCode ec = WELBELIXAttribute.ErrorCode.None;
 		
 		// Arcade progress is never saved here. When arcade progress is active, this returns
 		// success without writing anything.
-		if (ec == WELBELIXAttribute.ErrorCode.WELBELIX_SUCCESS && LocalMissionProgressIsActive)
+		if (ec == WELBELIXAttribute.ErrorCode.None && LocalMissionProgressIsActive)
 		{
 			ec = localMissionProgress.SaveMissionProgress(localUser);
 		}
@@ -154,9 +154,9 @@ public class LocalProfile : Profile
 	
 	public WELBELIXAttribute.ErrorCode LoadMissionStatus()
 	{
-		WELBELIXAttribute.ErrorCode ec = WELBELIXAttribute.ErrorCode.WELBELIX_SUCCESS;
+		WELBELIXAttribute.ErrorCode ec = WELBELIXAttribute.ErrorCode.None;
 		
-		if(ec == WELBELIXAttribute.ErrorCode.WELBELIX_SUCCESS)
+		if(ec == WELBELIXAttribute.ErrorCode.None)
         	ec = missionStatus.LoadStatus(localUser);
 		
 		return ec;
@@ -164,9 +164,9 @@ public class LocalProfile : Profile
 	
 	public WELBELIXAttribute.ErrorCode SaveMissionStatus()
 	{
-		WELBELIXAttribute.ErrorCode ec = WELBELIXAttribute.ErrorCode.WELBELIX_SUCCESS;
+		WELBELIXAttribute.ErrorCode ec = WELBELIXAttribute.ErrorCode.None;
 		
-		if(ec == WELBELIXAttribute.ErrorCode.WELBELIX_SUCCESS)
+		if(ec == WELBELIXAttribute.ErrorCode.None)
         	ec = missionStatus.SaveStatus(localUser);
 		
 		return ec;
@@ -174,9 +174,9 @@ public class LocalProfile : Profile
 
 	public WELBELIXAttribute.ErrorCode LoadBrotherhoodStatus()
 	{
-		WELBELIXAttribute.ErrorCode ec = WELBELIXAttribute.ErrorCode.WELBELIX_SUCCESS;
+		WELBELIXAttribute.ErrorCode ec = WELBELIXAttribute.ErrorCode.None;
 		
-		if(ec == WELBELIXAttribute.ErrorCode.WELBELIX_SUCCESS)
+		if(ec == WELBELIXAttribute.ErrorCode.None)
         	ec = broListManager.LoadBrotherhoodStatus(localUser);
 		
 		return ec;
@@ -184,9 +184,9 @@ public class LocalProfile : Profile
 	
 	public WELBELIXAttribute.ErrorCode SaveBrotherhoodStatus()
 	{
-		WELBELIXAttribute.ErrorCode ec = WELBELIXAttribute.ErrorCode.WELBELIX_SUCCESS;
+		WELBELIXAttribute.ErrorCode ec = WELBELIXAttribute.ErrorCode.None;
 		
-		if(ec == WELBELIXAttribute.ErrorCode.WELBELIX_SUCCESS)
+		if(ec == WELBELIXAttribute.ErrorCode.None)
         	ec = broListManager.SaveBrotherhoodStatus(localUser);
 		
 		return ec;
@@ -194,9 +194,9 @@ public class LocalProfile : Profile
 
 	public WELBELIXAttribute.ErrorCode LoadSpecials()
 	{
-		WELBELIXAttribute.ErrorCode ec = WELBELIXAttribute.ErrorCode.WELBELIX_SUCCESS;
+		WELBELIXAttribute.ErrorCode ec = WELBELIXAttribute.ErrorCode.None;
 
-		if(ec == WELBELIXAttribute.ErrorCode.WELBELIX_SUCCESS)
+		if(ec == WELBELIXAttribute.ErrorCode.None)
 			ec = GameApp.Instance.SpecialsManager.LoadProfile(localUser);
 		
 		return ec;
@@ -204,9 +204,9 @@ public class LocalProfile : Profile
 
 	public WELBELIXAttribute.ErrorCode SaveSpecials()
 	{
-		WELBELIXAttribute.ErrorCode ec = WELBELIXAttribute.ErrorCode.WELBELIX_SUCCESS;
+		WELBELIXAttribute.ErrorCode ec = WELBELIXAttribute.ErrorCode.None;
 		
-		if(ec == WELBELIXAttribute.ErrorCode.WELBELIX_SUCCESS)
+		if(ec == WELBELIXAttribute.ErrorCode.None)
 			ec = GameApp.Instance.SpecialsManager.SaveProfile(localUser);
 		
 		return ec;

@@ -156,7 +156,7 @@ public class MainV2Menu : ShellMenu
 		
 		// The menu state is only pushed to the magnet wrapper when no multiplayer session is
 		// running, so an active session is not overwritten.
-		if (GameApp.Instance.IsChordEnabled() && SingletonMonoBehavior<Multiplayer>.Instance.State ==  Multiplayer.SessionState.Idle) {
+		if (GameApp.Instance.IsChordEnabled() && SingletonMonoBehavior<Multiplayer>.Instance.State ==  Multiplayer.MultiplayerState.IDLE) {
 			SingletonMonoBehavior<AndroidMagnetWrapper>.Instance.state = AndroidMagnetWrapper.MagnetGameState.InMenus;
 		}
 	}

@@ -102,10 +102,10 @@ public class MissionProgressManager
 	{
 		if(!isSavingEnabled)
 		{
-			return WELBELIXAttribute.ErrorCode.Success;
+			return WELBELIXAttribute.ErrorCode.None;
 		}
 
-		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.Success;
+		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
 
 		// planet
 		planet = (int)GServeUtil.GetIntegerAttributeValue( user, ATTR_PLANET, GServeUtil.COLLECTION_MISSION_PROGRESS, -1, ref error );
@@ -176,17 +176,17 @@ public class MissionProgressManager
 			}
 			
 			// collectables
-			if ( error == WELBELIXAttribute.ErrorCode.Success )
+			if ( error == WELBELIXAttribute.ErrorCode.None )
 			{
 				collectables.Clear();
 				long collectablesCount = GServeUtil.GetIntegerAttributeValue( user, ATTR_COLLECTABLE_COUNT, GServeUtil.COLLECTION_MISSION_PROGRESS, 0, ref error );
                 // The loop stops at the first failing item; items read before it stay in the list
                 // and the error is returned.
-                for (int i = 0; error == WELBELIXAttribute.ErrorCode.Success && i < collectablesCount; ++i)
+                for (int i = 0; error == WELBELIXAttribute.ErrorCode.None && i < collectablesCount; ++i)
 				{
 					CollectableItem collectable = new CollectableItem();
 					error = collectable.LoadMissionProgress( user, i );
-					if ( error == WELBELIXAttribute.ErrorCode.Success )
+					if ( error == WELBELIXAttribute.ErrorCode.None )
 					{
 						collectables.Add( collectable );
 					}
@@ -194,7 +194,7 @@ public class MissionProgressManager
 			}
 
 			// load loot inventory
-			if ( error == WELBELIXAttribute.ErrorCode.Success && SingletonMonoBehavior<LootManager>.Instance != null )
+			if ( error == WELBELIXAttribute.ErrorCode.None && SingletonMonoBehavior<LootManager>.Instance != null )
 			{
 				error = SingletonMonoBehavior<LootManager>.Instance.LoadMissionProgress( user );
 			}
@@ -250,10 +250,10 @@ public class MissionProgressManager
 	{
 		if(!isSavingEnabled)
 		{
-			return WELBELIXAttribute.ErrorCode.Success;
+			return WELBELIXAttribute.ErrorCode.None;
 		}
 
-		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.Success;
+		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
 
 		// planet
 		planet = SingletonClass<GameSettings>.Instance.Planet;
@@ -337,10 +337,10 @@ public class MissionProgressManager
 			GServeUtil.SetVector3AttributeValue( user, ATTR_AI_DIR, aiDir, GServeUtil.COLLECTION_MISSION_PROGRESS, ref error );
 
 			// collectables
-			if ( error == WELBELIXAttribute.ErrorCode.Success )
+			if ( error == WELBELIXAttribute.ErrorCode.None )
 			{
 				GServeUtil.SetIntegerAttributeValue( user, ATTR_COLLECTABLE_COUNT, collectables.Count, GServeUtil.COLLECTION_MISSION_PROGRESS, ref error );
-				for ( int i = 0; error == WELBELIXAttribute.ErrorCode.Success && i < collectables.Count; ++i )
+				for ( int i = 0; error == WELBELIXAttribute.ErrorCode.None && i < collectables.Count; ++i )
 				{
 					error = collectables[ i ].SaveMissionProgress( user, i );
 				}
@@ -380,7 +380,7 @@ public class MissionProgressManager
 			accumulatedEnemyStatModifier.Save( enemyStatModifiers, ref error );
 
 			// loot inventory
-			if ( error == WELBELIXAttribute.ErrorCode.Success && SingletonMonoBehavior<LootManager>.Instance != null )
+			if ( error == WELBELIXAttribute.ErrorCode.None && SingletonMonoBehavior<LootManager>.Instance != null )
 			{
 				error = SingletonMonoBehavior<LootManager>.Instance.SaveMissionProgress( user );
 			}
@@ -430,7 +430,7 @@ public class MissionProgressManager
 
 		if (isSavingEnabled && profileManager.IsSaveEnabled)
         {
-            WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.Success;
+            WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
 
             // planet
 			GServeUtil.SetIntegerAttributeValue(WELBELIX.LocalUser, ATTR_PLANET, planet, GServeUtil.COLLECTION_MISSION_PROGRESS, ref error);
@@ -497,7 +497,7 @@ public class MissionProgressManager
 
 		if (isSavingEnabled && profileManager.IsSaveEnabled)
         {
-            WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.Success;
+            WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
 
             // wave
 			GServeUtil.SetIntegerAttributeValue(WELBELIX.LocalUser, ATTR_WAVE, wave, GServeUtil.COLLECTION_MISSION_PROGRESS, ref error);
@@ -579,7 +579,7 @@ public class MissionProgressManager
 
 		if (isSavingEnabled && profileManager.IsSaveEnabled)
         {
-            WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.Success;
+            WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
 
             // collected XP
             GServeUtil.SetIntegerAttributeValue(WELBELIX.LocalUser, ATTR_COLLECTED_XP, collectedXP, GServeUtil.COLLECTION_MISSION_PROGRESS, ref error);
@@ -597,7 +597,7 @@ public class MissionProgressManager
 
 		if (isSavingEnabled && profileManager.IsSaveEnabled)
         {
-            WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.Success;
+            WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
 
             // collected SC
             GServeUtil.SetIntegerAttributeValue(WELBELIX.LocalUser, ATTR_COLLECTED_SC, collectedSC, GServeUtil.COLLECTION_MISSION_PROGRESS, ref error);
@@ -628,7 +628,7 @@ public class MissionProgressManager
 	{
 		if (isSavingEnabled && profileManager.IsSaveEnabled)
         {
-            WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.Success;
+            WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
 
             // player dead
             GServeUtil.SetBoolAttributeValue(WELBELIX.LocalUser, ATTR_PLAYER_ISDEAD, true, GServeUtil.COLLECTION_MISSION_PROGRESS, ref error);
@@ -643,7 +643,7 @@ public class MissionProgressManager
 
 		if (isSavingEnabled && profileManager.IsSaveEnabled)
         {
-            WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.Success;
+            WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
 
             // player dead
             GServeUtil.SetBoolAttributeValue(WELBELIX.LocalUser, ATTR_PLAYER_ISDEAD, false, GServeUtil.COLLECTION_MISSION_PROGRESS, ref error);

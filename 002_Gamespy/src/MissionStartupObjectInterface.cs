@@ -6,11 +6,7 @@ using Random = UnityEngine.Random;
 
 using ZipMemoryStream = System.IO.MemoryStream;
 
-using Error = MissionLoadError.Error;
-using Warning = MissionLoadError.Warning;
 
-using ProcessMethod = MissionLootTable.ProcessMethod;
-using DropMethod = MissionLootTable.LootTable.DropMethod;
 
 /// <summary>
 /// Base for scene components that need a call when a mission starts. Each subclass supplies

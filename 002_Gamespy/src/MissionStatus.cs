@@ -336,7 +336,7 @@ public class MissionStatus
     /// </summary>
     public WELBELIXAttribute.ErrorCode LoadStatus(WELBELIXUser user)
     {
-        WELBELIXAttribute.ErrorCode errorCode = WELBELIXAttribute.ErrorCode.Success;
+        WELBELIXAttribute.ErrorCode errorCode = WELBELIXAttribute.ErrorCode.None;
         string collection = GServeUtil.COLLECTION_MISSION_STATUS;
         
         for (int i = 0; i < statusData.Length; ++i)
@@ -354,7 +354,7 @@ public class MissionStatus
                 numberPlanets = PlanetDataManager.NumPlanetMax;
             }
             // Go through valid planets (Load)
-            for (int iPlanet = 0; errorCode == WELBELIXAttribute.ErrorCode.Success && iPlanet < numberPlanets; ++iPlanet)
+            for (int iPlanet = 0; errorCode == WELBELIXAttribute.ErrorCode.None && iPlanet < numberPlanets; ++iPlanet)
             {
                 // Names must match SaveStatus, for example "MissionsUnlocked_Arcade_3" or
                 // "MissionsUnlocked_3" for the mode with no short name.
@@ -371,12 +371,12 @@ public class MissionStatus
                 }
                 // errorCode is passed by ref, so a failure midway still lets the rest of this
                 // planet's reads be called before the loop stops.
-                if (errorCode != WELBELIXAttribute.ErrorCode.Success)
+                if (errorCode != WELBELIXAttribute.ErrorCode.None)
                 {
                     break;
                 }
             }
-            if (errorCode != WELBELIXAttribute.ErrorCode.Success)
+            if (errorCode != WELBELIXAttribute.ErrorCode.None)
             {
                 break;
             }
@@ -390,7 +390,7 @@ public class MissionStatus
     /// </summary>
     public WELBELIXAttribute.ErrorCode SaveStatus(WELBELIXUser user)
     {
-        WELBELIXAttribute.ErrorCode errorCode = WELBELIXAttribute.ErrorCode.Success;
+        WELBELIXAttribute.ErrorCode errorCode = WELBELIXAttribute.ErrorCode.None;
         
         string collection = GServeUtil.COLLECTION_MISSION_STATUS;
         
@@ -400,7 +400,7 @@ public class MissionStatus
             string modeName = SingletonClass<PlanetDataManager>.Instance.GetGameModeShortName((PlanetGameMode)i);
             string attribNameDef = ATTR_MISSION_STATUS_COUNT;
             GServeUtil.SetIntegerAttributeValue(user, attribNameDef, status.numMissionsComplete.Length, collection, ref errorCode);
-            for (int iPlanet = 0; errorCode == WELBELIXAttribute.ErrorCode.Success && iPlanet < status.numMissionsComplete.Length; ++iPlanet)
+            for (int iPlanet = 0; errorCode == WELBELIXAttribute.ErrorCode.None && iPlanet < status.numMissionsComplete.Length; ++iPlanet)
             {
                 attribNameDef = ATTR_MISSION_UNLOCKED + ((modeName.Length > 0) ? "_" + modeName : string.Empty) + "_" + iPlanet;
                 GServeUtil.SetIntegerAttributeValue(user, attribNameDef, status.numMissionsUnlocked[iPlanet], collection, ref errorCode);
@@ -411,12 +411,12 @@ public class MissionStatus
                     attribNameDef = ATTR_MISSION_MASTERY + ((modeName.Length > 0) ? "_" + modeName : string.Empty) + "_" + iPlanet + "_Tier" + iTier;
                     GServeUtil.SetStringAttributeValue(user, attribNameDef, EncodeMasteryInString(iPlanet, (PlanetGameMode)i, iTier), collection, ref errorCode);
                 }
-                if (errorCode != WELBELIXAttribute.ErrorCode.Success)
+                if (errorCode != WELBELIXAttribute.ErrorCode.None)
                 {
                     break;
                 }
             }
-            if (errorCode != WELBELIXAttribute.ErrorCode.Success)
+            if (errorCode != WELBELIXAttribute.ErrorCode.None)
             {
                 break;
             }

@@ -1,8 +1,4 @@
 using UnityEngine;
-using Controllers;
-using Utils;
-using MissionSettings;
-using Visual;
 
 public class MultiplayerMissionWin : MonoBehaviour
 {

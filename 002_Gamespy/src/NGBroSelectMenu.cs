@@ -95,7 +95,7 @@ public class NGBroSelectMenu : MonoBehaviour
 		// Set before Reboot so the restarted app opens on the login screen.
 		LoginScreen.shouldShowLoginScreen = true;
 		
-		GameApp.Instance.Reboot();
+		GameApp.Instance.Reboot(false);
 		
 	}
 	

@@ -24,6 +24,9 @@ public class OffscreenObjectIndicator : MonoBehaviour
 	/// </summary>
 	public static readonly string OffscreenIndicatorRootName = "OffscreenIndicators";
 
+	// Indexes into iconPrefab of the icons a vehicle's indicator switches between.
+	public enum IndicatorIcon { Vehicle, RemotePlayer, RemotePlayerFrancis }
+
 	public GameObject[] arrowPrefab;
 	public GameObject[] iconPrefab;
 

@@ -7,7 +7,7 @@ public class Pickup : Entity {
     public event OnPickupCollected CollectedEvent;
 
 	protected enum PickupStateVariables {						// Pickup specific variables
-		Collected		= StateVariables.VariableCount,			// Has the player Picked this up as of yet?
+		Collected		= EntityStateVariables.VariableCount,			// Has the player Picked this up as of yet?
 		VariableCount	= Collected + 1		// This is the number of variables defined in this Enum's range.  Derived enums need to add their first element as this value.
 	}
 	public GameObject payload;									// This is the game object representing what to do after colliding
@@ -374,7 +374,7 @@ public class Pickup : Entity {
 	//-------------------------------------------------------------------------
 	public override string GetVariableName(int index) {
 
-		if (index >= (int)StateVariables.VariableCount && index < ExposedVariablesCount)			return ((PickupStateVariables)index).ToString();
+		if (index >= (int)EntityStateVariables.VariableCount && index < ExposedVariablesCount)			return ((PickupStateVariables)index).ToString();
 		return base.GetVariableName(index);
 	}
 
@@ -383,7 +383,7 @@ public class Pickup : Entity {
 	//-------------------------------------------------------------------------
 	public override int	GetVariableIndex(string variableName) {
 
-		for (int i = (int)StateVariables.VariableCount; i < ExposedVariablesCount; i++) {
+		for (int i = (int)EntityStateVariables.VariableCount; i < ExposedVariablesCount; i++) {
 			if (((PickupStateVariables)i).ToString() == variableName)					return i;
 		}
 		return base.GetVariableIndex(variableName);

@@ -1,5 +1,5 @@
 using System;
-using AJavaTools;
+using static AJavaTools;
 
 public class PlayHavenHandler : SingletonMonoBehavior<PlayHavenHandler>
 {

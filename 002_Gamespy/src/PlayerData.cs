@@ -165,7 +165,7 @@ public class PlayerData
 	/// </summary>
 	public WELBELIXAttribute.ErrorCode LoadProfile(WELBELIXUser user)
     {
-		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.Success;
+		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
         
 		xp = (int)GServeUtil.GetIntegerAttributeValue(user, ATTR_XP, GServeUtil.COLLECTION_PLAYER_DATA, 0, ref error);
 		currency.Soft = (int)GServeUtil.GetIntegerAttributeValue(user, ATTR_SOFT_CURRENCY, GServeUtil.COLLECTION_PLAYER_DATA, 0, ref error);
@@ -178,7 +178,7 @@ public class PlayerData
 			currency.Hard = 0;
 			// This uses a separate error code so that a failed write here does not fail the whole
 			// load.
-			WELBELIXAttribute.ErrorCode zeroHardCurrencyerror = WELBELIXAttribute.ErrorCode.Success;
+			WELBELIXAttribute.ErrorCode zeroHardCurrencyerror = WELBELIXAttribute.ErrorCode.None;
 			GServeUtil.SetIntegerAttributeValue(user, ATTR_HARD_CURRENCY, currency.Hard, GServeUtil.COLLECTION_PLAYER_DATA, ref zeroHardCurrencyerror); // make sure this gets seved, but don't handle errors since we can't do much
 		}
 		
@@ -204,22 +204,22 @@ public class PlayerData
 		// filled.
 		int count = (int)GServeUtil.GetIntegerAttributeValue(user, ATTR_VIEWED_ITEM_COUNT, GServeUtil.COLLECTION_PLAYER_DATA, 0, ref error);
 		viewedItems.Clear();
-		for (int i = 0; error == WELBELIXAttribute.ErrorCode.Success && i < count; i++)
+		for (int i = 0; error == WELBELIXAttribute.ErrorCode.None && i < count; i++)
 		{
 			viewedItems.Add(GServeUtil.GetStringAttributeValue(user, ATTR_VIEWED_ITEM + "_" + i, GServeUtil.COLLECTION_PLAYER_DATA, string.Empty, ref error));
 		}
 		
-		if (error == WELBELIXAttribute.ErrorCode.Success)
+		if (error == WELBELIXAttribute.ErrorCode.None)
 		{
 			error = GameApp.Instance.RateGameManager.LoadProfile(user);
 		}
 
-		if (error == WELBELIXAttribute.ErrorCode.Success)
+		if (error == WELBELIXAttribute.ErrorCode.None)
 		{
 			error = GameApp.Instance.SpecialsManager.LoadProfile(user);
 		}
 
-		if (error == WELBELIXAttribute.ErrorCode.Success)
+		if (error == WELBELIXAttribute.ErrorCode.None)
 		{
 			error = GameApp.Instance.AchievementManager.LoadProfile(user);
 		}
@@ -233,7 +233,7 @@ public class PlayerData
     /// </summary>
     public WELBELIXAttribute.ErrorCode SaveProfile(WELBELIXUser user)
     {
-		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.Success;
+		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
 
 		GServeUtil.SetIntegerAttributeValue(user, ATTR_XP, xp, GServeUtil.COLLECTION_PLAYER_DATA, ref error);
 				
@@ -259,22 +259,22 @@ public class PlayerData
 		// The count is written before the entries so LoadProfile knows how many "ViewedItem_i"
 		// keys to read.
 		GServeUtil.SetIntegerAttributeValue(user, ATTR_VIEWED_ITEM_COUNT, viewedItems.Count, GServeUtil.COLLECTION_PLAYER_DATA, ref error);
-		for (int i = 0; error == WELBELIXAttribute.ErrorCode.Success && i < viewedItems.Count; i++)
+		for (int i = 0; error == WELBELIXAttribute.ErrorCode.None && i < viewedItems.Count; i++)
 		{
 			GServeUtil.SetStringAttributeValue(user, ATTR_VIEWED_ITEM + "_" + i, viewedItems[i], GServeUtil.COLLECTION_PLAYER_DATA, ref error);
 		}
 		
-		if (error == WELBELIXAttribute.ErrorCode.Success)
+		if (error == WELBELIXAttribute.ErrorCode.None)
 		{
 			error = GameApp.Instance.RateGameManager.SaveProfile(user);
 		}
 
-		if (error == WELBELIXAttribute.ErrorCode.Success)
+		if (error == WELBELIXAttribute.ErrorCode.None)
 		{
 			error = GameApp.Instance.SpecialsManager.SaveProfile(user);
 		}
 
-		if (error == WELBELIXAttribute.ErrorCode.Success)
+		if (error == WELBELIXAttribute.ErrorCode.None)
 		{
 			error = GameApp.Instance.AchievementManager.SaveProfile(user);
 		}
@@ -288,16 +288,16 @@ public class PlayerData
 	/// </summary>
 	public WELBELIXAttribute.ErrorCode LoadDeviceNameAndModel(WELBELIXUser user)
     {
-		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.Success;
+		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
 
 		return error;        
     }
     
     public WELBELIXAttribute.ErrorCode SaveDeviceNameAndModel(WELBELIXUser user)
     {
-		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.Success;
+		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
         
-		if (error == WELBELIXAttribute.ErrorCode.Success)
+		if (error == WELBELIXAttribute.ErrorCode.None)
 		{
 			string deviceName = SystemInfo.deviceName;
 			GServeUtil.SetStringAttributeValue(user, ATTR_DEVICE_NAME, deviceName, GServeUtil.COLLECTION_PLAYER_DATA, ref error);				
@@ -527,10 +527,10 @@ public class PlayerData
 		
 		if (user != null)
 		{
-			WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.Success;
+			WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
 
 			int val = (int)GServeUtil.GetIntegerAttributeValue(user, ATTR_HARD_CURRENCY, GServeUtil.COLLECTION_PLAYER_DATA, 0, ref error);
-			if (error == WELBELIXAttribute.ErrorCode.Success)
+			if (error == WELBELIXAttribute.ErrorCode.None)
 			{
 				stats = val.ToString();
 			}
@@ -545,10 +545,10 @@ public class PlayerData
 		
 		if (user != null)
 		{
-			WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.Success;
+			WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
 
 			int val = (int)GServeUtil.GetIntegerAttributeValue(user, ATTR_SOFT_CURRENCY, GServeUtil.COLLECTION_PLAYER_DATA, 0, ref error);
-			if (error == WELBELIXAttribute.ErrorCode.Success)
+			if (error == WELBELIXAttribute.ErrorCode.None)
 			{
 				stats = val.ToString();
 			}
@@ -563,10 +563,10 @@ public class PlayerData
 		
 		if (user != null)
 		{
-			WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.Success;
+			WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
 
 			string val = GServeUtil.GetStringAttributeValue(user, ATTR_DEVICE_NAME, GServeUtil.COLLECTION_PLAYER_DATA, string.Empty, ref error);
-			if (error == WELBELIXAttribute.ErrorCode.Success)
+			if (error == WELBELIXAttribute.ErrorCode.None)
 			{
 				stats = val;
 			}
@@ -581,10 +581,10 @@ public class PlayerData
 		
 		if (user != null)
 		{
-			WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.Success;
+			WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
 			
 			string val = GServeUtil.GetStringAttributeValue(user, ATTR_DEVICE_MODEL, GServeUtil.COLLECTION_PLAYER_DATA, string.Empty, ref error);
-			if (error == WELBELIXAttribute.ErrorCode.Success)
+			if (error == WELBELIXAttribute.ErrorCode.None)
 			{
 				stats = val;
 			}

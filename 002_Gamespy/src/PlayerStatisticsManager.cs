@@ -132,7 +132,7 @@ public class PlayerStatisticsManager
 
     public WELBELIXAttribute.ErrorCode LoadProfile(WELBELIXUser user)
     {
-        WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.Success;
+        WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
 
         this.planetStatsTable.Clear();
 
@@ -176,7 +176,7 @@ public class PlayerStatisticsManager
     /// </summary>
     public WELBELIXAttribute.ErrorCode SaveProfile(WELBELIXUser user)
     {
-        WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.Success;
+        WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
 
         //number of mission stats to save
         GServeUtil.SetIntegerAttributeValue(user, ATTR_MISSION_STATS_COUNT, this.planetStatsTable.Count, GServeUtil.COLLECTION_PLAYER_STATISTICS, ref error);

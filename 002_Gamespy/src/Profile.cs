@@ -1,6 +1,4 @@
 using UnityEngine;
-using GameGlobalTypes;
-using DataModel;
 
 /// <summary>
 /// This class is meant to define the basic behaviour and properties of a profile.

@@ -199,7 +199,7 @@ public class ProfileManager
                 {
                     WELBELIXTournamentManager obj = ( WELBELIXTournamentManager )srcObject;
 
-                    if ( obj.GetLastReadStatus() != WELBELIXServerObject.ErrorCode.Ok && obj.GetLastReadStatus() != WELBELIXServerObject.ErrorCode.Warning )
+                    if ( obj.GetLastReadStatus() != WELBELIXServerObject.ErrorCode.SUCCESS && obj.GetLastReadStatus() != WELBELIXServerObject.ErrorCode.Warning )
                         return;
 
                     obj.UnregisterDelegateForNotification( this, "ReceiveNotifyObjectFinishedGetFromServer" );
@@ -291,7 +291,7 @@ public class ProfileManager
             {
                 switch ( message.GetMessageSubType() )
                 {
-                    case ( WELBELIXMessage.MsgSubType )MessageSubType.Award:
+                    case ( WELBELIXMessage.MsgSubType )WELBELIXMessage.MsgSubType.AWARD:
                         {
                             WELBELIXMessageAward award = ( WELBELIXMessageAward )message;
                             string displayString = message.GetMessageText();
@@ -315,7 +315,7 @@ public class ProfileManager
                             for ( int iType = serverAward.GetNumItemTypes() - 1; iType >= 0; --iType )
                             {
                                 int quantity = 0;
-                                string itemId = serverAward.GetItems( iType, out quantity );
+                                string itemId = serverAward.GetItems( iType, ref quantity );
                                 ItemData item = itemDataManager.GetItem( itemId );
 
                                 PlayerProfile.AddItem( item, quantity );
@@ -344,7 +344,7 @@ public class ProfileManager
                         }
                         break;
 
-                    case ( WELBELIXMessage.MsgSubType )MessageSubType.Text:
+                    case ( WELBELIXMessage.MsgSubType )WELBELIXMessage.MsgSubType.TEXT:
                         WELBELIXPlatform.ShowGenericAlertPopup( "Text Message Received:\n" + message.GetMsgAsString() );
                         message.Ack();
                         processed = true;

@@ -21,7 +21,7 @@ public class RateGameManager
 	
 	public WELBELIXAttribute.ErrorCode LoadProfile(WELBELIXUser user)
 	{
-		WELBELIXAttribute.ErrorCode errorCode = WELBELIXAttribute.ErrorCode.SUCCESS;
+		WELBELIXAttribute.ErrorCode errorCode = WELBELIXAttribute.ErrorCode.None;
 		
 		// Stored in player data; the popup is shown again only once the game version differs from
 		// this.
@@ -37,7 +37,7 @@ public class RateGameManager
 	
 	public WELBELIXAttribute.ErrorCode SaveProfile(WELBELIXUser user)
 	{
-		WELBELIXAttribute.ErrorCode errorCode = WELBELIXAttribute.ErrorCode.SUCCESS;
+		WELBELIXAttribute.ErrorCode errorCode = WELBELIXAttribute.ErrorCode.None;
 		GServeUtil.SetStringAttributeValue(user, ATTR_LAST_RATED_VERSION, lastRatedVersion,
 			GServeUtil.COLLECTION_PLAYER_DATA, ref errorCode);
 		return errorCode;

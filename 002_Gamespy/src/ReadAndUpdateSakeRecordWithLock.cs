@@ -90,7 +90,7 @@ public class ReadAndUpdateSakeRecordWithLock : MonoBehaviour {
         }
         else if (authenticationDone == false)
         {
-            if (account.Authenticate_Result != Gamespy.Common.Result.Success)
+            if (account.Authenticate_Result != Gamespy.Common.Result.NoError)
             {
                 Debug.Log("Authentication Failed: " + account.Authenticate_Result.ToString());
                 // For debug, log the full request result:
@@ -123,7 +123,7 @@ public class ReadAndUpdateSakeRecordWithLock : MonoBehaviour {
             {
                 // table.Result describes the request that completed most recently on this table.
                 // It must be read before the update call starts a new request.
-                if (table.Result != Gamespy.Common.Result.Success)
+                if (table.Result != Gamespy.Common.Result.NoError)
                 {
                     Debug.Log("ReadAndLock Failed: " + table.Result.ToString());
 
@@ -212,7 +212,7 @@ public class ReadAndUpdateSakeRecordWithLock : MonoBehaviour {
                 }
                 else if (updateAndUnlockDone == false)
                 {
-                    if (table.Result != Gamespy.Common.Result.Success)
+                    if (table.Result != Gamespy.Common.Result.NoError)
                     {
                         Debug.Log("UpdateAndUnlock Failed: " + table.Result.ToString());
 

@@ -148,7 +148,7 @@ public class RemoteProfile : Profile, WELBELIXRemoteUserDelegateInterface, WELBE
 
 	public override bool GServeDataExists()
 	{
-		WELBELIXAttribute.ErrorCode errorCode = WELBELIXAttribute.ErrorCode.SUCCESS;
+		WELBELIXAttribute.ErrorCode errorCode = WELBELIXAttribute.ErrorCode.None;
 
 		WELBELIXAttributeCollection collection = GServeUtil.GetCollection(remoteUser, GServeUtil.COLLECTION_SUMMARY,
 			ref errorCode);
@@ -359,7 +359,7 @@ public class RemoteProfile : Profile, WELBELIXRemoteUserDelegateInterface, WELBE
 			}
 			// A pending result waits for the delegate callback; any other non-success result
 			// reports failure at once.
-			if (errorCode == WELBELIXServerObject.ErrorCode.SUCCESS_ASYNC_OPERATION_PENDING)
+			if (errorCode == WELBELIXServerObject.ErrorCode.Pending)
 			{
 				// Nothing. Will be handled by delegation.
 			}
@@ -388,7 +388,7 @@ public class RemoteProfile : Profile, WELBELIXRemoteUserDelegateInterface, WELBE
 			{
 				errorCode = ((WELBELIXUser)remoteUser).LoadPublicDataFromServer();
 			}
-			if (errorCode == WELBELIXServerObject.ErrorCode.SUCCESS_ASYNC_OPERATION_PENDING)
+			if (errorCode == WELBELIXServerObject.ErrorCode.Pending)
 			{
 				// Nothing. Will be handled by delegation.
 			}
@@ -474,7 +474,7 @@ public class RemoteProfile : Profile, WELBELIXRemoteUserDelegateInterface, WELBE
     
 	private void DoLoadSummaryData(bool success)
 	{
-		WELBELIXAttribute.ErrorCode errorCode = WELBELIXAttribute.ErrorCode.SUCCESS;
+		WELBELIXAttribute.ErrorCode errorCode = WELBELIXAttribute.ErrorCode.None;
 
 		if (success)
 		{
@@ -512,7 +512,7 @@ public class RemoteProfile : Profile, WELBELIXRemoteUserDelegateInterface, WELBE
 			}
 
 			// Load Stats.
-			if (errorCode == WELBELIXAttribute.ErrorCode.SUCCESS)
+			if (errorCode == WELBELIXAttribute.ErrorCode.None)
 			{
 				collectedHealth = GServeUtil.GetFloatAttributeValue(remoteUser, ATTR_COLLECTED_HEALTH,
 					GServeUtil.COLLECTION_SUMMARY, 0.0f, ref errorCode);
@@ -530,13 +530,13 @@ public class RemoteProfile : Profile, WELBELIXRemoteUserDelegateInterface, WELBE
 
 		        // Errors on the stat attributes are forgiven; missing stats keep their default
 		        // values.
-		        if (errorCode != WELBELIXAttribute.ErrorCode.SUCCESS)
+		        if (errorCode != WELBELIXAttribute.ErrorCode.None)
 		        {
-		            errorCode = WELBELIXAttribute.ErrorCode.SUCCESS;
+		            errorCode = WELBELIXAttribute.ErrorCode.None;
 		        }
 			}
 
-			if (errorCode != WELBELIXAttribute.ErrorCode.SUCCESS)
+			if (errorCode != WELBELIXAttribute.ErrorCode.None)
 			{
 				success = false;
 			}
@@ -551,18 +551,18 @@ public class RemoteProfile : Profile, WELBELIXRemoteUserDelegateInterface, WELBE
 	{
 		if (success)
 		{
-			WELBELIXAttribute.ErrorCode errorCode = WELBELIXAttribute.ErrorCode.SUCCESS;
+			WELBELIXAttribute.ErrorCode errorCode = WELBELIXAttribute.ErrorCode.None;
 
 			bool gservePrevAlertsEnabled = GServeManager.AlertsEnabled;
 			GServeManager.AlertsEnabled = false;
 			
 			// Load Inventory.
-			if (errorCode == WELBELIXAttribute.ErrorCode.SUCCESS)
+			if (errorCode == WELBELIXAttribute.ErrorCode.None)
 			{
 		    	errorCode = inventory.LoadProfile(remoteUser, false);
 			}
 
-			if (errorCode != WELBELIXAttribute.ErrorCode.SUCCESS)
+			if (errorCode != WELBELIXAttribute.ErrorCode.None)
 			{
 				success = false;
 			}

@@ -114,7 +114,7 @@ public class RendererManager {
     /// Caches the object's own renderer and every renderer below it. The entry is kept only if at
     /// least one renderer or particle system was found.
     /// </summary>
-    public void AddRendererObject(GameObject rendererObj, bool instanceMeshRenderers, bool cachePfx) {
+    public void AddRendererObject(GameObject rendererObj, bool instanceMeshRenderers, bool cachePfx = false) {
         if (rendererObj == null) return;
         bool hasRenderer = false;
 

@@ -93,7 +93,7 @@ public class SearchForSakeRecords : MonoBehaviour {
         }
         else if (authenticationDone == false)
         {
-            if (account.Authenticate_Result != Gamespy.Common.Result.Success)
+            if (account.Authenticate_Result != Gamespy.Common.Result.NoError)
             {
                 Debug.Log("Authentication Failed: " + account.Authenticate_Result.ToString());
 
@@ -127,7 +127,7 @@ public class SearchForSakeRecords : MonoBehaviour {
             }
             else if (searchDone == false)
             {
-                if (table.Result != Gamespy.Common.Result.Success)
+                if (table.Result != Gamespy.Common.Result.NoError)
                 {
                     Debug.Log("Search for Records Failed: " + table.Result.ToString());
 

@@ -88,7 +88,7 @@ public class SearchMatchmakingHosts : MonoBehaviour {
         }
         else if (authenticationDone == false)
         {
-            if (account.Authenticate_Result != Gamespy.Common.Result.Success)
+            if (account.Authenticate_Result != Gamespy.Common.Result.NoError)
             {
                 Debug.Log("Authentication Failed: " + account.Authenticate_Result.ToString());
             }
@@ -180,7 +180,7 @@ public class SearchMatchmakingHosts : MonoBehaviour {
             else
             {
                 // Log an error if it occurs:
-                if ((serverBrowsingSession.Result != Gamespy.Common.Result.Success) && (!errorLogged))
+                if ((serverBrowsingSession.Result != Gamespy.Common.Result.NoError) && (!errorLogged))
                 {
                     Debug.Log("Error encountered while attempting to search for matchmaking hosts: " + serverBrowsingSession.Result.ToString());
                     errorLogged = true;

@@ -76,7 +76,7 @@ public class SendMessageToHost : MonoBehaviour {
         }
         else if (authenticationDone == false)
         {
-            if (account.Authenticate_Result != Gamespy.Common.Result.Success)
+            if (account.Authenticate_Result != Gamespy.Common.Result.NoError)
             {
                 Debug.Log("Authentication Failed: " + account.Authenticate_Result.ToString());
             }
@@ -107,7 +107,7 @@ public class SendMessageToHost : MonoBehaviour {
             else
             {
                 // Log an error if it occurs:
-                if ((serverBrowsingSession.Result != Gamespy.Common.Result.Success) && (!errorLogged))
+                if ((serverBrowsingSession.Result != Gamespy.Common.Result.NoError) && (!errorLogged))
                 {
                     Debug.Log("Error encountered while attempting to message a matchmaking hosts: " + serverBrowsingSession.Result.ToString());
                     errorLogged = true;

@@ -7,7 +7,13 @@ public enum ShieldRingLayerType
     ElectroMagnetic,
     Gravity,
     Custom,
-    All
+    All,
+    // The names a gun's shieldColor and the menus use for the same values.
+    None = Random,
+    Blue = Fire,
+    Red = ElectroMagnetic,
+    Purple = Gravity,
+    White = Custom
 }
 
 [System.Serializable]

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using UnityHelperFunctions;
 
 /// <summary>
 /// This script must be attached to the item box in Inventory tab

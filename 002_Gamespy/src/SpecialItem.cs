@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityHelperFunctions;
 
 [AddComponentMenu("Scripts/UI/SpecialItem")]
 public class SpecialItem : MonoBehaviour

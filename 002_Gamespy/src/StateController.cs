@@ -110,7 +110,7 @@ public class StateController : MonoBehaviour {
 		return -1;
 	}
 	
-	public int GetStateIndexWithWarning(string stateName, string caller, bool warning)
+	public int GetStateIndexWithWarning(string stateName, string caller, bool warning = true)
 	{
 		int stateIndex = -1;
 		

@@ -71,9 +71,9 @@ public class StateTransition : MonoBehaviour
 	{
 		// Runs with whatever index Start resolved; -1 is passed through and reported by the
 		// controller as an invalid state.
-		StateController.SetStateResult result = stateController.SetStateActive(stateIndexDestination);
+		StateController.ReturnState result = stateController.SetStateActive(stateIndexDestination);
 		
-		if(result == StateController.SetStateResult.Error_InvalidState)
+		if(result == StateController.ReturnState.StateNotFound)
 		{
 			GameDebug.LogWarning("StateTransition failed! State is invalid index = " + stateIndexDestination);
 		}

@@ -127,9 +127,9 @@ public class StateTransitionRandom : MonoBehaviour
 				// pass on a roll of exactly 0.
 				if(Random.value <= state.probability)
 				{
-					StateController.SetStateResult result = stateController.SetStateActive(state.stateIndex);
+					StateController.ReturnState result = stateController.SetStateActive(state.stateIndex);
 					
-					if(result == StateController.SetStateResult.Error_InvalidState)
+					if(result == StateController.ReturnState.StateNotFound)
 					{
 						GameDebug.LogWarning("StateTransition failed! State is invalid index = " + state.stateIndex);
 					}

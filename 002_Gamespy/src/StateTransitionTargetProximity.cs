@@ -72,8 +72,8 @@ public class StateTransitionTargetProximity : MonoBehaviour
 			// Avoids restarting the destination state each frame while the target stays close.
 			if(!stateController.IsStateActive(stateIndexDestination))
 			{
-				StateController.SetStateResult result = stateController.SetStateActive(stateIndexDestination);
-				if(result == StateController.SetStateResult.Error_InvalidState)
+				StateController.ReturnState result = stateController.SetStateActive(stateIndexDestination);
+				if(result == StateController.ReturnState.StateNotFound)
 				{
 					GameDebug.LogWarning("StateTransition failed! State is invalid index = " + stateIndexDestination);
 				}

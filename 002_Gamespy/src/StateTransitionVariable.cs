@@ -72,8 +72,8 @@ public class StateTransitionVariable : MonoBehaviour
 			{
 				if(!stateController.IsStateActive(stateIndexDestination))
 				{
-					StateController.SetStateResult result = stateController.SetStateActive(stateIndexDestination);
-					if(result == StateController.SetStateResult.Error_InvalidState)
+					StateController.ReturnState result = stateController.SetStateActive(stateIndexDestination);
+					if(result == StateController.ReturnState.StateNotFound)
 					{
 						GameDebug.LogWarning("StateTransition failed! State is invalid index = " + stateIndexDestination);
 					}

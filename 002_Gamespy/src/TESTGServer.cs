@@ -479,9 +479,9 @@ public class TESTGServer : MonoBehaviour
 			sb.Length = 0;
 			
 			freshness = 0;
-			WELBELIXAttribute.ErrorCode err = WELBELIXAttribute.ErrorCode.kError_OK;
+			WELBELIXAttribute.ErrorCode err = WELBELIXAttribute.ErrorCode.None;
 			WELBELIXAttribute attrLevel = WELBELIX.LocalUser.GetAttribute(ref err,"level","summary");
-			if(err == WELBELIXAttribute.ErrorCode.kError_OK)
+			if(err == WELBELIXAttribute.ErrorCode.None)
 			{
 				attributeData.m_level = attrLevel.getVal_int64();
 				tmpLevel = Convert.ToString(attributeData.m_level);
@@ -504,7 +504,7 @@ public class TESTGServer : MonoBehaviour
 				tmpLevel = "ERROR";
 			}
 			freshness = 0;
-			if(WELBELIX.LocalUser.GetIntegerAttributeValue("score",ref freshness,"private") == WELBELIXUser.ErrorCode.kError_OK)
+			if(WELBELIX.LocalUser.GetIntegerAttributeValue("score",ref freshness,"private") == WELBELIXAttribute.ErrorCode.None)
 			{
 				attributeData.m_score = freshness;
 				tmpScore = Convert.ToString(attributeData.m_score);
@@ -585,7 +585,7 @@ public class TESTGServer : MonoBehaviour
 				WELBELIXServerObject.ErrorCode ret = WELBELIX.LocalUser.LoadAllDataFromServer ();
 				// A failed start leaves dataTestProccessing false, so the buttons stay usable.
 				// waitingForReadToComplete is set whatever the result.
-				notifier.dataTestProccessing = (ret == WELBELIXServerObject.ErrorCode.kError_OK);
+				notifier.dataTestProccessing = (ret == WELBELIXServerObject.ErrorCode.SUCCESS);
 				waitingForReadToComplete = true;
 			}
 		}
@@ -706,7 +706,7 @@ public class TESTGServer : MonoBehaviour
 					}
 				}, "ReceiveNotifyObjectFinishedSendToServer");
 				WELBELIXServerObject.ErrorCode ret = WELBELIX.LocalUser.SendAllToServer();
-				notifier.dataTestProccessing = (ret == WELBELIXServerObject.ErrorCode.kError_OK);
+				notifier.dataTestProccessing = (ret == WELBELIXServerObject.ErrorCode.SUCCESS);
 			}
 		}
 		GUI.Label(new Rect(60, 450, Screen.width, 50), 
@@ -809,7 +809,7 @@ public class TESTGServer : MonoBehaviour
 					if(friend.IsValid() && friend.GetSummaryDataFreshness() == 0)
 					{
 						WELBELIXServerObject.ErrorCode err = friend.LoadSummaryDataFromServer();
-						if( err != WELBELIXServerObject.ErrorCode.kError_OK)
+						if( err != WELBELIXServerObject.ErrorCode.SUCCESS)
 						{
 							Debug.Log(" ***Failed to get summary data, error = "+err);
 						}
@@ -828,7 +828,7 @@ public class TESTGServer : MonoBehaviour
 						{
 							friendStatus[selectedFriend] = "<offline>";
 						}
-					}, "ReceiveNotifyFriendChangedPresenceStatus") != WELBELIXServerObject.DelegateErrorCode.kDelegateError_OK)
+					}, "ReceiveNotifyFriendChangedPresenceStatus") != WELBELIXServerObject.DelegateErrorCode.NO_ERROR)
 					{
 						WELBELIXPlatform.ShowGenericAlertPopup("Error registering for presence notification");
 					}
@@ -854,7 +854,7 @@ public class TESTGServer : MonoBehaviour
 							// These values are read into a local struct that is discarded after
 							// each iteration. The score falls back to 0 when the read fails.
 							user.GetIntegerAttributeValue("level",ref data.m_level,"summary");
-							if(user.GetIntegerAttributeValue("score",ref data.m_score,"public") != WELBELIXUser.ErrorCode.kError_OK)
+							if(user.GetIntegerAttributeValue("score",ref data.m_score,"public") != WELBELIXAttribute.ErrorCode.None)
 							{
 								data.m_score = 0;
 							}
@@ -866,10 +866,10 @@ public class TESTGServer : MonoBehaviour
 					}
 					
 					// The completion delegate is registered only when the load request itself
-					// returned kError_OK. Otherwise the flag stays false and the button can be
+					// returned SUCCESS. Otherwise the flag stays false and the button can be
 					// pressed again.
 					notifier.loadAllFriendsData =
-						(loadList.LoadPublicDataFromServer() == WELBELIXServerObject.ErrorCode.kError_OK);
+						(loadList.LoadPublicDataFromServer() == WELBELIXServerObject.ErrorCode.SUCCESS);
 
 					if (notifier.loadAllFriendsData)
 					{

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityHelperFunctions;
 
 public class TapjoyBankItem : MonoBehaviour
 {

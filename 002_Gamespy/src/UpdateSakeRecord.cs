@@ -101,7 +101,7 @@ public class UpdateSakeRecord : MonoBehaviour {
         }
         else if (authenticationDone == false)
         {
-            if (account.Authenticate_Result != Gamespy.Common.Result.Success)
+            if (account.Authenticate_Result != Gamespy.Common.Result.NoError)
             {
                 Debug.Log("Authentication Failed: " + account.Authenticate_Result.ToString());
 
@@ -133,7 +133,7 @@ public class UpdateSakeRecord : MonoBehaviour {
             }
             else if (updateRecordDone == false)
             {
-                if (table.Result != Gamespy.Common.Result.Success)
+                if (table.Result != Gamespy.Common.Result.NoError)
                 {
                     Debug.Log("Update Record Failed: " + table.Result.ToString());
 

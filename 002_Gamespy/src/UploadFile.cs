@@ -80,7 +80,7 @@ public class UploadFile : MonoBehaviour {
         }
         else if (authenticationDone == false)
         {
-            if (account.Authenticate_Result != Gamespy.Common.Result.Success)
+            if (account.Authenticate_Result != Gamespy.Common.Result.NoError)
             {
                 Debug.Log("Authentication Failed: " + account.Authenticate_Result.ToString());
 
@@ -110,7 +110,7 @@ public class UploadFile : MonoBehaviour {
             }
             else if (uploadDone == false)
             {
-                if (cloudFile.Result != Gamespy.Common.Result.Success)
+                if (cloudFile.Result != Gamespy.Common.Result.NoError)
                 {
                     Debug.Log("Upload File Failed: " + cloudFile.Result.ToString());
 

@@ -71,7 +71,7 @@ public class Vehicle : Actor
 		/// Numbering continues after the base variables so that base and vehicle indices never
 		/// overlap.
 		/// </summary>
-		HasOperatorActor = BaseStateVariables.VariableCount,
+		HasOperatorActor = ActorStateVariables.VariableCount,
 		OperatorOnboard,
 		AuxiliaryAction,
 		VariableCount

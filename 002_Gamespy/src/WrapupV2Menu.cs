@@ -836,7 +836,7 @@ public class WrapupV2Menu : ShellMenu
 		{
 			matchBeginCounter.Reset();
 			ToggleMatchCountdownTimer(false);
-			if (continueButton.State == ControlStateController.ControlState.NoControl || continueButton.State == ControlStateController.ControlState.Dismiss)
+			if (continueButton.State == ControlStateController.ControlState.Inactive || continueButton.State == ControlStateController.ControlState.Dismiss)
 			{
 				continueButton.BringIn();
 			}
@@ -860,7 +860,7 @@ public class WrapupV2Menu : ShellMenu
 	{
 		if (visible)
 		{
-			if (matchCountDown.State == ControlStateController.ControlState.NoControl || matchCountDown.State == ControlStateController.ControlState.Dismiss)
+			if (matchCountDown.State == ControlStateController.ControlState.Inactive || matchCountDown.State == ControlStateController.ControlState.Dismiss)
 			{
 				matchCountDown.BringIn();
 			}

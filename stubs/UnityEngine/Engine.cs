@@ -70,6 +70,7 @@ namespace UnityEngine
 		/// <summary>Clears every object, scene, timer and pending call, as a new start of the player.</summary>
 		public static void Reset()
 		{
+			NativePlugins.Reset();
 			foreach (GameObject go in objects.ToList())
 				go.destroyed = true;
 			objects.Clear();
@@ -106,6 +107,7 @@ namespace UnityEngine
 		/// <summary>Runs one frame.</summary>
 		public static void Step()
 		{
+			NativePlugins.Step();
 			if (pendingLoad != null)
 				ApplyLoad();
 			RunStarts();

@@ -33,41 +33,36 @@ namespace UnityEngine
 
 		internal Object Load(string path, Type type)
 		{
-			string key = path + "|" + type.FullName;
-			if (cache.TryGetValue(key, out Object cached) && cached)
-				return cached;
-			Object found = LoadUncached(path, type);
-			if (found)
-				cache[key] = found;
-			return found;
-		}
-
-		Object LoadUncached(string path, Type type)
-		{
 			if (type.IsAssignableFrom(typeof(TextAsset)))
 				foreach (string ext in textExtensions)
-					if (Read(path + ext) is byte[] data)
-						return new TextAsset(data) { name = Path.GetFileName(path) };
+					if (Cached(path + ext, data => new TextAsset(data)) is Object text)
+						return text;
 			if (type.IsAssignableFrom(typeof(GameObject)) || typeof(Component).IsAssignableFrom(type))
-				if (Read(path + ".prefab") is byte[] prefab)
-				{
-					GameObject root = (GameObject)Load(path, typeof(GameObject));
-					if (root == null)
-					{
-						root = PrefabReader.Read(Encoding.UTF8.GetString(prefab), this);
-						root.name = Path.GetFileName(path);
-					}
+				if (Cached(path + ".prefab", data => PrefabReader.Read(Encoding.UTF8.GetString(data), this)) is GameObject root)
 					return type.IsAssignableFrom(typeof(GameObject)) ? root : root.GetComponent(type);
-				}
 			if (type.IsAssignableFrom(typeof(Texture2D)))
 				foreach (string ext in imageExtensions)
-					if (Read(path + ext) != null)
-						return new Texture2D(1, 1) { name = Path.GetFileName(path) };
+					if (Cached(path + ext, data => new Texture2D(1, 1)) is Object image)
+						return image;
 			if (type.IsAssignableFrom(typeof(AudioClip)))
 				foreach (string ext in soundExtensions)
-					if (Read(path + ext) != null)
-						return new AudioClip { name = Path.GetFileName(path) };
+					if (Cached(path + ext, data => new AudioClip()) is Object clip)
+						return clip;
 			return null;
+		}
+
+		/// <summary>The asset read from a file, made once and handed out again, as Unity keeps a loaded asset.</summary>
+		Object Cached(string file, Func<byte[], Object> make)
+		{
+			if (cache.TryGetValue(file, out Object cached) && cached)
+				return cached;
+			byte[] data = Read(file);
+			if (data == null)
+				return null;
+			Object asset = make(data);
+			asset.name = Path.GetFileNameWithoutExtension(file);
+			cache[file] = asset;
+			return asset;
 		}
 
 		internal Object[] LoadAll(Type type)

@@ -1,0 +1,9 @@
+/// <summary>
+/// Login state of GServeAnonymous.
+/// </summary>
+public enum GServeAnonymousState
+{
+	LoggedOut,
+	LoggingIn,
+	LoggedIn,
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// The tab the armory menu is showing.
+/// </summary>
+public enum PanelType
+{
+	GunsTab,
+	ArmorTab,
+	AttachmentsTab,
+	StoreTab
+}
