@@ -90,7 +90,7 @@ public class ArcadeScoreController : MonoBehaviour
 			int currScore = scoreManager.MissionScore;
 			
 			// Don't show the streak bonus until it flies in from the bottom
-			if (bonusFlyin != null && bonusFlyin.State != AnimationStates.Inactive)
+			if (bonusFlyin != null && bonusFlyin.State != ControlStateController.ControlState.Inactive)
 				currScore -= scoreManager.LastStreakBonus;
 			
 			if (prevScore != currScore)

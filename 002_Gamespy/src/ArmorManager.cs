@@ -244,7 +244,7 @@ public class ArmorManager : MonoBehaviour
 
 		// Set after the requests are issued, so it holds only if the completion callbacks run
 		// after Load returns.
-		lowQuality = SingletonClass<GameSettings>.Instance.LoadingToGameplay && SingletonClass<QualityManager>.Instance.GetQuality() < QualitySetting.Low;
+		lowQuality = SingletonClass<GameSettings>.Instance.LoadingToGameplay && (int)SingletonClass<QualityManager>.Instance.GetQuality() < (int)EPortableQualitySetting.Low;
 	}
 	
 	// Armor has been loaded, so Instantiate it and equip it on the bone structure!

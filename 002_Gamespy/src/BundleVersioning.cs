@@ -43,25 +43,17 @@ public class BundleVersioning
 	
 	/// <summary>
 	/// Every bundle type starts with a VersionData whose source is Resource (enum default 0) and
-	/// version 0; only the listed types are forced to Local.
+	/// version 0.
 	/// </summary>
 	public BundleVersioning ()
 	{
-		versionData = new VersionData[(int)Loader.BundleType.MAX];
+		versionData = new VersionData[(int)Loader.BundleType.Num_Types];
 		defaultLocalVersion = AppConfigData.BuildNumber;
 
-		for ( Loader.BundleType i = Loader.BundleType.Data; i < Loader.BundleType.MAX; ++i )
+		for ( Loader.BundleType i = Loader.BundleType.Data; i < Loader.BundleType.Num_Types; ++i )
 		{
 			versionData[(int)i] = new VersionData();
 		}
-		
-		//These bundles should always load locally as they're required for the base app.
-		versionData[(int)Loader.BundleType.ResourceBundle].source = Source.Local;
-		versionData[(int)Loader.BundleType.BundleLoader].source = Source.Local;
-		versionData[(int)Loader.BundleType.StreamingAssets].source = Source.Local;
-		versionData[(int)Loader.BundleType.Languages].source = Source.Local;
-		versionData[(int)Loader.BundleType.Binaries].source = Source.Local;
-		versionData[(int)Loader.BundleType.DefaultBros].source = Source.Local;
 	}
 
 	//Attempt to retrieve the Version.txt file from S3 and replace all local versioning data.
@@ -100,7 +92,7 @@ public class BundleVersioning
 	//Parse that new clean data to populate the version data.
 	void ProcessData( CObjectMap fileData )
 	{
-		for ( Loader.BundleType i = Loader.BundleType.Data; i < Loader.BundleType.MAX; ++i )
+		for ( Loader.BundleType i = Loader.BundleType.Data; i < Loader.BundleType.Num_Types; ++i )
 		{
 			int j = (int)i;
 			string source = "invalid";
@@ -289,7 +281,7 @@ public class BundleVersioning
 	public override string ToString()
 	{
 		string str = string.Empty;
-		for ( Loader.BundleType i = Loader.BundleType.Data; i < Loader.BundleType.MAX; ++i )
+		for ( Loader.BundleType i = Loader.BundleType.Data; i < Loader.BundleType.Num_Types; ++i )
 		{
 			VersionData versionData = this[(int)i];
 			str += i.ToString() + " Bundle: Source " + GetBundleSource(i, false).ToString();
@@ -301,7 +293,7 @@ public class BundleVersioning
 				str += " | Using " + GetBundleSource(i, true).ToString();
 			}
 			
-			if ( i < Loader.BundleType.MAX - 1 )
+			if ( i < Loader.BundleType.Num_Types - 1 )
 			{
 				str += "\n"; 
 			}
@@ -317,7 +309,7 @@ public class BundleVersioning
 
 		// Each bundle adds 8 bytes, the source or the error source then the version, so 10 bundle
 		// types give 80 bytes in platform byte order.
-		for( Loader.BundleType i = Loader.BundleType.Data; i < Loader.BundleType.MAX; ++i )
+		for( Loader.BundleType i = Loader.BundleType.Data; i < Loader.BundleType.Num_Types; ++i )
 		{
 			int ID = (int)i;
 			if ( versionData[ID].retrievalError != Source.Invalid )

@@ -1025,8 +1025,8 @@ public class GameApp : MonoBehaviour
 	{
 		if( IsChordEnabled() && AndroidMagnet.isMagnetConnected() )
 		{
-			if( SingletonMonoBehavior<AndroidMagnetWrapper>.Instance.state < AndroidMagnetWrapper.MagnetState.STARTING 
-				|| SingletonMonoBehavior<AndroidMagnetWrapper>.Instance.state > AndroidMagnetWrapper.MagnetState.ENDED )
+			if( SingletonMonoBehavior<AndroidMagnetWrapper>.Instance.state < AndroidMagnetWrapper.MagnetGameState.Online 
+				|| SingletonMonoBehavior<AndroidMagnetWrapper>.Instance.state > AndroidMagnetWrapper.MagnetGameState.SinglePlayer )
 			{
 				return true;
 			}

@@ -36,7 +36,7 @@ public class LevelUpPopup : MonoBehaviour {
 
 		LevelData levelData = LevelData.Instance;
 		if( levelData != null && 0 == levelData.GetLevelCount() ) {
-			LoggerAdaptor.LogError( "Must call LevelData.Read once in game." );
+			Debug.LogError( "Must call LevelData.Read once in game." );
 		}
 		
 		if( levelNumberLabel != null ) {

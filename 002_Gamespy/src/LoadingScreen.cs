@@ -87,7 +87,7 @@ public class LoadingScreen : MonoBehaviour
             }
             // The tip image material is skipped on low quality; Update unloads it only if it was
             // set.
-            if (infoImage != null && SingletonClass<QualityManager>.Instance.GetQuality() != QualityManager.Quality.Low)
+            if (infoImage != null && SingletonClass<QualityManager>.Instance.GetQuality() != QualityManager.Quality.LOW_RES)
             {
                 infoImage.material = SingletonMonoBehavior<Loader>.Instance.LoadObject("LoadingScreens/" + infoItems[currentInfoIndex].infoImageName) as Material;
             }

@@ -43,7 +43,7 @@ public class LoadingScript : MonoBehaviour {
 		
 		// Bundle refresh only happens outside a multiplayer session, so a match is never held up
 		// by downloads.
-		if( SingletonMonoBehavior<Loader>.Instance.BundleRefreshRequested && SingletonMonoBehavior<Multiplayer>.Instance.State == Multiplayer.MultiplayerState.NONE )
+		if( SingletonMonoBehavior<Loader>.Instance.BundleRefreshRequested && SingletonMonoBehavior<Multiplayer>.Instance.State == Multiplayer.MultiplayerState.IDLE )
 		{
 			if(settings.LoadingScreenOpen)
 			{
@@ -223,7 +223,7 @@ public class LoadingScript : MonoBehaviour {
 		
 		Multiplayer.MultiplayerState currentState = multiplayer.State;
 		
-		while( currentState != Multiplayer.MultiplayerState.NONE )
+		while( currentState != Multiplayer.MultiplayerState.IDLE )
 		{
 			if( currentState == Multiplayer.MultiplayerState.LOADING ) 
 			{

@@ -137,7 +137,7 @@ public class Shadow : MonoBehaviour
 			
 			// Without a template, outside gameplay loading, or at other quality levels, no shadow
 			// is created and Update does nothing.
-			if(shadowTemplate != null && SingletonClass<GameSettings>.Instance.LoadingToGameplay && SingletonClass<QualityManager>.Instance.GetQuality() < QualityManager.QualityLevel.VeryLow)
+			if(shadowTemplate != null && SingletonClass<GameSettings>.Instance.LoadingToGameplay && SingletonClass<QualityManager>.Instance.GetQuality() < QualityManager.Quality.HIGH_RES)
 			{
 				shadow = SingletonMonoBehavior<Loader>.Instance.InstantiateObject(shadowTemplate) as GameObject;
 			
@@ -145,7 +145,7 @@ public class Shadow : MonoBehaviour
 
 				shadow.transform.parent = gameObject.transform;
 		
-				if(SingletonClass<QualityManager>.Instance.GetQuality() > QualityManager.QualityLevel.Low)
+				if(SingletonClass<QualityManager>.Instance.GetQuality() > QualityManager.Quality.LOW_RES)
 				{
 					shadow.layer = LayerMask.NameToLayer ("Shadow");
 				}

@@ -34,10 +34,19 @@ namespace UnityEngine
 
 		public static void LoadLevel(string name) { Engine.RequestLoad(name, false); }
 		public static void LoadLevel(int index) { LoadLevel(Engine.SceneName(index)); }
-		public static AsyncOperation LoadLevelAsync(string name) { return Engine.RequestLoad(name, false); }
+		/// <summary>Null, with an error logged, for a scene that is not in the build, as Unity answers.</summary>
+		public static AsyncOperation LoadLevelAsync(string name) { return InBuild(name) ? Engine.RequestLoad(name, false) : null; }
 		public static AsyncOperation LoadLevelAsync(int index) { return LoadLevelAsync(Engine.SceneName(index)); }
 		public static void LoadLevelAdditive(string name) { Engine.RequestLoad(name, true); }
-		public static AsyncOperation LoadLevelAdditiveAsync(string name) { return Engine.RequestLoad(name, true); }
+		public static AsyncOperation LoadLevelAdditiveAsync(string name) { return InBuild(name) ? Engine.RequestLoad(name, true) : null; }
+
+		static bool InBuild(string name)
+		{
+			if (Engine.SceneIndex(name) >= 0)
+				return true;
+			Debug.LogError("Level '" + name + "' (-1) couldn't be loaded because it has not been added to the build settings.");
+			return false;
+		}
 
 		public static void OpenURL(string url)
 		{

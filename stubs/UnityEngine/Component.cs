@@ -14,6 +14,8 @@ namespace UnityEngine
 		public override string name { get { return owner == null ? base.name : owner.name; } set { if (owner != null) owner.name = value; else base.name = value; } }
 		public string tag { get { return owner.tag; } set { owner.tag = value; } }
 		public bool CompareTag(string tag) { return owner.CompareTag(tag); }
+		/// <summary>Unity 3.5's shortcut to the active flag of the component's GameObject.</summary>
+		public bool active { get { return owner.active; } set { owner.active = value; } }
 
 		public Component GetComponent(Type type) { return owner.GetComponent(type); }
 		public T GetComponent<T>() where T : Component { return owner.GetComponent<T>(); }

@@ -72,7 +72,11 @@ namespace UnityEngine
 		{
 			NativePlugins.Reset();
 			foreach (GameObject go in objects.ToList())
+			{
 				go.destroyed = true;
+				foreach (Component c in go.components)
+					c.destroyed = true;
+			}
 			objects.Clear();
 			pendingAwake.Clear();
 			pendingStart.Clear();

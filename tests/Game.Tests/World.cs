@@ -16,11 +16,15 @@ public abstract class World : IDisposable
 		Engine.Reset();
 	}
 
-	/// <summary>Fails the test if a script threw, which Unity would only have logged.</summary>
+	/// <summary>
+	/// Ends the run as the process would, the native library with it, and fails the test if a script
+	/// threw, which Unity would only have logged.
+	/// </summary>
 	public virtual void Dispose()
 	{
 		string thrown = string.Join("\n", Engine.Exceptions);
 		Engine.Reset();
+		WELBELIX.Destroy();
 		if (Directory.Exists(dataDir))
 			Directory.Delete(dataDir, true);
 		Assert.True(thrown.Length == 0, thrown);
