@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.WWW and Caching: a download from a file path, a file:// URL, or an
-// http(s) URL fetched in the background; its text, bytes, error, and its bytes read as a bundle.
+// http(s) URL, which goes to the server set in GAME_WEB_SERVER or fails as with no network; its
+// text, bytes, error, and its bytes read as a bundle.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,12 +17,27 @@ namespace UnityEngine
 		readonly string path;
 		public readonly string url;
 
+		/// <summary>
+		/// Where http(s) URLs go: GAME_WEB_SERVER, a base URL or a folder on this machine that stands for
+		/// every web server the game names (the URL's path is kept). Unset, nothing is reached and a
+		/// request fails at once, as on a device with no network.
+		/// </summary>
+		public static string Server = Environment.GetEnvironmentVariable("GAME_WEB_SERVER");
+
 		public WWW(string url)
 		{
 			this.url = url;
 			if (url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
-				download = http.GetByteArrayAsync(url);
-			else
+			{
+				string local = string.IsNullOrEmpty(Server) ? null : Server.TrimEnd('/') + new Uri(url).AbsolutePath;
+				if (local == null)
+					download = Task.FromException<byte[]>(new HttpRequestException("Could not resolve host: " + new Uri(url).Host + " (no network)"));
+				else if (local.StartsWith("http", StringComparison.OrdinalIgnoreCase))
+					download = http.GetByteArrayAsync(local);
+				else
+					url = local;
+			}
+			if (download == null)
 			{
 				path = url.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? url.Substring(7) : url;
 				download = Task.FromResult(File.Exists(path) ? File.ReadAllBytes(path) : Directory.Exists(path) ? new byte[0] : null);

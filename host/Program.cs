@@ -1,0 +1,95 @@
+// The start: plays the engine's part. It registers the scenes of the start path (Scenes.cs),
+// loads Startup_Scene and runs the frame loop until the game waits for the player, printing each
+// scene load, the loading labels and the state reached; with --press NAME it then clicks the
+// button whose UIButtonMessage sends NAME. Given a script's class name instead, it runs that
+// MonoBehaviour alone on one object in an empty scene, as Unity runs a script placed in a scene.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+public static class Program
+{
+	static int Main(string[] args)
+	{
+		List<string> presses = new List<string>();
+		string script = null;
+		int frames = -1;
+		bool verbose = false;
+		for (int i = 0; i < args.Length; i++)
+		{
+			switch (args[i])
+			{
+				case "--press": presses.Add(args[++i]); break;
+				case "--data": Engine.DataPath = args[++i]; break;
+				case "--frames": frames = int.Parse(args[++i]); break;
+				case "--verbose": verbose = true; break;
+				default: script = args[i]; break;
+			}
+		}
+		Engine.Reset();
+		Console.WriteLine("data folder: " + Engine.DataPath);
+		return script != null ? RunScript(script, frames < 0 ? 1800 : frames) : Start(presses, frames < 0 ? 6000 : frames, verbose);
+	}
+
+	/// <summary>Runs one script as Unity runs it in a scene of its own; the script logs what it does.</summary>
+	static int RunScript(string name, int frames)
+	{
+		Type type = typeof(GameApp).Assembly.GetType(name) ?? Engine.FindType(name);
+		if (type == null || !typeof(MonoBehaviour).IsAssignableFrom(type))
+		{
+			Console.WriteLine("No MonoBehaviour named " + name);
+			return 2;
+		}
+		// A new Unity scene holds a Main Camera, and the script's object.
+		Engine.RegisterScene(name + "_Scene", () =>
+		{
+			new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
+			new GameObject(name).AddComponent(type);
+		});
+		Application.LoadLevel(name + "_Scene");
+		Engine.Run(frames);
+		Console.WriteLine("ran " + name + " for " + Time.frameCount + " frames (" + Time.time.ToString("0.0") + " s)");
+		return Engine.Exceptions.Count == 0 ? 0 : 1;
+	}
+
+	static int Start(List<string> presses, int maxFrames, bool verbose)
+	{
+		if (!verbose)
+			UnityEngine.Debug.Writer = line => { };
+		Scenes.Register();
+		Engine.SceneLoaded += (scene, index) => Console.WriteLine(Stamp() + "scene loaded: " + scene + " (" + index + ")");
+		Application.LoadLevel("Startup_Scene");
+		string label = null;
+		int idle = 0;
+		for (int frame = 0; frame < maxFrames; frame++)
+		{
+			Engine.Step();
+			string text = Scenes.LoadingLabel;
+			if (!string.IsNullOrEmpty(text) && text != label)
+			{
+				label = text;
+				Console.WriteLine(Stamp() + "loading label: " + text);
+			}
+			idle = Scenes.WaitingForPlayer() ? idle + 1 : 0;
+			if (idle < 30)
+				continue;
+			if (presses.Count == 0)
+			{
+				Console.WriteLine(Stamp() + "REACHED " + Scenes.State());
+				return Engine.Exceptions.Count == 0 ? 0 : 1;
+			}
+			string press = presses[0];
+			presses.RemoveAt(0);
+			Console.WriteLine(Stamp() + (Scenes.Press(press) ? "pressed " : "no button to press: ") + press);
+			idle = 0;
+		}
+		Console.WriteLine(Stamp() + "STOPPED after " + maxFrames + " frames: " + Scenes.State());
+		return 1;
+	}
+
+	static string Stamp()
+	{
+		return "[frame " + Time.frameCount + ", " + Time.time.ToString("0.00") + " s] ";
+	}
+}
