@@ -35,6 +35,7 @@ namespace Zenmetor.Plugins.AInAppPurchase
 		{
 			replies.Clear();
 			receiver = null;
+			paidPurchasesForTest = 0;
 			if (receiverObject != null)
 			{
 				receiver = receiverObject.GetComponent<InAppPurchaseReceiver>();

@@ -8,47 +8,6 @@ using Xunit;
 /// </summary>
 public class EconomyTests : World
 {
-	/// <summary>
-	/// Starts the game as its first scene does, GameApp cloning its manager prefabs (the item
-	/// catalogue and the specials from Resources), and loads the player's profile, a new one at the
-	/// first start.
-	/// </summary>
-	static ProfileManager StartGame()
-	{
-		GameObject localization = Template<Localization>("Localization", null);
-		GameObject achievements = Template<AchievementManager>("AchievementManager", a => a.achievementDetails = new AchievementManager.AchievementDetails[0]);
-		Spawn<GameApp>("GameApp", app =>
-		{
-			app.itemDataManagerPrefab = (GameObject)Resources.Load("Managers/ItemDataManager");
-			app.specialsManagerPrefab = (GameObject)Resources.Load("Special/SpecialsManager");
-			app.localizationManagerPrefab = localization;
-			app.achievementManagerPrefab = achievements;
-			app.localizedFonts = new UIFont[0];
-		});
-		Engine.Step();
-		GameApp.Instance.ProfileManager.LoadAll();
-		return GameApp.Instance.ProfileManager;
-	}
-
-	/// <summary>Quits as the game does (GameApp hands the quit to GServeManager) and starts again.</summary>
-	static ProfileManager RestartGame()
-	{
-		GameApp.Instance.GServeManager.HandleApplicationQuit();
-		Engine.Reset();
-		return StartGame();
-	}
-
-	/// <summary>An inactive object holding T, for GameApp to clone as it clones a prefab.</summary>
-	static GameObject Template<T>(string name, Action<T> setup) where T : Component
-	{
-		GameObject go = new GameObject(name);
-		go.active = false;
-		T component = go.AddComponent<T>();
-		if (setup != null)
-			setup(component);
-		return go;
-	}
-
 	static ItemData Item(string itemId)
 	{
 		return GameApp.Instance.ItemDataManager.GetItem(itemId);

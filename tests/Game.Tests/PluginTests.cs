@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The jobs the game hands to its plug-ins: a currency pack bought in the bank, the clock's offset
+/// from a time server, and the wallet that holds the hard currency.
+/// </summary>
+public class PluginTests : World
+{
+	public override void Dispose()
+	{
+		UnityEngine.Debug.Writer = Console.WriteLine;
+		Environment.SetEnvironmentVariable("SNTP_SERVER", null);
+		base.Dispose();
+	}
+
+	[Fact]
+	public void PackBoughtInTheBankEndsUnpaidAndAddsNoCurrency()
+	{
+		PlayerData player = StartGame().PlayerProfile.PlayerData;
+		int hard = player.GetHardCurrency();
+		int soft = player.GetSoftCurrency();
+
+		// The bank's purchase flow prefab: a popup holding the progress panel, its controller first,
+		// since the panel reads the controller's state in the frame the popup closes.
+		GameObject iapFlow = new GameObject("IAPFlow");
+		iapFlow.active = false;
+		iapFlow.AddComponent<ControlStateController>();
+		iapFlow.AddComponent<IAPProgressPanel>();
+		PopupsQueueManager popups = Spawn<PopupsQueueManager>("PopupsQueueManager");
+		BankPopup bank = Spawn<BankPopup>("BankPopup", b =>
+		{
+			b.gameObject.AddComponent<ControlStateController>();
+			b.popupsManager = popups;
+			b.iapFlowPrefab = iapFlow;
+		});
+		// A pack's buy button, as the bank fills it in for each tile.
+		UIButtonMessageWithParam buy = Spawn<UIButtonMessageWithParam>("Button", b =>
+		{
+			b.target = bank.gameObject;
+			b.functionName = "BuyPressed";
+			b.userParam = "com.zenmetor.gb2.hc_1";
+		});
+		List<string> log = new List<string>();
+		UnityEngine.Debug.Writer = log.Add;
+
+		buy.SendMessage("OnClick");
+		Assert.NotNull(IAPProgressPanel.Instance);
+		Assert.True(Engine.RunUntil(() => popups.IsEmpty() && IAPProgressPanel.Instance == null, 30));
+
+		// The bank's handler heard that the purchase was cancelled, and credited nothing.
+		Assert.Contains(log, line => line.StartsWith("Analytics: IAP_Bank_Failed | com.zenmetor.gb2.hc_1 |") && line.Contains("| CANCELLED |"));
+		Assert.DoesNotContain(log, line => line.StartsWith("Analytics: IAP_Bank_Succeeded"));
+		Assert.Equal(hard, player.GetHardCurrency());
+		Assert.Equal(soft, player.GetSoftCurrency());
+	}
+
+	[Fact]
+	public void UtcOffsetIsTheTimeServersLead()
+	{
+		using (TimeServer server = new TimeServer(TimeSpan.FromSeconds(90)))
+		{
+			Environment.SetEnvironmentVariable("SNTP_SERVER", "127.0.0.1:" + server.Port);
+			bool done = false;
+			GripNetwork.Result result = GripNetwork.Result.Failed;
+			double offset = 0;
+			GripNetwork_GetUTCOffset query = Spawn<GripNetwork_GetUTCOffset>("UTCOffset");
+
+			query.GetUTCOffset((r, o) => { result = r; offset = o; done = true; });
+			// The answer comes on the client's thread; the game hands it on in a later frame.
+			Assert.True(Engine.RunUntil(() => { if (!done) Thread.Sleep(5); return done; }, 2000));
+
+			Assert.Equal(GripNetwork.Result.Success, result);
+			Assert.InRange(offset, 89000.0, 91000.0);
+			Assert.True(query == null);
+		}
+	}
+
+	[Fact]
+	public void WalletKeepsTheHardCurrencyTheGameAddsAndSpendsAtTheNextStart()
+	{
+		ProfileManager profiles = StartGame();
+		PlayerData player = profiles.PlayerProfile.PlayerData;
+		Assert.Equal(32, player.GetHardCurrency());
+
+		// GameApp.onPlayHavenShouldMakePurchase, the device award
+		player.AddHardCurrency(50, GWalletTransaction.CREDIT_IN_GAME_AWARD, "Galaxy S4 Award");
+		// PlayerDeathPopup.BuyPressed: a revive's health pack, priced in hard currency
+		profiles.Buy("Health_Pack_1");
+
+		Assert.Equal(32 + 50 - 5, player.GetHardCurrency());
+		Assert.Equal(77, RestartGame().PlayerProfile.PlayerData.GetHardCurrency());
+	}
+
+	/// <summary>A one-shot SNTP server on 127.0.0.1 whose clock runs ahead of this machine's by a set amount.</summary>
+	sealed class TimeServer : IDisposable
+	{
+		static readonly DateTime NtpEpoch = new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+		readonly UdpClient socket = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+		readonly Thread thread;
+
+		public int Port { get { return ((IPEndPoint)socket.Client.LocalEndPoint).Port; } }
+
+		public TimeServer(TimeSpan ahead)
+		{
+			socket.Client.ReceiveTimeout = 10000;
+			thread = new Thread(() =>
+			{
+				try
+				{
+					IPEndPoint client = null;
+					byte[] request = socket.Receive(ref client);
+					byte[] reply = new byte[48];
+					reply[0] = 0x24; // version 4, mode 4 (server)
+					reply[1] = 1; // stratum 1
+					Array.Copy(request, 40, reply, 24, 8); // originate: the client's transmit time
+					Write(reply, 32, DateTime.UtcNow + ahead);
+					Write(reply, 40, DateTime.UtcNow + ahead);
+					socket.Send(reply, reply.Length, client);
+				}
+				catch (SocketException)
+				{
+				}
+				catch (ObjectDisposedException)
+				{
+				}
+			});
+			thread.Start();
+		}
+
+		static void Write(byte[] buffer, int index, DateTime time)
+		{
+			TimeSpan since = time - NtpEpoch;
+			ulong seconds = (ulong)since.Ticks / TimeSpan.TicksPerSecond;
+			ulong fraction = (ulong)(since.Ticks % TimeSpan.TicksPerSecond) * 0x100000000UL / TimeSpan.TicksPerSecond;
+			ulong value = (seconds << 32) | fraction;
+			for (int i = 7; i >= 0; i--, value >>= 8)
+				buffer[index + i] = (byte)value;
+		}
+
+		public void Dispose()
+		{
+			socket.Close();
+			thread.Join();
+		}
+	}
+}
