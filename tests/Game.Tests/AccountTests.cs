@@ -10,22 +10,6 @@ using Xunit;
 /// </summary>
 public class AccountTests : World
 {
-	/// <summary>Starts the game as its first scene does: GameApp clones its managers and GServeManager starts.</summary>
-	static GServeManager Launch()
-	{
-		GameObject localization = Template<Localization>("Localization", null);
-		GameObject achievements = Template<AchievementManager>("AchievementManager", a => a.achievementDetails = new AchievementManager.AchievementDetails[0]);
-		Spawn<GameApp>("GameApp", app =>
-		{
-			app.itemDataManagerPrefab = (GameObject)Resources.Load("Managers/ItemDataManager");
-			app.specialsManagerPrefab = (GameObject)Resources.Load("Special/SpecialsManager");
-			app.localizationManagerPrefab = localization;
-			app.achievementManagerPrefab = achievements;
-			app.localizedFonts = new UIFont[0];
-		});
-		return GameApp.Instance.GServeManager;
-	}
-
 	/// <summary>As InitScript: the profile loads once login has completed.</summary>
 	static ProfileManager StartAfterLogin()
 	{
@@ -41,17 +25,6 @@ public class AccountTests : World
 		GameApp.Instance.GServeManager.HandleApplicationQuit();
 		Engine.Reset();
 		return StartAfterLogin();
-	}
-
-	/// <summary>An inactive object holding T, for GameApp to clone as it clones a prefab.</summary>
-	static GameObject Template<T>(string name, Action<T> setup) where T : Component
-	{
-		GameObject go = new GameObject(name);
-		go.active = false;
-		T component = go.AddComponent<T>();
-		if (setup != null)
-			setup(component);
-		return go;
 	}
 
 	/// <summary>One column of labels of the session conflict screen.</summary>

@@ -27,18 +27,7 @@ public class GameplayTests : World
 		SingletonClass<EnvironmentManager>.ResetInstance();
 		SingletonClass<SimpleColliderManager>.ResetInstance();
 
-		GameObject localization = Template<Localization>("Localization", null);
-		GameObject achievements = Template<AchievementManager>("AchievementManager", a => a.achievementDetails = new AchievementManager.AchievementDetails[0]);
-		Spawn<GameApp>("GameApp", app =>
-		{
-			app.itemDataManagerPrefab = (GameObject)Resources.Load("Managers/ItemDataManager");
-			app.specialsManagerPrefab = (GameObject)Resources.Load("Special/SpecialsManager");
-			app.localizationManagerPrefab = localization;
-			app.achievementManagerPrefab = achievements;
-			app.localizedFonts = new UIFont[0];
-		});
-		Engine.Step();
-		GameApp.Instance.ProfileManager.LoadAll();
+		StartGame();
 
 		Engine.Build(() =>
 		{
@@ -77,17 +66,6 @@ public class GameplayTests : World
 			pool.templateObject = template;
 			pool.maxActiveObjects = size;
 		});
-	}
-
-	/// <summary>An inactive object holding T, for the game to clone as it clones a prefab.</summary>
-	static GameObject Template<T>(string name, Action<T> setup) where T : Component
-	{
-		GameObject go = new GameObject(name);
-		go.active = false;
-		T component = go.AddComponent<T>();
-		if (setup != null)
-			setup(component);
-		return go;
 	}
 
 	/// <summary>A body that bullets and pickups meet, on the actor's own layer.</summary>

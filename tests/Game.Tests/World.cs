@@ -43,22 +43,26 @@ public abstract class World : IDisposable
 	}
 
 	/// <summary>
-	/// Starts the game as its first scene does, GameApp cloning its manager prefabs (the item
-	/// catalogue and the specials from Resources), and loads the player's profile, a new one at the
-	/// first start.
+	/// Makes the first scene's GameApp as the scene holds it, with the manager prefabs it clones
+	/// (items, specials, localization, achievements) from Resources; its Awake starts the managers.
 	/// </summary>
-	protected static ProfileManager StartGame()
+	protected static GServeManager Launch()
 	{
-		GameObject localization = Template<Localization>("Localization", null);
-		GameObject achievements = Template<AchievementManager>("AchievementManager", a => a.achievementDetails = new AchievementManager.AchievementDetails[0]);
 		Spawn<GameApp>("GameApp", app =>
 		{
 			app.itemDataManagerPrefab = (GameObject)Resources.Load("Managers/ItemDataManager");
 			app.specialsManagerPrefab = (GameObject)Resources.Load("Special/SpecialsManager");
-			app.localizationManagerPrefab = localization;
-			app.achievementManagerPrefab = achievements;
+			app.localizationManagerPrefab = (GameObject)Resources.Load("Managers/Localization");
+			app.achievementManagerPrefab = (GameObject)Resources.Load("Managers/AchievementManager");
 			app.localizedFonts = new UIFont[0];
 		});
+		return GameApp.Instance.GServeManager;
+	}
+
+	/// <summary>Starts the game and loads the player's profile, a new one at the first start.</summary>
+	protected static ProfileManager StartGame()
+	{
+		Launch();
 		Engine.Step();
 		GameApp.Instance.ProfileManager.LoadAll();
 		return GameApp.Instance.ProfileManager;
@@ -72,8 +76,8 @@ public abstract class World : IDisposable
 		return StartGame();
 	}
 
-	/// <summary>An inactive object holding T, for GameApp to clone as it clones a prefab.</summary>
-	static GameObject Template<T>(string name, Action<T> setup) where T : Component
+	/// <summary>An inactive object holding T, for the game to clone as it clones a prefab.</summary>
+	protected static GameObject Template<T>(string name, Action<T> setup) where T : Component
 	{
 		GameObject go = new GameObject(name);
 		go.active = false;
