@@ -344,7 +344,7 @@ public class ProfileManager
                         }
                         break;
 
-                    case ( WELBELIXMessage.MsgSubType )WELBELIXMessage.MsgSubType.TEXT:
+                    case ( WELBELIXMessage.MsgSubType )WELBELIXMessage.MsgSubType.MSG_TYPE_ALERT:
                         WELBELIXPlatform.ShowGenericAlertPopup( "Text Message Received:\n" + message.GetMsgAsString() );
                         message.Ack();
                         processed = true;

@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Text;
+using Gamespy.Authentication;
+using Gamespy.CloudStorage;
+using Gamespy.Common;
+using Gamespy.Matchmaking;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The multiplayer jobs: online co-op matchmaking through GameSpy, co-op invites and pending
+/// friend requests, on the game as it starts on a device with an account, which signs it in to
+/// GameSpy. The game reads the device's e-mail once a run (GameApp keeps it in a static), so every
+/// start in this process is the same device; a second player's device can't run beside it.
+/// </summary>
+public class MultiplayerTests : World
+{
+	const string EmailSetting = "DEVICE_ACCOUNT_EMAIL";
+	const string DeviceEmail = "player@example.com";
+	readonly string savedEmail = Environment.GetEnvironmentVariable(EmailSetting);
+
+	/// <summary>
+	/// Ends the run as the process would, with what the game keeps for a whole run in statics that
+	/// Engine.Reset doesn't reach: the device's e-mail (GameApp) and the GameSpy password and nick
+	/// (Gamespy_Authenticate), so that a later test starts on a device with no account again.
+	/// </summary>
+	public override void Dispose()
+	{
+		Environment.SetEnvironmentVariable(EmailSetting, savedEmail);
+		ForgetStatic(typeof(GameApp), "deviceEmail");
+		ForgetStatic(typeof(Gamespy_Authenticate), "password");
+		ForgetStatic(typeof(Gamespy_Authenticate), "uniqueNick");
+		base.Dispose();
+	}
+
+	static void ForgetStatic(Type type, string field)
+	{
+		type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+	}
+
+	/// <summary>
+	/// Starts the game and loads the player's profile once the login is done, as InitScript does:
+	/// the GameSpy login that starts with the game on a device with an account, whose new GameSpy
+	/// account is asked for its nick in the native dialog, which the player answers as soon as it
+	/// shows.
+	/// </summary>
+	static ProfileManager StartAfterGamespyLogin(string nick)
+	{
+		Environment.SetEnvironmentVariable(EmailSetting, DeviceEmail);
+		GServeManager gserve = Launch();
+		Assert.True(Engine.RunUntil(() =>
+		{
+			GameApp.Instance.SendMessage("NativeInputDialogCallback", nick);
+			return Gamespy_Authenticate.Instance.AuthenticationSucessful && Gamespy_Authenticate.UniqueNick == nick
+				&& gserve.IsLoggedIn() && !gserve.IsLoggingIn;
+		}, 600));
+		GameApp.Instance.ProfileManager.LoadAll();
+		return GameApp.Instance.ProfileManager;
+	}
+
+	/// <summary>Quits as the game does and starts again on the same device.</summary>
+	static ProfileManager RestartAfterGamespyLogin(string nick)
+	{
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
+		Engine.Reset();
+		return StartAfterGamespyLogin(nick);
+	}
+
+	[Fact]
+	public void CoopSearchFindingNoGameHostsOneListedOnGamespy()
+	{
+		ProfileManager profiles = StartAfterGamespyLogin("HostPlayer");
+		Multiplayer multiplayer = SingletonMonoBehavior<Multiplayer>.Instance;
+		multiplayer.multiplayerType = Multiplayer.MultiplayerType.Gamespy;
+
+		// ShellManager.Update, once an arcade mission asked for a co-op game, sends the player's
+		// profile (after the planet, mission and versions, which the host path doesn't read).
+		byte[] profile = Encoding.Unicode.GetBytes(profiles.PlayerProfile.ProfileToJsonString());
+		multiplayer.FindMultiplayerMatch(profile, 2, 2, 0u, false);
+
+		// The search finds no game, so the game gets a relay, starts a server and lists it.
+		Assert.Equal(Multiplayer.MultiplayerState.FINDING_MATCH, multiplayer.State);
+		Assert.True(Engine.RunUntil(() => Gamespy_AutoMatch.Instance.GetStatus() == Gamespy_AutoMatch.AutoMatchState.HOST_WAITING, 300));
+		Assert.True(Network.isServer);
+		Engine.Run(30); // HostUpdate lists the game over the next frames
+
+		// A search with the game's filter, as another player's Gamespy_AutoMatch.SearchUpdate makes it
+		MatchmakingSession search = new MatchmakingSession(Gamespy_Authenticate.Instance.Gamespy_Account.SecurityToken);
+		List<string> keys = new List<string> { "gametype", "hostport", "proxyip", "proxyport" };
+		string filter = "gametype like 'arena' and gameversion like '" + AppConfig.GetGameVersion() + "'";
+		Assert.True(Engine.RunUntil(() => search.Search(keys, 5, filter) == SearchRequestState.Complete, 60));
+		GameHost host = Assert.Single(search.Search_GameHosts);
+		Assert.Equal(Network.player.port.ToString(), host.keys.Find(k => k.KeyName == "hostport").KeyValue);
+		Assert.Equal(Network.proxyPort.ToString(), host.keys.Find(k => k.KeyName == "proxyport").KeyValue);
+	}
+
+	[Fact]
+	public void InviteFromAFriendBecomesACoopInvite()
+	{
+		// The profile's message queue is listened to once a saved profile loads: from the second start on.
+		StartAfterGamespyLogin("InvitedPlayer");
+		RestartAfterGamespyLogin("InvitedPlayer");
+
+		// The message a friend's FriendBroListItem.InvitePressed sends this player
+		// (RemoteProfile.SendMessage). The gServe stand-in has one player a run, so the same call is
+		// made here on this player's own user.
+		WELBELIX.LocalUser.SendMessage("invite:InvitingFriend", 180ul);
+
+		Assert.True(Engine.RunUntil(() => GameApp.Instance.isInviteAvailable, 30 * 40));
+		Assert.Equal("InvitingFriend", GameApp.Instance.inviter);
+	}
+
+	/// <summary>
+	/// Another player's device, signed in to GameSpy with its own account (partner 101, namespace
+	/// 103, the e-mail as the account's nick, as Gamespy_Authenticate makes it), asks the player with the profile id to be
+	/// friends: the request its Gamespy_FriendManager.AddFriend2 stores.
+	/// </summary>
+	static void FriendRequestFrom(string email, string nick, int friendId, string friendNick)
+	{
+		Account account = new Account();
+		account.SetGameCredentials(Gamespy_Authenticate.gameName, Gamespy_Authenticate.gameId, Gamespy_Authenticate.secretKey, Gamespy_Authenticate.accessKey);
+		Assert.True(Engine.RunUntil(() => account.Create(101, 103, email, email, "password") == RequestState.Complete, 60));
+		Assert.True(Engine.RunUntil(() => account.Authenticate(101, 103, email, "password") == RequestState.Complete, 60));
+		GameDataTable table = new GameDataTable(account.SecurityToken, Gamespy_PendingApprovalManager.PendingApprovalTableName);
+		Gamespy.Common.Record request = new Gamespy.Common.Record(new List<Field>
+		{
+			new Field("uniquenick", FieldType.asciiStringValue, nick),
+			new Field("friendid", FieldType.intValue, friendId.ToString()),
+			new Field("friendUniqueNick", FieldType.asciiStringValue, friendNick),
+			new Field("accept", FieldType.asciiStringValue, "false"),
+			new Field("block", FieldType.asciiStringValue, "false"),
+		});
+		Assert.True(Engine.RunUntil(() => table.CreateRecord(request) == RequestState.Complete, 60));
+		Assert.Equal(Result.NoError, table.Result);
+	}
+
+	[Fact]
+	public void FriendRequestFromAnotherPlayerIsFoundPendingAtTheNextCheck()
+	{
+		StartAfterGamespyLogin("AskedPlayer");
+		FriendRequestFrom("asker@example.com", "AskingPlayer", Gamespy_Authenticate.Instance.Gamespy_Account.Authenticate_ProfileId, "AskedPlayer");
+
+		// The main menu checks for requests each time it opens (MainV2Menu), at most once a minute.
+		List<Gamespy_Friend> pending = null;
+		Assert.True(Engine.RunUntil(() =>
+		{
+			GameApp.CheckGamespyPendingRequest();
+			pending = Gamespy_FriendManager.Instance.GetPendingFriends();
+			return pending.Count > 0;
+		}, 30 * 200));
+		Gamespy_Friend asker = Assert.Single(pending);
+		Assert.Equal("AskingPlayer", asker.uniqueNick);
+
+		// The player says yes in the main menu's popup (MainV2Menu.OnFriendRequestYes).
+		bool? approved = null;
+		Gamespy_FriendManager.Instance.ApproveFriend(asker.recordId, ok => approved = ok);
+		Gamespy_FriendManager.Instance.RemovePendingFriend(asker);
+		Assert.True(Engine.RunUntil(() => approved.HasValue, 60));
+		Assert.True(approved.Value);
+		Assert.Empty(Gamespy_FriendManager.Instance.GetPendingFriends());
+	}
+}
