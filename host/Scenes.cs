@@ -137,7 +137,8 @@ public static class Scenes
 	{
 		PopupsQueueManager popups = Child<PopupsQueueManager>(parent, "Popups");
 		popups.popupsParent = popups.transform;
-		popups.yesNoPopupPrefab = (GameObject)Resources.Load("Prefabs/Popups/YesNoPopup");
+		popups.okPopupPrefab = (GameObject)Resources.Load("Prefabs/Popups/OkPopup");
+		popups.yesNoPopupPrefab = popups.okCancelPopupPrefab = (GameObject)Resources.Load("Prefabs/Popups/YesNoPopup");
 		return popups;
 	}
 

@@ -15,48 +15,6 @@ public class GameplayTests : World
 	static readonly int PlayerLayer = LayerMask.NameToLayer("Player");
 	static readonly int EnemyLayer = LayerMask.NameToLayer("Enemy");
 
-	/// <summary>
-	/// Starts the game as its first scene does, GameApp cloning its manager prefabs, and loads the
-	/// player's profile; then the mission scene's camera and GameplayManager, whose Start begins
-	/// the mission.
-	/// </summary>
-	static MissionProgressManager StartMission()
-	{
-		// LoadingScript clears these before a mission scene comes in; they outlive scenes.
-		SingletonClass<EntityManager>.ResetInstance();
-		SingletonClass<EnvironmentManager>.ResetInstance();
-		SingletonClass<SimpleColliderManager>.ResetInstance();
-
-		StartGame();
-
-		Engine.Build(() =>
-		{
-			GameObject cameraObject = new GameObject("StandardCamera");
-			cameraObject.AddComponent<Camera>();
-			StandardGameplayCamera standard = cameraObject.AddComponent<StandardGameplayCamera>();
-			new GameObject("GameplayCameras").AddComponent<GameplayCameraManager>().standard = standard;
-			new GameObject("GameplayManager").AddComponent<GameplayManager>();
-		});
-		Assert.True(Engine.RunUntil(() => GameplayManager.MissionActive, 60));
-		return GameApp.Instance.ProfileManager.PlayerProfile.MissionProgress;
-	}
-
-	/// <summary>
-	/// A prefab only these tests use, read from tests/Game.Tests/Prefabs/Gameplay as an asset
-	/// bundle, the way the game's bundles hold its enemies, bullets and pickups.
-	/// </summary>
-	static GameObject Prefab(string name)
-	{
-		string folder = null;
-		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null && folder == null; dir = dir.Parent)
-		{
-			string candidate = Path.Combine(dir.FullName, "tests", "Game.Tests", "Prefabs", "Gameplay");
-			if (Directory.Exists(candidate))
-				folder = candidate;
-		}
-		return (GameObject)new WWW("file://" + folder).assetBundle.Load(name, typeof(GameObject));
-	}
-
 	/// <summary>A pool of prefab's copies, as the mission's spawners and guns draw from.</summary>
 	static EntitySpawnManager Pool(string prefab, int size)
 	{

@@ -17,14 +17,17 @@ public abstract class World : IDisposable
 	}
 
 	/// <summary>
-	/// Ends the run as the process would, the native library with it, and fails the test if a script
-	/// threw, which Unity would only have logged.
+	/// Ends the run as the process would, the native library and the game's plain singletons with
+	/// it, and fails the test if a script threw, which Unity would only have logged.
 	/// </summary>
 	public virtual void Dispose()
 	{
 		string thrown = string.Join("\n", Engine.Exceptions);
 		Engine.Reset();
 		WELBELIX.Destroy();
+		foreach (Type type in typeof(GameApp).Assembly.GetTypes())
+			if (type.BaseType != null && type.BaseType.IsGenericType && type.BaseType.GetGenericTypeDefinition() == typeof(SingletonClass<>))
+				type.BaseType.GetMethod("ResetInstance").Invoke(null, null);
 		if (Directory.Exists(dataDir))
 			Directory.Delete(dataDir, true);
 		Assert.True(thrown.Length == 0, thrown);
@@ -74,6 +77,48 @@ public abstract class World : IDisposable
 		GameApp.Instance.GServeManager.HandleApplicationQuit();
 		Engine.Reset();
 		return StartGame();
+	}
+
+	/// <summary>
+	/// Starts the game as its first scene does, GameApp cloning its manager prefabs, and loads the
+	/// player's profile; then the mission scene's camera and GameplayManager, whose Start begins
+	/// the mission.
+	/// </summary>
+	protected static MissionProgressManager StartMission()
+	{
+		// LoadingScript clears these before a mission scene comes in; they outlive scenes.
+		SingletonClass<EntityManager>.ResetInstance();
+		SingletonClass<EnvironmentManager>.ResetInstance();
+		SingletonClass<SimpleColliderManager>.ResetInstance();
+
+		StartGame();
+
+		Engine.Build(() =>
+		{
+			GameObject cameraObject = new GameObject("StandardCamera");
+			cameraObject.AddComponent<Camera>();
+			StandardGameplayCamera standard = cameraObject.AddComponent<StandardGameplayCamera>();
+			new GameObject("GameplayCameras").AddComponent<GameplayCameraManager>().standard = standard;
+			new GameObject("GameplayManager").AddComponent<GameplayManager>();
+		});
+		Assert.True(Engine.RunUntil(() => GameplayManager.MissionActive, 60));
+		return GameApp.Instance.ProfileManager.PlayerProfile.MissionProgress;
+	}
+
+	/// <summary>
+	/// A prefab only these tests use, read from tests/Game.Tests/Prefabs/Gameplay as an asset
+	/// bundle, the way the game's bundles hold its enemies, bullets and pickups.
+	/// </summary>
+	protected static GameObject Prefab(string name)
+	{
+		string folder = null;
+		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null && folder == null; dir = dir.Parent)
+		{
+			string candidate = Path.Combine(dir.FullName, "tests", "Game.Tests", "Prefabs", "Gameplay");
+			if (Directory.Exists(candidate))
+				folder = candidate;
+		}
+		return (GameObject)new WWW("file://" + folder).assetBundle.Load(name, typeof(GameObject));
 	}
 
 	/// <summary>An inactive object holding T, for the game to clone as it clones a prefab.</summary>

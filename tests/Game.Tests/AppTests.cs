@@ -1,0 +1,157 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The app's own jobs (jobs.md section A): the content version list it fetches, a reboot, the
+/// forced update the server asks for, and the request to rate the game.
+/// </summary>
+public class AppTests : World
+{
+	readonly string webServer = WWW.Server;
+
+	public override void Dispose()
+	{
+		WWW.Server = webServer;
+		base.Dispose();
+	}
+
+	/// <summary>As InitScript: the loader fetches Version.txt and looks for bundles to download.</summary>
+	static BundleVersioning FetchBundleVersions()
+	{
+		Loader loader = Loader.Instance;
+		bool done = false;
+		loader.StartCoroutine(Then(loader.RetrieveBundleVersionData(), () => done = true));
+		Assert.True(Engine.RunUntil(() => done, 100));
+		return loader.BundleVersionData;
+	}
+
+	static IEnumerator Then(IEnumerator job, Action done)
+	{
+		yield return Loader.Instance.StartCoroutine(job);
+		done();
+	}
+
+	[Fact]
+	public void ServedVersionListIsHeldAndCachedAndATamperedCacheIsRefused()
+	{
+		StartGame();
+		// This machine's folder stands for the bundle server: Version.txt sits where the game asks for it.
+		WWW.Server = Path.Combine(dataDir, "web");
+		string served = WWW.Server + new Uri(AppConfig.GetBundleURLS3()).AbsolutePath;
+		Directory.CreateDirectory(served);
+		File.WriteAllText(Path.Combine(served, "Version.txt"), "{\"Data\":{\"source\":\"remote\",\"version\":7},\"Text\":{\"source\":\"local\"}}");
+
+		BundleVersioning versions = FetchBundleVersions();
+		Assert.Equal(BundleVersioning.Source.Remote, versions.GetBundleSource(Loader.BundleType.Data, true));
+		Assert.Equal(7, versions.GetBundleVersion(Loader.BundleType.Data, true));
+		Assert.Equal(BundleVersioning.Source.Local, versions.GetBundleSource(Loader.BundleType.Text, true));
+		Assert.True(Loader.Instance.BundleUpdatesAvailable);
+
+		// Offline, the next start keeps the verified copy in the cache.
+		WWW.Server = null;
+		RestartGame();
+		Assert.Equal(7, FetchBundleVersions().GetBundleVersion(Loader.BundleType.Data, true));
+
+		// A cached copy changed behind the game's back fails its digest and is ignored.
+		string cached = Path.Combine(Application.temporaryCachePath, "Version.txt");
+		File.WriteAllText(cached, File.ReadAllText(cached).Replace("7", "9"));
+		RestartGame();
+		versions = FetchBundleVersions();
+		Assert.Equal(BundleVersioning.Source.Resource, versions.GetBundleSource(Loader.BundleType.Data, true));
+		Assert.Equal(BundleVersioning.DefaultLocalVersion, versions.GetBundleVersion(Loader.BundleType.Data, true));
+	}
+
+	[Fact]
+	public void RebootDropsTheUnsavedProfileAndStartsAgainFromTheStartupScene()
+	{
+		Scenes.Register();
+		Application.LoadLevel("Startup_Scene");
+		Assert.True(Engine.RunUntil(Scenes.WaitingForPlayer, 3000));
+		Assert.Equal("BroSelect_Scene", Application.loadedLevelName);
+		GameApp app = GameApp.Instance;
+		LocalProfile before = app.ProfileManager.PlayerProfile;
+		int soft = before.PlayerData.GetSoftCurrency();
+		before.PlayerData.AddSoftCurrency(500, "unsaved");
+		List<string> scenes = new List<string>();
+		Engine.SceneLoaded += (scene, index) => scenes.Add(scene);
+
+		app.Reboot(true);
+
+		Assert.True(Engine.RunUntil(Scenes.WaitingForPlayer, 3000));
+		Assert.Equal(new[] { "Startup_Scene", "Init_Scene", "Loading_Scene", "BroSelect_Scene" }, scenes);
+		Assert.Same(app, GameApp.Instance);
+		Assert.NotSame(before, app.ProfileManager.PlayerProfile);
+		Assert.Equal(soft, app.ProfileManager.PlayerProfile.PlayerData.GetSoftCurrency());
+		Assert.True(app.GServeManager.IsLoggedIn());
+	}
+
+	[Fact]
+	public void ServerRefusingTheAppVersionOffersTheUpdateWhichOpensTheStore()
+	{
+		GServeManager gserve = Launch();
+		Assert.True(Engine.RunUntil(() => gserve.IsLoggedIn() && !gserve.IsLoggingIn, 100));
+		PopupsQueueManager popups = Spawn<PopupsQueueManager>("Popups", m =>
+			m.yesNoPopupPrefab = (GameObject)Resources.Load("Prefabs/Popups/YesNoPopup"));
+		// LoginScreen.VersionInvalid
+		gserve.versionInvalidNotification += () => gserve.ShowUpgradeDialog(popups);
+		Application.lastOpenedURL = null;
+
+		// The stand-in's server takes any version: the test sends the login result the native library would.
+		GameObject.Find("GServeManager").SendMessage("HandleGeneralGserveMessage", WELBELIX.LocalUser.GetNativeInstanceReference()
+			+ ":ReceiveNotifyUserLogin:" + (int)WELBELIXServerObject.ErrorCode.WELBELIX_INCORRECT_APP_VERSION + ":" + gserve.GetAnonymousNetworkId());
+
+		Assert.True(gserve.IsUpdateAvailable && gserve.ShouldIgnoreForcedUpdate);
+		Engine.Run(3);
+		YesNoPopup popup = popups.GetActivePopup().GetComponent<YesNoPopup>();
+		popup.transform.Find("Main/YesButton").gameObject.SendMessage("OnClick");
+		Assert.True(Engine.RunUntil(() => popups.IsEmpty(), 30));
+		Assert.Equal(AppConfig.GetAppStoreUrl(), Application.lastOpenedURL);
+	}
+
+	[Fact]
+	public void FinishingAPlanetAsksForARatingWhichIsSavedAndRewardedWith5HC()
+	{
+		ProfileManager profiles = StartGame();
+		// As InitScript: the planets' mission lists load through the Loader.
+		SingletonClass<PlanetDataManager>.Instance.LoadPlanetData();
+		Assert.True(Engine.RunUntil(() => SingletonClass<PlanetDataManager>.Instance.Initialized, 300));
+		MissionStatus status = profiles.PlayerProfile.MissionStatusInfo;
+		RateGameManager rating = GameApp.Instance.RateGameManager;
+		GameSettings.Instance.GameMode = PlanetGameMode.Campaign;
+		GameSettings.Instance.Planet = 0;
+		int missions = SingletonClass<PlanetDataManager>.Instance.GetNumMissions(0, PlanetGameMode.Campaign);
+		for (int mission = 0; mission < missions - 1; mission++)
+			status.SetMissionCompleted(0, mission, PlanetGameMode.Campaign);
+
+		// PlanetMissionInfo.MissionSelected, then GameplayManager at the start and the win of the last mission.
+		rating.SetRecentNumMissions(missions);
+		rating.OnMissionStart();
+		status.SetMissionCompleted(0, missions - 1, PlanetGameMode.Campaign);
+		rating.OnMissionFinish();
+		// The way back to the menu (GameSettings.LoadMenuScene) leaves the mission.
+		GameSettings.Instance.Planet = GameSettings.Instance.Mission = -1;
+
+		// WrapupV2Menu, when the player leaves it.
+		PopupsQueueManager popups = Spawn<PopupsQueueManager>("Popups", m =>
+		{
+			m.okPopupPrefab = (GameObject)Resources.Load("Prefabs/Popups/OkPopup");
+			m.yesNoPopupPrefab = (GameObject)Resources.Load("Prefabs/Popups/YesNoPopup");
+		});
+		Application.lastOpenedURL = null;
+		rating.OnWrapupDismissed(popups);
+		Engine.Run(3);
+		popups.GetActivePopup().transform.Find("Main/YesButton").gameObject.SendMessage("OnClick");
+
+		Assert.Equal(AppConfig.GetRateGameUrl(), Application.lastOpenedURL);
+		Assert.True(Engine.RunUntil(() => profiles.PlayerProfile.PlayerData.GetHardCurrency() == 32 + 5, 200));
+
+		profiles = RestartGame();
+		Assert.Equal(32 + 5, profiles.PlayerProfile.PlayerData.GetHardCurrency());
+		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
+		Assert.Equal(AppConfig.GetGameVersion(), GServeUtil.GetStringAttributeValue(WELBELIX.LocalUser, "LastRatedVersion", GServeUtil.COLLECTION_PLAYER_DATA, null, ref error));
+	}
+}
