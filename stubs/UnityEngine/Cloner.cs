@@ -92,7 +92,7 @@ namespace UnityEngine
 		/// <summary>Whether Unity's serializer keeps the field: public or [SerializeField], of a type it can write.</summary>
 		internal static bool IsSerialized(FieldInfo f)
 		{
-			if (f.IsNotSerialized || f.IsStatic)
+			if (f.IsDefined(typeof(NonSerializedAttribute)) || f.IsStatic)
 				return false;
 			if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)
 				return false;
@@ -109,7 +109,7 @@ namespace UnityEngine
 				return IsSerializableType(t.GetGenericArguments()[0]);
 			if (t == typeof(object) || t.IsGenericType || t.IsInterface || t.IsAbstract || typeof(Delegate).IsAssignableFrom(t))
 				return false;
-			return t.Namespace == "UnityEngine" && t.IsValueType || t.IsSerializable;
+			return t.Namespace == "UnityEngine" && t.IsValueType || t.IsDefined(typeof(SerializableAttribute), false);
 		}
 
 		static object Convert(object value, Type type, Dictionary<object, object> map, bool serialized, int depth)
@@ -148,7 +148,7 @@ namespace UnityEngine
 					copy.Add(Convert(item, element, map, serialized, depth + 1));
 				return copy;
 			}
-			if (!serialized || value.GetType().IsValueType || !value.GetType().IsSerializable)
+			if (!serialized || value.GetType().IsValueType || !value.GetType().IsDefined(typeof(SerializableAttribute), false))
 				return value;
 			object clone = value.GetType().GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(value.GetType()) : value;
 			if (clone == value)
