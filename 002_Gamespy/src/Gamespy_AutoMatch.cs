@@ -262,11 +262,11 @@ public class Gamespy_AutoMatch : MonoBehaviour
         {
             if (string.IsNullOrEmpty(GameApp.Instance.inviter))
             {
-                myKeys.Add(new Key("gametype", "" + Gamespy_Authenticate.UniqueNick.GetHashCode().ToString("X") + "_invitation"));
+                myKeys.Add(new Key("gametype", "" + StringUtils.StableHashCode(Gamespy_Authenticate.UniqueNick).ToString("X") + "_invitation"));
             }
             else
             {
-                myKeys.Add(new Key("gametype", "" + GameApp.Instance.inviter.GetHashCode().ToString("X") + "_invitation"));
+                myKeys.Add(new Key("gametype", "" + StringUtils.StableHashCode(GameApp.Instance.inviter).ToString("X") + "_invitation"));
             }
         }
         else
@@ -295,7 +295,7 @@ public class Gamespy_AutoMatch : MonoBehaviour
 
         if (GameApp.Instance.isInInvitedGame && !string.IsNullOrEmpty(GameApp.Instance.inviter))
         {
-            filter = "gametype like '" + GameApp.Instance.inviter.GetHashCode().ToString("X") + "_invitation' and gameversion like '" + AppConfig.GetGameVersion() + "'";
+            filter = "gametype like '" + StringUtils.StableHashCode(GameApp.Instance.inviter).ToString("X") + "_invitation' and gameversion like '" + AppConfig.GetGameVersion() + "'";
         }
         else
         {

@@ -480,9 +480,9 @@ public class Multiplayer : SingletonMonoBehavior<Multiplayer>
 				
 				for (int playerIndex = 0; playerIndex < playerLimit; ++playerIndex)
 				{
-					// string.GetHashCode is runtime-specific. Peers must run the same runtime for
-					// the sorted order and the packet sender hashes to agree.
-					intPlayerhash[playerIndex] = this.playerInfo[playerIndex].playerId.GetHashCode();
+					// The hash is the same on every peer, so the sorted order and the packet sender
+					// hashes agree.
+					intPlayerhash[playerIndex] = StringUtils.StableHashCode(this.playerInfo[playerIndex].playerId);
 					this.playerInfo[playerIndex].hashId = intPlayerhash[playerIndex];
 				}
 				

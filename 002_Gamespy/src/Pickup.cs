@@ -76,7 +76,7 @@ public class Pickup : Entity {
 		if (multiplayer.IsReady()) {
 			// Id comes from the object name, so every peer must use the same name for the ids to
 			// match.
-			multiplayerId		= this.name.GetHashCode();
+			multiplayerId		= StringUtils.StableHashCode(this.name);
 			multiplayerChannel	= 4;
 		}
 	}

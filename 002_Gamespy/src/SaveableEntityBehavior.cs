@@ -20,7 +20,7 @@ public abstract class SaveableEntityBehavior : MonoBehaviour
     /// </summary>
     protected int IdFromPos()
     {
-        return gameObject.transform.position.ToString().GetHashCode();
+        return StringUtils.StableHashCode(gameObject.transform.position.ToString());
     }
 
     void Start () 

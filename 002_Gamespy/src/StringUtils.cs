@@ -14,4 +14,18 @@ public static class StringUtils
 		}
 		return text.Substring(0, maxLength);
 	}
+
+	/// <summary>
+	/// A hash of the text that is the same in every run and on every device (FNV-1a over the
+	/// characters), for ids that peers or saves compare; string.GetHashCode differs from run to run.
+	/// </summary>
+	public static int StableHashCode(string text)
+	{
+		uint hash = 2166136261;
+		foreach (char c in text)
+		{
+			hash = (hash ^ c) * 16777619;
+		}
+		return (int)hash;
+	}
 }

@@ -150,9 +150,9 @@ public class Vehicle : Actor
 		multiplayer = SingletonMonoBehavior<Multiplayer>.Instance;
 		if(multiplayer.IsReady())
 		{
-			// The id comes from the object name, so two vehicles sharing a name share an id. This
-			// relies on the same name producing the same hash on every peer.
-			multiplayerId = name.GetHashCode();
+			// The id comes from the object name, so two vehicles sharing a name share an id, the
+			// same on every peer.
+			multiplayerId = StringUtils.StableHashCode(name);
 			multiplayerChannel = (uint)PacketManager.MultiplayerChannel.Entity;
 		}
 	}
@@ -858,7 +858,7 @@ public class Vehicle : Actor
 
 		if(isMultiplayer)
 		{
-			multiplayerId = name.GetHashCode();
+			multiplayerId = StringUtils.StableHashCode(name);
 			// The vehicle switches to the player channel while it is occupied; OnHealthDepleted
 			// switches it back to the entity channel.
 			multiplayerHashId = multiplayerId;
@@ -912,7 +912,7 @@ public class Vehicle : Actor
 			{
 				SingletonMonoBehavior<MultiplayerPacketManager>.Instance.ExitVehicle(actorOperator);
 
-				multiplayerId = name.GetHashCode();
+				multiplayerId = StringUtils.StableHashCode(name);
 				multiplayerChannel = (uint)PacketManager.MultiplayerChannel.Entity;
 			}
 
