@@ -125,7 +125,10 @@ namespace UnityEngine
 				if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
 					return Activator.CreateInstance(type);
 				if (!typeof(Object).IsAssignableFrom(type) && type.IsClass && type.GetConstructor(Type.EmptyTypes) != null)
-					return Copy(Activator.CreateInstance(type), type, map, depth);
+					{
+					object fresh = Activator.CreateInstance(type);
+					return Copy(fresh, fresh, map, depth);
+				}
 				return null;
 			}
 			if (value is Object o)
@@ -150,21 +153,18 @@ namespace UnityEngine
 			}
 			if (!serialized || value.GetType().IsValueType || !value.GetType().IsDefined(typeof(SerializableAttribute), false))
 				return value;
-			object clone = value.GetType().GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(value.GetType()) : value;
-			if (clone == value)
+			if (value.GetType().GetConstructor(Type.EmptyTypes) == null)
 				return value;
-			foreach (FieldInfo f in AllFields(value.GetType()))
-				if (IsSerialized(f) && !f.IsInitOnly)
-					f.SetValue(clone, Convert(f.GetValue(value), f.FieldType, map, true, depth + 1));
-			return clone;
+			return Copy(value, Activator.CreateInstance(value.GetType()), map, depth);
 		}
 
-		static object Copy(object fresh, Type type, Dictionary<object, object> map, int depth)
+		/// <summary>The serialized fields of source, converted, set on target (which may be source itself).</summary>
+		static object Copy(object source, object target, Dictionary<object, object> map, int depth)
 		{
-			foreach (FieldInfo f in AllFields(type))
+			foreach (FieldInfo f in AllFields(source.GetType()))
 				if (IsSerialized(f) && !f.IsInitOnly)
-					f.SetValue(fresh, Convert(f.GetValue(fresh), f.FieldType, map, true, depth + 1));
-			return fresh;
+					f.SetValue(target, Convert(f.GetValue(source), f.FieldType, map, true, depth + 1));
+			return target;
 		}
 
 		internal static IEnumerable<FieldInfo> AllFields(Type type)

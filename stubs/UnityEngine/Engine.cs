@@ -33,7 +33,6 @@ namespace UnityEngine
 
 		internal static bool loadingAsset;
 		static int buildDepth;
-		static int sceneCounter;
 		static readonly List<GameObject> objects = new List<GameObject>();
 		static readonly List<MonoBehaviour> pendingAwake = new List<MonoBehaviour>();
 		static readonly List<MonoBehaviour> pendingStart = new List<MonoBehaviour>();
@@ -115,7 +114,7 @@ namespace UnityEngine
 			if (pendingLoad != null)
 				ApplyLoad();
 			RunStarts();
-			ForEachBehaviour(mb => mb.enabled, "Update");
+			ForEachBehaviour("Update");
 			foreach (GameObject go in objects.ToList())
 				if (!go.destroyed && go.activeInHierarchy)
 					foreach (ISimulated sim in go.components.OfType<ISimulated>().ToList())
@@ -123,8 +122,8 @@ namespace UnityEngine
 			RunInvokes();
 			RunCoroutines(false);
 			RunStarts();
-			ForEachBehaviour(mb => mb.enabled, "LateUpdate");
-			ForEachBehaviour(mb => mb.enabled, "OnGUI");
+			ForEachBehaviour("LateUpdate");
+			ForEachBehaviour("OnGUI");
 			GUI.EndFrame();
 			RunCoroutines(true);
 			for (int i = timedDestroys.Count - 1; i >= 0; i--)
@@ -173,11 +172,7 @@ namespace UnityEngine
 
 		// ---- objects ----
 
-		internal static void Register(GameObject go)
-		{
-			go.sceneOrder = ++sceneCounter;
-			objects.Add(go);
-		}
+		internal static void Register(GameObject go) { objects.Add(go); }
 
 		internal static IEnumerable<GameObject> SceneObjects() { return objects.Where(g => !g.destroyed).ToList(); }
 
@@ -362,14 +357,14 @@ namespace UnityEngine
 			}
 		}
 
-		static void ForEachBehaviour(Func<MonoBehaviour, bool> filter, string message)
+		static void ForEachBehaviour(string message)
 		{
 			foreach (GameObject go in objects.ToList())
 			{
 				if (go.destroyed || !go.activeInHierarchy)
 					continue;
 				foreach (Component c in go.components.ToList())
-					if (c is MonoBehaviour mb && !mb.destroyed && mb.started && filter(mb) && go.activeInHierarchy)
+					if (c is MonoBehaviour mb && !mb.destroyed && mb.started && mb.enabled && go.activeInHierarchy)
 						Call(mb, message);
 			}
 		}

@@ -12,7 +12,6 @@ namespace UnityEngine
 		internal bool activeSelfFlag = true;
 		internal bool inScene;
 		internal bool dontDestroyOnLoad;
-		internal int sceneOrder;
 		public int layer;
 		public bool isStatic;
 		string tagName = "Untagged";
