@@ -111,6 +111,7 @@ namespace UnityEngine
 		public static void Step()
 		{
 			NativePlugins.Step();
+			Network.Poll();
 			if (pendingLoad != null)
 				ApplyLoad();
 			RunStarts();

@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using Gamespy.Authentication;
 using Gamespy.CloudStorage;
 using Gamespy.Common;
@@ -46,9 +50,9 @@ public class MultiplayerTests : World
 	/// account is asked for its nick in the native dialog, which the player answers as soon as it
 	/// shows.
 	/// </summary>
-	static ProfileManager StartAfterGamespyLogin(string nick)
+	static ProfileManager StartAfterGamespyLogin(string nick, string email = DeviceEmail)
 	{
-		Environment.SetEnvironmentVariable(EmailSetting, DeviceEmail);
+		Environment.SetEnvironmentVariable(EmailSetting, email);
 		GServeManager gserve = Launch();
 		Assert.True(Engine.RunUntil(() =>
 		{
@@ -94,6 +98,115 @@ public class MultiplayerTests : World
 		GameHost host = Assert.Single(search.Search_GameHosts);
 		Assert.Equal(Network.player.port.ToString(), host.keys.Find(k => k.KeyName == "hostport").KeyValue);
 		Assert.Equal(Network.proxyPort.ToString(), host.keys.Find(k => k.KeyName == "proxyport").KeyValue);
+	}
+
+	/// <summary>
+	/// Runs frames at the pace of the clock, as a device does, so that a match's timers run alike in
+	/// both players' processes; true once the condition holds, false when the seconds are up first.
+	/// </summary>
+	static bool RunLive(Func<bool> condition, double seconds)
+	{
+		Stopwatch clock = Stopwatch.StartNew();
+		float start = Time.realtimeSinceStartup;
+		while (!condition())
+		{
+			if (clock.Elapsed.TotalSeconds > seconds)
+				return false;
+			Engine.Step();
+			double ahead = Time.realtimeSinceStartup - start - clock.Elapsed.TotalSeconds;
+			if (ahead > 0)
+				Thread.Sleep(TimeSpan.FromSeconds(ahead));
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// A player signed in to GameSpy picks co-op on an arcade planet (ArcadePlanetInfo.MultiplayerSelected)
+	/// and presses "Begin Matchmaking" on the TestScript screen, which walks the match one button at a
+	/// time; the packets the match hands the game are kept in received.
+	/// </summary>
+	static Multiplayer BeginCoop(string nick, string email, List<byte[]> received)
+	{
+		StartAfterGamespyLogin(nick, email);
+		Multiplayer multiplayer = SingletonMonoBehavior<Multiplayer>.Instance;
+		multiplayer.multiplayerType = Multiplayer.MultiplayerType.Gamespy;
+		multiplayer.PacketEvent += received.Add;
+		Spawn<TestScript>("TestScript");
+		GUI.Press("Begin Matchmaking");
+		return multiplayer;
+	}
+
+	/// <summary>
+	/// The player's part once matched: both load, then each sends the screen's first message and
+	/// gets the other's, while the heartbeats let the shared clock run.
+	/// </summary>
+	static void PlayMatch(Multiplayer multiplayer, List<byte[]> received, Func<string> partner)
+	{
+		Assert.True(RunLive(() => multiplayer.State == Multiplayer.MultiplayerState.READY_TO_LOAD, 40), "no match: " + multiplayer.State + partner());
+		GUI.Press("Load");
+		GUI.Press("Finish Loading");
+		Assert.True(RunLive(() => multiplayer.IsGameplay(), 20), "not in gameplay: " + multiplayer.State + partner());
+		GUI.Press("Send Msg (ALPHA)");
+		Func<byte[]> message = () => received.FirstOrDefault(p => Multiplayer.GetPacketType(p) == 5);
+		Assert.True(RunLive(() => message() != null && multiplayer.IsGameRunning(), 20), "no message" + partner());
+		Assert.Equal("ALPHA", Encoding.UTF8.GetString(Multiplayer.GetPacketData(message())));
+		Assert.Equal(1, multiplayer.GetPlayerIndexFromHashId(Multiplayer.GetPacketPlayerHashId(message())));
+	}
+
+	/// <summary>
+	/// The other player of CoopPlayersExchangeMessagesInAMatchAndTheOneLeftLosesTheConnection, a second
+	/// process of this program as on a second device: its data folder is the argument, and the
+	/// GameSpy servers' data is the test's. It leaves the match once it has the test's message.
+	/// </summary>
+	public static int Main(string[] args)
+	{
+		Engine.DataPath = args[0];
+		Engine.Reset();
+		List<byte[]> received = new List<byte[]>();
+		Multiplayer multiplayer = BeginCoop("JoiningPlayer", "joiner@example.com", received);
+		PlayMatch(multiplayer, received, () => "");
+		GUI.Press("Cancel Match");
+		RunLive(() => false, 1);
+		Console.WriteLine(string.Join("\n", Engine.Exceptions));
+		return Engine.Exceptions.Count;
+	}
+
+	[Fact]
+	public void CoopPlayersExchangeMessagesInAMatchAndTheOneLeftLosesTheConnection()
+	{
+		List<byte[]> received = new List<byte[]>();
+		Multiplayer multiplayer = BeginCoop("HostPlayer", DeviceEmail, received);
+		// No game is listed yet, so this player's game hosts one, listed over the next frames.
+		Assert.True(RunLive(() => Gamespy_AutoMatch.Instance != null && Gamespy_AutoMatch.Instance.GetStatus() == Gamespy_AutoMatch.AutoMatchState.HOST_WAITING, 20));
+		RunLive(() => false, 1);
+
+		ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+		start.ArgumentList.Add("exec");
+		start.ArgumentList.Add(typeof(MultiplayerTests).Assembly.Location);
+		start.ArgumentList.Add(Path.Combine(dataDir, "joiner"));
+		start.Environment["GAMESPY_DATA_DIR"] = Path.Combine(dataDir, "gamespy");
+		StringBuilder output = new StringBuilder();
+		using (Process joiner = new Process { StartInfo = start })
+		{
+			joiner.OutputDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
+			joiner.ErrorDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
+			joiner.Start();
+			joiner.BeginOutputReadLine();
+			joiner.BeginErrorReadLine();
+			Func<string> partner = () => { lock (output) return "\nThe other player's process:\n" + output; };
+			try
+			{
+				PlayMatch(multiplayer, received, partner);
+				Assert.True(RunLive(() => multiplayer.State == Multiplayer.MultiplayerState.LOST_CONNECTION, 20), partner());
+				Assert.True(joiner.WaitForExit(20000), partner());
+				Assert.True(joiner.ExitCode == 0, partner());
+			}
+			finally
+			{
+				if (!joiner.HasExited)
+					joiner.Kill();
+			}
+		}
 	}
 
 	[Fact]

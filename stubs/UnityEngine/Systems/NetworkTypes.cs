@@ -35,7 +35,7 @@ namespace UnityEngine
 		public string ipAddress { get { return address ?? ""; } }
 		public int port { get { return portNumber; } }
 		public string guid { get { return guidText ?? ""; } }
-		// Every peer runs in this process: no NAT stands between them.
+		// Every peer runs on this machine: no NAT stands between them.
 		public string externalIP { get { return ipAddress; } }
 		public int externalPort { get { return portNumber; } }
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.NetworkView, whose RPCs are delivered within this process.
+// Stand-in for UnityEngine.NetworkView, whose RPCs go through the Network stand-in.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,8 +6,8 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	// An RPC goes to the scripts of every other NetworkView with the same viewID (and of this one for
-	// RPCMode.All/AllBuffered), through their [RPC] methods of that name.
+	// An RPC reaches the scripts of the views with the same viewID in the processes that the mode
+	// names (this one too for RPCMode.All/AllBuffered), through their [RPC] methods of that name.
 	public sealed class NetworkView : Behaviour
 	{
 		static readonly Dictionary<(Type, string, int), MethodInfo> rpcCache = new Dictionary<(Type, string, int), MethodInfo>();
@@ -20,21 +20,10 @@ namespace UnityEngine
 
 		public void RPC(string name, RPCMode mode, params object[] args)
 		{
-			args = args ?? new object[0];
-			bool toSelf = mode == RPCMode.All || mode == RPCMode.AllBuffered;
-			List<NetworkView> targets = new List<NetworkView>();
-			foreach (GameObject go in Engine.SceneObjects())
-				if (!go.destroyed && go.activeInHierarchy)
-					foreach (NetworkView view in go.GetComponents<NetworkView>())
-						if (view.viewID == viewID && (toSelf || view != this))
-							targets.Add(view);
-			NetworkMessageInfo info = new NetworkMessageInfo(Network.player, Time.realtimeSinceStartup, this);
-			foreach (NetworkView view in targets)
-				if (!view.destroyed)
-					view.Receive(name, args, info);
+			Network.SendRPC(this, name, mode, args ?? new object[0]);
 		}
 
-		void Receive(string name, object[] args, NetworkMessageInfo sent)
+		internal void Receive(string name, object[] args, NetworkMessageInfo sent)
 		{
 			NetworkMessageInfo info = new NetworkMessageInfo(sent.sender, sent.timestamp, this);
 			bool found = false;
@@ -44,7 +33,7 @@ namespace UnityEngine
 				if (m == null)
 					continue;
 				found = true;
-				// Each receiver gets its own copy of the arguments, as if they came over the wire.
+				// Each receiver gets its own copy of the arguments.
 				List<object> callArgs = args.Select(a => a is byte[] bytes ? bytes.Clone() : a).ToList();
 				if (m.GetParameters().Length > args.Length)
 					callArgs.Add(info);

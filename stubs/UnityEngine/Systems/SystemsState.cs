@@ -3,7 +3,7 @@ namespace UnityEngine
 {
 	internal static class SystemsState
 	{
-		// Stops any in-process server or connection, forgets queued presses and keys, and restores the default screen, device and quality.
+		// Closes any server or connection, forgets queued presses and keys, and restores the default screen, device and quality.
 		internal static void Reset()
 		{
 			Network.ResetState();
