@@ -137,18 +137,41 @@ public class MultiplayerTests : World
 	}
 
 	/// <summary>
-	/// The player's part once matched: both load, then each sends the screen's first message and
-	/// gets the other's, while the heartbeats let the shared clock run.
+	/// The player's part once matched: both load the mission, then each sends the screen's first
+	/// message and the mission's countdown and gets the other's, while the heartbeats let the shared
+	/// clock run.
 	/// </summary>
 	static void PlayMatch(Multiplayer multiplayer, List<byte[]> received, Func<string> partner)
 	{
 		Assert.True(RunLive(() => multiplayer.State == Multiplayer.MultiplayerState.READY_TO_LOAD, 40), "no match: " + multiplayer.State + partner());
 		GUI.Press("Load");
+		Engine.Step();
+		// The mission scene comes in with the player's actor, and its level loader hands the
+		// GameplayManager the mission's sequence and settings; once the actor's Start has registered
+		// it, LoadingScript reports the mission loaded to both.
+		BeginMission();
+		SpawnSequenceManager main = null;
+		Engine.Build(() =>
+		{
+			new GameObject("Player", typeof(Player), typeof(GunManager), typeof(PerformanceModificationAggregator));
+			main = new GameObject("MainSequence").AddComponent<SpawnSequenceManager>();
+			main.gameObject.AddComponent<MissionSettings>();
+			SpawnSequenceManager waves = new GameObject("MissionSequence").AddComponent<SpawnSequenceManager>();
+			waves.transform.parent = main.transform;
+			waves.spawnObjectsData = new[] { new SpawnSequenceObjectData { target = new GameObject("Wave1") } };
+			main.spawnObjectsData = new[] { new SpawnSequenceObjectData { target = waves.gameObject } };
+		});
+		GameplayManager.Instance.OnMissionLoadComplete(main);
+		Engine.Step();
+		MultiplayerPacketManager packets = SingletonMonoBehavior<MultiplayerPacketManager>.Instance;
+		packets.FinishedLoading();
 		GUI.Press("Finish Loading");
 		Assert.True(RunLive(() => multiplayer.IsGameplay(), 20), "not in gameplay: " + multiplayer.State + partner());
+		// The player presses the screen's send button and the mission's countdown.
 		GUI.Press("Send Msg (ALPHA)");
+		packets.SendMissionCountdownPacket();
 		Func<byte[]> message = () => received.FirstOrDefault(p => Multiplayer.GetPacketType(p) == 5);
-		Assert.True(RunLive(() => message() != null && multiplayer.IsGameRunning(), 20), "no message" + partner());
+		Assert.True(RunLive(() => message() != null && packets.MissionCountdownPressed && multiplayer.IsGameRunning(), 20), "no message" + partner());
 		Assert.Equal("ALPHA", Encoding.UTF8.GetString(Multiplayer.GetPacketData(message())));
 		Assert.Equal(1, multiplayer.GetPlayerIndexFromHashId(Multiplayer.GetPacketPlayerHashId(message())));
 	}

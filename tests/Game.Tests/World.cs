@@ -86,12 +86,17 @@ public abstract class World : IDisposable
 	/// </summary>
 	protected static MissionProgressManager StartMission()
 	{
+		StartGame();
+		return BeginMission();
+	}
+
+	/// <summary>The mission scene's camera and GameplayManager, whose Start begins the mission.</summary>
+	protected static MissionProgressManager BeginMission()
+	{
 		// LoadingScript clears these before a mission scene comes in; they outlive scenes.
 		SingletonClass<EntityManager>.ResetInstance();
 		SingletonClass<EnvironmentManager>.ResetInstance();
 		SingletonClass<SimpleColliderManager>.ResetInstance();
-
-		StartGame();
 
 		Engine.Build(() =>
 		{
