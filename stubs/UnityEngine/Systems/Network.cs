@@ -163,8 +163,8 @@ namespace UnityEngine
 				Dispatch(frame, self);
 			if (server != null)
 				Send(server, frame);
-			else if (listener != null && mode != RPCMode.Server)
-				HandOn(frame, self.index, view.group, mode, null);
+			else
+				HandOn(frame, null);
 		}
 
 		static void WriteArgument(BinaryWriter w, object arg)
@@ -190,15 +190,19 @@ namespace UnityEngine
 			}
 		}
 
-		// The server's part in an RPC from one of its players: its other clients get it, and a
-		// buffered one is kept for those who join later.
-		static void HandOn(byte[] frame, int sender, int group, RPCMode mode, Link from)
+		// The server's part in an RPC from one of its players (from is null for its own): unless it
+		// is for the server alone, its other clients get it, and a buffered one is kept for those
+		// who join later. The frame holds the sender at 1, the group at 9 and the mode at 13.
+		static void HandOn(byte[] frame, Link from)
 		{
+			RPCMode mode = (RPCMode)frame[13];
+			if (listener == null || mode == RPCMode.Server)
+				return;
 			foreach (Link client in clients.ToList())
 				if (client != from)
 					Send(client, frame);
 			if (mode == RPCMode.OthersBuffered || mode == RPCMode.AllBuffered)
-				buffered.Add(new BufferedCall { sender = sender, group = group, frame = frame });
+				buffered.Add(new BufferedCall { sender = BitConverter.ToInt32(frame, 1), group = BitConverter.ToInt32(frame, 9), frame = frame });
 		}
 
 		// Calls the RPC in a frame on this process's views of its id.
@@ -316,10 +320,8 @@ namespace UnityEngine
 						open = false;
 					else if (listener != null && clients.Contains(client))
 					{
-						RPCMode mode = (RPCMode)frame[13];
 						Dispatch(frame, client.player);
-						if (mode != RPCMode.Server && listener != null)
-							HandOn(frame, client.player.index, BitConverter.ToInt32(frame, 9), mode, client);
+						HandOn(frame, client);
 					}
 				}
 				if (open || !clients.Remove(client))
@@ -361,19 +363,16 @@ namespace UnityEngine
 		{
 			MemoryStream stream = new MemoryStream();
 			BinaryWriter w = new BinaryWriter(stream, Encoding.UTF8);
-			w.Write(0);
 			w.Write(kind);
 			write(w);
 			w.Flush();
-			byte[] frame = stream.ToArray();
-			BitConverter.GetBytes(frame.Length - 4).CopyTo(frame, 0);
-			return frame;
+			return stream.ToArray();
 		}
 
-		// Sends a frame whole; a connection that fails shows as closed at the next poll.
+		// Sends a frame whole, after its length; a connection that fails shows as closed at the next poll.
 		static void Send(Link link, byte[] frame)
 		{
-			try { link.socket.Send(frame); }
+			try { link.socket.Send(BitConverter.GetBytes(frame.Length).Concat(frame).ToArray()); }
 			catch (Exception e) when (e is SocketException || e is ObjectDisposedException) { }
 		}
 
