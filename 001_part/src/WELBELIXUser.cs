@@ -78,7 +78,7 @@ public class WELBELIXUser : WELBELIXServerObject
     protected static extern DelegateErrorCode NGSUser_UnregisterDelegate( IntPtr pUser, string delegateObjectName );
     [DllImport(m_ExternalFileName)]
     protected static extern string NGSUser_GetUserAsString(IntPtr pUser,
-                                        [Out,MarshalAs(UnmanagedType.LPArray, ArraySubType=UnmanagedType.LPStr)]string[] collectionNames,
+                                        [In,MarshalAs(UnmanagedType.LPArray, ArraySubType=UnmanagedType.LPStr)]string[] collectionNames,
                                         int numCollections);
     
     /// <summary>

@@ -1,9 +1,13 @@
 // Stand-in for the native social and cloud library "ngserv" that the WELBELIX wrappers in 001_part
-// call through DllImport: a sign-in and game server kept in the process, with no network. The local
-// user's attribute collections live in memory and in a file of the data folder (NGSERV_DATA_DIR, or
-// the folder WELBELIX.Init hands over), with a digest so that a changed file is reported as
-// tampered; messages and gifts are queued for their recipient; friends, tournaments and uploaded
-// content are kept in memory; a login for a network succeeds with a local id for that network.
+// call through DllImport: the library of one device, and a sign-in and game server with no network
+// whose data lives in a folder that the games of every player on this machine share. The device's
+// local user (its attribute collections and network ids) lives in memory and in a file of the
+// folder WELBELIX.Init hands over, with a digest so that a changed file is reported as tampered.
+// The server's folder (NGSERV_DATA_DIR, or "ngserv" in the device's folder) holds the users (each
+// network id's account, and each account's save as last sent and the device it came from), the
+// messages and gifts waiting for their recipients, the tournament entries and the uploaded files;
+// a login for a network signs in with the id the network's interface holds, or a local id made for
+// that network and installation, and the server answers it from its data.
 // Notifications go to the default notification receiver through the player's UnitySendMessage,
 // which the engine hands over through UnitySetSendMessage.
 // Every object the wrappers hold is a handle (a number that is never reused), so a handle of an
@@ -14,6 +18,8 @@
 #include <string.h>
 #include <time.h>
 #include <unistd.h>
+#include <fcntl.h>
+#include <sys/file.h>
 #include <sys/stat.h>
 #include <pthread.h>
 
@@ -296,6 +302,53 @@ static jv *jget(jv *v, const char *key)
 }
 static const char *jstr(jv *v, const char *key) { jv *x = jget(v, key); return (x && x->type == J_STRING) ? x->s : ""; }
 static uint64_t jnum(jv *v, const char *key) { jv *x = jget(v, key); return (x && x->type == J_INT) ? x->n : 0; }
+static void jwrite(text_t *t, jv *v)
+{
+	if (v->type == J_OBJECT || v->type == J_ARRAY) {
+		tstr(t, v->type == J_OBJECT ? "{" : "[");
+		for (int i = 0; i < v->count; i++) {
+			if (i) tstr(t, ",");
+			if (v->type == J_OBJECT) { tjson(t, v->keys[i]); tstr(t, ":"); }
+			jwrite(t, v->items[i]);
+		}
+		tstr(t, v->type == J_OBJECT ? "}" : "]");
+	}
+	else if (v->type == J_BOOL) tstr(t, v->b ? "true" : "false");
+	else if (v->type == J_INT) tfmt(t, "%lld", (long long)v->n);
+	else if (v->type == J_STRING) tjson(t, v->s);
+	else tstr(t, "null");
+}
+/* Parses the text made, and frees it. */
+static jv *jtext(text_t *t) { jv *v = jparse(t->s); free(t->s); return v; }
+static void jpush(jv *array, jv *item) { array->items = grow(array->items, array->count, sizeof *array->items); array->items[array->count++] = item; }
+static void jremove(jv *array, int i) { jfree(array->items[i]); array->items[i] = array->items[--array->count]; }
+
+/* ---------------------------------------------------------------- files */
+
+/* The file's bytes, with a 0 after them, or NULL when it can't be read. */
+static char *read_file(const char *path, int *size)
+{
+	text_t t = { 0 };
+	char buf[8192];
+	size_t n;
+	FILE *f = fopen(path, "rb");
+	if (!f) return NULL;
+	tput(&t, "", 0);
+	while ((n = fread(buf, 1, sizeof buf, f)) > 0) tput(&t, buf, n);
+	fclose(f);
+	if (size) *size = (int)t.len;
+	return t.s;
+}
+/* Writes a whole file at once: readers see the old file or the new one. */
+static void write_file(const char *path, const void *data, size_t size)
+{
+	char tmp[4400];
+	snprintf(tmp, sizeof tmp, "%s.%d.tmp", path, (int)getpid());
+	FILE *f = fopen(tmp, "wb");
+	if (!f) return;
+	if (size) fwrite(data, 1, size, f);
+	if (fclose(f) == 0) rename(tmp, path);
+}
 
 /* ---------------------------------------------------------------- objects */
 
@@ -345,7 +398,7 @@ typedef struct {
 	hdr_t h;
 	int64_t id, sender, recipient;
 	char *text;
-	int subtype, priority, layer, acked, applied, removed;
+	int subtype, priority, layer, acked, applied;
 	uint64_t sent, duration;
 	int64_t xp, hc, sc;
 	char **item_ids;
@@ -384,8 +437,9 @@ struct tour {
 	hdr_t h;
 	char *name, *param;
 	int64_t min, max, join_start, join_end, play_start, play_end;
-	int min_participants, max_participants, nrounds;
+	int min_participants, max_participants, nrounds, nprizes;
 	round_t **rounds;
+	intptr_t *prizes;
 };
 typedef struct {
 	hdr_t h;
@@ -403,15 +457,13 @@ typedef struct { hdr_t h; char *path; char **keys; uint64_t *digests; int count;
 typedef struct { hdr_t h; jv *root; } objectmap_t;
 typedef struct { hdr_t h; int height, antialias; unsigned char *png; int size; } font_t;
 
-typedef struct { int64_t owner; char *name; unsigned char *data; int size; } content_t;
-
 /* ---------------------------------------------------------------- library state */
 
 static void (*unity_send_message)(const char *object, const char *method, const char *message);
 
 static struct {
 	int started;
-	char folder[4096];
+	char folder[4096], server[4096];
 	char *key, *url, *receiver, *receiver_method;
 	uint32_t poll_ms, cache_ms;
 	double poll_elapsed_ms;
@@ -426,21 +478,16 @@ static struct {
 	user_t *local;
 	user_t **users;
 	int nusers;
-	msg_t **store;
-	int nstore;
 	queue_t **queues;
 	int nqueues;
 	tour_t **tours;
 	int ntours;
-	content_t *content;
-	int ncontent;
 	unsigned char *response;
 	int response_size, content_locked;
 	char *current_file;
 	intptr_t connection;
 	int dirty, tampered, stored_ok;
 	jv *stored;
-	int64_t next_message_id;
 } S;
 static int push_disabled;
 
@@ -599,13 +646,15 @@ static attr_t *attr_from_json(jv *v)
 		for (int i = 0; i < x->count; i++) PUSH(a->meta, a->nmeta, attr_from_json(x->items[i]));
 	return a;
 }
-/* A user as text: identity, network links and the named collections (all of them when none is named). */
+/* A user as text: identity, network links and the named collections (all of them when nnames is negative). */
 static void user_json(text_t *t, user_t *u, char **names, int nnames)
 {
 	tstr(t, "{\"avatar\":");
 	tfmt(t, "%lld", u->avatar);
 	tstr(t, ",\"client\":");
 	tfmt(t, "%lld", u->client);
+	tstr(t, ",\"uploaded\":");
+	tfmt(t, "%lld", (long long)u->uploaded);
 	tstr(t, ",\"nick\":");
 	tjson(t, u->nick);
 	tstr(t, ",\"email\":");
@@ -625,8 +674,8 @@ static void user_json(text_t *t, user_t *u, char **names, int nnames)
 	int first = 1;
 	for (int i = 0; i < u->ncolls; i++) {
 		coll_t *c = u->colls[i];
-		int wanted = (nnames <= 0 || !names);
-		for (int k = 0; !wanted && k < nnames; k++) wanted = (names[k] == NULL) || streq(names[k], c->name);
+		int wanted = nnames < 0;
+		for (int k = 0; !wanted && names && k < nnames; k++) wanted = streq(names[k], c->name);
 		if (!wanted) continue;
 		if (!first) tstr(t, ",");
 		first = 0;
@@ -643,6 +692,7 @@ static void user_identity_from_json(user_t *u, jv *v)
 	jv *links = jget(v, "links");
 	u->avatar = (int64_t)jnum(v, "avatar");
 	u->client = (int64_t)jnum(v, "client");
+	u->uploaded = jnum(v, "uploaded");
 	setstr(&u->nick, jstr(v, "nick"));
 	setstr(&u->email, jstr(v, "email"));
 	for (int i = 0; links && links->type == J_ARRAY && i < links->count; i++) {
@@ -651,11 +701,13 @@ static void user_identity_from_json(user_t *u, jv *v)
 		setstr(&l->alias, jstr(links->items[i], "alias"));
 	}
 }
-static void user_collections_from_json(user_t *u, jv *v)
+/* The user's collections of the kinds up to kind (summary, public, private: all) from the text. */
+static void user_collections_from_json(user_t *u, jv *v, int kind)
 {
 	jv *colls = jget(v, "collections");
 	for (int i = 0; colls && colls->type == J_ARRAY && i < colls->count; i++) {
 		jv *attrs = jget(colls->items[i], "attributes");
+		if (collection_kind(jstr(colls->items[i], "name")) > kind) continue;
 		coll_t *c = need_coll(u, jstr(colls->items[i], "name"));
 		for (int k = 0; attrs && attrs->type == J_ARRAY && k < attrs->count; k++)
 			put_attr(&c->attrs, &c->count, attr_from_json(attrs->items[k]));
@@ -670,7 +722,7 @@ static void data_path(char *path, size_t size, const char *file) { snprintf(path
 /* First line: the install id, the last time played and the local user as text; second line: its digest. */
 static void save(void)
 {
-	char path[4300], tmp[4400];
+	char path[4300];
 	text_t t = { 0 };
 	if (!S.started || !S.local) return;
 	tstr(&t, "{\"install\":");
@@ -678,15 +730,11 @@ static void save(void)
 	tstr(&t, ",\"lastPlayed\":");
 	tfmt(&t, "%llu", (long long)now_s());
 	tstr(&t, ",\"user\":");
-	user_json(&t, S.local, NULL, 0);
-	tstr(&t, "}");
+	user_json(&t, S.local, NULL, -1);
+	tstr(&t, "}\n");
+	tfmt(&t, "%016llx\n", (long long)fnv(FNV_START, t.s, t.len - 1));
 	data_path(path, sizeof path, "ngserv_user.dat");
-	snprintf(tmp, sizeof tmp, "%s.tmp", path);
-	FILE *f = fopen(tmp, "wb");
-	if (f) {
-		fprintf(f, "%s\n%016llx\n", t.s, (unsigned long long)fnv(FNV_START, t.s, t.len));
-		if (fclose(f) == 0) rename(tmp, path);
-	}
+	write_file(path, t.s, t.len);
 	free(t.s);
 	S.dirty = 0;
 }
@@ -700,22 +748,127 @@ static void load_stored(void)
 	S.tampered = 0;
 	S.stored_ok = 0;
 	data_path(path, sizeof path, "ngserv_user.dat");
-	FILE *f = fopen(path, "rb");
-	if (!f) return;
-	text_t t = { 0 };
-	char buf[8192];
-	size_t n;
-	while ((n = fread(buf, 1, sizeof buf, f)) > 0) tput(&t, buf, n);
-	fclose(f);
-	char *newline = t.s ? strchr(t.s, '\n') : NULL;
+	char *text = read_file(path, NULL);
+	if (!text) return;
+	char *newline = strchr(text, '\n');
 	if (newline) {
 		*newline = 0;
 		unsigned long long digest = strtoull(newline + 1, NULL, 16);
-		if (digest == fnv(FNV_START, t.s, strlen(t.s))) S.stored = jparse(t.s);
+		if (digest == fnv(FNV_START, text, strlen(text))) S.stored = jparse(text);
 	}
 	S.tampered = (S.stored == NULL);
 	S.stored_ok = (S.stored != NULL);
-	free(t.s);
+	free(text);
+}
+
+/* ---------------------------------------------------------------- the server's data */
+
+/*
+ * ngserv_server.json in the server's folder: the next message id; the users, each the device that
+ * last sent the account's save and the account as text (identity, network links, every
+ * collection, the time it was sent); the links from a network id to its account's avatar; the
+ * messages waiting for their recipients; the tournament entries (tournament, round, avatar,
+ * score). A request reads it under a lock that every process sharing the folder takes, and writes
+ * it back when it changed it; no notification is sent while the lock is held.
+ */
+static struct { int fd, changed; jv *data, *users, *links, *messages, *entries; } D;
+
+static void server_path(char *path, size_t size, const char *file) { snprintf(path, size, "%s/%s", S.server, file); }
+static void db_open(void)
+{
+	char path[4300];
+	server_path(path, sizeof path, ".lock");
+	D.fd = open(path, O_RDWR | O_CREAT, 0666);
+	if (D.fd >= 0) flock(D.fd, LOCK_EX);
+	server_path(path, sizeof path, "ngserv_server.json");
+	char *text = read_file(path, NULL);
+	D.data = jparse(text);
+	free(text);
+	if (!jget(D.data, "entries")) {
+		jfree(D.data);
+		D.data = jparse("{\"next\":1,\"users\":[],\"links\":[],\"messages\":[],\"entries\":[]}");
+	}
+	D.users = jget(D.data, "users");
+	D.links = jget(D.data, "links");
+	D.messages = jget(D.data, "messages");
+	D.entries = jget(D.data, "entries");
+	D.changed = 0;
+}
+static void db_close(void)
+{
+	char path[4300];
+	if (D.changed) {
+		text_t t = { 0 };
+		jwrite(&t, D.data);
+		server_path(path, sizeof path, "ngserv_server.json");
+		write_file(path, t.s, t.len);
+		free(t.s);
+	}
+	jfree(D.data);
+	D.data = NULL;
+	if (D.fd >= 0) close(D.fd);
+}
+/* The account's record: {"device", "user"}. */
+static jv *db_user(int64_t avatar)
+{
+	for (int i = 0; avatar && i < D.users->count; i++)
+		if ((int64_t)jnum(jget(D.users->items[i], "user"), "avatar") == avatar) return D.users->items[i];
+	return NULL;
+}
+/* The avatar of the account the network id belongs to, or 0. */
+static int64_t db_link(const char *net, const char *id)
+{
+	for (int i = 0; i < D.links->count; i++)
+		if (streq(jstr(D.links->items[i], "net"), net) && streq(jstr(D.links->items[i], "id"), id)) return (int64_t)jnum(D.links->items[i], "avatar");
+	return 0;
+}
+static void db_set_link(const char *net, const char *id, int64_t avatar)
+{
+	text_t t = { 0 };
+	for (int i = 0; i < D.links->count; i++)
+		if (streq(jstr(D.links->items[i], "net"), net) && streq(jstr(D.links->items[i], "id"), id)) jremove(D.links, i--);
+	tstr(&t, "{\"net\":");
+	tjson(&t, net);
+	tstr(&t, ",\"id\":");
+	tjson(&t, id);
+	tfmt(&t, ",\"avatar\":%lld}", avatar);
+	jpush(D.links, jtext(&t));
+	D.changed = 1;
+}
+/* The user's account on the server, as this device has it. */
+static void db_put(user_t *u)
+{
+	text_t t = { 0 };
+	tstr(&t, "{\"device\":");
+	tjson(&t, S.install_id);
+	tstr(&t, ",\"user\":");
+	user_json(&t, u, NULL, -1);
+	tstr(&t, "}");
+	for (int i = 0; i < D.users->count; i++)
+		if (D.users->items[i] == db_user(u->avatar)) jremove(D.users, i--);
+	jpush(D.users, jtext(&t));
+	D.changed = 1;
+}
+/* The account's save was sent from another device after this device's copy. */
+static int saved_elsewhere(jv *rec, user_t *u)
+{
+	return rec && !streq(jstr(rec, "device"), S.install_id) && jnum(jget(rec, "user"), "uploaded") > u->uploaded;
+}
+/* A user of the run with the server's data of the account: its identity and the collections up to kind. */
+static user_t *server_user(user_t *u, jv *rec, int kind)
+{
+	if (rec) {
+		user_identity_from_json(u, jget(rec, "user"));
+		user_collections_from_json(u, jget(rec, "user"), kind);
+	}
+	return u;
+}
+/* The run's user for another player's avatar, made on first sight, with the server's data up to kind. */
+static user_t *remote_user(int64_t avatar, int kind)
+{
+	for (int i = 0; i < S.nusers; i++)
+		if (!S.users[i]->local && S.users[i]->avatar == avatar) return server_user(S.users[i], db_user(avatar), kind);
+	return server_user(user_new(avatar), db_user(avatar), kind);
 }
 
 /* ---------------------------------------------------------------- start and stop */
@@ -763,7 +916,7 @@ static void free_object(hdr_t *h)
 		for (int i = 0; i < 3; i++) free(m->lists[i]);
 		break;
 	}
-	case K_TOUR: free(((tour_t *)h)->name); free(((tour_t *)h)->param); free(((tour_t *)h)->rounds); break;
+	case K_TOUR: free(((tour_t *)h)->name); free(((tour_t *)h)->param); free(((tour_t *)h)->rounds); free(((tour_t *)h)->prizes); break;
 	case K_BRACKET: free(((bracket_t *)h)->users); free(((bracket_t *)h)->scores); break;
 	case K_NOTIFY: free(((notify_t *)h)->object); free(((notify_t *)h)->method); free(((notify_t *)h)->message); break;
 	case K_PUSHDETAILS: free(((pushdetails_t *)h)->alert); free(((pushdetails_t *)h)->button); break;
@@ -805,14 +958,11 @@ static void clear_session(void)
 	}
 	pthread_mutex_unlock(&freeing);
 	for (int i = 0; i < S.ncollections; i++) free(S.collection_names[i]);
-	for (int i = 0; i < S.ncontent; i++) { free(S.content[i].name); free(S.content[i].data); }
-	free(S.collection_names); free(S.collection_kinds); free(S.ifaces); free(S.users); free(S.store); free(S.queues);
-	free(S.tours); free(S.content); free(S.response); free(S.current_file);
+	free(S.collection_names); free(S.collection_kinds); free(S.ifaces); free(S.users); free(S.queues);
+	free(S.tours); free(S.response); free(S.current_file);
 	free(S.key); free(S.url); free(S.receiver); free(S.receiver_method);
 	jfree(S.stored);
-	int64_t next_message_id = S.next_message_id;
 	memset(&S, 0, sizeof S);
-	S.next_message_id = next_message_id;
 }
 
 static void make_folder(const char *path)
@@ -825,25 +975,27 @@ static void make_folder(const char *path)
 }
 
 /**
- * Starts the library with its files in NGSERV_DATA_DIR, or else in dataFolder. A second call
- * changes nothing, unless the folder is another one: that is a new run, as after NGS_Destroy.
+ * Starts the library with the device's files in dataFolder and the server's in NGSERV_DATA_DIR, or
+ * else in dataFolder/ngserv. A second call changes nothing, unless the folder is another one: that
+ * is a new run, as after NGS_Destroy.
  */
 EXPORT void NGS_Init(const char *dataFolder)
 {
-	const char *folder = getenv("NGSERV_DATA_DIR");
-	if (!folder || !folder[0]) folder = dataFolder;
-	if (!folder || !folder[0]) folder = ".";
+	const char *folder = (dataFolder && dataFolder[0]) ? dataFolder : ".";
+	const char *server = getenv("NGSERV_DATA_DIR");
 	if (S.started && streq(S.folder, folder)) return;
 	if (S.started) {
 		save();
 		clear_session();
 	}
 	snprintf(S.folder, sizeof S.folder, "%s", folder);
+	if (server && server[0]) snprintf(S.server, sizeof S.server, "%s", server);
+	else snprintf(S.server, sizeof S.server, "%s/ngserv", folder);
 	make_folder(S.folder);
+	make_folder(S.server);
 	S.started = 1;
 	S.poll_ms = 120000;
 	S.cache_ms = 200000;
-	if (!S.next_message_id) S.next_message_id = 1;
 	S.connection = HANDLE(NEW(hdr_t, K_CONN));
 	load_stored();
 	if (S.stored) {
@@ -887,7 +1039,13 @@ EXPORT void NGS_SetClientVersion(const char *major, const char *minor, const cha
 {
 	snprintf(S.version, sizeof S.version, "%s.%s.%s", major ? major : "0", minor ? minor : "0", micro ? micro : "0");
 }
-EXPORT void NGS_GetClientVersion(char *buf, int buflen) { copyout(buf, buflen, S.version[0] ? S.version : "0.0.0"); }
+/* The version SetClientVersion gave, else the app's version as the device knows it: the setting GAME_CLIENT_VERSION. */
+static const char *client_version(void)
+{
+	const char *setting = getenv("GAME_CLIENT_VERSION");
+	return S.version[0] ? S.version : (setting && setting[0]) ? setting : "0.0.0";
+}
+EXPORT void NGS_GetClientVersion(char *buf, int buflen) { copyout(buf, buflen, client_version()); }
 EXPORT void NGS_GetPluginLibraryVersion(char *buf, int buflen) { copyout(buf, buflen, "ngserv stand-in 1.0"); }
 EXPORT uint64_t NGS_GetLastTimePlayedTimestamp(void) { return S.last_played; }
 EXPORT intptr_t NGS_GetGlobalConnection(void) { return S.connection; }
@@ -1060,11 +1218,6 @@ EXPORT void NGSSocialInterface_freeAllFriendPics(intptr_t h)
 /* ---------------------------------------------------------------- users */
 
 static user_t *user_of(intptr_t h) { return object_of(h, K_USER); }
-static user_t *find_user(int64_t avatar)
-{
-	for (int i = 0; i < S.nusers; i++) if (S.users[i]->avatar == avatar) return S.users[i];
-	return NULL;
-}
 
 /** The user of this device, with the identity and collections kept in the data file. */
 EXPORT intptr_t NGS_CreateLocalUser(void)
@@ -1076,7 +1229,7 @@ EXPORT intptr_t NGS_CreateLocalUser(void)
 		S.local->local = 1;
 		if (stored) {
 			user_identity_from_json(S.local, stored);
-			user_collections_from_json(S.local, stored);
+			user_collections_from_json(S.local, stored, KIND_PRIVATE);
 		}
 	}
 	return HANDLE(S.local);
@@ -1240,15 +1393,20 @@ EXPORT intptr_t NGSRemoteUser_GetUserFromStream(const char *text)
 	u = NEW(user_t, K_USER);
 	u->nick = dupstr(""); u->email = dupstr(""); u->presence = dupstr("");
 	user_identity_from_json(u, v);
-	user_collections_from_json(u, v);
+	user_collections_from_json(u, v, KIND_PRIVATE);
 	jfree(v);
 	return HANDLE(u);
 }
 
-/* The kinds of collection a load brings: summary, public (with summary) or all of the user's. */
+/* The kinds of collection a load brings: summary, public (with summary) or all of the user's; another player's come from the server. */
 static void loaded(user_t *u, int kind, const char *notification)
 {
 	uint64_t now = now_s();
+	if (!u->local) {
+		db_open();
+		server_user(u, db_user(u->avatar), kind);
+		db_close();
+	}
 	for (int i = 0; i < u->ncolls; i++)
 		if (collection_kind(u->colls[i]->name) <= kind) u->colls[i]->freshness = now;
 	if (kind >= KIND_SUMMARY) u->summary_loaded = now;
@@ -1276,17 +1434,68 @@ EXPORT int NGSUser_LoadPublicDataFromServer(intptr_t h)
 
 static user_t *local_of(intptr_t h) { user_t *u = user_of(h); return (u && u->local) ? u : NULL; }
 
+/* True when the server's least client version (the line "major.minor.micro" of ngserv_min_version.txt in its folder) is above this client's. */
+static int version_refused(void)
+{
+	char path[4300];
+	int least[3] = { 0 }, mine[3] = { 0 };
+	server_path(path, sizeof path, "ngserv_min_version.txt");
+	char *text = read_file(path, NULL);
+	if (!text) return 0;
+	sscanf(text, "%d.%d.%d", &least[0], &least[1], &least[2]);
+	sscanf(client_version(), "%d.%d.%d", &mine[0], &mine[1], &mine[2]);
+	free(text);
+	for (int i = 0; i < 3; i++) if (mine[i] != least[i]) return mine[i] < least[i];
+	return 0;
+}
+static int has_data(user_t *u)
+{
+	for (int i = 0; i < u->ncolls; i++) if (u->colls[i]->count) return 1;
+	return 0;
+}
+static void notify_user(intptr_t h, const char *name, user_t *other, int network)
+{
+	char args[48];
+	snprintf(args, sizeof args, "%ld:%d", (long)HANDLE(other), network);
+	notify(h, name, args);
+}
+/* The login of the network is done: the server knows its id as the local user's. */
+static void logged_in(user_t *u, int network_id)
+{
+	iface_t *f = network(network_id);
+	link_t *l = need_link(u, f->token);
+	l->authenticated = 1;
+	f->state = SC_COMPLETE;
+	S.dirty = 1;
+	db_open();
+	db_set_link(f->token, l->id, u->avatar);
+	if (!db_user(u->avatar)) db_put(u);
+	db_close();
+	notify_network(HANDLE(u), "ReceiveNotifyUserLogin", SO_SUCCESS, network_id);
+}
+
 /**
  * Signs in on a network: the id the network's interface holds, or the one kept from an earlier
- * login, or else a local id made for this network and installation. The result comes as
- * ReceiveNotifyUserLogin; the first login gives the user its avatar and client ids.
+ * login, or else a local id made for this network and installation. A client below the server's
+ * least version is refused. The server answers from the account the id belongs to: an id it
+ * doesn't know becomes the device's account's (a new one on the first login); the device's own
+ * account, or any account on a device that has none yet, signs in, the device taking the account's
+ * save when it has none, and raises a session conflict when it has one while the account's save
+ * was sent later from another device; another account is a user change when the device's id on
+ * this network changed, and an avatar conflict when it didn't. The result comes as
+ * ReceiveNotifyUserLogin; a change or conflict waits for ResolveConflict or CancelLogin.
  */
 EXPORT int NGSLocalUser_Login(intptr_t h, int network_id)
 {
 	user_t *u = local_of(h);
 	iface_t *f = network(network_id);
 	if (!u || !f) return SO_FAILED;
+	if (version_refused()) {
+		notify_network(h, "ReceiveNotifyUserLogin", SO_INCORRECT_APP_VERSION, network_id);
+		return SO_PENDING;
+	}
 	link_t *l = need_link(u, f->token);
+	char *kept = dupstr(l->id);
 	if (f->player_id[0]) setstr(&l->id, f->player_id);
 	if (!l->id[0]) {
 		char id[128];
@@ -1297,14 +1506,29 @@ EXPORT int NGSLocalUser_Login(intptr_t h, int network_id)
 	if (!l->alias[0]) setstr(&l->alias, u->nick[0] ? u->nick : l->id);
 	if (!f->player_id[0]) setstr(&f->player_id, l->id);
 	if (!f->alias[0]) setstr(&f->alias, l->alias);
-	if (!u->avatar) {
+	db_open();
+	int64_t account = db_link(f->token, l->id);
+	jv *rec = db_user(account);
+	user_t *other = NULL;
+	int conflict = 0;
+	if (!account && !u->avatar) {
 		u->avatar = new_avatar_id();
 		u->client = new_avatar_id();
 	}
-	l->authenticated = 1;
-	f->state = SC_COMPLETE;
-	S.dirty = 1;
-	notify_network(h, "ReceiveNotifyUserLogin", SO_SUCCESS, network_id);
+	else if (account && (account == u->avatar || !u->avatar)) {
+		if (!u->avatar) u->client = (int64_t)jnum(jget(rec, "user"), "client");
+		u->avatar = account;
+		if (!has_data(u)) server_user(u, rec, KIND_PRIVATE);
+		conflict = has_data(u) && saved_elsewhere(rec, u);
+		if (conflict) other = server_user(user_new(account), rec, KIND_PRIVATE);
+	}
+	else if (account) other = server_user(user_new(account), rec, KIND_PRIVATE);
+	db_close();
+	l = need_link(u, f->token);
+	if (!other || conflict) logged_in(u, network_id);
+	if (conflict) notify_user(h, "ReceiveNotifySessionConflict", other, network_id);
+	else if (other) notify_user(h, kept[0] && !streq(kept, l->id) ? "ReceiveNotifyUserChanged" : "ReceiveNotifyAvatarConflict", other, network_id);
+	free(kept);
 	return SO_PENDING;
 }
 EXPORT void NGSLocalUser_ShowDebugLoginWindow(intptr_t h) { (void)h; }
@@ -1348,14 +1572,27 @@ EXPORT void NGSLocalUser_PresenceSetStatus(intptr_t h, const char *status)
 EXPORT int NGSLocalUser_RegisterDelegate(intptr_t h, const char *name) { (void)name; return local_of(h) ? DE_NO_ERROR : DE_INVALID_OBJECT; }
 EXPORT int NGSLocalUser_UnregisterDelegate(intptr_t h, const char *name) { (void)name; return local_of(h) ? DE_NO_ERROR : DE_INVALID_OBJECT; }
 
-/** Keeps the data file up to date with the local user and reports the upload. */
+/**
+ * Sends the local user's save to the server and reports the upload; when the account's save was
+ * sent later from another device, this device's session is no longer valid and nothing is sent.
+ */
 EXPORT int NGSLocalUser_SendAllToServer(intptr_t h)
 {
 	user_t *u = local_of(h);
 	if (!u) return SO_INVALID_OBJECT;
 	if (!authenticated(u, -1)) return SO_NOT_LOGGED_IN;
-	u->uploaded = now_s();
-	for (int i = 0; i < u->ncolls; i++) u->colls[i]->uploaded = u->uploaded;
+	db_open();
+	int invalid = saved_elsewhere(db_user(u->avatar), u);
+	if (!invalid) {
+		u->uploaded = (uint64_t)now_ms();
+		for (int i = 0; i < u->ncolls; i++) u->colls[i]->uploaded = u->uploaded;
+		db_put(u);
+	}
+	db_close();
+	if (invalid) {
+		notify(h, "ReceiveNotifySessionInvalid", NULL);
+		return SO_PENDING;
+	}
 	save();
 	notify(h, "ReceiveNotifyObjectFinishedSendToServer", NULL);
 	return SO_PENDING;
@@ -1378,28 +1615,37 @@ EXPORT int NGSLocalUser_LoadAllDataFromServer(intptr_t h)
 }
 
 /**
- * With useLocal the local data stays; otherwise the local user takes the other account's ids and
- * collections.
+ * With useLocal the local data stays and becomes the account's save on the server; otherwise the
+ * local user takes the other account's ids and save. A login that waited on the conflict is then
+ * done.
  */
 EXPORT int NGSLocalUser_ResolveConflict(intptr_t h, intptr_t other, int useLocal, int network_id)
 {
 	user_t *u = local_of(h), *o = user_of(other);
-	(void)network_id;
+	link_t *l = network_link(u, network_id);
 	if (!u || !o) return SO_INVALID_OBJECT;
 	if (!useLocal && o != u) {
 		text_t t = { 0 };
-		user_json(&t, o, NULL, 0);
-		jv *v = jparse(t.s);
+		user_json(&t, o, NULL, -1);
+		jv *v = jtext(&t);
 		u->ncolls = 0;
 		u->avatar = o->avatar;
 		u->client = o->client;
-		user_collections_from_json(u, v);
+		u->uploaded = o->uploaded;
+		user_collections_from_json(u, v, KIND_PRIVATE);
 		jfree(v);
-		free(t.s);
 		S.dirty = 1;
 	}
+	else if (useLocal) {
+		u->uploaded = (uint64_t)now_ms();
+		db_open();
+		db_put(u);
+		db_close();
+	}
+	if (l && !l->authenticated) logged_in(u, network_id);
 	return SO_SUCCESS;
 }
+/** Gives up the login that waits on a conflict: the network is signed out. */
 EXPORT int NGSLocalUser_CancelLogin(intptr_t h, intptr_t other, int network_id)
 {
 	user_t *u = local_of(h);
@@ -1407,6 +1653,8 @@ EXPORT int NGSLocalUser_CancelLogin(intptr_t h, intptr_t other, int network_id)
 	(void)other;
 	if (!l) return 0;
 	l->authenticated = 0;
+	network(network_id)->state = SC_IDLE;
+	notify_network(h, "ReceiveNotifyLoggedOutOfNetwork", SO_SUCCESS, network_id);
 	return 1;
 }
 
@@ -1418,21 +1666,7 @@ static void list_add(list_t *l, user_t *u)
 	for (int i = 0; i < l->count; i++) if (l->users[i] == u) return;
 	PUSH(l->users, l->count, u);
 }
-/* The server's user for an id on a network, made on first sight. */
-static user_t *network_user(iface_t *f, const char *id, const char *name)
-{
-	for (int i = 0; i < S.nusers; i++) {
-		link_t *l = find_link(S.users[i], f->token);
-		if (l && streq(l->id, id)) return S.users[i];
-	}
-	user_t *u = user_new(new_avatar_id());
-	link_t *l = need_link(u, f->token);
-	setstr(&l->id, id);
-	setstr(&l->alias, name);
-	setstr(&u->nick, name);
-	return u;
-}
-/** The friends of the network's interface become the local user's friends on that network. */
+/** The friends of the network's interface who play, the users who logged in with their ids, become the local user's friends on that network. */
 EXPORT int NGSLocalUser_LoadFriendListFromServer(intptr_t h, int network_id)
 {
 	user_t *u = local_of(h);
@@ -1440,12 +1674,15 @@ EXPORT int NGSLocalUser_LoadFriendListFromServer(intptr_t h, int network_id)
 	if (!u || !f) return SO_FAILED;
 	if (!authenticated(u, network_id)) return SO_NOT_LOGGED_IN;
 	if (!u->all_friends) u->all_friends = list_new();
+	db_open();
 	for (int i = 0; i < f->nfriends; i++) {
-		user_t *friend = network_user(f, f->friend_ids[i], f->friend_names[i]);
-		if (friend == u) continue;
+		int64_t avatar = db_link(f->token, f->friend_ids[i]);
+		if (!avatar || avatar == u->avatar) continue;
+		user_t *friend = remote_user(avatar, KIND_PUBLIC);
 		friend->friend_mask |= 1 << network_id;
 		list_add(u->all_friends, friend);
 	}
+	db_close();
 	notify_network(h, "ReceiveNotifyFriendListUpdated", SO_SUCCESS, network_id);
 	return SO_PENDING;
 }
@@ -1533,13 +1770,12 @@ EXPORT int NGSServerObject_RegisterDelegate(intptr_t h, const char *name) { (voi
 
 /* ---------------------------------------------------------------- messages and gifts */
 
-/* A message from the local user to the user's queue on the server. */
+/* A message from the local user to the user, sent once filled in. */
 static msg_t *post(intptr_t to, const char *text, int subtype, uint64_t duration)
 {
 	user_t *u = user_of(to);
 	if (!S.started || !u) return NULL;
 	msg_t *m = NEW(msg_t, K_MSG);
-	m->id = S.next_message_id++;
 	m->sender = S.local ? S.local->avatar : 0;
 	m->recipient = u->avatar;
 	m->text = dupstr(text);
@@ -1548,13 +1784,74 @@ static msg_t *post(intptr_t to, const char *text, int subtype, uint64_t duration
 	m->layer = LAYER_PLUGIN_ONLY;
 	m->sent = now_s();
 	m->duration = duration;
-	PUSH(S.store, S.nstore, m);
+	return m;
+}
+static void add_item(msg_t *m, const char *item, int count)
+{
+	m->item_counts = grow(m->item_counts, m->nitems, sizeof(int));
+	m->item_counts[m->nitems] = count;
+	PUSH(m->item_ids, m->nitems, dupstr(item));
+}
+static void award(msg_t *m)
+{
+	award_t *a = NEW(award_t, K_AWARD);
+	a->msg = m;
+	m->award = HANDLE(a);
+}
+/* Stores the message on the server for its recipient. */
+static void send_msg(msg_t *m)
+{
+	text_t t = { 0 };
+	db_open();
+	m->id = (int64_t)jget(D.data, "next")->n++;
+	tfmt(&t, "{\"id\":%lld", m->id);
+	tfmt(&t, ",\"sender\":%lld", m->sender);
+	tfmt(&t, ",\"recipient\":%lld", m->recipient);
+	tfmt(&t, ",\"subtype\":%lld", m->subtype);
+	tfmt(&t, ",\"sent\":%lld", (long long)m->sent);
+	tfmt(&t, ",\"duration\":%lld", (long long)m->duration);
+	tfmt(&t, ",\"xp\":%lld", m->xp);
+	tfmt(&t, ",\"hc\":%lld", m->hc);
+	tfmt(&t, ",\"sc\":%lld", m->sc);
+	tstr(&t, ",\"text\":");
+	tjson(&t, m->text);
+	tstr(&t, ",\"items\":[");
+	for (int i = 0; i < m->nitems; i++) {
+		tstr(&t, i ? ",{\"id\":" : "{\"id\":");
+		tjson(&t, m->item_ids[i]);
+		tfmt(&t, ",\"count\":%lld}", m->item_counts[i]);
+	}
+	tstr(&t, "]}");
+	jpush(D.messages, jtext(&t));
+	D.changed = 1;
+	db_close();
+}
+/* A message of the server's, as the recipient's queue holds it. */
+static msg_t *msg_from_json(jv *v)
+{
+	jv *items = jget(v, "items");
+	msg_t *m = NEW(msg_t, K_MSG);
+	m->id = (int64_t)jnum(v, "id");
+	m->sender = (int64_t)jnum(v, "sender");
+	m->recipient = (int64_t)jnum(v, "recipient");
+	m->subtype = (int)jnum(v, "subtype");
+	m->sent = jnum(v, "sent");
+	m->duration = jnum(v, "duration");
+	m->xp = (int64_t)jnum(v, "xp");
+	m->hc = (int64_t)jnum(v, "hc");
+	m->sc = (int64_t)jnum(v, "sc");
+	m->text = dupstr(jstr(v, "text"));
+	m->priority = PRIORITY_TURN_BASED;
+	m->layer = LAYER_PLUGIN_ONLY;
+	for (int i = 0; items && i < items->count; i++) add_item(m, jstr(items->items[i], "id"), (int)jnum(items->items[i], "count"));
+	if (m->subtype == MSG_AWARD) award(m);
 	return m;
 }
 EXPORT void NGSUser_SendMessage(intptr_t h, const char *text, uint64_t duration, int subtype, intptr_t details)
 {
 	(void)details;
-	post(h, text, subtype, duration);
+	msg_t *m = post(h, text, subtype, duration);
+	if (m) send_msg(m);
 }
 EXPORT void NGSUser_SendGift(intptr_t h, const char *description, const char *item, int quantity, int64_t soft, int64_t hard,
 	int64_t xp, uint64_t duration, int receipt, intptr_t details)
@@ -1565,14 +1862,8 @@ EXPORT void NGSUser_SendGift(intptr_t h, const char *description, const char *it
 	m->sc = soft;
 	m->hc = hard;
 	m->xp = xp;
-	if (item && item[0] && quantity > 0) {
-		m->item_counts = grow(m->item_counts, m->nitems, sizeof(int));
-		m->item_counts[m->nitems] = quantity;
-		PUSH(m->item_ids, m->nitems, dupstr(item));
-	}
-	award_t *a = NEW(award_t, K_AWARD);
-	a->msg = m;
-	m->award = HANDLE(a);
+	if (item && item[0] && quantity > 0) add_item(m, item, quantity);
+	send_msg(m);
 }
 
 static msg_t *msg_of(intptr_t h) { return object_of(h, K_MSG); }
@@ -1580,8 +1871,10 @@ EXPORT intptr_t WELBELIXMessage_GetSender(intptr_t h)
 {
 	msg_t *m = msg_of(h);
 	if (!m) return 0;
-	user_t *u = find_user(m->sender);
-	return HANDLE(u ? u : user_new(m->sender));
+	db_open();
+	user_t *u = remote_user(m->sender, KIND_SUMMARY);
+	db_close();
+	return HANDLE(u);
 }
 /** 0 while the message is current at inputTime (UTC seconds), 1 once it has expired. */
 EXPORT int WELBELIXMessage_CheckTime(intptr_t h, int64_t time)
@@ -1686,20 +1979,24 @@ static void poll_queue(queue_t *q)
 {
 	int acked = 0, received = 0;
 	uint64_t now = now_s();
+	db_open();
+	for (int i = 0; i < D.messages->count; i++) {
+		jv *m = D.messages->items[i];
+		int expired = jnum(m, "duration") && now > jnum(m, "sent") + jnum(m, "duration");
+		for (int k = 0; k < q->count && !expired; k++) expired = q->msgs[k]->acked && q->msgs[k]->id == (int64_t)jnum(m, "id");
+		if (expired) { jremove(D.messages, i--); D.changed = 1; }
+	}
 	for (int i = 0; i < q->count; ) {
-		if (q->msgs[i]->acked) { q->msgs[i]->removed = 1; q->msgs[i] = q->msgs[--q->count]; acked++; }
+		if (q->msgs[i]->acked) { q->msgs[i] = q->msgs[--q->count]; acked++; }
 		else i++;
 	}
-	for (int i = 0; i < S.nstore; ) {
-		msg_t *m = S.store[i];
-		int expired = m->duration && now > m->sent + m->duration;
-		if (m->removed || expired) { m->removed = 1; S.store[i] = S.store[--S.nstore]; continue; }
-		i++;
-		if (m->recipient != q->recipient) continue;
-		int present = 0;
-		for (int k = 0; k < q->count && !present; k++) present = (q->msgs[k] == m);
-		if (!present) { PUSH(q->msgs, q->count, m); received++; }
+	for (int i = 0; i < D.messages->count; i++) {
+		jv *m = D.messages->items[i];
+		int present = (int64_t)jnum(m, "recipient") != q->recipient;
+		for (int k = 0; k < q->count && !present; k++) present = q->msgs[k]->id == (int64_t)jnum(m, "id");
+		if (!present) { PUSH(q->msgs, q->count, msg_from_json(m)); received++; }
 	}
+	db_close();
 	if (acked) notify_code(q->h.handle, "ReceiveNotifyOutgoingMessagesSent", acked);
 	if (received) notify_code(q->h.handle, "ReceiveNotifyMessagesReceived", q->count);
 }
@@ -1751,65 +2048,50 @@ EXPORT void WELBELIXNotifyForUnity_SetCallBackHandler(intptr_t h, const char *ob
 
 /* ---------------------------------------------------------------- content */
 
-static content_t *find_content(int64_t owner, const char *name)
+/* An owner's file on the server: content/<avatar>/<the name's bytes in hex> in the server's folder. */
+static void content_path(char *path, size_t size, int64_t owner, const char *name)
 {
-	for (int i = 0; i < S.ncontent; i++)
-		if (S.content[i].owner == owner && streq(S.content[i].name, name)) return &S.content[i];
-	return NULL;
+	size_t n = (size_t)snprintf(path, size, "%s/content/%lld", S.server, (long long)owner);
+	if (owner) make_folder(path);
+	n += (size_t)snprintf(path + n, size - n, "/");
+	for (const unsigned char *p = (const unsigned char *)(name ? name : ""); *p && n + 3 < size; p++) n += (size_t)snprintf(path + n, size - n, "%02x", *p);
 }
-static void respond(const unsigned char *data, int size, const char *name)
+/* The response is the owner's file, or nothing. */
+static void respond(int64_t owner, const char *name)
 {
+	char path[4400];
+	content_path(path, sizeof path, owner, name);
 	free(S.response);
-	S.response = NULL;
 	S.response_size = 0;
-	if (data && size > 0) {
-		S.response = malloc((size_t)size);
-		if (!S.response) abort();
-		memcpy(S.response, data, (size_t)size);
-		S.response_size = size;
-	}
+	S.response = (owner && name && name[0]) ? (unsigned char *)read_file(path, &S.response_size) : NULL;
 	setstr(&S.current_file, name);
 }
 static int64_t own_id(void) { return S.local ? S.local->avatar : 0; }
 EXPORT void WELBELIXContentManager_UploadContent(const char *name, const unsigned char *data, int size)
 {
-	if (!S.started || S.content_locked || !name || size < 0) return;
-	content_t *c = find_content(own_id(), name);
-	if (!c) {
-		content_t n = { own_id(), dupstr(name), NULL, 0 };
-		PUSH(S.content, S.ncontent, n);
-		c = &S.content[S.ncontent - 1];
-	}
-	free(c->data);
-	c->data = malloc(size ? (size_t)size : 1);
-	if (!c->data) abort();
-	if (size) memcpy(c->data, data, (size_t)size);
-	c->size = size;
-	respond(NULL, 0, name);
+	char path[4400];
+	if (!S.started || S.content_locked || !name || !name[0] || size < 0 || !own_id()) return;
+	content_path(path, sizeof path, own_id(), name);
+	write_file(path, data, (size_t)size);
+	respond(0, name);
 }
-EXPORT void WELBELIXContentManager_GetContentSelf(const char *name)
-{
-	content_t *c = find_content(own_id(), name);
-	respond(c ? c->data : NULL, c ? c->size : 0, name);
-}
+EXPORT void WELBELIXContentManager_GetContentSelf(const char *name) { respond(own_id(), name); }
 /** friendId is the friend's place in the local user's friend list. */
 EXPORT void WELBELIXContentManager_GetContentFriend(int friendId, const char *name)
 {
 	list_t *friends = S.local ? S.local->all_friends : NULL;
-	content_t *c = (friends && friendId >= 0 && friendId < friends->count) ? find_content(friends->users[friendId]->avatar, name) : NULL;
-	respond(c ? c->data : NULL, c ? c->size : 0, name);
+	respond((friends && friendId >= 0 && friendId < friends->count) ? friends->users[friendId]->avatar : 0, name);
 }
 EXPORT int WELBELIXContentManager_GetResponseLength(void) { return S.response_size; }
 EXPORT void WELBELIXContentManager_GetResponseData(unsigned char *data) { if (data && S.response_size) memcpy(data, S.response, (size_t)S.response_size); }
 EXPORT void WELBELIXContentManager_DeleteContent(const char *name)
 {
-	content_t *c = find_content(own_id(), name);
-	if (!S.content_locked && c) {
-		free(c->name);
-		free(c->data);
-		*c = S.content[--S.ncontent];
+	char path[4400];
+	if (!S.content_locked && own_id() && name && name[0]) {
+		content_path(path, sizeof path, own_id(), name);
+		unlink(path);
 	}
-	respond(NULL, 0, name);
+	respond(0, name);
 }
 EXPORT int WELBELIXContentManager_getContentManagerStatus(void) { return S.content_locked ? CMS_LOCK : CMS_IDLE; }
 EXPORT void WELBELIXContentManager_Lock(void) { S.content_locked = 1; }
@@ -1883,23 +2165,44 @@ EXPORT int NGSCollection_GetAttributeByIndex(intptr_t h, uint32_t index, intptr_
 /* ---------------------------------------------------------------- tournaments */
 
 /*
- * The server's tournaments are read from ngserv_tournaments.txt in the data folder, one a line:
- * name|qualification parameter|least value|greatest value|join start|join end|play start|play end|rounds|least participants|most participants
+ * The server's tournaments are read from ngserv_tournaments.txt in the server's folder, one a line:
+ * name|qualification parameter|least value|greatest value|join start|join end|play start|play end|rounds|least participants|most participants|prizes
  * with the times in milliseconds since 1970 (UTC). A player whose qualification parameter lies in
- * the range may join while the join window is open.
+ * the range may join while the join window is open. The prizes, which may be left out, are the
+ * awards for the first place, the second and so on, separated by commas, each
+ * "soft currency:hard currency:experience" with ":item id:count" after it for an item.
  */
+static void read_prizes(tour_t *t, char *prizes)
+{
+	char *next;
+	t->nprizes = 0;
+	for (char *place = strtok_r(prizes, ",\r\n", &next); place; place = strtok_r(NULL, ",\r\n", &next)) {
+		msg_t *m = NEW(msg_t, K_MSG);
+		long long sc = 0, hc = 0, xp = 0;
+		char item[256] = "";
+		int count = 0;
+		sscanf(place, "%lld:%lld:%lld:%255[^:]:%d", &sc, &hc, &xp, item, &count);
+		m->text = dupstr("");
+		m->sc = sc;
+		m->hc = hc;
+		m->xp = xp;
+		if (item[0] && count > 0) add_item(m, item, count);
+		award(m);
+		PUSH(t->prizes, t->nprizes, m->award);
+	}
+}
 static void read_tournaments(void)
 {
 	char path[4300], line[2048];
-	data_path(path, sizeof path, "ngserv_tournaments.txt");
+	server_path(path, sizeof path, "ngserv_tournaments.txt");
 	FILE *f = fopen(path, "r");
 	if (!f) return;
 	while (fgets(line, sizeof line, f)) {
-		char name[512], param[512];
+		char name[512], param[512], prizes[1024] = "";
 		long long min, max, js, je, ps, pe;
 		int rounds, least, most;
 		if (line[0] == '#') continue;
-		if (sscanf(line, "%511[^|]|%511[^|]|%lld|%lld|%lld|%lld|%lld|%lld|%d|%d|%d", name, param, &min, &max, &js, &je, &ps, &pe, &rounds, &least, &most) != 11) continue;
+		if (sscanf(line, "%511[^|]|%511[^|]|%lld|%lld|%lld|%lld|%lld|%lld|%d|%d|%d|%1023[^\n]", name, param, &min, &max, &js, &je, &ps, &pe, &rounds, &least, &most, prizes) < 11) continue;
 		tour_t *t = NULL;
 		for (int i = 0; i < S.ntours && !t; i++) if (streq(S.tours[i]->name, name)) t = S.tours[i];
 		if (!t) {
@@ -1911,6 +2214,7 @@ static void read_tournaments(void)
 		setstr(&t->param, param);
 		t->min = min; t->max = max; t->join_start = js; t->join_end = je; t->play_start = ps; t->play_end = pe;
 		t->min_participants = least; t->max_participants = most;
+		read_prizes(t, prizes);
 		while (t->nrounds < rounds && rounds <= 64) {
 			round_t *r = NEW(round_t, K_ROUND);
 			r->tour = t;
@@ -1920,10 +2224,45 @@ static void read_tournaments(void)
 	}
 	fclose(f);
 }
+/* The local user's entry in the round, for the server's data that is open. */
+static jv *my_entry(round_t *r)
+{
+	for (int i = 0; S.local && i < D.entries->count; i++) {
+		jv *e = D.entries->items[i];
+		if (streq(jstr(e, "tournament"), r->tour->name) && (int)jnum(e, "round") == r->number && (int64_t)jnum(e, "avatar") == S.local->avatar) return e;
+	}
+	return NULL;
+}
+/*
+ * The round's entries on the server: once the local user has one, its bracket holds every player
+ * who joined the round, with their scores.
+ */
+static bracket_t *refresh_round(round_t *r)
+{
+	int64_t me = S.local ? S.local->avatar : 0;
+	db_open();
+	if (my_entry(r) && !r->mine) {
+		r->mine = NEW(bracket_t, K_BRACKET);
+		r->mine->round = r;
+	}
+	bracket_t *b = r->mine;
+	if (b) b->count = 0;
+	for (int i = 0; b && i < D.entries->count; i++) {
+		jv *e = D.entries->items[i];
+		if (!streq(jstr(e, "tournament"), r->tour->name) || (int)jnum(e, "round") != r->number) continue;
+		int64_t avatar = (int64_t)jnum(e, "avatar");
+		b->scores = grow(b->scores, b->count, sizeof(int64_t));
+		b->scores[b->count] = (int64_t)jnum(e, "score");
+		PUSH(b->users, b->count, avatar == me ? S.local : remote_user(avatar, KIND_SUMMARY));
+	}
+	db_close();
+	return r->mine;
+}
 static int joined(tour_t *t)
 {
-	for (int i = 0; i < t->nrounds; i++) if (t->rounds[i]->mine) return 1;
-	return 0;
+	int any = 0;
+	for (int i = 0; i < t->nrounds; i++) any |= refresh_round(t->rounds[i]) != NULL;
+	return any;
 }
 static tmgr_t *tmgr_of(intptr_t h) { return object_of(h, K_TMGR); }
 
@@ -2014,14 +2353,18 @@ EXPORT int NGSTournamentRound_Join(intptr_t h)
 	int64_t now = now_ms();
 	if (!r || !S.local) return SO_INVALID_OBJECT;
 	if (now < r->tour->join_start || now > r->tour->join_end) return SO_NOT_AVAILABLE;
-	if (!r->mine) {
-		bracket_t *b = NEW(bracket_t, K_BRACKET);
-		b->round = r;
-		b->scores = grow(b->scores, b->count, sizeof(int64_t));
-		b->scores[b->count] = 0;
-		PUSH(b->users, b->count, S.local);
-		r->mine = b;
+	db_open();
+	if (!my_entry(r)) {
+		text_t t = { 0 };
+		tstr(&t, "{\"tournament\":");
+		tjson(&t, r->tour->name);
+		tfmt(&t, ",\"round\":%lld", r->number);
+		tfmt(&t, ",\"avatar\":%lld,\"score\":0}", S.local->avatar);
+		jpush(D.entries, jtext(&t));
+		D.changed = 1;
 	}
+	db_close();
+	refresh_round(r);
 	notify(h, "ReceiveNotifyObjectFinishedSendToServer", NULL);
 	return SO_PENDING;
 }
@@ -2029,13 +2372,18 @@ EXPORT int NGSTournamentRound_RefreshStatusFromServer(intptr_t h)
 {
 	round_t *r = round_of(h);
 	if (!r) return SO_INVALID_OBJECT;
+	refresh_round(r);
 	r->h.last_read = SO_SUCCESS;
 	notify(h, "ReceiveNotifyObjectFinishedGetFromServer", NULL);
 	return SO_PENDING;
 }
-/** No prizes are set on this server's tournaments. */
-EXPORT intptr_t NGSTournamentRound_GetPrizeReferenceForPlace(intptr_t h, int place) { (void)h; (void)place; return 0; }
-EXPORT intptr_t NGSTournamentRound_GetMyBracket(intptr_t h) { round_t *r = round_of(h); return r ? HANDLE(r->mine) : 0; }
+/** The award for a place, the first being 1, from the tournament's prizes. */
+EXPORT intptr_t NGSTournamentRound_GetPrizeReferenceForPlace(intptr_t h, int place)
+{
+	round_t *r = round_of(h);
+	return (r && place >= 1 && place <= r->tour->nprizes) ? r->tour->prizes[place - 1] : 0;
+}
+EXPORT intptr_t NGSTournamentRound_GetMyBracket(intptr_t h) { round_t *r = round_of(h); return r ? HANDLE(refresh_round(r)) : 0; }
 EXPORT int64_t NGSTournamentRound_GetJoinStartDateMS(intptr_t h) { round_t *r = round_of(h); return r ? r->tour->join_start : 0; }
 EXPORT int64_t NGSTournamentRound_GetJoinEndDateMS(intptr_t h) { round_t *r = round_of(h); return r ? r->tour->join_end : 0; }
 EXPORT int64_t NGSTournamentRound_GetPlayStartDateMS(intptr_t h) { round_t *r = round_of(h); return r ? r->tour->play_start : 0; }
@@ -2112,11 +2460,16 @@ EXPORT int NGSTournamentBracket_SubmitScoreToServer(intptr_t h, int64_t score)
 	int i = participant(b, HANDLE(S.local));
 	if (!b) return SO_INVALID_OBJECT;
 	if (i < 0 || now < b->round->tour->play_start || now > b->round->tour->play_end) return SO_NOT_AVAILABLE;
-	b->scores[i] = score;
+	db_open();
+	jv *e = my_entry(b->round);
+	if (e) jget(e, "score")->n = (uint64_t)score;
+	D.changed = 1;
+	db_close();
+	refresh_round(b->round);
 	notify(h, "ReceiveNotifyObjectFinishedSendToServer", NULL);
 	return SO_PENDING;
 }
-EXPORT int NGSTournamentBracket_GetPrizeForRank(intptr_t h, int64_t rank) { (void)h; (void)rank; return 0; }
+EXPORT int NGSTournamentBracket_GetPrizeForRank(intptr_t h, int64_t rank) { bracket_t *b = bracket_of(h); return b && rank >= 1 && rank <= b->round->tour->nprizes; }
 
 /* ---------------------------------------------------------------- tamper prevention */
 

@@ -5,8 +5,7 @@ using Xunit;
 
 /// <summary>
 /// The account jobs (jobs.md section B): the social login GServeManager runs, a session conflict
-/// it is told of, gifts that reach the player's message queue, and the tournament list the
-/// profile manager asks for.
+/// the server raises, and the tournament list the profile manager asks for.
 /// </summary>
 public class AccountTests : World
 {
@@ -52,29 +51,31 @@ public class AccountTests : World
 		Assert.Equal(avatar, WELBELIX.LocalUser.GetMessageQueue().GetRecipientId());
 	}
 
-	[Fact]
-	public void SessionConflictBeforeTheProfileLoadsIsResolvedWithTheServersSave()
+	/// <summary>
+	/// The player's account on another device (World.OtherDevice): the device takes the account's
+	/// save at its first login, the player earns 500 SC and the game saves, to the server too.
+	/// </summary>
+	internal static void PlayOnAnotherDevice(string nick)
 	{
-		// The server keeps the first save; this device plays on and earns 500 SC.
-		ProfileManager profiles = StartAfterLogin();
-		string serverSave = WELBELIX.LocalUser.GetUserAsString(GServeUtil.collectionsRequired, GServeUtil.collectionsRequired.Length);
+		ProfileManager profiles = StartAfterGamespyLogin(nick);
 		profiles.PlayerProfile.PlayerData.AddSoftCurrency(500, "mission reward");
 		profiles.SaveProfile();
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
+	}
 
+	[Fact]
+	public void SessionConflictWithAnotherDevicesLaterSaveIsResolvedWithThatSave()
+	{
+		// This device makes the account's first save; then the account plays on another device.
+		StartAfterGamespyLogin("TravellingPlayer");
+		Assert.Equal(0, GameApp.Instance.ProfileManager.PlayerProfile.PlayerData.GetSoftCurrency());
 		GameApp.Instance.GServeManager.HandleApplicationQuit();
 		Engine.Reset();
+		RunOtherDevice("save", "TravellingPlayer");
+
+		// At this device's next login the server finds the account saved later elsewhere.
 		GServeManager gserve = Launch();
-		Assert.True(Engine.RunUntil(() => WELBELIX.LocalUser.IsAuthenticated(), 100));
-
-		// The stand-in never finds a conflict: the test sends the notification the native library
-		// would, through the player's UnitySendMessage to the default receiver.
-		bool notified = false;
-		gserve.sessionConflictNotification += () => notified = true;
-		WELBELIXRemoteUser server = WELBELIXRemoteUser.GetUserFromStream(serverSave);
-		GameObject.Find("GServeManager").SendMessage("HandleGeneralGserveMessage",
-			WELBELIX.LocalUser.GetNativeInstanceReference() + ":ReceiveNotifySessionConflict:" + server.GetNativeInstanceReference() + ":" + gserve.GetAnonymousNetworkId());
-
-		Assert.True(notified && gserve.HasSessionConflict);
+		Assert.True(Engine.RunUntil(() => gserve.HasSessionConflict, 600));
 		Assert.False(gserve.IsLoggedIn());
 
 		// InitScript.WaitForLoginCompletion shows both saves on SessionConflictScreen.
@@ -85,41 +86,16 @@ public class AccountTests : World
 		});
 		gserve.BeginResolvingSessionConflict();
 		screen.Init(gserve.ConflictLoalUser, gserve.ConflictRemoteUser);
-		Assert.Equal("500", screen.localPlayer.xplodiumLabel.text);
-		Assert.Equal("0", screen.remotePlayer.xplodiumLabel.text);
+		Assert.Equal("0", screen.localPlayer.xplodiumLabel.text);
+		Assert.Equal("500", screen.remotePlayer.xplodiumLabel.text);
+		Assert.Equal(DateTime.Now.Year, DateTime.Parse(screen.remotePlayer.lastPlayedLabel.text).Year);
 
 		// InitScript.RemoteSelected
 		gserve.EndResolvingSessionConflict(false);
 
 		Assert.True(gserve.IsLoggedIn());
 		GameApp.Instance.ProfileManager.LoadAll();
-		Assert.Equal(0, GameApp.Instance.ProfileManager.PlayerProfile.PlayerData.GetSoftCurrency());
-	}
-
-	[Fact]
-	public void GiftsSentToThePlayerArePaidOutSavedAndAcknowledged()
-	{
-		StartAfterLogin();
-		// The queue's handler is registered when a saved profile loads.
-		ProfileManager profiles = RestartAfterLogin();
-		LocalProfile player = profiles.PlayerProfile;
-		WELBELIXMessageQueue queue = WELBELIX.LocalUser.GetMessageQueue();
-
-		// The stand-in's server holds only this player, so the gifts are addressed through its own user.
-		WELBELIX.LocalUser.SendSoftCurrency("Welcome back", 100, 3600, null);
-		WELBELIX.LocalUser.SendHardCurrency("Welcome back", 5, 3600, null);
-		WELBELIX.LocalUser.SendItem("Welcome back", "Health_Pack_1", 2, 3600, null);
-
-		// The next poll of the queue brings the gifts to ReceiveNotifyMessagesReceived.
-		Assert.True(Engine.RunUntil(() => player.PlayerData.GetSoftCurrency() == 100 && profiles.GetNumGServeMessages() == 0, 1000));
-		Assert.Equal(32 + 5, player.PlayerData.GetHardCurrency());
-		Assert.Equal(2, player.Inventory.GetItemCount("Health_Pack_1"));
-		Assert.Equal(0, queue.GetNumMessagesToProcess());
-
-		player = RestartAfterLogin().PlayerProfile;
-		Assert.Equal(100, player.PlayerData.GetSoftCurrency());
-		Assert.Equal(32 + 5, player.PlayerData.GetHardCurrency());
-		Assert.Equal(2, player.Inventory.GetItemCount("Health_Pack_1"));
+		Assert.Equal(500, GameApp.Instance.ProfileManager.PlayerProfile.PlayerData.GetSoftCurrency());
 	}
 
 	[Fact]
@@ -127,7 +103,8 @@ public class AccountTests : World
 	{
 		long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 		string open = "|" + (now - 60000) + "|" + (now + 3600000) + "|" + (now - 60000) + "|" + (now + 7200000) + "|1|2|8";
-		File.WriteAllLines(Path.Combine(Application.persistentDataPath, "ngserv_tournaments.txt"), new[]
+		// The server's tournaments file, in its folder.
+		File.WriteAllLines(Path.Combine(Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "ngserv")).FullName, "ngserv_tournaments.txt"), new[]
 		{
 			"Rookies|x|0|4" + open,
 			"Veterans|x|5|99" + open,

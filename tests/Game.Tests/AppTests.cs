@@ -92,19 +92,18 @@ public class AppTests : World
 	[Fact]
 	public void ServerRefusingTheAppVersionOffersTheUpdateWhichOpensTheStore()
 	{
+		// The server takes clients from 9.0.0 on; this one is 0.0.0, as GAME_CLIENT_VERSION is not set.
+		File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "ngserv")).FullName, "ngserv_min_version.txt"), "9.0.0\n");
 		GServeManager gserve = Launch();
-		Assert.True(Engine.RunUntil(() => gserve.IsLoggedIn() && !gserve.IsLoggingIn, 100));
 		PopupsQueueManager popups = Spawn<PopupsQueueManager>("Popups", m =>
 			m.yesNoPopupPrefab = (GameObject)Resources.Load("Prefabs/Popups/YesNoPopup"));
 		// LoginScreen.VersionInvalid
 		gserve.versionInvalidNotification += () => gserve.ShowUpgradeDialog(popups);
 		Application.lastOpenedURL = null;
 
-		// The stand-in's server takes any version: the test sends the login result the native library would.
-		GameObject.Find("GServeManager").SendMessage("HandleGeneralGserveMessage", WELBELIX.LocalUser.GetNativeInstanceReference()
-			+ ":ReceiveNotifyUserLogin:" + (int)WELBELIXServerObject.ErrorCode.WELBELIX_INCORRECT_APP_VERSION + ":" + gserve.GetAnonymousNetworkId());
-
-		Assert.True(gserve.IsUpdateAvailable && gserve.ShouldIgnoreForcedUpdate);
+		Assert.True(Engine.RunUntil(() => gserve.IsUpdateAvailable, 100));
+		Assert.True(gserve.ShouldIgnoreForcedUpdate);
+		Assert.False(WELBELIX.LocalUser.IsAuthenticated());
 		Engine.Run(3);
 		YesNoPopup popup = popups.GetActivePopup().GetComponent<YesNoPopup>();
 		popup.transform.Find("Main/YesButton").gameObject.SendMessage("OnClick");

@@ -17,61 +17,10 @@ using Xunit;
 /// The multiplayer jobs: online co-op matchmaking through GameSpy, co-op invites and pending
 /// friend requests, on the game as it starts on a device with an account, which signs it in to
 /// GameSpy. The game reads the device's e-mail once a run (GameApp keeps it in a static), so every
-/// start in this process is the same device; a second player's device can't run beside it.
+/// start in this process is the same device; a second player's device is a second process.
 /// </summary>
 public class MultiplayerTests : World
 {
-	const string EmailSetting = "DEVICE_ACCOUNT_EMAIL";
-	const string DeviceEmail = "player@example.com";
-	readonly string savedEmail = Environment.GetEnvironmentVariable(EmailSetting);
-
-	/// <summary>
-	/// Ends the run as the process would, with what the game keeps for a whole run in statics that
-	/// Engine.Reset doesn't reach: the device's e-mail (GameApp) and the GameSpy password and nick
-	/// (Gamespy_Authenticate), so that a later test starts on a device with no account again.
-	/// </summary>
-	public override void Dispose()
-	{
-		Environment.SetEnvironmentVariable(EmailSetting, savedEmail);
-		ForgetStatic(typeof(GameApp), "deviceEmail");
-		ForgetStatic(typeof(Gamespy_Authenticate), "password");
-		ForgetStatic(typeof(Gamespy_Authenticate), "uniqueNick");
-		base.Dispose();
-	}
-
-	static void ForgetStatic(Type type, string field)
-	{
-		type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-	}
-
-	/// <summary>
-	/// Starts the game and loads the player's profile once the login is done, as InitScript does:
-	/// the GameSpy login that starts with the game on a device with an account, whose new GameSpy
-	/// account is asked for its nick in the native dialog, which the player answers as soon as it
-	/// shows.
-	/// </summary>
-	static ProfileManager StartAfterGamespyLogin(string nick, string email = DeviceEmail)
-	{
-		Environment.SetEnvironmentVariable(EmailSetting, email);
-		GServeManager gserve = Launch();
-		Assert.True(Engine.RunUntil(() =>
-		{
-			GameApp.Instance.SendMessage("NativeInputDialogCallback", nick);
-			return Gamespy_Authenticate.Instance.AuthenticationSucessful && Gamespy_Authenticate.UniqueNick == nick
-				&& gserve.IsLoggedIn() && !gserve.IsLoggingIn;
-		}, 600));
-		GameApp.Instance.ProfileManager.LoadAll();
-		return GameApp.Instance.ProfileManager;
-	}
-
-	/// <summary>Quits as the game does and starts again on the same device.</summary>
-	static ProfileManager RestartAfterGamespyLogin(string nick)
-	{
-		GameApp.Instance.GServeManager.HandleApplicationQuit();
-		Engine.Reset();
-		return StartAfterGamespyLogin(nick);
-	}
-
 	[Fact]
 	public void CoopSearchFindingNoGameHostsOneListedOnGamespy()
 	{
@@ -177,21 +126,34 @@ public class MultiplayerTests : World
 	}
 
 	/// <summary>
-	/// The other player of CoopPlayersExchangeMessagesInAMatchAndTheOneLeftLosesTheConnection, a second
-	/// process of this program as on a second device: its data folder is the argument, and the
-	/// GameSpy servers' data is the test's. It leaves the match once it has the test's message.
+	/// Another device (World.OtherDevice), a second process of this program: its data folder is the
+	/// first argument and what its player does the second; the servers' data is the test's.
 	/// </summary>
 	public static int Main(string[] args)
 	{
 		Engine.DataPath = args[0];
 		Engine.Reset();
+		switch (args[1])
+		{
+			case "save": AccountTests.PlayOnAnotherDevice(args[2]); break;
+			case "gift": SendGiftAndInvite(int.Parse(args[2]), args[3]); break;
+			default: JoinAndLeaveMatch(); break;
+		}
+		Console.WriteLine(string.Join("\n", Engine.Exceptions));
+		return Engine.Exceptions.Count;
+	}
+
+	/// <summary>
+	/// The other player of CoopPlayersExchangeMessagesInAMatchAndTheOneLeftLosesTheConnection: it
+	/// leaves the match once it has the test's message.
+	/// </summary>
+	static void JoinAndLeaveMatch()
+	{
 		List<byte[]> received = new List<byte[]>();
 		Multiplayer multiplayer = BeginCoop("JoiningPlayer", "joiner@example.com", received);
 		PlayMatch(multiplayer, received, () => "");
 		GUI.Press("Cancel Match");
 		RunLive(() => false, 1);
-		Console.WriteLine(string.Join("\n", Engine.Exceptions));
-		return Engine.Exceptions.Count;
 	}
 
 	[Fact]
@@ -203,19 +165,9 @@ public class MultiplayerTests : World
 		Assert.True(RunLive(() => Gamespy_AutoMatch.Instance != null && Gamespy_AutoMatch.Instance.GetStatus() == Gamespy_AutoMatch.AutoMatchState.HOST_WAITING, 20));
 		RunLive(() => false, 1);
 
-		ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-		start.ArgumentList.Add("exec");
-		start.ArgumentList.Add(typeof(MultiplayerTests).Assembly.Location);
-		start.ArgumentList.Add(Path.Combine(dataDir, "joiner"));
-		start.Environment["GAMESPY_DATA_DIR"] = Path.Combine(dataDir, "gamespy");
 		StringBuilder output = new StringBuilder();
-		using (Process joiner = new Process { StartInfo = start })
+		using (Process joiner = OtherDevice(output, "coop"))
 		{
-			joiner.OutputDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
-			joiner.ErrorDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
-			joiner.Start();
-			joiner.BeginOutputReadLine();
-			joiner.BeginErrorReadLine();
 			Func<string> partner = () => { lock (output) return "\nThe other player's process:\n" + output; };
 			try
 			{
@@ -232,20 +184,35 @@ public class MultiplayerTests : World
 		}
 	}
 
+	/// <summary>
+	/// The other player of GiftAndInviteFromAFriendsGameReachThePlayer, a GameSpy friend of the
+	/// player with the profile id and nick: the friend list comes at the next start, then the
+	/// player presses TESTGServer's "Send Gift" and the brotherhood's invite
+	/// (FriendBroListItem.InvitePressed, through RemoteProfile.SendMessage).
+	/// </summary>
+	static void SendGiftAndInvite(int friendId, string friendNick)
+	{
+		StartAfterGamespyLogin("GivingPlayer", "giver@example.com");
+		StoreFriendRequest(Gamespy_Authenticate.Instance.Gamespy_Account.SecurityToken, "GivingPlayer", friendId, friendNick, "true");
+		RestartAfterGamespyLogin("GivingPlayer");
+		Assert.True(Engine.RunUntil(() => WELBELIX.LocalUser.GetFriendList().Size() == 1, 600));
+		WELBELIXRemoteUser friend = WELBELIX.LocalUser.GetFriendList().GetElementAt(0);
+		friend.SendSoftCurrency("Test Gift", 100, 24 * 3600, null);
+		friend.SendMessage("invite:" + Gamespy_Authenticate.UniqueNick, 180ul);
+	}
+
 	[Fact]
-	public void InviteFromAFriendBecomesACoopInvite()
+	public void GiftAndInviteFromAFriendsGameReachThePlayer()
 	{
 		// The profile's message queue is listened to once a saved profile loads: from the second start on.
-		StartAfterGamespyLogin("InvitedPlayer");
-		RestartAfterGamespyLogin("InvitedPlayer");
+		StartAfterGamespyLogin("GiftedPlayer");
+		LocalProfile player = RestartAfterGamespyLogin("GiftedPlayer").PlayerProfile;
+		RunOtherDevice("gift", Gamespy_Authenticate.Instance.Gamespy_Account.Authenticate_ProfileId.ToString(), "GiftedPlayer");
 
-		// The message a friend's FriendBroListItem.InvitePressed sends this player
-		// (RemoteProfile.SendMessage). The gServe stand-in has one player a run, so the same call is
-		// made here on this player's own user.
-		WELBELIX.LocalUser.SendMessage("invite:InvitingFriend", 180ul);
-
-		Assert.True(Engine.RunUntil(() => GameApp.Instance.isInviteAvailable, 30 * 40));
-		Assert.Equal("InvitingFriend", GameApp.Instance.inviter);
+		// The queue's next poll brings both.
+		Assert.True(Engine.RunUntil(() => player.PlayerData.GetSoftCurrency() == 100 && GameApp.Instance.isInviteAvailable, 30 * 40));
+		Assert.Equal("GivingPlayer", GameApp.Instance.inviter);
+		Assert.True(Engine.RunUntil(() => WELBELIX.LocalUser.GetMessageQueue().GetNumMessagesToProcess() == 0, 30 * 40));
 	}
 
 	/// <summary>
@@ -259,13 +226,22 @@ public class MultiplayerTests : World
 		account.SetGameCredentials(Gamespy_Authenticate.gameName, Gamespy_Authenticate.gameId, Gamespy_Authenticate.secretKey, Gamespy_Authenticate.accessKey);
 		Assert.True(Engine.RunUntil(() => account.Create(101, 103, email, email, "password") == RequestState.Complete, 60));
 		Assert.True(Engine.RunUntil(() => account.Authenticate(101, 103, email, "password") == RequestState.Complete, 60));
-		GameDataTable table = new GameDataTable(account.SecurityToken, Gamespy_PendingApprovalManager.PendingApprovalTableName);
+		StoreFriendRequest(account.SecurityToken, nick, friendId, friendNick, "false");
+	}
+
+	/// <summary>
+	/// The request a player's Gamespy_FriendManager.AddFriend2 stores, answered yes when accept is
+	/// "true" as the friend's ApproveFriend leaves it.
+	/// </summary>
+	static void StoreFriendRequest(Gamespy.Auth.AuthSecurityToken securityToken, string nick, int friendId, string friendNick, string accept)
+	{
+		GameDataTable table = new GameDataTable(securityToken, Gamespy_PendingApprovalManager.PendingApprovalTableName);
 		Gamespy.Common.Record request = new Gamespy.Common.Record(new List<Field>
 		{
 			new Field("uniquenick", FieldType.asciiStringValue, nick),
 			new Field("friendid", FieldType.intValue, friendId.ToString()),
 			new Field("friendUniqueNick", FieldType.asciiStringValue, friendNick),
-			new Field("accept", FieldType.asciiStringValue, "false"),
+			new Field("accept", FieldType.asciiStringValue, accept),
 			new Field("block", FieldType.asciiStringValue, "false"),
 		});
 		Assert.True(Engine.RunUntil(() => table.CreateRecord(request) == RequestState.Complete, 60));

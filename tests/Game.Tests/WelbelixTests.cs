@@ -93,7 +93,7 @@ public class WelbelixTests : World
 	public void ATournamentManagerListsWhatItsQualificationParameterAllows()
 	{
 		long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-		File.WriteAllLines(Path.Combine(Application.persistentDataPath, "ngserv_tournaments.txt"), new[]
+		File.WriteAllLines(Path.Combine(Application.persistentDataPath, "ngserv", "ngserv_tournaments.txt"), new[]
 		{
 			"Veterans|x|10|99|" + (now - 60000) + "|" + (now + 3600000) + "|" + (now - 60000) + "|" + (now + 7200000) + "|1|2|8",
 			"Rookies|x|1|9|" + (now - 60000) + "|" + (now + 3600000) + "|" + (now - 60000) + "|" + (now + 7200000) + "|1|2|8",

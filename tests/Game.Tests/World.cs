@@ -1,5 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Reflection;
+using System.Text;
 using UnityEngine;
 using Xunit;
 
@@ -9,6 +12,9 @@ using Xunit;
 public abstract class World : IDisposable
 {
 	protected readonly string dataDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+	const string EmailSetting = "DEVICE_ACCOUNT_EMAIL";
+	protected const string DeviceEmail = "player@example.com";
+	readonly string savedEmail = Environment.GetEnvironmentVariable(EmailSetting);
 
 	protected World()
 	{
@@ -25,12 +31,86 @@ public abstract class World : IDisposable
 		string thrown = string.Join("\n", Engine.Exceptions);
 		Engine.Reset();
 		WELBELIX.Destroy();
+		// What the game keeps for a whole run in statics that Engine.Reset doesn't reach: the
+		// device's e-mail (GameApp) and the GameSpy password and nick (Gamespy_Authenticate).
+		Environment.SetEnvironmentVariable(EmailSetting, savedEmail);
+		ForgetStatic(typeof(GameApp), "deviceEmail");
+		ForgetStatic(typeof(Gamespy_Authenticate), "password");
+		ForgetStatic(typeof(Gamespy_Authenticate), "uniqueNick");
 		foreach (Type type in typeof(GameApp).Assembly.GetTypes())
 			if (type.BaseType != null && type.BaseType.IsGenericType && type.BaseType.GetGenericTypeDefinition() == typeof(SingletonClass<>))
 				type.BaseType.GetMethod("ResetInstance").Invoke(null, null);
 		if (Directory.Exists(dataDir))
 			Directory.Delete(dataDir, true);
 		Assert.True(thrown.Length == 0, thrown);
+	}
+
+	static void ForgetStatic(Type type, string field)
+	{
+		type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+	}
+
+	/// <summary>
+	/// Starts the game and loads the player's profile once the login is done, as InitScript does:
+	/// the GameSpy login that starts with the game on a device with an account, whose new GameSpy
+	/// account is asked for its nick in the native dialog, which the player answers as soon as it
+	/// shows. The game reads the device's e-mail once a run.
+	/// </summary>
+	protected static ProfileManager StartAfterGamespyLogin(string nick, string email = DeviceEmail)
+	{
+		Environment.SetEnvironmentVariable(EmailSetting, email);
+		GServeManager gserve = Launch();
+		Assert.True(Engine.RunUntil(() =>
+		{
+			GameApp.Instance.SendMessage("NativeInputDialogCallback", nick);
+			return Gamespy_Authenticate.Instance.AuthenticationSucessful && Gamespy_Authenticate.UniqueNick == nick
+				&& gserve.IsLoggedIn() && !gserve.IsLoggingIn;
+		}, 600));
+		GameApp.Instance.ProfileManager.LoadAll();
+		return GameApp.Instance.ProfileManager;
+	}
+
+	/// <summary>Quits as the game does and starts again on the same device.</summary>
+	protected static ProfileManager RestartAfterGamespyLogin(string nick)
+	{
+		string email = GameApp.Instance.GetDeviceEmail();
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
+		Engine.Reset();
+		return StartAfterGamespyLogin(nick, email);
+	}
+
+	/// <summary>
+	/// Another device, a second process of this program (its Main) with its own data folder and
+	/// the servers' data of this test's device: GameSpy's, and the native library's server's.
+	/// </summary>
+	protected Process OtherDevice(StringBuilder output, params string[] args)
+	{
+		ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+		start.ArgumentList.Add("exec");
+		start.ArgumentList.Add(typeof(World).Assembly.Location);
+		start.ArgumentList.Add(Path.Combine(dataDir, "other-device"));
+		foreach (string arg in args)
+			start.ArgumentList.Add(arg);
+		start.Environment["GAMESPY_DATA_DIR"] = Path.Combine(dataDir, "gamespy");
+		start.Environment["NGSERV_DATA_DIR"] = Path.Combine(dataDir, "ngserv");
+		Process process = new Process { StartInfo = start };
+		process.OutputDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
+		process.ErrorDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
+		process.Start();
+		process.BeginOutputReadLine();
+		process.BeginErrorReadLine();
+		return process;
+	}
+
+	/// <summary>Runs what another device does to its end.</summary>
+	protected void RunOtherDevice(params string[] args)
+	{
+		StringBuilder output = new StringBuilder();
+		using (Process process = OtherDevice(output, args))
+		{
+			Assert.True(process.WaitForExit(120000) && process.ExitCode == 0, "The other device:\n" + output);
+			process.WaitForExit();
+		}
 	}
 
 	/// <summary>Makes objects as a scene holds them: Awake runs when the build ends.</summary>
