@@ -3,6 +3,7 @@
 // them it loads itself, from the files under 002_Gamespy/Resources/ and through the stand-ins.
 using System;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 public static class Scenes
@@ -54,19 +55,17 @@ public static class Scenes
 		app.localizationManagerPrefab = (GameObject)Resources.Load("Managers/Localization");
 		app.achievementManagerPrefab = (GameObject)Resources.Load("Managers/AchievementManager");
 		app.localizedFonts = new UIFont[0];
+		app.defaultBroListPrefab = (GameObject)Resources.Load("Prefabs/DefaultBroList");
 	}
 
 	static void Init()
 	{
 		initScript = new GameObject("InitScript").AddComponent<InitScript>();
 		initScript.loadingText = Child<UILabel>(initScript.gameObject, "LoadingText");
-		LoginScreen login = Screen<LoginScreen>("LoginScreen");
-		login.popupsQueueManager = Popups(login.gameObject);
-		login.gameCenterButton = Child<MutableButton>(login.gameObject, "GameCenterButton");
-		login.facebookButton = Child<MutableButton>(login.gameObject, "FacebookButton");
-		login.continueButton = Child<MutableButton>(login.gameObject, "ContinueButton");
-		login.gameCenterAliasLabel = Child<UILabel>(login.gameObject, "GameCenterAlias");
-		login.facebookAliasLabel = Child<UILabel>(login.gameObject, "FacebookAlias");
+		PopupsQueueManager popups = Popups(null);
+		LoginScreen login = Fill(Screen<LoginScreen>("LoginScreen"), 2, popups);
+		foreach (string handler in new[] { "GameCenterLoginPressed", "FacebookLoginPressed", "ContinuePressed" })
+			Button(login.gameObject, handler);
 		login.gameObject.SetActiveRecursively(false);
 		SessionConflictScreen conflict = Screen<SessionConflictScreen>("SessionConflictScreen");
 		conflict.localPlayer = ConflictLabels(conflict.gameObject, "Local");
@@ -92,15 +91,151 @@ public static class Scenes
 		ShellManager shell = new GameObject("ShellManager").AddComponent<ShellManager>();
 		Child<Camera>(shell.gameObject, "Camera");
 		shell.blockInputCollider = shell.gameObject.AddComponent<BoxCollider>();
+		shell.bro1 = Child<StateMachine>(shell.gameObject, "Bro1");
+		shell.bro2 = Child<StateMachine>(shell.gameObject, "Bro2");
 		shell.menuInfoBar = InfoBar(shell.gameObject);
 		shell.popupManager = Popups(shell.gameObject);
-		MainV2Menu main = Child<MainV2Menu>(shell.gameObject, "MainMenu");
-		main.gameObject.AddComponent<ControlStateController>();
-		main.parent = shell;
-		shell.mainMenu = main;
-		shell.bankPopupControl = Child<ControlStateController>(shell.gameObject, "BankPopup");
-		shell.optionsPopupControl = Child<ControlStateController>(shell.gameObject, "OptionsPopup");
+		Component[] shared = { shell, shell.popupManager, shell.menuInfoBar };
+		UIPrefabsManager prefabs = Child<UIPrefabsManager>(shell.gameObject, "UIPrefabsManager");
+		prefabs.iconAtlases = new UIPrefabsManager.AtlasInfo[0];
+		foreach (string list in new[] { "blackMarketItemPrefabs", "blackMarketBigItemPrefabs", "blackMarketItemPopupPrefabs" })
+			typeof(UIPrefabsManager).GetField(list).SetValue(prefabs, new[] { new UIPrefabsManager.PrefabInfo { id = "", prefab = (GameObject)Resources.Load("Prefabs/UIPrefabsManager/" + list.Replace("Big", "")) } });
+		Fill(shell.menuInfoBar, 1, shared);
+		Button(shell.menuInfoBar.gameObject, "BankPressed", shell.gameObject);
+		Button(shell.menuInfoBar.gameObject, "OptionsPressed", shell.gameObject);
+		Button(shell.menuInfoBar.menuButton.gameObject, "MenuButtonPressed", shell.gameObject);
+		Button(shell.menuInfoBar.backButton.gameObject, "BackButtonPressed", shell.gameObject);
+		shell.mainMenu = Menu<MainV2Menu>(shell, "MainMenu", shared, "ArmoryButtonPressed", "BrotherhoodButtonPressed", "SinglePlayerButtonPressed", "CooperativeButtonPressed", "TournamentButtonPressed", "SwitchWeaponPressed");
+		foreach (string handler in new[] { "BlackMarketPressed", "CollectionsPressed", "MoreGamesPressed" })
+			Button(shell.mainMenu.gameObject, handler, shell.gameObject);
+		shell.wrapupV2Menu = Menu<WrapupV2Menu>(shell, "WrapupMenu", shared, "OnMenuDismiss", "AddFriendPressed");
+		TweenPosition bringIn = shell.wrapupV2Menu.gameObject.AddComponent<TweenPosition>();
+		bringIn.tweenGroup = 2;
+		bringIn.eventReceiver = shell.wrapupV2Menu.gameObject;
+		bringIn.callWhenFinished = "OnEnterComplete";
+		shell.armoryV2Menu = Menu<ArmoryV2Menu>(shell, "ArmoryMenu", shared, "GunsPressed", "ModsPressed", "ReturnPressed", "UpgradeWeaponPressed", "UpgradeColorPressed", "AttachmentUnequipPressed");
+		shell.blackMarketMenu = Menu<BlackMarketMenu>(shell, "BlackMarketMenu", shared, "SpecialsPressed", "GunsPressed");
+		shell.collectionsMenu = Menu<CollectionsMenu>(shell, "CollectionsMenu", shared, "ArmorPressed", "ModsPressed");
+		shell.brotherhoodMenu = Menu<BrotherhoodMenu>(shell, "BrotherhoodMenu", shared);
+		Child<UIXTable>(shell.brotherhoodMenu.gameObject, "BroList");
+		shell.planetV2Menu_SP = Menu<PlanetMenu>(shell, "PlanetMenu", shared);
+		shell.planetV2Menu_COOP = Menu<ArcadePlanetMenu>(shell, "ArcadePlanetMenu", shared);
+		shell.tournamentMenu = Menu<TournamentMenu>(shell, "TournamentMenu", shared);
+		shell.recommendationMenu = Menu<RecommendationMenu>(shell, "RecommendationMenu", shared, "StartMissionPressed");
+		shell.bankPopupPanel = Bank(shell, shared);
+		shell.bankPopupControl = shell.bankPopupPanel.GetComponent<ControlStateController>();
+		shell.optionsPopupPanel = Options(shell, shared);
+		shell.optionsPopupControl = shell.optionsPopupPanel.GetComponent<ControlStateController>();
 		shell.menuBackgroundControl = Child<ControlStateController>(shell.gameObject, "MenuBackground");
+	}
+
+	/// <summary>
+	/// The bank popup with the IAP categories of the item data; its tiles are copies of one the
+	/// scene holds, inactive, under the popup, whose buy button sends to the popup.
+	/// </summary>
+	static BankPopup Bank(ShellManager shell, Component[] shared)
+	{
+		BankPopup bank = Menu<BankPopup>(shell, "BankPopup", shared, "ScrollRightPressed", "ScrollLeftPressed");
+		bank.IAPCategoryName = "IAPS";
+		bank.HCCategoryName = "HC";
+		bank.SCCategoryName = "SC";
+		BankItem tile = Fill(Child<BankItem>(bank.gameObject, "BankItem"), 1);
+		UIButtonMessageWithParam buy = Child<UIButtonMessageWithParam>(tile.gameObject, "Button");
+		buy.target = bank.gameObject;
+		buy.functionName = "BuyPressed";
+		Child<UILabel>(buy.gameObject, "Buy Label");
+		tile.gameObject.active = false;
+		bank.bankItemPrefab = tile.gameObject;
+		return bank;
+	}
+
+	/// <summary>
+	/// The options popup, whose Awake finds its rows by name (the notification row is a copy of the
+	/// music row), with the about and magnet options panels it brings in.
+	/// </summary>
+	static OptionsPopup Options(ShellManager shell, Component[] shared)
+	{
+		GameObject options = new GameObject("OptionsPopup");
+		options.transform.parent = shell.transform;
+		Child<Transform>(options, "Panel");
+		Child<UILabel>(options, "MusicLabel");
+		Child<UILabel>(options, "SFXLabel");
+		Child<UILabel>(options, "FacebookIcon");
+		Button(options, "ToggleMusicPressed", options, "MusicToggleButton");
+		Button(options, "ToggleSfxPressed", options, "SfxToggleButton");
+		Button(options, "AboutPressed", options, "AboutButton");
+		Button(options, "PrivacyPressed", options, "PrivacyButton");
+		Button(options, "CreditsPressed", options, "CreditsButton");
+		Button(options, "MagnetPressed", options, "MagnetButton");
+		options.AddComponent<ControlStateController>();
+		OptionsPopup popup = options.AddComponent<OptionsPopup>();
+		AboutPopup about = Menu<AboutPopup>(options.transform, "AboutPopup", shared, "AboutCancelPressed");
+		about.aboutTextLabel.gameObject.AddComponent<UILocalize>();
+		popup.aboutTextPanel = about.gameObject;
+		MagnetOptionsPopup magnet = Menu<MagnetOptionsPopup>(options.transform, "MagnetOptionsPopup", shared, "ToggleStatsNotifyPressed", "ToggleAutoStatsNotifyPressed");
+		magnet.nicknameInput.label = Child<UILabel>(magnet.nicknameInput.gameObject, "Label");
+		popup.magnetOptionsPanel = magnet.gameObject;
+		Fill(popup, 2, shared);
+		popup.facebookLoginButton.name = "LoginFacebookButton";
+		popup.facebookLoginButton.buttonMessage.target = options;
+		return popup;
+	}
+
+	/// <summary>A menu or popup of the menu scene, brought in and out by its own controller, with a button for each handler named.</summary>
+	static T Menu<T>(Component parent, string name, Component[] shared, params string[] handlers) where T : Component
+	{
+		T menu = Child<T>(parent.gameObject, name);
+		menu.gameObject.AddComponent<ControlStateController>();
+		Fill(menu, 2, shared);
+		foreach (string handler in handlers)
+			Button(menu.gameObject, handler);
+		return menu;
+	}
+
+	/// <summary>
+	/// Gives a screen's unset public fields what its scene file holds: an array empty, a string empty,
+	/// a serializable class made, a prefab field the prefab file Prefabs/SCREENTYPE/FIELD, one of
+	/// shared where it takes that, and else a child object named after the field with the field's
+	/// component, a game script's own fields filled in turn, depth levels down.
+	/// </summary>
+	static T Fill<T>(T screen, int depth, params Component[] shared) where T : Component
+	{
+		foreach (FieldInfo field in screen.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+		{
+			Type type = field.FieldType;
+			object value = field.GetValue(screen);
+			if (value is UnityEngine.Object ? (UnityEngine.Object)value != null : value != null)
+				continue;
+			if (type.IsArray)
+				field.SetValue(screen, Array.CreateInstance(type.GetElementType(), 0));
+			else if (type == typeof(string))
+				field.SetValue(screen, string.Empty);
+			else if (field.IsDefined(typeof(NonSerializedAttribute)))
+				continue;
+			else if (field.Name.EndsWith("Prefab"))
+			{
+				GameObject prefab = (GameObject)Resources.Load("Prefabs/" + screen.GetType().Name + "/" + field.Name);
+				if (prefab != null)
+					field.SetValue(screen, type == typeof(GameObject) ? prefab : prefab.GetComponent(type));
+			}
+			else if (shared.FirstOrDefault(type.IsInstanceOfType) is Component known)
+				field.SetValue(screen, known);
+			else if (type == typeof(GameObject) || type == typeof(Transform))
+			{
+				GameObject child = Child<Transform>(screen.gameObject, field.Name).gameObject;
+				field.SetValue(screen, type == typeof(GameObject) ? child : child.transform);
+			}
+			else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && depth > 0)
+			{
+				Component child = Child(screen.gameObject, field.Name, type);
+				field.SetValue(screen, child);
+				if (type.Assembly == typeof(GameApp).Assembly)
+					Fill(child, depth - 1, shared);
+			}
+			else if (type.IsClass && type.IsDefined(typeof(SerializableAttribute)) && !typeof(UnityEngine.Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
+				field.SetValue(screen, Activator.CreateInstance(type));
+		}
+		return screen;
 	}
 
 	static T Screen<T>(string name) where T : Component
@@ -110,15 +245,21 @@ public static class Scenes
 
 	static T Child<T>(GameObject parent, string name) where T : Component
 	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		return go.AddComponent<T>();
+		return (T)Child(parent, name, typeof(T));
 	}
 
-	static void Button(GameObject target, string handler)
+	static Component Child(GameObject parent, string name, Type type)
 	{
-		UIButtonMessage button = Child<UIButtonMessage>(target, handler.Replace("Pressed", ""));
-		button.target = target;
+		GameObject go = new GameObject(name);
+		go.transform.parent = parent.transform;
+		return type == typeof(Transform) ? go.transform : go.AddComponent(type);
+	}
+
+	/// <summary>A button under parent that sends handler to target, parent itself by default.</summary>
+	static void Button(GameObject parent, string handler, GameObject target = null, string name = null)
+	{
+		UIButtonMessage button = Child<UIButtonMessage>(parent, name ?? handler.Replace("Pressed", ""));
+		button.target = target ?? parent;
 		button.functionName = handler;
 	}
 
@@ -135,7 +276,7 @@ public static class Scenes
 
 	static PopupsQueueManager Popups(GameObject parent)
 	{
-		PopupsQueueManager popups = Child<PopupsQueueManager>(parent, "Popups");
+		PopupsQueueManager popups = parent == null ? Screen<PopupsQueueManager>("Popups") : Child<PopupsQueueManager>(parent, "Popups");
 		popups.popupsParent = popups.transform;
 		popups.okPopupPrefab = (GameObject)Resources.Load("Prefabs/Popups/OkPopup");
 		popups.yesNoPopupPrefab = popups.okCancelPopupPrefab = (GameObject)Resources.Load("Prefabs/Popups/YesNoPopup");
@@ -201,13 +342,34 @@ public static class Scenes
 		return state;
 	}
 
-	/// <summary>Clicks the active button whose UIButtonMessage sends handler, as a player taps it.</summary>
-	public static bool Press(string handler)
+	/// <summary>
+	/// Clicks the active button that sends handler, as a player taps it; given as ROW/HANDLER, the
+	/// one in that row of a list: ROW is the item id the button carries, the name of an object
+	/// above it, or a text shown beside it (a label under the button's parent).
+	/// </summary>
+	public static bool Press(string press)
 	{
-		UIButtonMessage button = UnityEngine.Object.FindObjectsOfType(typeof(UIButtonMessage)).Cast<UIButtonMessage>().FirstOrDefault(b => b.functionName == handler);
-		if (button == null)
-			return false;
-		button.gameObject.SendMessage("OnClick");
-		return true;
+		int slash = press.LastIndexOf('/');
+		string row = slash < 0 ? null : press.Substring(0, slash), handler = press.Substring(slash + 1);
+		foreach (MonoBehaviour button in UnityEngine.Object.FindObjectsOfType(typeof(MonoBehaviour)))
+		{
+			UIButtonMessageWithParam withParam = button as UIButtonMessageWithParam;
+			if (((button as UIButtonMessage)?.functionName ?? withParam?.functionName) != handler)
+				continue;
+			if (row == null || withParam?.userParam?.ToString() == row || InRow(button.transform, row))
+			{
+				button.gameObject.SendMessage("OnClick");
+				return true;
+			}
+		}
+		return false;
+	}
+
+	static bool InRow(Transform button, string row)
+	{
+		for (Transform above = button; above != null; above = above.parent)
+			if (above.name == row)
+				return true;
+		return button.parent != null && button.parent.GetComponentsInChildren<UILabel>().Any(label => label.text == row);
 	}
 }
