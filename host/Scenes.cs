@@ -309,8 +309,8 @@ public static class Scenes
 	}
 
 	/// <summary>
-	/// True once no scene is loading and the player faces a screen of their own: bro select, the
-	/// main menu brought in, an error scene, or a mission scene loaded.
+	/// True once no scene is loading and the player faces a screen of their own: the login screen,
+	/// bro select, the main menu brought in, an error scene, or a mission scene loaded.
 	/// </summary>
 	public static bool WaitingForPlayer()
 	{
@@ -318,6 +318,8 @@ public static class Scenes
 		string scene = Application.loadedLevelName;
 		if (Application.isLoadingLevel || settings.SceneLoading)
 			return false;
+		if (scene == "Init_Scene" && initScript && initScript.loginScreen.isLoginScreenOpen)
+			return true;
 		if (scene == "Startup_Scene" || scene == "Init_Scene" || scene == "Loading_Scene")
 			return false;
 		// A mission scene's own objects, which are not built here, would take the loading screen away.
@@ -334,6 +336,8 @@ public static class Scenes
 	public static string State()
 	{
 		string state = "scene=" + Application.loadedLevelName;
+		if (Application.loadedLevelName == "Init_Scene" && initScript && initScript.loginScreen.isLoginScreenOpen)
+			state += " loginScreen=open";
 		if (Application.loadedLevelName == "Menu_V2_Scene" && ShellManager.Instance != null && ShellManager.Instance.ActiveMenu != null)
 			state += " activeMenu=" + ShellManager.Instance.ActiveMenu.name + " state=" + ShellManager.Instance.ActiveMenu.Controller.State;
 		state += " loadingScreenOpen=" + SingletonClass<GameSettings>.Instance.LoadingScreenOpen;

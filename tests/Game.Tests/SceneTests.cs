@@ -1,9 +1,27 @@
+using System;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
+using Zenmetor.Plugins.AInAppPurchase;
 
 /// <summary>The game started through the host's scenes, its screens reached by pressing their buttons.</summary>
 public class SceneTests : World
 {
+	public override void Dispose()
+	{
+		ForgetDevice();
+		base.Dispose();
+	}
+
+	/// <summary>The device's account, and what the game keeps of its GameSpy login for a whole run.</summary>
+	static void ForgetDevice()
+	{
+		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", null);
+		typeof(GameApp).GetField("deviceEmail", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		foreach (string field in new[] { "password", "uniqueNick" })
+			typeof(Gamespy_Authenticate).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+	}
+
 	static void Boot()
 	{
 		Scenes.Register();
@@ -69,5 +87,73 @@ public class SceneTests : World
 		Assert.Same(ShellManager.Instance.armoryV2Menu, ShellManager.Instance.ActiveMenu);
 		Assert.Equal(1, player.Inventory.GetItemCount("GUN_shotgun_001"));
 		Assert.Equal(300, player.PlayerData.GetSoftCurrency());
+	}
+
+	[Fact]
+	public void HCBoughtInTheBankIsCreditedAndKeptWhenTheStoreCompletesThePurchase()
+	{
+		LocalProfile player = StartAtMainMenu();
+		AInAppPurchase.CompleteNextPurchaseForTest();
+
+		Press("BankPressed", "com.zenmetor.gb2.hc_1/BuyPressed");
+
+		Assert.Equal(32 + 50, player.PlayerData.GetHardCurrency());
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
+		Engine.Reset();
+		Boot();
+		Assert.Equal(32 + 50, GameApp.Instance.ProfileManager.PlayerProfile.PlayerData.GetHardCurrency());
+	}
+
+	[Fact]
+	public void AlreadyPlayedOpensTheLoginScreenWhoseContinueLeadsBackToBroSelect()
+	{
+		Boot();
+		Press("AlreadyPlayedPressed");
+		Assert.True(UnityEngine.Object.FindObjectOfType<LoginScreen>().isLoginScreenOpen);
+
+		Press("ContinuePressed");
+		Assert.Equal("BroSelect_Scene", Application.loadedLevelName);
+	}
+
+	/// <summary>Starts the game on a device with an account, typing nick whenever the GameSpy sign-in asks for one.</summary>
+	static void StartOnDevice(string email, string nick, Func<bool> until)
+	{
+		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", email);
+		Scenes.Register();
+		Application.LoadLevel("Startup_Scene");
+		TypeNick(nick, until);
+	}
+
+	static void TypeNick(string nick, Func<bool> until)
+	{
+		Assert.True(Engine.RunUntil(() =>
+		{
+			if (GameApp.Instance != null)
+				GameApp.Instance.SendMessage("NativeInputDialogCallback", nick);
+			return until();
+		}, 3000));
+	}
+
+	/// <summary>
+	/// A device's first start signs in to GameSpy under a nick the player types; a nick another
+	/// device took is refused with a popup, and the one typed next is taken.
+	/// </summary>
+	[Fact]
+	public void NickTakenOnAnotherDeviceIsRefusedWithAPopupAndTheNextOneTaken()
+	{
+		StartOnDevice("first@example.com", "Bro", Scenes.WaitingForPlayer);
+		Assert.Equal("Bro", Gamespy_Authenticate.UniqueNick);
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
+		Engine.Reset();
+		ForgetDevice();
+
+		StartOnDevice("second@example.com", "Bro", () => PopupsQueueManager.Instance != null && PopupsQueueManager.Instance.GetActivePopup() != null);
+		YesNoPopup popup = PopupsQueueManager.Instance.GetActivePopup().GetComponent<YesNoPopup>();
+		Assert.Equal("Gamespy_NickName_Already_InUse", popup.MessageLabel);
+		popup.transform.Find("Main/OkButton").gameObject.SendMessage("OnClick");
+
+		TypeNick("Bro2", Scenes.WaitingForPlayer);
+		Assert.Equal("Bro2", Gamespy_Authenticate.UniqueNick);
+		Assert.Equal("BroSelect_Scene", Application.loadedLevelName);
 	}
 }
