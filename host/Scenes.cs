@@ -267,11 +267,7 @@ public static class Scenes
 	{
 		PlayerInfoBar bar = parent == null ? new GameObject("InfoBar").AddComponent<PlayerInfoBar>() : Child<PlayerInfoBar>(parent, "InfoBar");
 		bar.gameObject.AddComponent<ControlStateController>();
-		bar.levelLabel = Child<UILabel>(bar.gameObject, "Level");
-		bar.experienceSlider = Child<UISlider>(bar.gameObject, "Experience");
-		bar.softCurrencyLabel = Child<UILabel>(bar.gameObject, "SoftCurrency");
-		bar.hardCurrencyLabel = Child<UILabel>(bar.gameObject, "HardCurrency");
-		return bar;
+		return Fill(bar, 1);
 	}
 
 	static PopupsQueueManager Popups(GameObject parent)
@@ -280,7 +276,7 @@ public static class Scenes
 		popups.popupsParent = popups.transform;
 		popups.okPopupPrefab = (GameObject)Resources.Load("Prefabs/Popups/OkPopup");
 		popups.yesNoPopupPrefab = popups.okCancelPopupPrefab = (GameObject)Resources.Load("Prefabs/Popups/YesNoPopup");
-		return popups;
+		return Fill(popups, 0);
 	}
 
 	static SessionConflictLabelGroup ConflictLabels(GameObject parent, string side)
