@@ -105,6 +105,21 @@ public class SceneTests : World
 	}
 
 	[Fact]
+	public void DefaultBroHiredInTheBrotherhoodIsTheAIPartnerAtTheNextStart()
+	{
+		StartAtMainMenu();
+
+		Press("BrotherhoodButtonPressed", "Bro_Ace/HirePressed");
+
+		Assert.Equal("Bro_Ace", GameApp.Instance.ProfileManager.AiProfile.GetAlias());
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
+		Engine.Reset();
+		Boot();
+		Assert.Equal("Bro_Ace", GameApp.Instance.ProfileManager.AiProfile.GetAlias());
+		Assert.Equal("GUN_shotgun_001", GameApp.Instance.ProfileManager.AiProfile.Inventory.GetEquippedItemOnPlayerAtIndex("GUNS", 0).ItemId);
+	}
+
+	[Fact]
 	public void AlreadyPlayedOpensTheLoginScreenWhoseContinueLeadsBackToBroSelect()
 	{
 		Boot();

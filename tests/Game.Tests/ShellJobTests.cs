@@ -4,7 +4,7 @@ using Xunit;
 
 /// <summary>
 /// Shell jobs on the profile the game starts with: notifications, a gun's upgrade, Tapjoy's free
-/// currency, the armor collection and hiring a bro; each test calls what the menu's handler calls,
+/// currency and the armor collection; each test calls what the menu's handler calls,
 /// then starts the game again to see what was kept.
 /// </summary>
 public class ShellJobTests : World
@@ -103,42 +103,5 @@ public class ShellJobTests : World
 		Assert.Equal(1, collectionsCompleted);
 		Assert.Equal(defense + 2f + 3f, player.GetCollectedStat("DEF"));
 		Assert.Equal(defense + 5f, RestartGame().PlayerProfile.GetCollectedStat("DEF"));
-	}
-
-	/// <summary>The scene's DefaultBroList prefab for GameApp, with one bro.</summary>
-	static void SetDefaultBros()
-	{
-		GameApp.Instance.defaultBroListPrefab = Template<DefaultBroList>("DefaultBroList", list => list.defaultBro = new[]
-		{
-			new DefaultBro
-			{
-				aliasId = "Bro_Default_1", level = 3, defense = 2f, speed = 1f, character = BroCharacterType.Francis,
-				headArmor = "Armor_001_Head", torsoArmor = "Armor_001_Torso", legArmor = "Armor_001_Legs",
-				gun1 = new DefaultBroGun { gun = "GUN_shotgun_001" }, gun2 = new DefaultBroGun(),
-			},
-		});
-	}
-
-	[Fact]
-	public void DefaultBroHiredInTheBrotherhoodIsTheAIPartnerAtTheNextStart()
-	{
-		ProfileManager profiles = StartGame();
-		SetDefaultBros();
-		BroListManager bros = GameApp.Instance.BroListManager;
-
-		// BrotherhoodMenu lists the default bros; FriendBroListItem.HirePressed hires one.
-		bros.LoadDefaultBros();
-		RemoteProfile bro = bros.FindBroByAvatarId(-100);
-		Assert.True(bros.HireRemoteProfile(bro));
-
-		Assert.Same(bro, profiles.AiProfile);
-		Assert.True(bros.IsRemoteProfileHired(bro));
-
-		// InitScript loads the hired bro after the profile.
-		profiles = RestartGame();
-		SetDefaultBros();
-		GameApp.Instance.BroListManager.LoadHiredFriend();
-		Assert.Equal(-100, profiles.AiProfile.GetAvatarId());
-		Assert.Equal("GUN_shotgun_001", profiles.AiProfile.Inventory.GetEquippedItemOnPlayerAtIndex("GUNS", 0).ItemId);
 	}
 }
