@@ -64,8 +64,7 @@ public static class Scenes
 		initScript.loadingText = Child<UILabel>(initScript.gameObject, "LoadingText");
 		PopupsQueueManager popups = Popups(null);
 		LoginScreen login = Fill(Screen<LoginScreen>("LoginScreen"), 2, popups);
-		foreach (string handler in new[] { "GameCenterLoginPressed", "FacebookLoginPressed", "ContinuePressed" })
-			Button(login.gameObject, handler);
+		Buttons(login.gameObject, null, "GameCenterLoginPressed", "FacebookLoginPressed", "ContinuePressed");
 		login.gameObject.SetActiveRecursively(false);
 		SessionConflictScreen conflict = Screen<SessionConflictScreen>("SessionConflictScreen");
 		conflict.localPlayer = ConflictLabels(conflict.gameObject, "Local");
@@ -82,8 +81,7 @@ public static class Scenes
 		NGBroSelectMenu menu = new GameObject("BroSelectMenu").AddComponent<NGBroSelectMenu>();
 		menu.percyInstance = new GameObject("Percy", typeof(StateMachine));
 		menu.francisInstance = new GameObject("Francis", typeof(StateMachine));
-		foreach (string handler in new[] { "PercyButtonPressed", "FrancisButtonPressed", "AlreadyPlayedPressed" })
-			Button(menu.gameObject, handler);
+		Buttons(menu.gameObject, null, "PercyButtonPressed", "FrancisButtonPressed", "AlreadyPlayedPressed");
 	}
 
 	static void Menu()
@@ -101,19 +99,29 @@ public static class Scenes
 		foreach (string list in new[] { "blackMarketItemPrefabs", "blackMarketBigItemPrefabs", "blackMarketItemPopupPrefabs" })
 			typeof(UIPrefabsManager).GetField(list).SetValue(prefabs, new[] { new UIPrefabsManager.PrefabInfo { id = "", prefab = (GameObject)Resources.Load("Prefabs/UIPrefabsManager/" + list.Replace("Big", "")) } });
 		Fill(shell.menuInfoBar, 1, shared);
-		Button(shell.menuInfoBar.gameObject, "BankPressed", shell.gameObject);
-		Button(shell.menuInfoBar.gameObject, "OptionsPressed", shell.gameObject);
-		Button(shell.menuInfoBar.menuButton.gameObject, "MenuButtonPressed", shell.gameObject);
-		Button(shell.menuInfoBar.backButton.gameObject, "BackButtonPressed", shell.gameObject);
+		Buttons(shell.menuInfoBar.gameObject, shell.gameObject, "BankPressed", "OptionsPressed");
+		Buttons(shell.menuInfoBar.menuButton.gameObject, shell.gameObject, "MenuButtonPressed");
+		Buttons(shell.menuInfoBar.backButton.gameObject, shell.gameObject, "BackButtonPressed");
 		shell.mainMenu = Menu<MainV2Menu>(shell, "MainMenu", shared, "ArmoryButtonPressed", "BrotherhoodButtonPressed", "SinglePlayerButtonPressed", "CooperativeButtonPressed", "TournamentButtonPressed", "SwitchWeaponPressed");
-		foreach (string handler in new[] { "BlackMarketPressed", "CollectionsPressed", "MoreGamesPressed" })
-			Button(shell.mainMenu.gameObject, handler, shell.gameObject);
+		Buttons(shell.mainMenu.gameObject, shell.gameObject, "BlackMarketPressed", "CollectionsPressed", "MoreGamesPressed");
 		shell.wrapupV2Menu = Menu<WrapupV2Menu>(shell, "WrapupMenu", shared, "OnMenuDismiss", "AddFriendPressed");
 		TweenPosition bringIn = shell.wrapupV2Menu.gameObject.AddComponent<TweenPosition>();
 		bringIn.tweenGroup = 2;
 		bringIn.eventReceiver = shell.wrapupV2Menu.gameObject;
 		bringIn.callWhenFinished = "OnEnterComplete";
-		shell.armoryV2Menu = Menu<ArmoryV2Menu>(shell, "ArmoryMenu", shared, "GunsPressed", "ModsPressed", "ReturnPressed", "UpgradeWeaponPressed", "UpgradeColorPressed", "AttachmentUnequipPressed");
+		string[] slots = { "PrimaryGunSelected", "SecondaryGunSelected", "HeadSelected", "TorsoSelected", "LegsSelected" };
+		ArmoryV2Menu armory = Menu<ArmoryV2Menu>(shell, "ArmoryMenu", shared, slots.Concat(new[] { "GunsPressed", "ModsPressed", "ReturnPressed", "UpgradeWeaponPressed", "UpgradeColorPressed", "AttachmentUnequipPressed" }).ToArray());
+		// A loadout slot's button selects the slot, then shows it.
+		foreach (string slot in slots)
+		{
+			UIButtonMessage show = armory.transform.Find(slot).gameObject.AddComponent<UIButtonMessage>();
+			show.target = armory.gameObject;
+			show.functionName = "ItemPressed";
+		}
+		Buttons(armory.upgradePowerDialog.gameObject, null, "UpgradePowerPressed", "ContinuePressed", "CancelPressed");
+		Buttons(armory.upgradeColorDialog.gameObject, null, "Color1Pressed", "Color2Pressed", "Color3Pressed", "CancelPressed");
+		Buttons(armory.insufficientPowerDialog.gameObject, null, "BuyNewGunPressed", "UpgradeWeaponPressed", "CancelPressed");
+		shell.armoryV2Menu = armory;
 		shell.blackMarketMenu = Menu<BlackMarketMenu>(shell, "BlackMarketMenu", shared, "SpecialsPressed", "GunsPressed");
 		shell.collectionsMenu = Menu<CollectionsMenu>(shell, "CollectionsMenu", shared, "ArmorPressed", "ModsPressed");
 		shell.brotherhoodMenu = Menu<BrotherhoodMenu>(shell, "BrotherhoodMenu", shared);
@@ -187,8 +195,7 @@ public static class Scenes
 		T menu = Child<T>(parent.gameObject, name);
 		menu.gameObject.AddComponent<ControlStateController>();
 		Fill(menu, 2, shared);
-		foreach (string handler in handlers)
-			Button(menu.gameObject, handler);
+		Buttons(menu.gameObject, null, handlers);
 		return menu;
 	}
 
@@ -253,6 +260,13 @@ public static class Scenes
 		GameObject go = new GameObject(name);
 		go.transform.parent = parent.transform;
 		return type == typeof(Transform) ? go.transform : go.AddComponent(type);
+	}
+
+	/// <summary>A button under parent for each handler, that sends it to target, parent itself if null.</summary>
+	static void Buttons(GameObject parent, GameObject target, params string[] handlers)
+	{
+		foreach (string handler in handlers)
+			Button(parent, handler, target);
 	}
 
 	/// <summary>A button under parent that sends handler to target, parent itself by default.</summary>

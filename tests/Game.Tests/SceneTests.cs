@@ -90,6 +90,25 @@ public class SceneTests : World
 	}
 
 	[Fact]
+	public void GunUpgradedInTheArmoryIsAtItsNextLevelAndPaidForAtTheNextStart()
+	{
+		LocalProfile player = StartAtMainMenu();
+		player.PlayerData.AddSoftCurrency(300, "mission reward");
+
+		Press("ArmoryButtonPressed", "PrimaryGunSelected", "UpgradeWeaponPressed", "UpgradePowerPressed");
+
+		Assert.Equal(1, player.Inventory.GetItem("GUN_rifle_005").level);
+		Assert.Equal(100, player.PlayerData.GetSoftCurrency());
+		Assert.Equal(100f, Array.Find(GameApp.Instance.AchievementManager.achievementDetails, a => a.id == "GB2_ACHIEVE_GUN_UPGRADE").Percent);
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
+		Engine.Reset();
+		Boot();
+		player = GameApp.Instance.ProfileManager.PlayerProfile;
+		Assert.Equal(1, player.Inventory.GetItem("GUN_rifle_005").level);
+		Assert.Equal(100, player.PlayerData.GetSoftCurrency());
+	}
+
+	[Fact]
 	public void HCBoughtInTheBankIsCreditedAndKeptWhenTheStoreCompletesThePurchase()
 	{
 		LocalProfile player = StartAtMainMenu();

@@ -1,11 +1,10 @@
-using System;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Shell jobs on the profile the game starts with: notifications, a gun's upgrade, Tapjoy's free
-/// currency and the armor collection; each test calls what the menu's handler calls,
-/// then starts the game again to see what was kept.
+/// Shell jobs on the profile the game starts with: notifications, Tapjoy's free currency and the
+/// armor collection; each test calls what the menu's handler calls, then starts the game again to
+/// see what was kept.
 /// </summary>
 public class ShellJobTests : World
 {
@@ -14,11 +13,6 @@ public class ShellJobTests : World
 	{
 		ANotificationManager.SetEnabled(true);
 		base.Dispose();
-	}
-
-	static float AchievementPercent(string id)
-	{
-		return Array.Find(GameApp.Instance.AchievementManager.achievementDetails, a => a.id == id).Percent;
 	}
 
 	[Fact]
@@ -36,34 +30,6 @@ public class ShellJobTests : World
 		ANotificationManager.SetEnabled(true);
 		RestartGame();
 		Assert.False(ANotificationManager.IsEnabled());
-	}
-
-	[Fact]
-	public void GunUpgradedInTheArmoryIsAtItsNextLevelAndPaidForAtTheNextStart()
-	{
-		ProfileManager profiles = StartGame();
-		LocalProfile player = profiles.PlayerProfile;
-		player.PlayerData.AddSoftCurrency(300, "mission reward");
-		InventoryItem rifle = player.Inventory.GetItem("GUN_rifle_005");
-		UpgradeItemDialog dialog = Spawn<UpgradeItemDialog>("UpgradeItemDialog", d =>
-		{
-			d.control = new GameObject("Control").AddComponent<ControlStateController>();
-			d.optionPrice1 = new GameObject("Price").AddComponent<CurrencyLabel>();
-			d.fanfareParticlesTransform = new GameObject("Fanfare").transform;
-			d.optionColliders = new Collider[0];
-		});
-
-		// ArmoryV2Menu.UpgradeWeaponPressed opens the dialog on the gun; the player presses upgrade.
-		dialog.Init(rifle, null, null, null);
-		dialog.UpgradePowerPressed();
-
-		Assert.Equal(1, rifle.level);
-		Assert.Equal(100, player.PlayerData.GetSoftCurrency());
-		Assert.Equal(100f, AchievementPercent("GB2_ACHIEVE_GUN_UPGRADE"));
-
-		player = RestartGame().PlayerProfile;
-		Assert.Equal(1, player.Inventory.GetItem("GUN_rifle_005").level);
-		Assert.Equal(100, player.PlayerData.GetSoftCurrency());
 	}
 
 	[Fact]
