@@ -350,9 +350,14 @@ public static class Scenes
 			state += " loginScreen=open";
 		if (Application.loadedLevelName == "Menu_V2_Scene" && ShellManager.Instance != null && ShellManager.Instance.ActiveMenu != null)
 			state += " activeMenu=" + ShellManager.Instance.ActiveMenu.name + " state=" + ShellManager.Instance.ActiveMenu.Controller.State;
+		PopupsQueueManager popups = PopupsQueueManager.Instance;
+		YesNoPopup popup = popups != null && popups.GetActivePopup() != null ? popups.GetActivePopup().GetComponent<YesNoPopup>() : null;
+		if (popup != null)
+			state += " popup=" + popup.MessageLabel;
 		state += " loadingScreenOpen=" + SingletonClass<GameSettings>.Instance.LoadingScreenOpen;
-		if (GameApp.Instance != null && GameApp.Instance.ProfileManager.PlayerProfile != null)
-			state += " bro=" + GameApp.Instance.ProfileManager.PlayerProfile.BroCharacter;
+		LocalProfile player = GameApp.Instance != null ? GameApp.Instance.ProfileManager.PlayerProfile : null;
+		if (player != null)
+			state += " bro=" + player.BroCharacter + " SC=" + player.PlayerData.GetSoftCurrency() + " HC=" + player.PlayerData.GetHardCurrency();
 		return state;
 	}
 

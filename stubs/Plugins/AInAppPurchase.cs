@@ -1,19 +1,16 @@
 // Stand-in for the maker's in-app purchase plug-in (Zenmetor.Plugins.AInAppPurchase) and the
-// platform store behind it. The store lists the queried products that its price list holds, and
+// platform store behind it. The store lists none of the queried products (it has no prices), and
 // answers every purchase request unpaid: the request ends cancelled through PurchaseCancelled, a
 // frame later, as the store's reply reaches the receiver object given to Init. Owned items are
 // none. Only a test's own call, CompleteNextPurchaseForTest, makes the next request end paid.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using UnityEngine;
 
 namespace Zenmetor.Plugins.AInAppPurchase
 {
 	public static class AInAppPurchase
 	{
-		static readonly Dictionary<string, int> storePricesInCents = new Dictionary<string, int>();
-		static readonly List<ItemDescription> listedItems = new List<ItemDescription>();
 		static readonly Queue<Action> replies = new Queue<Action>();
 		static InAppPurchaseReceiver receiver;
 		static int paidPurchasesForTest;
@@ -52,31 +49,15 @@ namespace Zenmetor.Plugins.AInAppPurchase
 			Debug.Log("AInAppPurchase: closed");
 		}
 
-		/// <summary>
-		/// Sets a product's price in the store's own list, as the store's console does: a host or a
-		/// test fills it from the game's IAP item data (the price in cents that each item holds).
-		/// </summary>
-		public static void SetStorePrice(string sku, int priceInCents)
-		{
-			storePricesInCents[sku] = priceInCents;
-		}
-
-		/// <summary>Lists the queried products that the store sells, with their prices; GetItems reads the list.</summary>
+		/// <summary>The store has no prices for the queried products, so GetItems lists none.</summary>
 		public static void QueryStoreItems(IEnumerable<string> skus)
 		{
-			listedItems.Clear();
-			foreach (string sku in skus)
-			{
-				int cents;
-				if (sku != null && storePricesInCents.TryGetValue(sku, out cents))
-					listedItems.Add(new ItemDescription(sku, "$" + (cents / 100m).ToString("0.00", CultureInfo.InvariantCulture)));
-			}
-			Debug.Log("AInAppPurchase: store lists " + listedItems.Count + " of the queried products");
+			Debug.Log("AInAppPurchase: store lists 0 of the queried products");
 		}
 
 		public static IList<ItemDescription> GetItems()
 		{
-			return new List<ItemDescription>(listedItems);
+			return new List<ItemDescription>();
 		}
 
 		/// <summary>Nothing was bought and kept on this store, so no owned item is reported.</summary>
