@@ -1,8 +1,9 @@
 // The start: plays the engine's part. It registers the scenes of the start path (Scenes.cs),
 // loads Startup_Scene and runs the frame loop until the game waits for the player, printing each
 // scene load, the loading labels and the state reached; with --press NAME it then clicks the
-// button whose UIButtonMessage sends NAME. Given a script's class name instead, it runs that
-// MonoBehaviour alone on one object in an empty scene, as Unity runs a script placed in a scene.
+// button whose UIButtonMessage sends NAME (ROW/NAME: the one in that row of a list). Given a
+// script's class name instead, it runs that MonoBehaviour alone on one object in an empty scene,
+// as Unity runs a script placed in a scene.
 using System;
 using System.Collections.Generic;
 using System.Linq;
