@@ -98,7 +98,6 @@ public static class Scenes
 		prefabs.iconAtlases = new UIPrefabsManager.AtlasInfo[0];
 		foreach (string list in new[] { "blackMarketItemPrefabs", "blackMarketBigItemPrefabs", "blackMarketItemPopupPrefabs" })
 			typeof(UIPrefabsManager).GetField(list).SetValue(prefabs, new[] { new UIPrefabsManager.PrefabInfo { id = "", prefab = (GameObject)Resources.Load("Prefabs/UIPrefabsManager/" + list.Replace("Big", "")) } });
-		Fill(shell.menuInfoBar, 1, shared);
 		Buttons(shell.menuInfoBar.gameObject, shell.gameObject, "BankPressed", "OptionsPressed");
 		Buttons(shell.menuInfoBar.menuButton.gameObject, shell.gameObject, "MenuButtonPressed");
 		Buttons(shell.menuInfoBar.backButton.gameObject, shell.gameObject, "BackButtonPressed");

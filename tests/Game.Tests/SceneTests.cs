@@ -70,6 +70,8 @@ public class SceneTests : World
 		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "Menu_V2_Scene" && Scenes.WaitingForPlayer(), 600));
 		Assert.Same(ShellManager.Instance.wrapupV2Menu, ShellManager.Instance.ActiveMenu);
 		Assert.False(progress.IsMissionStarted());
+		Press("OnMenuDismiss");
+		Assert.Same(ShellManager.Instance.armoryV2Menu, ShellManager.Instance.ActiveMenu);
 		GameApp.Instance.GServeManager.HandleApplicationQuit();
 		Engine.Reset();
 		Boot();
