@@ -64,7 +64,11 @@ public static class Scenes
 		initScript.loadingText = Child<UILabel>(initScript.gameObject, "LoadingText");
 		PopupsQueueManager popups = Popups(null);
 		LoginScreen login = Fill(Screen<LoginScreen>("LoginScreen"), 2, popups);
-		Buttons(login.gameObject, null, "GameCenterLoginPressed", "FacebookLoginPressed", "ContinuePressed");
+		foreach ((MutableButton button, string handler) in new[] { (login.gameCenterButton, "GameCenterLoginPressed"), (login.facebookButton, "FacebookLoginPressed"), (login.continueButton, "ContinuePressed") })
+		{
+			button.buttonMessage.target = login.gameObject;
+			button.buttonMessage.functionName = handler;
+		}
 		login.gameObject.SetActiveRecursively(false);
 		SessionConflictScreen conflict = Screen<SessionConflictScreen>("SessionConflictScreen");
 		conflict.localPlayer = ConflictLabels(conflict.gameObject, "Local");
