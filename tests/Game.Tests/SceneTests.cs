@@ -40,14 +40,21 @@ public class SceneTests : World
 		}
 	}
 
+	/// <summary>Quits as the game does and starts again through the host's scenes; the player's profile.</summary>
+	static LocalProfile Restart()
+	{
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
+		Engine.Reset();
+		Boot();
+		return GameApp.Instance.ProfileManager.PlayerProfile;
+	}
+
 	/// <summary>Makes a profile at the first start (Percy, whose first mission loads) and starts again, to the main menu.</summary>
 	static LocalProfile StartAtMainMenu()
 	{
 		Boot();
 		Press("PercyButtonPressed");
-		GameApp.Instance.GServeManager.HandleApplicationQuit();
-		Engine.Reset();
-		Boot();
+		Restart();
 		Assert.Same(ShellManager.Instance.mainMenu, ShellManager.Instance.ActiveMenu);
 		Press("NoPressed"); // the notifications prompt of the first visit
 		return GameApp.Instance.ProfileManager.PlayerProfile;
@@ -72,9 +79,7 @@ public class SceneTests : World
 		Assert.False(progress.IsMissionStarted());
 		Press("OnMenuDismiss");
 		Assert.Same(ShellManager.Instance.armoryV2Menu, ShellManager.Instance.ActiveMenu);
-		GameApp.Instance.GServeManager.HandleApplicationQuit();
-		Engine.Reset();
-		Boot();
+		Restart();
 		Assert.Same(ShellManager.Instance.mainMenu, ShellManager.Instance.ActiveMenu);
 	}
 
@@ -102,10 +107,7 @@ public class SceneTests : World
 		Assert.Equal(1, player.Inventory.GetItem("GUN_rifle_005").level);
 		Assert.Equal(100, player.PlayerData.GetSoftCurrency());
 		Assert.Equal(100f, Array.Find(GameApp.Instance.AchievementManager.achievementDetails, a => a.id == "GB2_ACHIEVE_GUN_UPGRADE").Percent);
-		GameApp.Instance.GServeManager.HandleApplicationQuit();
-		Engine.Reset();
-		Boot();
-		player = GameApp.Instance.ProfileManager.PlayerProfile;
+		player = Restart();
 		Assert.Equal(1, player.Inventory.GetItem("GUN_rifle_005").level);
 		Assert.Equal(100, player.PlayerData.GetSoftCurrency());
 	}
@@ -119,10 +121,7 @@ public class SceneTests : World
 		Press("BankPressed", "com.zenmetor.gb2.hc_1/BuyPressed");
 
 		Assert.Equal(32 + 50, player.PlayerData.GetHardCurrency());
-		GameApp.Instance.GServeManager.HandleApplicationQuit();
-		Engine.Reset();
-		Boot();
-		Assert.Equal(32 + 50, GameApp.Instance.ProfileManager.PlayerProfile.PlayerData.GetHardCurrency());
+		Assert.Equal(32 + 50, Restart().PlayerData.GetHardCurrency());
 	}
 
 	[Fact]
@@ -133,9 +132,7 @@ public class SceneTests : World
 		Press("BrotherhoodButtonPressed", "Bro_Ace/HirePressed");
 
 		Assert.Equal("Bro_Ace", GameApp.Instance.ProfileManager.AiProfile.GetAlias());
-		GameApp.Instance.GServeManager.HandleApplicationQuit();
-		Engine.Reset();
-		Boot();
+		Restart();
 		Assert.Equal("Bro_Ace", GameApp.Instance.ProfileManager.AiProfile.GetAlias());
 		Assert.Equal("GUN_shotgun_001", GameApp.Instance.ProfileManager.AiProfile.Inventory.GetEquippedItemOnPlayerAtIndex("GUNS", 0).ItemId);
 	}
