@@ -126,7 +126,9 @@ public static class Scenes
 		Buttons(armory.insufficientPowerDialog.gameObject, null, "BuyNewGunPressed", "UpgradeWeaponPressed", "CancelPressed");
 		shell.armoryV2Menu = armory;
 		shell.blackMarketMenu = Menu<BlackMarketMenu>(shell, "BlackMarketMenu", shared, "SpecialsPressed", "GunsPressed");
-		shell.collectionsMenu = Menu<CollectionsMenu>(shell, "CollectionsMenu", shared, "ArmorPressed", "ModsPressed");
+		CollectionsMenu collections = Menu<CollectionsMenu>(shell, "CollectionsMenu", shared);
+		collections.pages = new[] { Page(collections, "ARMOR", "ArmorPressed"), Page(collections, "ATTACHMENTS", "ModsPressed") };
+		shell.collectionsMenu = collections;
 		shell.brotherhoodMenu = Menu<BrotherhoodMenu>(shell, "BrotherhoodMenu", shared);
 		Child<UIXTable>(shell.brotherhoodMenu.gameObject, "BroList");
 		shell.planetV2Menu_SP = Menu<PlanetMenu>(shell, "PlanetMenu", shared);
@@ -138,6 +140,21 @@ public static class Scenes
 		shell.optionsPopupPanel = Options(shell, shared);
 		shell.optionsPopupControl = shell.optionsPopupPanel.GetComponent<ControlStateController>();
 		shell.menuBackgroundControl = Child<ControlStateController>(shell.gameObject, "MenuBackground");
+	}
+
+	/// <summary>A page of the collections menu: its category's table, shown while its tab (a radio button that also sends handler) is checked.</summary>
+	static CollectionsMenu.CollectionsPageInfo Page(CollectionsMenu menu, string category, string handler)
+	{
+		CollectionsMenu.CollectionsPageInfo page = new CollectionsMenu.CollectionsPageInfo { category = category, root = Child<Transform>(menu.gameObject, category).gameObject };
+		page.table = Child<UIXTable>(page.root, "Table");
+		page.progressLabel = Child<UILabel>(menu.gameObject, category + "Progress");
+		page.tabButton = Child<UICheckbox>(menu.gameObject, handler.Replace("Pressed", "Tab"));
+		page.tabButton.radioButtonRoot = menu.transform;
+		page.tabButton.startsChecked = category == "ARMOR";
+		UIButtonMessage tab = page.tabButton.gameObject.AddComponent<UIButtonMessage>();
+		tab.target = menu.gameObject;
+		tab.functionName = handler;
+		return page;
 	}
 
 	/// <summary>
