@@ -98,6 +98,7 @@ public static class Scenes
 		shell.menuInfoBar = InfoBar(shell.gameObject);
 		shell.popupManager = Popups(shell.gameObject);
 		Component[] shared = { shell, shell.popupManager, shell.menuInfoBar };
+		// The black market's rows and buy popup, one prefab each for every item; a big row is a plain one.
 		UIPrefabsManager prefabs = Child<UIPrefabsManager>(shell.gameObject, "UIPrefabsManager");
 		prefabs.iconAtlases = new UIPrefabsManager.AtlasInfo[0];
 		foreach (string list in new[] { "blackMarketItemPrefabs", "blackMarketBigItemPrefabs", "blackMarketItemPopupPrefabs" })
