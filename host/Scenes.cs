@@ -98,6 +98,7 @@ public static class Scenes
 		shell.menuInfoBar = InfoBar(shell.gameObject);
 		shell.popupManager = Popups(shell.gameObject);
 		Component[] shared = { shell, shell.popupManager, shell.menuInfoBar };
+		Fill(Child<ItemPopupsQueue>(shell.gameObject, "ItemPopupsQueue"), 0, shared);
 		// The black market's rows and buy popup, one prefab each for every item; a big row is a plain one.
 		UIPrefabsManager prefabs = Child<UIPrefabsManager>(shell.gameObject, "UIPrefabsManager");
 		prefabs.iconAtlases = new UIPrefabsManager.AtlasInfo[0];
@@ -311,7 +312,7 @@ public static class Scenes
 		popups.popupsParent = popups.transform;
 		popups.okPopupPrefab = (GameObject)Resources.Load("Prefabs/Popups/OkPopup");
 		popups.yesNoPopupPrefab = popups.okCancelPopupPrefab = (GameObject)Resources.Load("Prefabs/Popups/YesNoPopup");
-		return Fill(popups, 0);
+		return Fill(popups, 1);
 	}
 
 	static SessionConflictLabelGroup ConflictLabels(GameObject parent, string side)
