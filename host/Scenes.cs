@@ -341,8 +341,8 @@ public static class Scenes
 	}
 
 	/// <summary>
-	/// True once no scene is loading and the player faces a screen of their own: the login screen,
-	/// bro select, the main menu brought in, an error scene, or a mission scene loaded.
+	/// True once no scene is loading and the player faces a screen of their own: a native text
+	/// dialog, the login screen or a popup at the start, bro select, the main menu brought in, an error scene, or a mission scene loaded.
 	/// </summary>
 	public static bool WaitingForPlayer()
 	{
@@ -350,7 +350,9 @@ public static class Scenes
 		string scene = Application.loadedLevelName;
 		if (Application.isLoadingLevel || settings.SceneLoading)
 			return false;
-		if (scene == "Init_Scene" && initScript && initScript.loginScreen.isLoginScreenOpen)
+		if (DialogOpen())
+			return true;
+		if (scene == "Init_Scene" && initScript && (initScript.loginScreen.isLoginScreenOpen || !PopupsQueueManager.Instance.IsEmpty()))
 			return true;
 		if (scene == "Startup_Scene" || scene == "Init_Scene" || scene == "Loading_Scene")
 			return false;
@@ -373,9 +375,10 @@ public static class Scenes
 		if (Application.loadedLevelName == "Menu_V2_Scene" && ShellManager.Instance != null && ShellManager.Instance.ActiveMenu != null)
 			state += " activeMenu=" + ShellManager.Instance.ActiveMenu.name + " state=" + ShellManager.Instance.ActiveMenu.Controller.State;
 		PopupsQueueManager popups = PopupsQueueManager.Instance;
-		YesNoPopup popup = popups != null && popups.GetActivePopup() != null ? popups.GetActivePopup().GetComponent<YesNoPopup>() : null;
-		if (popup != null)
-			state += " popup=" + popup.MessageLabel;
+		if (popups != null && popups.GetActivePopup() != null)
+			state += " popup=" + popups.GetActivePopup().GetComponentInChildren<UILabel>()?.text;
+		if (DialogOpen())
+			state += " dialog=open";
 		state += " loadingScreenOpen=" + SingletonClass<GameSettings>.Instance.LoadingScreenOpen;
 		LocalProfile player = GameApp.Instance != null ? GameApp.Instance.ProfileManager.PlayerProfile : null;
 		if (player != null)
@@ -386,10 +389,16 @@ public static class Scenes
 	/// <summary>
 	/// Clicks the active button that sends handler, as a player taps it; given as ROW/HANDLER, the
 	/// one in that row of a list: ROW is the item id the button carries, the name of an object
-	/// above it, or a text shown beside it (a label under the button's parent).
+	/// above it, or a text shown beside it (a label under the button's parent). While the game's
+	/// native text dialog is open, the text is typed into it instead.
 	/// </summary>
 	public static bool Press(string press)
 	{
+		if (DialogOpen())
+		{
+			GameApp.Instance.SendMessage("NativeInputDialogCallback", press);
+			return true;
+		}
 		int slash = press.LastIndexOf('/');
 		string row = slash < 0 ? null : press.Substring(0, slash), handler = press.Substring(slash + 1);
 		foreach (MonoBehaviour button in UnityEngine.Object.FindObjectsOfType(typeof(MonoBehaviour)))
@@ -404,6 +413,12 @@ public static class Scenes
 			}
 		}
 		return false;
+	}
+
+	/// <summary>True while the game's native text dialog (the GameSpy nick at a device's first start) waits for the player's text.</summary>
+	static bool DialogOpen()
+	{
+		return GameApp.Instance != null && typeof(GameApp).GetField("dialogCallback", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameApp.Instance) != null;
 	}
 
 	static bool InRow(Transform button, string row)

@@ -148,25 +148,6 @@ public class SceneTests : World
 		Assert.Equal("BroSelect_Scene", Application.loadedLevelName);
 	}
 
-	/// <summary>Starts the game on a device with an account, typing nick whenever the GameSpy sign-in asks for one.</summary>
-	static void StartOnDevice(string email, string nick, Func<bool> until)
-	{
-		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", email);
-		Scenes.Register();
-		Application.LoadLevel("Startup_Scene");
-		TypeNick(nick, until);
-	}
-
-	static void TypeNick(string nick, Func<bool> until)
-	{
-		Assert.True(Engine.RunUntil(() =>
-		{
-			if (GameApp.Instance != null)
-				GameApp.Instance.SendMessage("NativeInputDialogCallback", nick);
-			return until();
-		}, 3000));
-	}
-
 	/// <summary>
 	/// A device's first start signs in to GameSpy under a nick the player types; a nick another
 	/// device took is refused with a popup, and the one typed next is taken.
@@ -174,18 +155,19 @@ public class SceneTests : World
 	[Fact]
 	public void NickTakenOnAnotherDeviceIsRefusedWithAPopupAndTheNextOneTaken()
 	{
-		StartOnDevice("first@example.com", "Bro", Scenes.WaitingForPlayer);
+		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", "first@example.com");
+		Boot();
+		Press("Bro");
 		Assert.Equal("Bro", Gamespy_Authenticate.UniqueNick);
 		GameApp.Instance.GServeManager.HandleApplicationQuit();
 		Engine.Reset();
 		ForgetDevice();
 
-		StartOnDevice("second@example.com", "Bro", () => PopupsQueueManager.Instance != null && PopupsQueueManager.Instance.GetActivePopup() != null);
-		YesNoPopup popup = PopupsQueueManager.Instance.GetActivePopup().GetComponent<YesNoPopup>();
-		Assert.Equal("Gamespy_NickName_Already_InUse", popup.MessageLabel);
-		popup.transform.Find("Main/OkButton").gameObject.SendMessage("OnClick");
-
-		TypeNick("Bro2", Scenes.WaitingForPlayer);
+		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", "second@example.com");
+		Boot();
+		Press("Bro");
+		Assert.Equal("Gamespy_NickName_Already_InUse", PopupsQueueManager.Instance.GetActivePopup().GetComponent<YesNoPopup>().MessageLabel);
+		Press("YesPressed", "Bro2");
 		Assert.Equal("Bro2", Gamespy_Authenticate.UniqueNick);
 		Assert.Equal("BroSelect_Scene", Application.loadedLevelName);
 	}
