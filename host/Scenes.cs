@@ -342,7 +342,8 @@ public static class Scenes
 
 	/// <summary>
 	/// True once no scene is loading and the player faces a screen of their own: a native text
-	/// dialog, the login screen or a popup at the start, bro select, the main menu brought in, an error scene, or a mission scene loaded.
+	/// dialog, the login screen or a popup at the start, bro select, the main menu brought in, an
+	/// error scene, or a mission scene loaded.
 	/// </summary>
 	public static bool WaitingForPlayer()
 	{
