@@ -3,6 +3,7 @@
 // them it loads itself, from the files under 002_Gamespy/Resources/ and through the stand-ins.
 using System;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 public static class Scenes
@@ -54,19 +55,20 @@ public static class Scenes
 		app.localizationManagerPrefab = (GameObject)Resources.Load("Managers/Localization");
 		app.achievementManagerPrefab = (GameObject)Resources.Load("Managers/AchievementManager");
 		app.localizedFonts = new UIFont[0];
+		app.defaultBroListPrefab = (GameObject)Resources.Load("Prefabs/DefaultBroList");
 	}
 
 	static void Init()
 	{
 		initScript = new GameObject("InitScript").AddComponent<InitScript>();
 		initScript.loadingText = Child<UILabel>(initScript.gameObject, "LoadingText");
-		LoginScreen login = Screen<LoginScreen>("LoginScreen");
-		login.popupsQueueManager = Popups(login.gameObject);
-		login.gameCenterButton = Child<MutableButton>(login.gameObject, "GameCenterButton");
-		login.facebookButton = Child<MutableButton>(login.gameObject, "FacebookButton");
-		login.continueButton = Child<MutableButton>(login.gameObject, "ContinueButton");
-		login.gameCenterAliasLabel = Child<UILabel>(login.gameObject, "GameCenterAlias");
-		login.facebookAliasLabel = Child<UILabel>(login.gameObject, "FacebookAlias");
+		PopupsQueueManager popups = Popups(null);
+		LoginScreen login = Fill(Screen<LoginScreen>("LoginScreen"), 2, popups);
+		foreach ((MutableButton button, string handler) in new[] { (login.gameCenterButton, "GameCenterLoginPressed"), (login.facebookButton, "FacebookLoginPressed"), (login.continueButton, "ContinuePressed") })
+		{
+			button.buttonMessage.target = login.gameObject;
+			button.buttonMessage.functionName = handler;
+		}
 		login.gameObject.SetActiveRecursively(false);
 		SessionConflictScreen conflict = Screen<SessionConflictScreen>("SessionConflictScreen");
 		conflict.localPlayer = ConflictLabels(conflict.gameObject, "Local");
@@ -83,8 +85,7 @@ public static class Scenes
 		NGBroSelectMenu menu = new GameObject("BroSelectMenu").AddComponent<NGBroSelectMenu>();
 		menu.percyInstance = new GameObject("Percy", typeof(StateMachine));
 		menu.francisInstance = new GameObject("Francis", typeof(StateMachine));
-		foreach (string handler in new[] { "PercyButtonPressed", "FrancisButtonPressed", "AlreadyPlayedPressed" })
-			Button(menu.gameObject, handler);
+		Buttons(menu.gameObject, null, "PercyButtonPressed", "FrancisButtonPressed", "AlreadyPlayedPressed");
 	}
 
 	static void Menu()
@@ -92,15 +93,178 @@ public static class Scenes
 		ShellManager shell = new GameObject("ShellManager").AddComponent<ShellManager>();
 		Child<Camera>(shell.gameObject, "Camera");
 		shell.blockInputCollider = shell.gameObject.AddComponent<BoxCollider>();
+		shell.bro1 = Child<StateMachine>(shell.gameObject, "Bro1");
+		shell.bro2 = Child<StateMachine>(shell.gameObject, "Bro2");
 		shell.menuInfoBar = InfoBar(shell.gameObject);
 		shell.popupManager = Popups(shell.gameObject);
-		MainV2Menu main = Child<MainV2Menu>(shell.gameObject, "MainMenu");
-		main.gameObject.AddComponent<ControlStateController>();
-		main.parent = shell;
-		shell.mainMenu = main;
-		shell.bankPopupControl = Child<ControlStateController>(shell.gameObject, "BankPopup");
-		shell.optionsPopupControl = Child<ControlStateController>(shell.gameObject, "OptionsPopup");
+		Component[] shared = { shell, shell.popupManager, shell.menuInfoBar };
+		Fill(Child<ItemPopupsQueue>(shell.gameObject, "ItemPopupsQueue"), 0, shared);
+		// The black market's rows and buy popup, one prefab each for every item; a big row is a plain one.
+		UIPrefabsManager prefabs = Child<UIPrefabsManager>(shell.gameObject, "UIPrefabsManager");
+		prefabs.iconAtlases = new UIPrefabsManager.AtlasInfo[0];
+		foreach (string list in new[] { "blackMarketItemPrefabs", "blackMarketBigItemPrefabs", "blackMarketItemPopupPrefabs" })
+			typeof(UIPrefabsManager).GetField(list).SetValue(prefabs, new[] { new UIPrefabsManager.PrefabInfo { id = "", prefab = (GameObject)Resources.Load("Prefabs/UIPrefabsManager/" + list.Replace("Big", "")) } });
+		Buttons(shell.menuInfoBar.gameObject, shell.gameObject, "BankPressed", "OptionsPressed");
+		Buttons(shell.menuInfoBar.menuButton.gameObject, shell.gameObject, "MenuButtonPressed");
+		Buttons(shell.menuInfoBar.backButton.gameObject, shell.gameObject, "BackButtonPressed");
+		shell.mainMenu = Menu<MainV2Menu>(shell, "MainMenu", shared, "ArmoryButtonPressed", "BrotherhoodButtonPressed", "SinglePlayerButtonPressed", "CooperativeButtonPressed", "TournamentButtonPressed", "SwitchWeaponPressed");
+		Buttons(shell.mainMenu.gameObject, shell.gameObject, "BlackMarketPressed", "CollectionsPressed", "MoreGamesPressed");
+		shell.wrapupV2Menu = Menu<WrapupV2Menu>(shell, "WrapupMenu", shared, "OnMenuDismiss", "AddFriendPressed");
+		TweenPosition bringIn = shell.wrapupV2Menu.gameObject.AddComponent<TweenPosition>();
+		bringIn.tweenGroup = 2;
+		bringIn.eventReceiver = shell.wrapupV2Menu.gameObject;
+		bringIn.callWhenFinished = "OnEnterComplete";
+		string[] slots = { "PrimaryGunSelected", "SecondaryGunSelected", "HeadSelected", "TorsoSelected", "LegsSelected" };
+		ArmoryV2Menu armory = Menu<ArmoryV2Menu>(shell, "ArmoryMenu", shared, slots.Concat(new[] { "GunsPressed", "ModsPressed", "ReturnPressed", "UpgradeWeaponPressed", "UpgradeColorPressed", "AttachmentUnequipPressed" }).ToArray());
+		// A loadout slot's button selects the slot, then shows it.
+		foreach (string slot in slots)
+		{
+			UIButtonMessage show = armory.transform.Find(slot).gameObject.AddComponent<UIButtonMessage>();
+			show.target = armory.gameObject;
+			show.functionName = "ItemPressed";
+		}
+		Buttons(armory.upgradePowerDialog.gameObject, null, "UpgradePowerPressed", "ContinuePressed", "CancelPressed");
+		Buttons(armory.upgradeColorDialog.gameObject, null, "Color1Pressed", "Color2Pressed", "Color3Pressed", "CancelPressed");
+		Buttons(armory.insufficientPowerDialog.gameObject, null, "BuyNewGunPressed", "UpgradeWeaponPressed", "CancelPressed");
+		shell.armoryV2Menu = armory;
+		shell.blackMarketMenu = Menu<BlackMarketMenu>(shell, "BlackMarketMenu", shared, "SpecialsPressed", "GunsPressed");
+		CollectionsMenu collections = Menu<CollectionsMenu>(shell, "CollectionsMenu", shared);
+		collections.pages = new[] { Page(collections, "ARMOR", "ArmorPressed"), Page(collections, "ATTACHMENTS", "ModsPressed") };
+		shell.collectionsMenu = collections;
+		shell.brotherhoodMenu = Menu<BrotherhoodMenu>(shell, "BrotherhoodMenu", shared);
+		Child<UIXTable>(shell.brotherhoodMenu.gameObject, "BroList");
+		shell.planetV2Menu_SP = Menu<PlanetMenu>(shell, "PlanetMenu", shared);
+		shell.planetV2Menu_COOP = Menu<ArcadePlanetMenu>(shell, "ArcadePlanetMenu", shared);
+		shell.tournamentMenu = Menu<TournamentMenu>(shell, "TournamentMenu", shared);
+		shell.recommendationMenu = Menu<RecommendationMenu>(shell, "RecommendationMenu", shared, "StartMissionPressed");
+		shell.bankPopupPanel = Bank(shell, shared);
+		shell.bankPopupControl = shell.bankPopupPanel.GetComponent<ControlStateController>();
+		shell.optionsPopupPanel = Options(shell, shared);
+		shell.optionsPopupControl = shell.optionsPopupPanel.GetComponent<ControlStateController>();
 		shell.menuBackgroundControl = Child<ControlStateController>(shell.gameObject, "MenuBackground");
+	}
+
+	/// <summary>A page of the collections menu: its category's table, shown while its tab (a radio button that also sends handler) is checked.</summary>
+	static CollectionsMenu.CollectionsPageInfo Page(CollectionsMenu menu, string category, string handler)
+	{
+		CollectionsMenu.CollectionsPageInfo page = new CollectionsMenu.CollectionsPageInfo { category = category, root = Child<Transform>(menu.gameObject, category).gameObject };
+		page.table = Child<UIXTable>(page.root, "Table");
+		page.progressLabel = Child<UILabel>(menu.gameObject, category + "Progress");
+		page.tabButton = Child<UICheckbox>(menu.gameObject, handler.Replace("Pressed", "Tab"));
+		page.tabButton.radioButtonRoot = menu.transform;
+		page.tabButton.startsChecked = category == "ARMOR";
+		UIButtonMessage tab = page.tabButton.gameObject.AddComponent<UIButtonMessage>();
+		tab.target = menu.gameObject;
+		tab.functionName = handler;
+		return page;
+	}
+
+	/// <summary>
+	/// The bank popup with the IAP categories of the item data; its tiles are copies of one the
+	/// scene holds, inactive, under the popup, whose buy button sends to the popup.
+	/// </summary>
+	static BankPopup Bank(ShellManager shell, Component[] shared)
+	{
+		BankPopup bank = Menu<BankPopup>(shell, "BankPopup", shared, "ScrollRightPressed", "ScrollLeftPressed");
+		bank.IAPCategoryName = "IAPS";
+		bank.HCCategoryName = "HC";
+		bank.SCCategoryName = "SC";
+		BankItem tile = Fill(Child<BankItem>(bank.gameObject, "BankItem"), 1);
+		UIButtonMessageWithParam buy = Child<UIButtonMessageWithParam>(tile.gameObject, "Button");
+		buy.target = bank.gameObject;
+		buy.functionName = "BuyPressed";
+		Child<UILabel>(buy.gameObject, "Buy Label");
+		tile.gameObject.active = false;
+		bank.bankItemPrefab = tile.gameObject;
+		return bank;
+	}
+
+	/// <summary>
+	/// The options popup, whose Awake finds its rows by name (the notification row is a copy of the
+	/// music row), with the about and magnet options panels it brings in.
+	/// </summary>
+	static OptionsPopup Options(ShellManager shell, Component[] shared)
+	{
+		GameObject options = new GameObject("OptionsPopup");
+		options.transform.parent = shell.transform;
+		Child<Transform>(options, "Panel");
+		Child<UILabel>(options, "MusicLabel");
+		Child<UILabel>(options, "SFXLabel");
+		Child<UILabel>(options, "FacebookIcon");
+		Button(options, "ToggleMusicPressed", options, "MusicToggleButton");
+		Button(options, "ToggleSfxPressed", options, "SfxToggleButton");
+		Button(options, "AboutPressed", options, "AboutButton");
+		Button(options, "PrivacyPressed", options, "PrivacyButton");
+		Button(options, "CreditsPressed", options, "CreditsButton");
+		Button(options, "MagnetPressed", options, "MagnetButton");
+		options.AddComponent<ControlStateController>();
+		OptionsPopup popup = options.AddComponent<OptionsPopup>();
+		AboutPopup about = Menu<AboutPopup>(options.transform, "AboutPopup", shared, "AboutCancelPressed");
+		about.aboutTextLabel.gameObject.AddComponent<UILocalize>();
+		popup.aboutTextPanel = about.gameObject;
+		MagnetOptionsPopup magnet = Menu<MagnetOptionsPopup>(options.transform, "MagnetOptionsPopup", shared, "ToggleStatsNotifyPressed", "ToggleAutoStatsNotifyPressed");
+		magnet.nicknameInput.label = Child<UILabel>(magnet.nicknameInput.gameObject, "Label");
+		popup.magnetOptionsPanel = magnet.gameObject;
+		Fill(popup, 2, shared);
+		popup.facebookLoginButton.name = "LoginFacebookButton";
+		popup.facebookLoginButton.buttonMessage.target = options;
+		return popup;
+	}
+
+	/// <summary>A menu or popup of the menu scene, brought in and out by its own controller, with a button for each handler named.</summary>
+	static T Menu<T>(Component parent, string name, Component[] shared, params string[] handlers) where T : Component
+	{
+		T menu = Child<T>(parent.gameObject, name);
+		menu.gameObject.AddComponent<ControlStateController>();
+		Fill(menu, 2, shared);
+		Buttons(menu.gameObject, null, handlers);
+		return menu;
+	}
+
+	/// <summary>
+	/// Gives a screen's unset public fields what its scene file holds: an array empty, a string empty,
+	/// a serializable class made, a prefab field the prefab file Prefabs/SCREENTYPE/FIELD, one of
+	/// shared where it takes that, and else a child object named after the field with the field's
+	/// component, a game script's own fields filled in turn, depth levels down.
+	/// </summary>
+	static T Fill<T>(T screen, int depth, params Component[] shared) where T : Component
+	{
+		foreach (FieldInfo field in screen.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+		{
+			Type type = field.FieldType;
+			object value = field.GetValue(screen);
+			if (value is UnityEngine.Object ? (UnityEngine.Object)value != null : value != null)
+				continue;
+			if (type.IsArray)
+				field.SetValue(screen, Array.CreateInstance(type.GetElementType(), 0));
+			else if (type == typeof(string))
+				field.SetValue(screen, string.Empty);
+			else if (field.IsDefined(typeof(NonSerializedAttribute)))
+				continue;
+			else if (field.Name.EndsWith("Prefab"))
+			{
+				GameObject prefab = (GameObject)Resources.Load("Prefabs/" + screen.GetType().Name + "/" + field.Name);
+				if (prefab != null)
+					field.SetValue(screen, type == typeof(GameObject) ? prefab : prefab.GetComponent(type));
+			}
+			else if (shared.FirstOrDefault(type.IsInstanceOfType) is Component known)
+				field.SetValue(screen, known);
+			else if (type == typeof(GameObject) || type == typeof(Transform))
+			{
+				GameObject child = Child<Transform>(screen.gameObject, field.Name).gameObject;
+				field.SetValue(screen, type == typeof(GameObject) ? child : child.transform);
+			}
+			else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && depth > 0)
+			{
+				Component child = Child(screen.gameObject, field.Name, type);
+				field.SetValue(screen, child);
+				if (type.Assembly == typeof(GameApp).Assembly)
+					Fill(child, depth - 1, shared);
+			}
+			else if (type.IsClass && type.IsDefined(typeof(SerializableAttribute)) && !typeof(UnityEngine.Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
+				field.SetValue(screen, Activator.CreateInstance(type));
+		}
+		return screen;
 	}
 
 	static T Screen<T>(string name) where T : Component
@@ -110,15 +274,28 @@ public static class Scenes
 
 	static T Child<T>(GameObject parent, string name) where T : Component
 	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		return go.AddComponent<T>();
+		return (T)Child(parent, name, typeof(T));
 	}
 
-	static void Button(GameObject target, string handler)
+	static Component Child(GameObject parent, string name, Type type)
 	{
-		UIButtonMessage button = Child<UIButtonMessage>(target, handler.Replace("Pressed", ""));
-		button.target = target;
+		GameObject go = new GameObject(name);
+		go.transform.parent = parent.transform;
+		return type == typeof(Transform) ? go.transform : go.AddComponent(type);
+	}
+
+	/// <summary>A button under parent for each handler, that sends it to target, parent itself if null.</summary>
+	static void Buttons(GameObject parent, GameObject target, params string[] handlers)
+	{
+		foreach (string handler in handlers)
+			Button(parent, handler, target);
+	}
+
+	/// <summary>A button under parent that sends handler to target, parent itself by default.</summary>
+	static void Button(GameObject parent, string handler, GameObject target = null, string name = null)
+	{
+		UIButtonMessage button = Child<UIButtonMessage>(parent, name ?? handler.Replace("Pressed", ""));
+		button.target = target ?? parent;
 		button.functionName = handler;
 	}
 
@@ -126,20 +303,16 @@ public static class Scenes
 	{
 		PlayerInfoBar bar = parent == null ? new GameObject("InfoBar").AddComponent<PlayerInfoBar>() : Child<PlayerInfoBar>(parent, "InfoBar");
 		bar.gameObject.AddComponent<ControlStateController>();
-		bar.levelLabel = Child<UILabel>(bar.gameObject, "Level");
-		bar.experienceSlider = Child<UISlider>(bar.gameObject, "Experience");
-		bar.softCurrencyLabel = Child<UILabel>(bar.gameObject, "SoftCurrency");
-		bar.hardCurrencyLabel = Child<UILabel>(bar.gameObject, "HardCurrency");
-		return bar;
+		return Fill(bar, 1);
 	}
 
 	static PopupsQueueManager Popups(GameObject parent)
 	{
-		PopupsQueueManager popups = Child<PopupsQueueManager>(parent, "Popups");
+		PopupsQueueManager popups = parent == null ? Screen<PopupsQueueManager>("Popups") : Child<PopupsQueueManager>(parent, "Popups");
 		popups.popupsParent = popups.transform;
 		popups.okPopupPrefab = (GameObject)Resources.Load("Prefabs/Popups/OkPopup");
 		popups.yesNoPopupPrefab = popups.okCancelPopupPrefab = (GameObject)Resources.Load("Prefabs/Popups/YesNoPopup");
-		return popups;
+		return Fill(popups, 1);
 	}
 
 	static SessionConflictLabelGroup ConflictLabels(GameObject parent, string side)
@@ -168,8 +341,9 @@ public static class Scenes
 	}
 
 	/// <summary>
-	/// True once no scene is loading and the player faces a screen of their own: bro select, the
-	/// main menu brought in, an error scene, or a mission scene loaded.
+	/// True once no scene is loading and the player faces a screen of their own: a native text
+	/// dialog, the login screen or a popup at the start, bro select, the main menu brought in, an
+	/// error scene, or a mission scene loaded.
 	/// </summary>
 	public static bool WaitingForPlayer()
 	{
@@ -177,6 +351,10 @@ public static class Scenes
 		string scene = Application.loadedLevelName;
 		if (Application.isLoadingLevel || settings.SceneLoading)
 			return false;
+		if (DialogOpen())
+			return true;
+		if (scene == "Init_Scene" && initScript && (initScript.loginScreen.isLoginScreenOpen || !PopupsQueueManager.Instance.IsEmpty()))
+			return true;
 		if (scene == "Startup_Scene" || scene == "Init_Scene" || scene == "Loading_Scene")
 			return false;
 		// A mission scene's own objects, which are not built here, would take the loading screen away.
@@ -193,21 +371,62 @@ public static class Scenes
 	public static string State()
 	{
 		string state = "scene=" + Application.loadedLevelName;
+		if (Application.loadedLevelName == "Init_Scene" && initScript && initScript.loginScreen.isLoginScreenOpen)
+			state += " loginScreen=open";
 		if (Application.loadedLevelName == "Menu_V2_Scene" && ShellManager.Instance != null && ShellManager.Instance.ActiveMenu != null)
 			state += " activeMenu=" + ShellManager.Instance.ActiveMenu.name + " state=" + ShellManager.Instance.ActiveMenu.Controller.State;
+		PopupsQueueManager popups = PopupsQueueManager.Instance;
+		if (popups != null && popups.GetActivePopup() != null)
+			state += " popup=" + popups.GetActivePopup().GetComponentInChildren<UILabel>()?.text;
+		if (DialogOpen())
+			state += " dialog=open";
 		state += " loadingScreenOpen=" + SingletonClass<GameSettings>.Instance.LoadingScreenOpen;
-		if (GameApp.Instance != null && GameApp.Instance.ProfileManager.PlayerProfile != null)
-			state += " bro=" + GameApp.Instance.ProfileManager.PlayerProfile.BroCharacter;
+		LocalProfile player = GameApp.Instance != null ? GameApp.Instance.ProfileManager.PlayerProfile : null;
+		if (player != null)
+			state += " bro=" + player.BroCharacter + " SC=" + player.PlayerData.GetSoftCurrency() + " HC=" + player.PlayerData.GetHardCurrency();
 		return state;
 	}
 
-	/// <summary>Clicks the active button whose UIButtonMessage sends handler, as a player taps it.</summary>
-	public static bool Press(string handler)
+	/// <summary>
+	/// Clicks the active button that sends handler, as a player taps it; given as ROW/HANDLER, the
+	/// one in that row of a list: ROW is the item id the button carries, the name of an object
+	/// above it, or a text shown beside it (a label under the button's parent). While the game's
+	/// native text dialog is open, the text is typed into it instead.
+	/// </summary>
+	public static bool Press(string press)
 	{
-		UIButtonMessage button = UnityEngine.Object.FindObjectsOfType(typeof(UIButtonMessage)).Cast<UIButtonMessage>().FirstOrDefault(b => b.functionName == handler);
-		if (button == null)
-			return false;
-		button.gameObject.SendMessage("OnClick");
-		return true;
+		if (DialogOpen())
+		{
+			GameApp.Instance.SendMessage("NativeInputDialogCallback", press);
+			return true;
+		}
+		int slash = press.LastIndexOf('/');
+		string row = slash < 0 ? null : press.Substring(0, slash), handler = press.Substring(slash + 1);
+		foreach (MonoBehaviour button in UnityEngine.Object.FindObjectsOfType(typeof(MonoBehaviour)))
+		{
+			UIButtonMessageWithParam withParam = button as UIButtonMessageWithParam;
+			if (((button as UIButtonMessage)?.functionName ?? withParam?.functionName) != handler)
+				continue;
+			if (row == null || withParam?.userParam?.ToString() == row || InRow(button.transform, row))
+			{
+				button.gameObject.SendMessage("OnClick");
+				return true;
+			}
+		}
+		return false;
+	}
+
+	/// <summary>True while the game's native text dialog (the GameSpy nick at a device's first start) waits for the player's text.</summary>
+	static bool DialogOpen()
+	{
+		return GameApp.Instance != null && typeof(GameApp).GetField("dialogCallback", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameApp.Instance) != null;
+	}
+
+	static bool InRow(Transform button, string row)
+	{
+		for (Transform above = button; above != null; above = above.parent)
+			if (above.name == row)
+				return true;
+		return button.parent != null && button.parent.GetComponentsInChildren<UILabel>().Any(label => label.text == row);
 	}
 }

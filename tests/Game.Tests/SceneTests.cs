@@ -1,0 +1,174 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+using Zenmetor.Plugins.AInAppPurchase;
+
+/// <summary>The game started through the host's scenes, its screens reached by pressing their buttons.</summary>
+public class SceneTests : World
+{
+	public override void Dispose()
+	{
+		ForgetDevice();
+		base.Dispose();
+	}
+
+	/// <summary>The device's account, and what the game keeps of its GameSpy login for a whole run.</summary>
+	static void ForgetDevice()
+	{
+		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", null);
+		typeof(GameApp).GetField("deviceEmail", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		foreach (string field in new[] { "password", "uniqueNick" })
+			typeof(Gamespy_Authenticate).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+	}
+
+	static void Boot()
+	{
+		Scenes.Register();
+		Application.LoadLevel("Startup_Scene");
+		Assert.True(Engine.RunUntil(Scenes.WaitingForPlayer, 3000));
+	}
+
+	/// <summary>Presses each button in turn, as the host's --press does, once the game waits for the player.</summary>
+	static void Press(params string[] presses)
+	{
+		foreach (string press in presses)
+		{
+			Assert.True(Scenes.Press(press), press);
+			Engine.Run(30);
+			Assert.True(Engine.RunUntil(Scenes.WaitingForPlayer, 600));
+		}
+	}
+
+	/// <summary>Quits as the game does and starts again through the host's scenes; the player's profile.</summary>
+	static LocalProfile Restart()
+	{
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
+		Engine.Reset();
+		Boot();
+		return GameApp.Instance.ProfileManager.PlayerProfile;
+	}
+
+	/// <summary>Makes a profile at the first start (Percy, whose first mission loads) and starts again, to the main menu.</summary>
+	static LocalProfile StartAtMainMenu()
+	{
+		Boot();
+		Press("PercyButtonPressed");
+		Restart();
+		Assert.Same(ShellManager.Instance.mainMenu, ShellManager.Instance.ActiveMenu);
+		Press("NoPressed"); // the notifications prompt of the first visit
+		return GameApp.Instance.ProfileManager.PlayerProfile;
+	}
+
+	[Fact]
+	public void QuitMissionShowsTheWrapUpAndTheNextStartOpensTheMainMenu()
+	{
+		Boot();
+		Press("PercyButtonPressed");
+		MissionProgressManager progress = BeginMission();
+		// GameplayManager.OnWaveFinish saves the mission so far.
+		GameApp.Instance.ProfileManager.SaveMissionProgress();
+		Assert.True(progress.IsMissionStarted());
+
+		// HUDController.SurrenderPressed
+		GameplayManager.Instance.TerminateMission();
+		GameSettings.Instance.LoadMenuScene("Menu_V2_Scene", ShellManager.InitialMenu.WrapUp);
+
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "Menu_V2_Scene" && Scenes.WaitingForPlayer(), 600));
+		Assert.Same(ShellManager.Instance.wrapupV2Menu, ShellManager.Instance.ActiveMenu);
+		Assert.False(progress.IsMissionStarted());
+		Press("OnMenuDismiss");
+		Assert.Same(ShellManager.Instance.armoryV2Menu, ShellManager.Instance.ActiveMenu);
+		Restart();
+		Assert.Same(ShellManager.Instance.mainMenu, ShellManager.Instance.ActiveMenu);
+	}
+
+	[Fact]
+	public void GunBoughtInTheArmoryFromTheMainMenuIsOwnedAndPaidFor()
+	{
+		LocalProfile player = StartAtMainMenu();
+		player.PlayerData.AddSoftCurrency(800, "mission reward");
+
+		Press("ArmoryButtonPressed", "GUN_shotgun_001/GunsBuyPressed", "YesPressed");
+
+		Assert.Same(ShellManager.Instance.armoryV2Menu, ShellManager.Instance.ActiveMenu);
+		Assert.Equal(1, player.Inventory.GetItemCount("GUN_shotgun_001"));
+		Assert.Equal(300, player.PlayerData.GetSoftCurrency());
+	}
+
+	[Fact]
+	public void GunUpgradedInTheArmoryIsAtItsNextLevelAndPaidForAtTheNextStart()
+	{
+		LocalProfile player = StartAtMainMenu();
+		player.PlayerData.AddSoftCurrency(300, "mission reward");
+
+		Press("ArmoryButtonPressed", "PrimaryGunSelected", "UpgradeWeaponPressed", "UpgradePowerPressed");
+
+		Assert.Equal(1, player.Inventory.GetItem("GUN_rifle_005").level);
+		Assert.Equal(100, player.PlayerData.GetSoftCurrency());
+		Assert.Equal(100f, Array.Find(GameApp.Instance.AchievementManager.achievementDetails, a => a.id == "GB2_ACHIEVE_GUN_UPGRADE").Percent);
+		player = Restart();
+		Assert.Equal(1, player.Inventory.GetItem("GUN_rifle_005").level);
+		Assert.Equal(100, player.PlayerData.GetSoftCurrency());
+	}
+
+	[Fact]
+	public void HCBoughtInTheBankIsCreditedAndKeptWhenTheStoreCompletesThePurchase()
+	{
+		LocalProfile player = StartAtMainMenu();
+		AInAppPurchase.CompleteNextPurchaseForTest();
+
+		Press("BankPressed", "com.zenmetor.gb2.hc_1/BuyPressed");
+
+		Assert.Equal(32 + 50, player.PlayerData.GetHardCurrency());
+		Assert.Equal(32 + 50, Restart().PlayerData.GetHardCurrency());
+	}
+
+	[Fact]
+	public void DefaultBroHiredInTheBrotherhoodIsTheAIPartnerAtTheNextStart()
+	{
+		StartAtMainMenu();
+
+		Press("BrotherhoodButtonPressed", "Bro_Ace/HirePressed");
+
+		Assert.Equal("Bro_Ace", GameApp.Instance.ProfileManager.AiProfile.GetAlias());
+		Restart();
+		Assert.Equal("Bro_Ace", GameApp.Instance.ProfileManager.AiProfile.GetAlias());
+		Assert.Equal("GUN_shotgun_001", GameApp.Instance.ProfileManager.AiProfile.Inventory.GetEquippedItemOnPlayerAtIndex("GUNS", 0).ItemId);
+	}
+
+	[Fact]
+	public void AlreadyPlayedOpensTheLoginScreenWhoseContinueLeadsBackToBroSelect()
+	{
+		Boot();
+		Press("AlreadyPlayedPressed");
+		Assert.True(UnityEngine.Object.FindObjectOfType<LoginScreen>().isLoginScreenOpen);
+
+		Press("ContinuePressed");
+		Assert.Equal("BroSelect_Scene", Application.loadedLevelName);
+	}
+
+	/// <summary>
+	/// A device's first start signs in to GameSpy under a nick the player types; a nick another
+	/// device took is refused with a popup, and the one typed next is taken.
+	/// </summary>
+	[Fact]
+	public void NickTakenOnAnotherDeviceIsRefusedWithAPopupAndTheNextOneTaken()
+	{
+		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", "first@example.com");
+		Boot();
+		Press("Bro");
+		Assert.Equal("Bro", Gamespy_Authenticate.UniqueNick);
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
+		Engine.Reset();
+		ForgetDevice();
+
+		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", "second@example.com");
+		Boot();
+		Press("Bro");
+		Assert.Equal("Gamespy_NickName_Already_InUse", PopupsQueueManager.Instance.GetActivePopup().GetComponent<YesNoPopup>().MessageLabel);
+		Press("YesPressed", "Bro2");
+		Assert.Equal("Bro2", Gamespy_Authenticate.UniqueNick);
+		Assert.Equal("BroSelect_Scene", Application.loadedLevelName);
+	}
+}
