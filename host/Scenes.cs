@@ -19,9 +19,9 @@ public static class Scenes
 		Engine.RegisterScene("Loading_Scene", () => new GameObject("LoadingScript").AddComponent<LoadingScript>());
 		Engine.RegisterScene("BroSelect_Scene", BroSelect);
 		Engine.RegisterScene("Menu_V2_Scene", Menu);
-		Engine.RegisterScene("SessionError_Scene", () => Screen<SessionErrorScreen>("SessionErrorScreen").menuTopBar = InfoBar(null));
-		Engine.RegisterScene("UserChanged_Scene", () => Screen<UserChangedScreen>("UserChangedScreen").menuTopBar = InfoBar(null));
-		Engine.RegisterScene("ForcedUpgrade_Scene", () => Screen<ForcedUpgradeScreen>("ForcedUpgradeScreen").menuTopBar = InfoBar(null));
+		Engine.RegisterScene("SessionError_Scene", () => Buttons(Fill(Screen<SessionErrorScreen>("SessionErrorScreen"), 0, InfoBar(null)).gameObject, null, "ContinuePressed"));
+		Engine.RegisterScene("UserChanged_Scene", () => Buttons(Fill(Screen<UserChangedScreen>("UserChangedScreen"), 0, InfoBar(null)).gameObject, null, "ContinuePressed"));
+		Engine.RegisterScene("ForcedUpgrade_Scene", () => Buttons(Fill(Screen<ForcedUpgradeScreen>("ForcedUpgradeScreen"), 0, InfoBar(null)).gameObject, null, "OpenUrlPressed", "SkipUpdatePressed"));
 		Engine.RegisterScene("AvatarConflict_Scene", () => AvatarConflict(null));
 		Engine.RegisterScene("ProfileLoadError_Scene", () => new GameObject("ProfileLoadError"));
 		Engine.SceneLoaded += (scene, index) => RegisterMissionScenes();
@@ -73,6 +73,7 @@ public static class Scenes
 		SessionConflictScreen conflict = Screen<SessionConflictScreen>("SessionConflictScreen");
 		conflict.localPlayer = ConflictLabels(conflict.gameObject, "Local");
 		conflict.remotePlayer = ConflictLabels(conflict.gameObject, "Remote");
+		Buttons(conflict.gameObject, initScript.gameObject, "LocalSelected", "RemoteSelected");
 		conflict.gameObject.SetActiveRecursively(false);
 		initScript.sessionConflictScreen = conflict;
 		initScript.loginScreen = login;
@@ -327,10 +328,12 @@ public static class Scenes
 	{
 		AvatarConflictScreen screen = parent == null ? Screen<AvatarConflictScreen>("AvatarConflictScreen") : Child<AvatarConflictScreen>(parent, "AvatarConflictScreen");
 		screen.menuTopBar = InfoBar(screen.gameObject);
-		screen.gameCenterAliasLabel = Child<UILabel>(screen.gameObject, "GameCenterAlias");
-		screen.facebookAliasLabel = Child<UILabel>(screen.gameObject, "FacebookAlias");
-		screen.gameCenterLogoutButton = Child<MutableButton>(screen.gameObject, "GameCenterLogout");
-		screen.facebookLogoutButton = Child<MutableButton>(screen.gameObject, "FacebookLogout");
+		Fill(screen, 2);
+		foreach ((MutableButton button, string handler) in new[] { (screen.gameCenterLogoutButton, "GameCenterLogoutPressed"), (screen.facebookLogoutButton, "FacebookLogoutPressed") })
+		{
+			button.buttonMessage.target = screen.gameObject;
+			button.buttonMessage.functionName = handler;
+		}
 		return screen;
 	}
 
@@ -353,7 +356,7 @@ public static class Scenes
 			return false;
 		if (DialogOpen())
 			return true;
-		if (scene == "Init_Scene" && initScript && (initScript.loginScreen.isLoginScreenOpen || !PopupsQueueManager.Instance.IsEmpty()))
+		if (scene == "Init_Scene" && initScript && (initScript.loginScreen.isLoginScreenOpen || !PopupsQueueManager.Instance.IsEmpty() || State().Contains("Screen=open")))
 			return true;
 		if (scene == "Startup_Scene" || scene == "Init_Scene" || scene == "Loading_Scene")
 			return false;
@@ -371,6 +374,9 @@ public static class Scenes
 	public static string State()
 	{
 		string state = "scene=" + Application.loadedLevelName;
+		if (Application.loadedLevelName == "Init_Scene" && initScript)
+			foreach (Component screen in new Component[] { initScript.sessionConflictScreen, initScript.avatarConflictScreen })
+				state += screen.gameObject.activeSelf ? " " + screen.name + "=open" : "";
 		if (Application.loadedLevelName == "Init_Scene" && initScript && initScript.loginScreen.isLoginScreenOpen)
 			state += " loginScreen=open";
 		if (Application.loadedLevelName == "Menu_V2_Scene" && ShellManager.Instance != null && ShellManager.Instance.ActiveMenu != null)

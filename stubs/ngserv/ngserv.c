@@ -1645,7 +1645,7 @@ EXPORT int NGSLocalUser_ResolveConflict(intptr_t h, intptr_t other, int useLocal
 	if (l && !l->authenticated) logged_in(u, network_id);
 	return SO_SUCCESS;
 }
-/** Gives up the login that waits on a conflict: the network is signed out. */
+/** Gives up the login that waits on a conflict: the network is signed out, and the device forgets its id there. */
 EXPORT int NGSLocalUser_CancelLogin(intptr_t h, intptr_t other, int network_id)
 {
 	user_t *u = local_of(h);
@@ -1653,6 +1653,9 @@ EXPORT int NGSLocalUser_CancelLogin(intptr_t h, intptr_t other, int network_id)
 	(void)other;
 	if (!l) return 0;
 	l->authenticated = 0;
+	setstr(&l->id, "");
+	setstr(&l->alias, "");
+	S.dirty = 1;
 	network(network_id)->state = SC_IDLE;
 	notify_network(h, "ReceiveNotifyLoggedOutOfNetwork", SO_SUCCESS, network_id);
 	return 1;

@@ -4,8 +4,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The account jobs (jobs.md section B): the social login GServeManager runs, a session conflict
-/// the server raises, and the tournament list the profile manager asks for.
+/// The account jobs (jobs.md section B): the social login GServeManager runs and the tournament
+/// list the profile manager asks for.
 /// </summary>
 public class AccountTests : World
 {
@@ -26,13 +26,6 @@ public class AccountTests : World
 		return StartAfterLogin();
 	}
 
-	/// <summary>One column of labels of the session conflict screen.</summary>
-	static SessionConflictLabelGroup Labels()
-	{
-		Func<UILabel> label = () => new GameObject("Label").AddComponent<UILabel>();
-		return new SessionConflictLabelGroup { playerLevelLabel = label(), warbucksLabel = label(), xplodiumLabel = label(), deviceNameLabel = label(), lastPlayedLabel = label() };
-	}
-
 	[Fact]
 	public void FirstStartLogsInAnonymouslyAndOpensTheAvatarsMessageQueue()
 	{
@@ -49,53 +42,6 @@ public class AccountTests : World
 		long avatar = WELBELIX.LocalUser.GetAvatarID();
 		Assert.NotEqual(0, avatar);
 		Assert.Equal(avatar, WELBELIX.LocalUser.GetMessageQueue().GetRecipientId());
-	}
-
-	/// <summary>
-	/// The player's account on another device (World.OtherDevice): the device takes the account's
-	/// save at its first login, the player earns 500 SC and the game saves, to the server too.
-	/// </summary>
-	internal static void PlayOnAnotherDevice(string nick)
-	{
-		ProfileManager profiles = StartAfterGamespyLogin(nick);
-		profiles.PlayerProfile.PlayerData.AddSoftCurrency(500, "mission reward");
-		profiles.SaveProfile();
-		GameApp.Instance.GServeManager.HandleApplicationQuit();
-	}
-
-	[Fact]
-	public void SessionConflictWithAnotherDevicesLaterSaveIsResolvedWithThatSave()
-	{
-		// This device makes the account's first save; then the account plays on another device.
-		StartAfterGamespyLogin("TravellingPlayer");
-		Assert.Equal(0, GameApp.Instance.ProfileManager.PlayerProfile.PlayerData.GetSoftCurrency());
-		GameApp.Instance.GServeManager.HandleApplicationQuit();
-		Engine.Reset();
-		RunOtherDevice("save", "TravellingPlayer");
-
-		// At this device's next login the server finds the account saved later elsewhere.
-		GServeManager gserve = Launch();
-		Assert.True(Engine.RunUntil(() => gserve.HasSessionConflict, 600));
-		Assert.False(gserve.IsLoggedIn());
-
-		// InitScript.WaitForLoginCompletion shows both saves on SessionConflictScreen.
-		SessionConflictScreen screen = Spawn<SessionConflictScreen>("SessionConflictScreen", s =>
-		{
-			s.localPlayer = Labels();
-			s.remotePlayer = Labels();
-		});
-		gserve.BeginResolvingSessionConflict();
-		screen.Init(gserve.ConflictLoalUser, gserve.ConflictRemoteUser);
-		Assert.Equal("0", screen.localPlayer.xplodiumLabel.text);
-		Assert.Equal("500", screen.remotePlayer.xplodiumLabel.text);
-		Assert.Equal(DateTime.Now.Year, DateTime.Parse(screen.remotePlayer.lastPlayedLabel.text).Year);
-
-		// InitScript.RemoteSelected
-		gserve.EndResolvingSessionConflict(false);
-
-		Assert.True(gserve.IsLoggedIn());
-		GameApp.Instance.ProfileManager.LoadAll();
-		Assert.Equal(500, GameApp.Instance.ProfileManager.PlayerProfile.PlayerData.GetSoftCurrency());
 	}
 
 	[Fact]

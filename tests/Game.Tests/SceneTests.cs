@@ -7,21 +7,6 @@ using Zenmetor.Plugins.AInAppPurchase;
 /// <summary>The game started through the host's scenes, its screens reached by pressing their buttons.</summary>
 public class SceneTests : World
 {
-	public override void Dispose()
-	{
-		ForgetDevice();
-		base.Dispose();
-	}
-
-	/// <summary>The device's account, and what the game keeps of its GameSpy login for a whole run.</summary>
-	static void ForgetDevice()
-	{
-		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", null);
-		typeof(GameApp).GetField("deviceEmail", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		foreach (string field in new[] { "password", "uniqueNick" })
-			typeof(Gamespy_Authenticate).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-	}
-
 	static void Boot()
 	{
 		Scenes.Register();
@@ -170,5 +155,39 @@ public class SceneTests : World
 		Press("YesPressed", "Bro2");
 		Assert.Equal("Bro2", Gamespy_Authenticate.UniqueNick);
 		Assert.Equal("BroSelect_Scene", Application.loadedLevelName);
+	}
+
+	/// <summary>
+	/// The player's account on another device (World.OtherDevice): the device takes the account's
+	/// save at its first login, the player earns 500 SC and the game saves, to the server too.
+	/// </summary>
+	internal static void PlayOnAnotherDevice(string nick)
+	{
+		ProfileManager profiles = StartAfterGamespyLogin(nick);
+		profiles.PlayerProfile.PlayerData.AddSoftCurrency(500, "mission reward");
+		profiles.SaveProfile();
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
+	}
+
+	[Fact]
+	public void SessionConflictWithAnotherDevicesLaterSaveIsResolvedOnItsScreenWithThatSave()
+	{
+		// This device makes the account's first save; then the account plays on another device.
+		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", DeviceEmail);
+		Boot();
+		Press("TravellingPlayer", "PercyButtonPressed");
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
+		Engine.Reset();
+		RunOtherDevice("save", "TravellingPlayer");
+
+		// At this device's next start the server finds the account saved later elsewhere, and
+		// InitScript shows both saves.
+		Boot();
+		SessionConflictScreen screen = GameObject.Find("SessionConflictScreen").GetComponent<SessionConflictScreen>();
+		Assert.Equal("0", screen.localPlayer.xplodiumLabel.text);
+		Assert.Equal("500", screen.remotePlayer.xplodiumLabel.text);
+		Assert.Equal(DateTime.Now.Year, DateTime.Parse(screen.remotePlayer.lastPlayedLabel.text).Year);
+		Press("RemoteSelected");
+		Assert.Equal(500, GameApp.Instance.ProfileManager.PlayerProfile.PlayerData.GetSoftCurrency());
 	}
 }

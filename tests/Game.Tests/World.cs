@@ -31,12 +31,7 @@ public abstract class World : IDisposable
 		string thrown = string.Join("\n", Engine.Exceptions);
 		Engine.Reset();
 		WELBELIX.Destroy();
-		// What the game keeps for a whole run in statics that Engine.Reset doesn't reach: the
-		// device's e-mail (GameApp) and the GameSpy password and nick (Gamespy_Authenticate).
-		Environment.SetEnvironmentVariable(EmailSetting, savedEmail);
-		ForgetStatic(typeof(GameApp), "deviceEmail");
-		ForgetStatic(typeof(Gamespy_Authenticate), "password");
-		ForgetStatic(typeof(Gamespy_Authenticate), "uniqueNick");
+		ForgetDevice();
 		foreach (Type type in typeof(GameApp).Assembly.GetTypes())
 			if (type.BaseType != null && type.BaseType.IsGenericType && type.BaseType.GetGenericTypeDefinition() == typeof(SingletonClass<>))
 				type.BaseType.GetMethod("ResetInstance").Invoke(null, null);
@@ -45,9 +40,17 @@ public abstract class World : IDisposable
 		Assert.True(thrown.Length == 0, thrown);
 	}
 
-	static void ForgetStatic(Type type, string field)
+	/// <summary>
+	/// Forgets the device's account, and what the game keeps of it for a whole run in statics that
+	/// Engine.Reset doesn't reach: the device's e-mail (GameApp) and the GameSpy password and nick
+	/// (Gamespy_Authenticate).
+	/// </summary>
+	protected void ForgetDevice()
 	{
-		type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		Environment.SetEnvironmentVariable(EmailSetting, savedEmail);
+		typeof(GameApp).GetField("deviceEmail", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		foreach (string field in new[] { "password", "uniqueNick" })
+			typeof(Gamespy_Authenticate).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 	}
 
 	/// <summary>
