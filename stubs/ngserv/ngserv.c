@@ -1616,8 +1616,8 @@ EXPORT int NGSLocalUser_LoadAllDataFromServer(intptr_t h)
 
 /**
  * With useLocal the local data stays and becomes the account's save on the server; otherwise the
- * local user takes the other account's ids and save. A login that waited on the conflict is then
- * done.
+ * local user takes the other account's ids and save. The device's network ids then name the
+ * account it kept, and a login that waited on the conflict is done.
  */
 EXPORT int NGSLocalUser_ResolveConflict(intptr_t h, intptr_t other, int useLocal, int network_id)
 {
@@ -1636,12 +1636,12 @@ EXPORT int NGSLocalUser_ResolveConflict(intptr_t h, intptr_t other, int useLocal
 		jfree(v);
 		S.dirty = 1;
 	}
-	else if (useLocal) {
+	else if (useLocal)
 		u->uploaded = (uint64_t)now_ms();
-		db_open();
-		db_put(u);
-		db_close();
-	}
+	db_open();
+	if (useLocal) db_put(u);
+	for (int i = 0; i < u->nlinks; i++) if (u->links[i].id[0]) db_set_link(u->links[i].net, u->links[i].id, u->avatar);
+	db_close();
 	if (l && !l->authenticated) logged_in(u, network_id);
 	return SO_SUCCESS;
 }
