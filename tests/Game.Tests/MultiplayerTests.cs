@@ -135,7 +135,7 @@ public class MultiplayerTests : World
 		Engine.Reset();
 		switch (args[1])
 		{
-			case "save": SceneTests.PlayOnAnotherDevice(args[2]); break;
+			case "save": SceneTests.PlayOnAnotherDevice(args[2], args[3]); break;
 			case "gift": SendGiftAndInvite(int.Parse(args[2]), args[3]); break;
 			default: JoinAndLeaveMatch(); break;
 		}

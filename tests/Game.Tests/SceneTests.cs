@@ -159,11 +159,12 @@ public class SceneTests : World
 
 	/// <summary>
 	/// The player's account on another device (World.OtherDevice): the device takes the account's
-	/// save at its first login, the player earns 500 SC and the game saves, to the server too.
+	/// save at its first login (or makes the account), the player earns 500 SC and the game saves,
+	/// to the server too.
 	/// </summary>
-	internal static void PlayOnAnotherDevice(string nick)
+	internal static void PlayOnAnotherDevice(string nick, string email)
 	{
-		ProfileManager profiles = StartAfterGamespyLogin(nick);
+		ProfileManager profiles = StartAfterGamespyLogin(nick, email);
 		profiles.PlayerProfile.PlayerData.AddSoftCurrency(500, "mission reward");
 		profiles.SaveProfile();
 		GameApp.Instance.GServeManager.HandleApplicationQuit();
@@ -178,7 +179,7 @@ public class SceneTests : World
 		Press("TravellingPlayer", "PercyButtonPressed");
 		GameApp.Instance.GServeManager.HandleApplicationQuit();
 		Engine.Reset();
-		RunOtherDevice("save", "TravellingPlayer");
+		RunOtherDevice("save", "TravellingPlayer", DeviceEmail);
 
 		// At this device's next start the server finds the account saved later elsewhere, and
 		// InitScript shows both saves.
@@ -189,5 +190,23 @@ public class SceneTests : World
 		Assert.Equal(DateTime.Now.Year, DateTime.Parse(screen.remotePlayer.lastPlayedLabel.text).Year);
 		Press("RemoteSelected");
 		Assert.Equal(500, GameApp.Instance.ProfileManager.PlayerProfile.PlayerData.GetSoftCurrency());
+	}
+
+	[Fact]
+	public void DevicesAccountChangedToAnotherPlayersIsTakenWithItsSaveAsAUserChange()
+	{
+		RunOtherDevice("save", "OtherPlayer", "other@example.com");
+		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", DeviceEmail);
+		Boot();
+		Press("FirstPlayer", "PercyButtonPressed");
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
+		Engine.Reset();
+		ForgetDevice();
+
+		// The device now signs in to GameSpy as the other player, whose account the server holds.
+		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", "other@example.com");
+		Boot();
+		Assert.Equal(500, GameApp.Instance.ProfileManager.PlayerProfile.PlayerData.GetSoftCurrency());
+		Assert.Equal("other@example.com", WELBELIX.LocalUser.GetIDForSocialNetwork(GameApp.Instance.GServeManager.GetGameCenterNetworkId()));
 	}
 }
