@@ -64,11 +64,7 @@ public static class Scenes
 		initScript.loadingText = Child<UILabel>(initScript.gameObject, "LoadingText");
 		PopupsQueueManager popups = Popups(null);
 		LoginScreen login = Fill(Screen<LoginScreen>("LoginScreen"), 2, popups);
-		foreach ((MutableButton button, string handler) in new[] { (login.gameCenterButton, "GameCenterLoginPressed"), (login.facebookButton, "FacebookLoginPressed"), (login.continueButton, "ContinuePressed") })
-		{
-			button.buttonMessage.target = login.gameObject;
-			button.buttonMessage.functionName = handler;
-		}
+		Wire(login.gameObject, (login.gameCenterButton, "GameCenterLoginPressed"), (login.facebookButton, "FacebookLoginPressed"), (login.continueButton, "ContinuePressed"));
 		login.gameObject.SetActiveRecursively(false);
 		SessionConflictScreen conflict = Screen<SessionConflictScreen>("SessionConflictScreen");
 		conflict.localPlayer = ConflictLabels(conflict.gameObject, "Local");
@@ -285,6 +281,16 @@ public static class Scenes
 		return type == typeof(Transform) ? go.transform : go.AddComponent(type);
 	}
 
+	/// <summary>Each screen button's message sends its handler to the screen.</summary>
+	static void Wire(GameObject screen, params (MutableButton button, string handler)[] buttons)
+	{
+		foreach ((MutableButton button, string handler) in buttons)
+		{
+			button.buttonMessage.target = screen;
+			button.buttonMessage.functionName = handler;
+		}
+	}
+
 	/// <summary>A button under parent for each handler, that sends it to target, parent itself if null.</summary>
 	static void Buttons(GameObject parent, GameObject target, params string[] handlers)
 	{
@@ -329,11 +335,7 @@ public static class Scenes
 		AvatarConflictScreen screen = parent == null ? Screen<AvatarConflictScreen>("AvatarConflictScreen") : Child<AvatarConflictScreen>(parent, "AvatarConflictScreen");
 		screen.menuTopBar = InfoBar(screen.gameObject);
 		Fill(screen, 2);
-		foreach ((MutableButton button, string handler) in new[] { (screen.gameCenterLogoutButton, "GameCenterLogoutPressed"), (screen.facebookLogoutButton, "FacebookLogoutPressed") })
-		{
-			button.buttonMessage.target = screen.gameObject;
-			button.buttonMessage.functionName = handler;
-		}
+		Wire(screen.gameObject, (screen.gameCenterLogoutButton, "GameCenterLogoutPressed"), (screen.facebookLogoutButton, "FacebookLogoutPressed"));
 		return screen;
 	}
 

@@ -808,25 +808,28 @@ static void db_close(void)
 	D.data = NULL;
 	if (D.fd >= 0) close(D.fd);
 }
-/* The account's record: {"device", "user"}. */
-static jv *db_user(int64_t avatar)
+/* The place of the account's record, {"device", "user"}, or -1. */
+static int user_at(int64_t avatar)
 {
 	for (int i = 0; avatar && i < D.users->count; i++)
-		if ((int64_t)jnum(jget(D.users->items[i], "user"), "avatar") == avatar) return D.users->items[i];
-	return NULL;
+		if ((int64_t)jnum(jget(D.users->items[i], "user"), "avatar") == avatar) return i;
+	return -1;
 }
-/* The avatar of the account the network id belongs to, or 0. */
-static int64_t db_link(const char *net, const char *id)
+static jv *db_user(int64_t avatar) { int i = user_at(avatar); return i >= 0 ? D.users->items[i] : NULL; }
+/* The place of the network id's link to its account, or -1. */
+static int link_at(const char *net, const char *id)
 {
 	for (int i = 0; i < D.links->count; i++)
-		if (streq(jstr(D.links->items[i], "net"), net) && streq(jstr(D.links->items[i], "id"), id)) return (int64_t)jnum(D.links->items[i], "avatar");
-	return 0;
+		if (streq(jstr(D.links->items[i], "net"), net) && streq(jstr(D.links->items[i], "id"), id)) return i;
+	return -1;
 }
+/* The avatar of the account the network id belongs to, or 0. */
+static int64_t db_link(const char *net, const char *id) { int i = link_at(net, id); return i >= 0 ? (int64_t)jnum(D.links->items[i], "avatar") : 0; }
 static void db_set_link(const char *net, const char *id, int64_t avatar)
 {
 	text_t t = { 0 };
-	for (int i = 0; i < D.links->count; i++)
-		if (streq(jstr(D.links->items[i], "net"), net) && streq(jstr(D.links->items[i], "id"), id)) jremove(D.links, i--);
+	int i = link_at(net, id);
+	if (i >= 0) jremove(D.links, i);
 	tstr(&t, "{\"net\":");
 	tjson(&t, net);
 	tstr(&t, ",\"id\":");
@@ -844,8 +847,8 @@ static void db_put(user_t *u)
 	tstr(&t, ",\"user\":");
 	user_json(&t, u, NULL, -1);
 	tstr(&t, "}");
-	for (int i = 0; i < D.users->count; i++)
-		if (D.users->items[i] == db_user(u->avatar)) jremove(D.users, i--);
+	int i = user_at(u->avatar);
+	if (i >= 0) jremove(D.users, i);
 	jpush(D.users, jtext(&t));
 	D.changed = 1;
 }
@@ -1398,15 +1401,17 @@ EXPORT intptr_t NGSRemoteUser_GetUserFromStream(const char *text)
 	return HANDLE(u);
 }
 
-/* The kinds of collection a load brings: summary, public (with summary) or all of the user's; another player's come from the server. */
+/* Other players' collections up to kind, as the server has them. */
+static void fetch(user_t **users, int count, int kind)
+{
+	db_open();
+	for (int i = 0; i < count; i++) if (!users[i]->local) server_user(users[i], db_user(users[i]->avatar), kind);
+	db_close();
+}
+/* The kinds of collection a load brings: summary, public (with summary) or all of the user's. */
 static void loaded(user_t *u, int kind, const char *notification)
 {
 	uint64_t now = now_s();
-	if (!u->local) {
-		db_open();
-		server_user(u, db_user(u->avatar), kind);
-		db_close();
-	}
 	for (int i = 0; i < u->ncolls; i++)
 		if (collection_kind(u->colls[i]->name) <= kind) u->colls[i]->freshness = now;
 	if (kind >= KIND_SUMMARY) u->summary_loaded = now;
@@ -1419,6 +1424,7 @@ EXPORT int NGSUser_LoadSummaryDataFromServer(intptr_t h)
 {
 	user_t *u = user_of(h);
 	if (!u) return SO_INVALID_OBJECT;
+	fetch(&u, 1, KIND_SUMMARY);
 	loaded(u, KIND_SUMMARY, "ReceiveNotifySummaryDataLoadedFromServer");
 	return SO_PENDING;
 }
@@ -1426,6 +1432,7 @@ EXPORT int NGSUser_LoadPublicDataFromServer(intptr_t h)
 {
 	user_t *u = user_of(h);
 	if (!u) return SO_INVALID_OBJECT;
+	fetch(&u, 1, KIND_PUBLIC);
 	loaded(u, KIND_PUBLIC, "ReceiveNotifyPublicDataLoadedFromServer");
 	return SO_PENDING;
 }
@@ -1520,9 +1527,8 @@ EXPORT int NGSLocalUser_Login(intptr_t h, int network_id)
 		u->avatar = account;
 		if (!has_data(u)) server_user(u, rec, KIND_PRIVATE);
 		conflict = has_data(u) && saved_elsewhere(rec, u);
-		if (conflict) other = server_user(user_new(account), rec, KIND_PRIVATE);
 	}
-	else if (account) other = server_user(user_new(account), rec, KIND_PRIVATE);
+	if (account && (conflict || account != u->avatar)) other = server_user(user_new(account), rec, KIND_PRIVATE);
 	db_close();
 	l = need_link(u, f->token);
 	if (!other || conflict) logged_in(u, network_id);
@@ -1756,6 +1762,7 @@ EXPORT int NGSRemoteUserList_LoadPublicDataFromServer(intptr_t h)
 {
 	list_t *l = object_of(h, K_LIST);
 	if (!l) return SO_INVALID_OBJECT;
+	fetch(l->users, l->count, KIND_PUBLIC);
 	for (int i = 0; i < l->count; i++) loaded(l->users[i], KIND_PUBLIC, "ReceiveNotifyPublicDataLoadedFromServer");
 	l->h.last_read = SO_SUCCESS;
 	notify(h, "ReceiveNotifyObjectFinishedGetFromServer", NULL);
@@ -2227,23 +2234,21 @@ static void read_tournaments(void)
 	}
 	fclose(f);
 }
+static int in_round(jv *entry, round_t *r) { return streq(jstr(entry, "tournament"), r->tour->name) && (int)jnum(entry, "round") == r->number; }
 /* The local user's entry in the round, for the server's data that is open. */
 static jv *my_entry(round_t *r)
 {
-	for (int i = 0; S.local && i < D.entries->count; i++) {
-		jv *e = D.entries->items[i];
-		if (streq(jstr(e, "tournament"), r->tour->name) && (int)jnum(e, "round") == r->number && (int64_t)jnum(e, "avatar") == S.local->avatar) return e;
-	}
+	for (int i = 0; S.local && i < D.entries->count; i++)
+		if (in_round(D.entries->items[i], r) && (int64_t)jnum(D.entries->items[i], "avatar") == S.local->avatar) return D.entries->items[i];
 	return NULL;
 }
 /*
- * The round's entries on the server: once the local user has one, its bracket holds every player
- * who joined the round, with their scores.
+ * The round's entries in the server's data that is open: once the local user has one, its bracket
+ * holds every player who joined the round, with their scores.
  */
 static bracket_t *refresh_round(round_t *r)
 {
 	int64_t me = S.local ? S.local->avatar : 0;
-	db_open();
 	if (my_entry(r) && !r->mine) {
 		r->mine = NEW(bracket_t, K_BRACKET);
 		r->mine->round = r;
@@ -2252,13 +2257,12 @@ static bracket_t *refresh_round(round_t *r)
 	if (b) b->count = 0;
 	for (int i = 0; b && i < D.entries->count; i++) {
 		jv *e = D.entries->items[i];
-		if (!streq(jstr(e, "tournament"), r->tour->name) || (int)jnum(e, "round") != r->number) continue;
+		if (!in_round(e, r)) continue;
 		int64_t avatar = (int64_t)jnum(e, "avatar");
 		b->scores = grow(b->scores, b->count, sizeof(int64_t));
 		b->scores[b->count] = (int64_t)jnum(e, "score");
 		PUSH(b->users, b->count, avatar == me ? S.local : remote_user(avatar, KIND_SUMMARY));
 	}
-	db_close();
 	return r->mine;
 }
 static int joined(tour_t *t)
@@ -2298,6 +2302,7 @@ EXPORT int NGSTournamentManager_UpdateTournamentListFromServer(intptr_t h)
 	int64_t now = now_ms();
 	if (!m) return SO_INVALID_OBJECT;
 	read_tournaments();
+	db_open();
 	for (int i = 0; i < 3; i++) m->counts[i] = 0;
 	for (int i = 0; i < S.ntours; i++) {
 		tour_t *t = S.tours[i];
@@ -2313,6 +2318,7 @@ EXPORT int NGSTournamentManager_UpdateTournamentListFromServer(intptr_t h)
 		}
 		if (list >= 0) PUSH(m->lists[list], m->counts[list], t);
 	}
+	db_close();
 	m->h.last_read = SO_SUCCESS;
 	notify(h, "ReceiveNotifyObjectFinishedGetFromServer", NULL);
 	return SO_PENDING;
@@ -2366,8 +2372,8 @@ EXPORT int NGSTournamentRound_Join(intptr_t h)
 		jpush(D.entries, jtext(&t));
 		D.changed = 1;
 	}
-	db_close();
 	refresh_round(r);
+	db_close();
 	notify(h, "ReceiveNotifyObjectFinishedSendToServer", NULL);
 	return SO_PENDING;
 }
@@ -2375,7 +2381,9 @@ EXPORT int NGSTournamentRound_RefreshStatusFromServer(intptr_t h)
 {
 	round_t *r = round_of(h);
 	if (!r) return SO_INVALID_OBJECT;
+	db_open();
 	refresh_round(r);
+	db_close();
 	r->h.last_read = SO_SUCCESS;
 	notify(h, "ReceiveNotifyObjectFinishedGetFromServer", NULL);
 	return SO_PENDING;
@@ -2386,7 +2394,15 @@ EXPORT intptr_t NGSTournamentRound_GetPrizeReferenceForPlace(intptr_t h, int pla
 	round_t *r = round_of(h);
 	return (r && place >= 1 && place <= r->tour->nprizes) ? r->tour->prizes[place - 1] : 0;
 }
-EXPORT intptr_t NGSTournamentRound_GetMyBracket(intptr_t h) { round_t *r = round_of(h); return r ? HANDLE(refresh_round(r)) : 0; }
+EXPORT intptr_t NGSTournamentRound_GetMyBracket(intptr_t h)
+{
+	round_t *r = round_of(h);
+	if (!r) return 0;
+	db_open();
+	bracket_t *b = refresh_round(r);
+	db_close();
+	return HANDLE(b);
+}
 EXPORT int64_t NGSTournamentRound_GetJoinStartDateMS(intptr_t h) { round_t *r = round_of(h); return r ? r->tour->join_start : 0; }
 EXPORT int64_t NGSTournamentRound_GetJoinEndDateMS(intptr_t h) { round_t *r = round_of(h); return r ? r->tour->join_end : 0; }
 EXPORT int64_t NGSTournamentRound_GetPlayStartDateMS(intptr_t h) { round_t *r = round_of(h); return r ? r->tour->play_start : 0; }
@@ -2467,8 +2483,8 @@ EXPORT int NGSTournamentBracket_SubmitScoreToServer(intptr_t h, int64_t score)
 	jv *e = my_entry(b->round);
 	if (e) jget(e, "score")->n = (uint64_t)score;
 	D.changed = 1;
-	db_close();
 	refresh_round(b->round);
+	db_close();
 	notify(h, "ReceiveNotifyObjectFinishedSendToServer", NULL);
 	return SO_PENDING;
 }
