@@ -24,12 +24,13 @@ public static class Scenes
 		Engine.RegisterScene("ForcedUpgrade_Scene", () => Buttons(Fill(Screen<ForcedUpgradeScreen>("ForcedUpgradeScreen"), 0, InfoBar(null)).gameObject, null, "OpenUrlPressed", "SkipUpdatePressed"));
 		Engine.RegisterScene("AvatarConflict_Scene", () => AvatarConflict(null));
 		Engine.RegisterScene("ProfileLoadError_Scene", () => new GameObject("ProfileLoadError"));
+		Engine.RegisterScene("HUD_Scene", Hud);
 		Engine.SceneLoaded += (scene, index) => RegisterMissionScenes();
 	}
 
 	/// <summary>
-	/// The mission scenes are those the planet data names: registered, with no content, at the first
-	/// scene load after the game has loaded that data.
+	/// The mission scenes are those the planet data names: registered, each with what every mission
+	/// scene holds, at the first scene load after the game has loaded that data.
 	/// </summary>
 	static void RegisterMissionScenes()
 	{
@@ -43,8 +44,59 @@ public static class Scenes
 				{
 					string scene = planets.GetSceneName(planet, mission, mode);
 					if (!string.IsNullOrEmpty(scene))
-						Engine.RegisterScene(scene, () => { });
+						Engine.RegisterScene(scene, Mission);
 				}
+	}
+
+	/// <summary>
+	/// A mission scene: what every mission scene holds, with the player's spawn point. The level
+	/// itself is scene content and is not here; in its place the main sequence runs one wave of a
+	/// placeholder enemy.
+	/// </summary>
+	static void Mission()
+	{
+		PlayerSpawnPointManager players = Screen<PlayerSpawnPointManager>(PlayerSpawnPointManager.PlayerSpawnObjectName);
+		players.spawnPoints = new[] { Child<Transform>(players.gameObject, "Point") };
+		SpawnPointSpawnManager enemies = Screen<SpawnPointSpawnManager>("EnemySpawner");
+		enemies.templateObject = (GameObject)Resources.Load("Enemy/Placeholder_Enemy");
+		enemies.maxActiveObjects = enemies.MaxSpawnCount = 1;
+		enemies.TrackKills = true;
+		enemies.SpawnPoints = new[] { Child<Transform>(enemies.gameObject, "Point") };
+		enemies.SpawnPoints[0].position = new Vector3(20f, 0f, 0f);
+		MissionObjects(Sequence("MainSequence", Sequence("MissionSequence", Sequence("Wave1", enemies.gameObject).gameObject).gameObject));
+	}
+
+	/// <summary>
+	/// What every mission scene holds: the gameplay cameras, the GameplayManager, and the level
+	/// loader with the mission's main sequence, if any, whose MissionSettings name its first target
+	/// as the mission sequence.
+	/// </summary>
+	public static void MissionObjects(SpawnSequenceManager main)
+	{
+		Camera camera = Screen<Camera>("StandardCamera");
+		Screen<GameplayCameraManager>("GameplayCameras").standard = camera.gameObject.AddComponent<StandardGameplayCamera>();
+		Screen<GameplayManager>("GameplayManager");
+		if (main != null)
+			main.gameObject.AddComponent<MissionSettings>().missionSequence = main.spawnObjectsData[0].target.GetComponent<SpawnSequenceManager>();
+		Screen<LevelLoader>("LevelLoader").mainSequence = main;
+	}
+
+	/// <summary>A sequence of the one target.</summary>
+	public static SpawnSequenceManager Sequence(string name, GameObject target)
+	{
+		SpawnSequenceManager sequence = Screen<SpawnSequenceManager>(name);
+		sequence.spawnObjectsData = new[] { new SpawnSequenceObjectData { target = target } };
+		return sequence;
+	}
+
+	/// <summary>The mission's HUD: its sticks, its pause button, and the pause menu's resume and surrender.</summary>
+	static void Hud()
+	{
+		HUDController hud = Fill(Screen<HUDController>("HUDController"), 2);
+		foreach (StickInput controls in new[] { hud.normalControls, hud.turretControls })
+			controls.sticks = new[] { Child<NGStickInputControl>(controls.gameObject, "MovementStick"), Child<NGStickInputControl>(controls.gameObject, "ShootStick") };
+		Buttons(hud.hud.gameObject, hud.gameObject, "PauseButtonPressed");
+		Buttons(hud.pauseMenu.gameObject, hud.gameObject, "ResumePressed", "SurrenderPressed");
 	}
 
 	static void Startup()
@@ -348,7 +400,7 @@ public static class Scenes
 	/// <summary>
 	/// True once no scene is loading and the player faces a screen of their own: a native text
 	/// dialog, the login screen or a popup at the start, bro select, the main menu brought in, an
-	/// error scene, or a mission scene loaded.
+	/// error scene, or a mission started.
 	/// </summary>
 	public static bool WaitingForPlayer()
 	{
@@ -362,8 +414,9 @@ public static class Scenes
 			return true;
 		if (scene == "Startup_Scene" || scene == "Init_Scene" || scene == "Loading_Scene")
 			return false;
-		// A mission scene's own objects, which are not built here, would take the loading screen away.
-		if (settings.LoadingScreenOpen && !settings.LoadingToGameplay)
+		if (SingletonMonoBehavior<GameplayManager>.InstanceExists)
+			return GameplayManager.MissionActive && !settings.LoadingScreenOpen;
+		if (settings.LoadingScreenOpen)
 			return false;
 		if (scene == "Menu_V2_Scene")
 		{
@@ -388,6 +441,8 @@ public static class Scenes
 			state += " popup=" + popups.GetActivePopup().GetComponentInChildren<UILabel>()?.text;
 		if (DialogOpen())
 			state += " dialog=open";
+		if (SingletonMonoBehavior<GameplayManager>.InstanceExists)
+			state += " missionActive=" + GameplayManager.MissionActive + " player=" + SingletonClass<EntityManager>.Instance.Player + " enemies=" + GameplayManager.Instance.MissionSequence?.GetSpawnCountActive() + " paused=" + (Time.timeScale == 0f);
 		state += " loadingScreenOpen=" + SingletonClass<GameSettings>.Instance.LoadingScreenOpen;
 		LocalProfile player = GameApp.Instance != null ? GameApp.Instance.ProfileManager.PlayerProfile : null;
 		if (player != null)

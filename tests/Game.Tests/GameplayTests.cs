@@ -201,12 +201,11 @@ public class GameplayTests : World
 	[Fact]
 	public void WaveSpawnsItsEnemiesAtTheSpawnPointsAndEndsWhenTheyAreKilled()
 	{
-		StartMission();
-		Player player = PlacePlayer(Vector3.zero);
 		GameObject grunt = Prefab("Grunt");
 		SpawnSequenceManager wave = null;
 		SpawnPointSpawnManager spawner = null;
-		Engine.Build(() =>
+		// The mission's one wave, which the level loader hands on and the mission's start runs.
+		StartMission(() =>
 		{
 			spawner = new GameObject("Spawner").AddComponent<SpawnPointSpawnManager>();
 			spawner.templateObject = grunt;
@@ -221,14 +220,13 @@ public class GameplayTests : World
 				spawner.SpawnPoints[i].position = new Vector3(20f, 0f, 10f * i);
 			}
 			spawner.spawnPositionRandom = 0f;
-
-			wave = new GameObject("Wave1").AddComponent<SpawnSequenceManager>();
-			wave.spawnObjectsData = new[] { new SpawnSequenceObjectData { target = spawner.gameObject } };
+			wave = Scenes.Sequence("Wave1", spawner.gameObject);
+			return Scenes.Sequence("MainSequence", Scenes.Sequence("MissionSequence", wave.gameObject).gameObject);
 		});
+		Player player = PlacePlayer(Vector3.zero);
 		bool waveFinished = false;
 		wave.FinishEvent += owner => waveFinished = true;
 
-		wave.Pause(false);
 		Assert.True(Engine.RunUntil(() => spawner.GetActiveObjectCount() == 3, 120));
 		List<Actor> grunts = new List<Actor>();
 		foreach (GameObject spawned in spawner)
@@ -246,6 +244,7 @@ public class GameplayTests : World
 		EntityManager.Instance.BroadcastEvent(Actor.EventId_KillAllEnemies);
 		Assert.True(Engine.RunUntil(() => waveFinished, 30));
 		Assert.False(spawner.gameObject.activeSelf);
+		Assert.True(GameplayManager.Instance.MissionCompleted);
 		Assert.Empty(Engine.Exceptions);
 	}
 

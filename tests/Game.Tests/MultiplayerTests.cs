@@ -70,53 +70,37 @@ public class MultiplayerTests : World
 	}
 
 	/// <summary>
-	/// A player signed in to GameSpy picks co-op on an arcade planet (ArcadePlanetInfo.MultiplayerSelected)
-	/// and presses "Begin Matchmaking" on the TestScript screen, which walks the match one button at a
-	/// time; the packets the match hands the game are kept in received.
+	/// A player signed in to GameSpy picks co-op in the main menu, then an arcade planet's
+	/// multiplayer (ArcadePlanetInfo.MultiplayerSelected), so ShellManager sends the player's profile,
+	/// versions and planet to the match; the packets the match hands the game are kept in received.
 	/// </summary>
 	static Multiplayer BeginCoop(string nick, string email, List<byte[]> received)
 	{
 		StartAfterGamespyLogin(nick, email);
 		Multiplayer multiplayer = SingletonMonoBehavior<Multiplayer>.Instance;
-		multiplayer.multiplayerType = Multiplayer.MultiplayerType.Gamespy;
 		multiplayer.PacketEvent += received.Add;
-		Spawn<TestScript>("TestScript");
-		GUI.Press("Begin Matchmaking");
+		Scenes.Register();
+		GameSettings.Instance.LoadMenuScene("Menu_V2_Scene");
+		foreach (string press in new[] { "NoPressed", "CooperativeButtonPressed", "MultiplayerSelected" })
+		{
+			Assert.True(Engine.RunUntil(Scenes.WaitingForPlayer, 600));
+			Assert.True(Scenes.Press(press), press);
+		}
 		return multiplayer;
 	}
 
 	/// <summary>
-	/// The player's part once matched: both load the mission, then each sends the screen's first
-	/// message and the mission's countdown and gets the other's, while the heartbeats let the shared
-	/// clock run.
+	/// The player's part once matched: ShellManager loads the arcade mission with the shipped planet
+	/// data, whose level loader brings in the player's bro and the partner's, and LoadingScript
+	/// reports the mission loaded to both; then each presses the TestScript screen's first message
+	/// and the mission's countdown and gets the other's, while the heartbeats let the shared clock run.
 	/// </summary>
 	static void PlayMatch(Multiplayer multiplayer, List<byte[]> received, Func<string> partner)
 	{
-		Assert.True(RunLive(() => multiplayer.State == Multiplayer.MultiplayerState.READY_TO_LOAD, 40), "no match: " + multiplayer.State + partner());
-		GUI.Press("Load");
-		Engine.Step();
-		// The mission scene comes in with the player's actor, and its level loader hands the
-		// GameplayManager the mission's sequence and settings; once the actor's Start has registered
-		// it, LoadingScript reports the mission loaded to both.
-		BeginMission();
-		SpawnSequenceManager main = null;
-		Engine.Build(() =>
-		{
-			new GameObject("Player", typeof(Player), typeof(GunManager), typeof(PerformanceModificationAggregator));
-			main = new GameObject("MainSequence").AddComponent<SpawnSequenceManager>();
-			main.gameObject.AddComponent<MissionSettings>();
-			SpawnSequenceManager waves = new GameObject("MissionSequence").AddComponent<SpawnSequenceManager>();
-			waves.transform.parent = main.transform;
-			waves.spawnObjectsData = new[] { new SpawnSequenceObjectData { target = new GameObject("Wave1") } };
-			main.spawnObjectsData = new[] { new SpawnSequenceObjectData { target = waves.gameObject } };
-		});
-		GameplayManager.Instance.OnMissionLoadComplete(main);
-		Engine.Step();
+		Assert.True(RunLive(() => multiplayer.IsGameplay() && GameplayManager.MissionActive, 60), "not in gameplay: " + multiplayer.State + partner());
+		Assert.Equal(SingletonClass<PlanetDataManager>.Instance.GetSceneName(0, 0, PlanetGameMode.Arcade), Application.loadedLevelName);
+		Spawn<TestScript>("TestScript");
 		MultiplayerPacketManager packets = SingletonMonoBehavior<MultiplayerPacketManager>.Instance;
-		packets.FinishedLoading();
-		GUI.Press("Finish Loading");
-		Assert.True(RunLive(() => multiplayer.IsGameplay(), 20), "not in gameplay: " + multiplayer.State + partner());
-		// The player presses the screen's send button and the mission's countdown.
 		GUI.Press("Send Msg (ALPHA)");
 		packets.SendMissionCountdownPacket();
 		Func<byte[]> message = () => received.FirstOrDefault(p => Multiplayer.GetPacketType(p) == 5);

@@ -46,25 +46,23 @@ public class SceneTests : World
 	}
 
 	[Fact]
-	public void QuitMissionShowsTheWrapUpAndTheNextStartOpensTheMainMenu()
+	public void FirstMissionStartsItsWaveAndASurrenderGoesThroughTheWrapUpToTheMainMenu()
 	{
 		Boot();
 		Press("PercyButtonPressed");
-		MissionProgressManager progress = BeginMission();
-		// GameplayManager.OnWaveFinish saves the mission so far.
-		GameApp.Instance.ProfileManager.SaveMissionProgress();
-		Assert.True(progress.IsMissionStarted());
+		// The mission scene's level loader brought the bros in and the mission's start ran its wave.
+		Assert.Equal("Planet01_Mission01", Application.loadedLevelName);
+		Assert.True(EntityManager.Instance.Player.Spawned);
+		Assert.True(Engine.RunUntil(() => GameplayManager.Instance.MissionSequence.GetSpawnCountActive() == 1, 120));
 
-		// HUDController.SurrenderPressed
-		GameplayManager.Instance.TerminateMission();
-		GameSettings.Instance.LoadMenuScene("Menu_V2_Scene", ShellManager.InitialMenu.WrapUp);
-
-		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "Menu_V2_Scene" && Scenes.WaitingForPlayer(), 600));
+		Press("PauseButtonPressed");
+		Assert.Equal(0f, Time.timeScale);
+		Press("SurrenderPressed");
+		Assert.Equal("Menu_V2_Scene", Application.loadedLevelName);
 		Assert.Same(ShellManager.Instance.wrapupV2Menu, ShellManager.Instance.ActiveMenu);
-		Assert.False(progress.IsMissionStarted());
 		Press("OnMenuDismiss");
 		Assert.Same(ShellManager.Instance.armoryV2Menu, ShellManager.Instance.ActiveMenu);
-		Restart();
+		Press("MenuButtonPressed");
 		Assert.Same(ShellManager.Instance.mainMenu, ShellManager.Instance.ActiveMenu);
 	}
 

@@ -164,33 +164,33 @@ public abstract class World : IDisposable
 
 	/// <summary>
 	/// Starts the game as its first scene does, GameApp cloning its manager prefabs, and loads the
-	/// player's profile; then the mission scene's camera and GameplayManager, whose Start begins
-	/// the mission.
+	/// player's profile; then a mission, whose GameplayManager begins it.
 	/// </summary>
-	protected static MissionProgressManager StartMission()
+	protected static MissionProgressManager StartMission(Func<SpawnSequenceManager> level = null)
 	{
 		StartGame();
-		return BeginMission();
+		return BeginMission(level);
 	}
 
-	/// <summary>The mission scene's camera and GameplayManager, whose Start begins the mission.</summary>
-	protected static MissionProgressManager BeginMission()
+	/// <summary>Loads a mission (LoadMission) and waits until it has begun.</summary>
+	protected static MissionProgressManager BeginMission(Func<SpawnSequenceManager> level = null)
 	{
-		// LoadingScript clears these before a mission scene comes in; they outlive scenes.
-		SingletonClass<EntityManager>.ResetInstance();
-		SingletonClass<EnvironmentManager>.ResetInstance();
-		SingletonClass<SimpleColliderManager>.ResetInstance();
-
-		Engine.Build(() =>
-		{
-			GameObject cameraObject = new GameObject("StandardCamera");
-			cameraObject.AddComponent<Camera>();
-			StandardGameplayCamera standard = cameraObject.AddComponent<StandardGameplayCamera>();
-			new GameObject("GameplayCameras").AddComponent<GameplayCameraManager>().standard = standard;
-			new GameObject("GameplayManager").AddComponent<GameplayManager>();
-		});
-		Assert.True(Engine.RunUntil(() => GameplayManager.MissionActive, 60));
+		LoadMission(level);
+		Assert.True(Engine.RunUntil(() => GameplayManager.MissionActive && !GameSettings.Instance.LoadingScreenOpen, 600));
 		return GameApp.Instance.ProfileManager.PlayerProfile.MissionProgress;
+	}
+
+	/// <summary>
+	/// Loads a mission scene as the game does (GameSettings.LoadGameplayScene, then LoadingScript
+	/// and the HUD, through the host's scenes): what every mission scene holds, and the main
+	/// sequence that level builds, which the level loader hands on once the bros are in.
+	/// </summary>
+	protected static void LoadMission(Func<SpawnSequenceManager> level)
+	{
+		Scenes.Register();
+		Engine.RegisterScene("Test_Mission", () => Scenes.MissionObjects(level?.Invoke()));
+		GameSettings.Instance.Planet = GameSettings.Instance.Mission = 0;
+		GameSettings.Instance.LoadGameplayScene("Test_Mission", "HUD_Scene");
 	}
 
 	/// <summary>
