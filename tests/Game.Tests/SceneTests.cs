@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -64,6 +65,38 @@ public class SceneTests : World
 		Assert.Same(ShellManager.Instance.armoryV2Menu, ShellManager.Instance.ActiveMenu);
 		Press("MenuButtonPressed");
 		Assert.Same(ShellManager.Instance.mainMenu, ShellManager.Instance.ActiveMenu);
+	}
+
+	[Fact]
+	public void TournamentJoinedInTheMenuGetsTheScoreOfATournamentMissionAtItsWrapUp()
+	{
+		// One tournament open to the player's level, in the server's tournaments file.
+		long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+		Directory.CreateDirectory(Path.Combine(dataDir, "ngserv"));
+		File.WriteAllText(Path.Combine(dataDir, "ngserv", "ngserv_tournaments.txt"), $"Weekly|x|0|100|{now - 1000}|{now + 86400000}|{now - 1000}|{now + 86400000}|1|1|8\n");
+		StartAtMainMenu();
+		WELBELIXTournamentBracket bracket = GameApp.Instance.ProfileManager.tournamentBracket;
+		Assert.Equal(1, bracket.GetNumParticipants());
+		Press("TournamentButtonPressed");
+		TournamentMenu menu = (TournamentMenu)ShellManager.Instance.tournamentMenu;
+		Assert.Equal(1, menu.leaderboardTable.tableInstance.GetRowCount(0));
+
+		// A tournament mission, whose one enemy the player kills, which ends it.
+		GameSettings settings = GameSettings.Instance;
+		settings.GameMode = PlanetGameMode.Tournament;
+		settings.Planet = settings.Mission = 0;
+		string scene = SingletonClass<PlanetDataManager>.Instance.GetSceneName(0, 0, PlanetGameMode.Tournament);
+		settings.LoadGameplayScene(scene, "HUD_Scene");
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == scene && Scenes.WaitingForPlayer() && GameplayManager.Instance.MissionSequence.GetSpawnCountActive() == 1, 600));
+		foreach (GameObject enemy in GameObject.Find("EnemySpawner").GetComponent<EntitySpawnManager>())
+			enemy.GetComponent<Actor>().HandleDamage(new DamagePayload { hitPoints = 100f }, EntityManager.Instance.Player);
+
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "Menu_V2_Scene" && Scenes.WaitingForPlayer(), 900));
+		Assert.Same(menu = (TournamentMenu)ShellManager.Instance.tournamentMenu, ShellManager.Instance.ActiveMenu);
+		long score = 0;
+		Assert.True(GameApp.Instance.ProfileManager.tournamentBracket.GetScoreOfParticipant(WELBELIX.LocalUser, ref score));
+		Assert.True(score > 0);
+		Assert.Equal(LeaderboardUtilities.FormatScore(score), menu.scoreLabel.text);
 	}
 
 	[Fact]
