@@ -249,6 +249,44 @@ public class GameplayTests : World
 	}
 
 	[Fact]
+	public void MissionLeftAfterItsFirstWaveResumesAtItsSecondAtTheNextStart()
+	{
+		// Two waves of one grunt each.
+		GameObject grunt = Prefab("Grunt");
+		SpawnPointSpawnManager[] spawners = new SpawnPointSpawnManager[2];
+		Func<SpawnSequenceManager> level = () =>
+		{
+			SpawnSequenceObjectData[] waves = new SpawnSequenceObjectData[2];
+			for (int i = 0; i < 2; ++i)
+			{
+				spawners[i] = new GameObject("Spawner" + i).AddComponent<SpawnPointSpawnManager>();
+				spawners[i].templateObject = grunt;
+				spawners[i].maxActiveObjects = spawners[i].MaxSpawnCount = 1;
+				spawners[i].TrackKills = true;
+				spawners[i].SpawnPoints = new[] { spawners[i].transform };
+				waves[i] = new SpawnSequenceObjectData { target = Scenes.Sequence("Wave" + i, spawners[i].gameObject).gameObject };
+			}
+			SpawnSequenceManager mission = Scenes.Sequence("MissionSequence", null);
+			mission.spawnObjectsData = waves;
+			return Scenes.Sequence("MainSequence", mission.gameObject);
+		};
+		StartMission(level);
+		Assert.True(Engine.RunUntil(() => spawners[0].GetActiveObjectCount() == 1, 120));
+		EntityManager.Instance.BroadcastEvent(Actor.EventId_KillAllEnemies);
+		Assert.True(Engine.RunUntil(() => spawners[1].GetActiveObjectCount() == 1, 120));
+
+		RestartGame();
+		MissionProgressManager progress = BeginMission(level);
+		Assert.Equal(1, progress.Wave);
+		// A resumed mission waits in the HUD's pause menu until the player resumes it.
+		Assert.Equal(0f, Time.timeScale);
+		Assert.True(Scenes.Press("ResumePressed"));
+		Assert.True(Engine.RunUntil(() => spawners[1].GetActiveObjectCount() == 1, 120));
+		Assert.Equal(0, spawners[0].GetActiveObjectCount());
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	[Fact]
 	public void KillByThePlayerScoresAndPaysTheEnemysRewards()
 	{
 		MissionProgressManager progress = StartMission();

@@ -176,7 +176,7 @@ public abstract class World : IDisposable
 	protected static MissionProgressManager BeginMission(Func<SpawnSequenceManager> level = null)
 	{
 		LoadMission(level);
-		Assert.True(Engine.RunUntil(() => GameplayManager.MissionActive && !GameSettings.Instance.LoadingScreenOpen, 600));
+		Assert.True(Engine.RunUntil(() => SingletonMonoBehavior<GameplayManager>.InstanceExists && Scenes.WaitingForPlayer(), 600));
 		return GameApp.Instance.ProfileManager.PlayerProfile.MissionProgress;
 	}
 
