@@ -3,10 +3,12 @@
 // scene load, the loading labels and the state reached; with --press NAME it then clicks the
 // button whose UIButtonMessage sends NAME (ROW/NAME: the one in that row of a list). Given a
 // script's class name instead, it runs that MonoBehaviour alone on one object in an empty scene,
-// as Unity runs a script placed in a scene.
+// as Unity runs a script placed in a scene, in real time, --press LABEL pressing its IMGUI controls.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 
 public static class Program
@@ -30,11 +32,15 @@ public static class Program
 		}
 		Engine.Reset();
 		Console.WriteLine("data folder: " + Engine.DataPath);
-		return script != null ? RunScript(script, frames < 0 ? 1800 : frames) : Start(presses, frames < 0 ? 6000 : frames, verbose);
+		return script != null ? RunScript(script, frames < 0 ? 1800 : frames, presses) : Start(presses, frames < 0 ? 6000 : frames, verbose);
 	}
 
-	/// <summary>Runs one script as Unity runs it in a scene of its own; the script logs what it does.</summary>
-	static int RunScript(string name, int frames)
+	/// <summary>
+	/// Runs one script as Unity runs it in a scene of its own, a frame each frame time of the clock,
+	/// as scripts that time their steps by the clock need; the script logs what it does. Each press
+	/// is taken by the first control that shows its label once the presses before it are taken.
+	/// </summary>
+	static int RunScript(string name, int frames, List<string> presses)
 	{
 		Type type = typeof(GameApp).Assembly.GetType(name) ?? Engine.FindType(name);
 		if (type == null || !typeof(MonoBehaviour).IsAssignableFrom(type))
@@ -49,7 +55,16 @@ public static class Program
 			new GameObject(name).AddComponent(type);
 		});
 		Application.LoadLevel(name + "_Scene");
-		Engine.Run(frames);
+		foreach (string press in presses)
+			GUI.Press(press);
+		Stopwatch clock = Stopwatch.StartNew();
+		for (int i = 0; i < frames && !Engine.QuitRequested; i++)
+		{
+			Engine.Step();
+			TimeSpan ahead = TimeSpan.FromSeconds(Time.realtimeSinceStartup) - clock.Elapsed;
+			if (ahead > TimeSpan.Zero)
+				Thread.Sleep(ahead);
+		}
 		Console.WriteLine("ran " + name + " for " + Time.frameCount + " frames (" + Time.time.ToString("0.0") + " s)");
 		return Engine.Exceptions.Count == 0 ? 0 : 1;
 	}

@@ -4,7 +4,8 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
 	// A button answers true once for each press of its label that a host or a test queued with
-	// GUI.Press; every other control hands back the value it was given.
+	// GUI.Press, a toggle flips, and a toolbar or grid answers the index of the label pressed;
+	// every other control hands back the value it was given.
 	public static class GUI
 	{
 		static readonly List<string> presses = new List<string>();
@@ -27,19 +28,16 @@ namespace UnityEngine
 			set { currentSkin = value; }
 		}
 
-		// Queues a press of the button with this label; the first enabled button drawn with it takes the press.
+		// Queues a press of the control with this label; the first enabled control drawn with it takes the press.
 		public static void Press(string text) { presses.Add(text ?? ""); }
 
-		// Takes a queued press of this label, labels compared without surrounding whitespace.
+		// Takes the first queued press if it is of this label, labels compared without surrounding
+		// whitespace: presses are taken in the order they were queued.
 		internal static bool TakePress(string text)
 		{
-			if (!enabled)
+			if (!enabled || presses.Count == 0 || presses[0].Trim() != (text ?? "").Trim())
 				return false;
-			string label = (text ?? "").Trim();
-			int index = presses.FindIndex(p => p.Trim() == label);
-			if (index < 0)
-				return false;
-			presses.RemoveAt(index);
+			presses.RemoveAt(0);
 			return true;
 		}
 
@@ -51,7 +49,7 @@ namespace UnityEngine
 		public static bool Button(Rect position, string text) { return TakePress(text); }
 		public static bool Button(Rect position, GUIContent content) { return TakePress(content == null ? "" : content.text); }
 
-		public static bool Toggle(Rect position, bool value, string text) { return value; }
+		public static bool Toggle(Rect position, bool value, string text) { return TakePress(text) ? !value : value; }
 
 		public static string TextField(Rect position, string text) { return TextField(position, text, -1); }
 		public static string TextField(Rect position, string text, int maxLength) { return Limit(text, maxLength); }
@@ -64,8 +62,17 @@ namespace UnityEngine
 			return maxLength >= 0 && text.Length > maxLength ? text.Substring(0, maxLength) : text;
 		}
 
-		public static int Toolbar(Rect position, int selected, string[] texts) { return selected; }
-		public static int SelectionGrid(Rect position, int selected, string[] texts, int xCount) { return selected; }
+		public static int Toolbar(Rect position, int selected, string[] texts) { return Select(selected, texts); }
+		public static int SelectionGrid(Rect position, int selected, string[] texts, int xCount) { return Select(selected, texts); }
+
+		// The index of the label pressed, or the one selected before.
+		static int Select(int selected, string[] texts)
+		{
+			for (int i = 0; i < texts.Length; i++)
+				if (TakePress(texts[i]))
+					return i;
+			return selected;
+		}
 
 		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) { return BeginScroll(scrollPosition); }
 		public static void EndScrollView() { EndScroll(); }
