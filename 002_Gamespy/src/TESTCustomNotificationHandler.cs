@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 
 /// <summary>
@@ -39,7 +40,8 @@ public class TESTCustomNotificationHandler : CNotificationHandler, WELBELIXLocal
 	}
 
 	/// <summary>
-	/// Set when a content request starts; reads false again once the content manager is idle.
+	/// Set when a content request starts; reads false again once the content manager is idle, when
+	/// a get's response, the file, fills contentText (an upload's or a delete's is empty).
 	/// </summary>
 	public bool contentProccessing
 	{
@@ -49,6 +51,10 @@ public class TESTCustomNotificationHandler : CNotificationHandler, WELBELIXLocal
 			{
 				contentRequested = false;
 				contentTestMessage += " done";
+				byte[] data = new byte[WELBELIXContentManager.GetResponseLength()];
+				WELBELIXContentManager.GetResponseData(data);
+				if (data.Length > 0)
+					contentText = new string(Array.ConvertAll(data, b => (char)b));
 			}
 			return contentRequested;
 		}
@@ -72,10 +78,21 @@ public class TESTCustomNotificationHandler : CNotificationHandler, WELBELIXLocal
 		AddMessage(message + " (network " + snType + ")");
 	}
 
+	/// <summary>
+	/// A login loads the network's friends and, as GServeManager does, gives the avatar its message queue.
+	/// </summary>
 	public void ReceiveNotifyUserLogin(WELBELIXLocalUser user, WELBELIXServerObject.ErrorCode socialNetworkResultCode, int snType)
 	{
 		bool success = socialNetworkResultCode == WELBELIXServerObject.ErrorCode.SUCCESS;
 		SetLogin(snType, success, success ? "Logged in" : "Login failed: " + socialNetworkResultCode);
+		if (!success)
+			return;
+		user.LoadFriendListFromServer(snType);
+		WELBELIXMessageQueue queue = user.GetMessageQueue();
+		if (queue == null)
+			user.SetMessageQueue(WELBELIX.CreateMessageQueue("Game", TESTGServer.GAME_APP_ID, "Avatar", user.GetAvatarID()));
+		else if (queue.GetRecipientId() != user.GetAvatarID())
+			queue.Reset("Game", TESTGServer.GAME_APP_ID, "Avatar", user.GetAvatarID());
 	}
 
 	public void ReceiveNotifyFriendListUpdated(WELBELIXLocalUser user, WELBELIXServerObject.ErrorCode socialNetworkResultCode, int snType)

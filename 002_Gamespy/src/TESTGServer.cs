@@ -7,7 +7,7 @@ using UnityEngine;
 public class TESTGServer : MonoBehaviour
 {
 	//Define this App ID
-	static int GAME_APP_ID = 42;
+	public static int GAME_APP_ID = 42;
 	//Define this to your app version
 	static string GAME_VERSION_MAJOR = "1";
 	static string GAME_VERSION_MINOR = "0";
@@ -400,6 +400,8 @@ public class TESTGServer : MonoBehaviour
 
 	void ContentTest()
     {
+		// Asked each frame, so that a request that has ended shows: a get fills the text in.
+		_ = notifier.contentProccessing;
 		GUI.Label( new Rect(100f, 500, Screen.width, 30), "File Name:");
 		tempFilename = GUI.TextField(new Rect(200, 500, 200, 30),tempFilename, 50);
 		GUI.Label( new Rect(100f, 540, Screen.width, 30), "File Content:");
