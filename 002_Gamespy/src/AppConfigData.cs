@@ -9,9 +9,10 @@ public static class AppConfigData
 	public static readonly bool Stage = false;
 
 	/// <summary>
-	/// Turns on the debug menu and the cheats and shortcuts for testers.
+	/// Turns on the debug menu and the cheats and shortcuts for testers: the setting
+	/// GAME_CHEATS_ENABLED set to true; off by default.
 	/// </summary>
-	public static readonly bool CheatsEnabled = false;
+	public static readonly bool CheatsEnabled = System.Environment.GetEnvironmentVariable("GAME_CHEATS_ENABLED") == "true";
 
 	/// <summary>
 	/// The version of the content built into the app, which downloaded bundles must reach.
