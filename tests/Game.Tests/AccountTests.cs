@@ -4,8 +4,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The account jobs (jobs.md section B): the social login GServeManager runs and the tournament
-/// list the profile manager asks for.
+/// The account jobs, the login and the cloud profile: the social login GServeManager runs and the
+/// tournament list the profile manager asks for.
 /// </summary>
 public class AccountTests : World
 {

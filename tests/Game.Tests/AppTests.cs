@@ -6,8 +6,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The app's own jobs (jobs.md section A): the content version list it fetches, a reboot, the
-/// forced update the server asks for, and the request to rate the game.
+/// The app's own jobs, its boot, content and lifecycle: the content version list it fetches, a
+/// reboot, the forced update the server asks for, and the request to rate the game.
 /// </summary>
 public class AppTests : World
 {

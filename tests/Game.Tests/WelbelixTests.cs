@@ -5,8 +5,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The WELBELIX wrappers over the native library's stand-in, called as the game calls them
-/// (jobs.md section G and job 11).
+/// The WELBELIX wrappers over the native library's stand-in, called as the game calls them: the
+/// platform calls the game makes, and the profile saved and loaded locally and to the cloud.
 /// </summary>
 public class WelbelixTests : World
 {
