@@ -81,11 +81,11 @@ public static class Scenes
 		Screen<LevelLoader>("LevelLoader").mainSequence = main;
 	}
 
-	/// <summary>A sequence of the one target.</summary>
-	public static SpawnSequenceManager Sequence(string name, GameObject target)
+	/// <summary>A sequence of the targets, in order.</summary>
+	public static SpawnSequenceManager Sequence(string name, params GameObject[] targets)
 	{
 		SpawnSequenceManager sequence = Screen<SpawnSequenceManager>(name);
-		sequence.spawnObjectsData = new[] { new SpawnSequenceObjectData { target = target } };
+		sequence.spawnObjectsData = targets.Select(target => new SpawnSequenceObjectData { target = target }).ToArray();
 		return sequence;
 	}
 

@@ -256,7 +256,7 @@ public class GameplayTests : World
 		SpawnPointSpawnManager[] spawners = new SpawnPointSpawnManager[2];
 		Func<SpawnSequenceManager> level = () =>
 		{
-			SpawnSequenceObjectData[] waves = new SpawnSequenceObjectData[2];
+			GameObject[] waves = new GameObject[2];
 			for (int i = 0; i < 2; ++i)
 			{
 				spawners[i] = new GameObject("Spawner" + i).AddComponent<SpawnPointSpawnManager>();
@@ -264,11 +264,9 @@ public class GameplayTests : World
 				spawners[i].maxActiveObjects = spawners[i].MaxSpawnCount = 1;
 				spawners[i].TrackKills = true;
 				spawners[i].SpawnPoints = new[] { spawners[i].transform };
-				waves[i] = new SpawnSequenceObjectData { target = Scenes.Sequence("Wave" + i, spawners[i].gameObject).gameObject };
+				waves[i] = Scenes.Sequence("Wave" + i, spawners[i].gameObject).gameObject;
 			}
-			SpawnSequenceManager mission = Scenes.Sequence("MissionSequence", null);
-			mission.spawnObjectsData = waves;
-			return Scenes.Sequence("MainSequence", mission.gameObject);
+			return Scenes.Sequence("MainSequence", Scenes.Sequence("MissionSequence", waves).gameObject);
 		};
 		StartMission(level);
 		Assert.True(Engine.RunUntil(() => spawners[0].GetActiveObjectCount() == 1, 120));
