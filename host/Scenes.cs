@@ -410,6 +410,8 @@ public static class Scenes
 			return false;
 		if (DialogOpen())
 			return true;
+		if (Finger.Holding)
+			return false;
 		if (scene == "Init_Scene" && initScript && (initScript.loginScreen.isLoginScreenOpen || !PopupsQueueManager.Instance.IsEmpty() || State().Contains("Screen=open")))
 			return true;
 		if (scene == "Startup_Scene" || scene == "Init_Scene" || scene == "Loading_Scene")
@@ -442,7 +444,10 @@ public static class Scenes
 		if (DialogOpen())
 			state += " dialog=open";
 		if (SingletonMonoBehavior<GameplayManager>.InstanceExists)
-			state += " missionActive=" + GameplayManager.MissionActive + " player=" + SingletonClass<EntityManager>.Instance.Player + " enemies=" + GameplayManager.Instance.MissionSequence?.GetSpawnCountActive() + " paused=" + (Time.timeScale == 0f);
+		{
+			Player bro = SingletonClass<EntityManager>.Instance.Player;
+			state += " missionActive=" + GameplayManager.MissionActive + " player=" + bro + (bro != null ? " health=" + bro.Health + "/" + bro.healthMax : "") + " enemies=" + GameplayManager.Instance.MissionSequence?.GetSpawnCountActive() + " paused=" + (Time.timeScale == 0f);
+		}
 		state += " loadingScreenOpen=" + SingletonClass<GameSettings>.Instance.LoadingScreenOpen;
 		LocalProfile player = GameApp.Instance != null ? GameApp.Instance.ProfileManager.PlayerProfile : null;
 		if (player != null)
@@ -451,7 +456,8 @@ public static class Scenes
 	}
 
 	/// <summary>
-	/// Clicks the active button that sends handler, as a player taps it; given as ROW/HANDLER, the
+	/// Clicks the active button that sends handler, as a player taps it (or, given as
+	/// STICK:X,Y[:SECONDS], holds a HUD stick, see Finger); given as ROW/HANDLER, the
 	/// one in that row of a list: ROW is the item id the button carries, the name of an object
 	/// above it, or a text shown beside it (a label under the button's parent). While the game's
 	/// native text dialog is open, the text is typed into it instead.
@@ -463,6 +469,8 @@ public static class Scenes
 			GameApp.Instance.SendMessage("NativeInputDialogCallback", press);
 			return true;
 		}
+		if (Finger.IsStickPress(press))
+			return Finger.Hold(press);
 		int slash = press.LastIndexOf('/');
 		string row = slash < 0 ? null : press.Substring(0, slash), handler = press.Substring(slash + 1);
 		foreach (MonoBehaviour button in UnityEngine.Object.FindObjectsOfType(typeof(MonoBehaviour)))

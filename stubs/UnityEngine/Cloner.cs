@@ -124,9 +124,9 @@ namespace UnityEngine
 					return Array.CreateInstance(type.GetElementType(), 0);
 				if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
 					return Activator.CreateInstance(type);
-				if (!typeof(Object).IsAssignableFrom(type) && type.IsClass && type.GetConstructor(Type.EmptyTypes) != null)
-					{
-					object fresh = Activator.CreateInstance(type);
+				if (!typeof(Object).IsAssignableFrom(type) && type.IsClass && HasDefaultConstructor(type))
+				{
+					object fresh = Activator.CreateInstance(type, true);
 					return Copy(fresh, fresh, map, depth);
 				}
 				return null;
@@ -153,9 +153,15 @@ namespace UnityEngine
 			}
 			if (!serialized || value.GetType().IsValueType || !value.GetType().IsDefined(typeof(SerializableAttribute), false))
 				return value;
-			if (value.GetType().GetConstructor(Type.EmptyTypes) == null)
+			if (!HasDefaultConstructor(value.GetType()))
 				return value;
-			return Copy(value, Activator.CreateInstance(value.GetType()), map, depth);
+			return Copy(value, Activator.CreateInstance(value.GetType(), true), map, depth);
+		}
+
+		/// <summary>Unity's serializer makes a class through its parameterless constructor, public or not.</summary>
+		static bool HasDefaultConstructor(Type type)
+		{
+			return type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
 		}
 
 		/// <summary>The serialized fields of source, converted, set on target (which may be source itself).</summary>

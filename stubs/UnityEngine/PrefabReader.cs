@@ -145,7 +145,7 @@ namespace UnityEngine
 						Type wanted = e.TryGetProperty("type", out JsonElement tn) ? Engine.FindType(tn.GetString()) : type;
 						return Resources.Load(asset.GetString(), wanted);
 					}
-					object value = Activator.CreateInstance(type);
+					object value = Activator.CreateInstance(type, true);
 					SetFields(value, e, root, assets);
 					return value;
 			}

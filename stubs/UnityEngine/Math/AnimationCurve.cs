@@ -4,8 +4,12 @@ using System;
 
 namespace UnityEngine
 {
+	// Serializable, as Unity's: a script's unset curve field is a curve with no keys, and a copy
+	// made by Instantiate has its own keys.
+	[Serializable]
 	public class AnimationCurve
 	{
+		[SerializeField]
 		Keyframe[] m_Keys;
 
 		// Parameterless, as Unity's, so that a reflection-based loader can make one and fill m_Keys.

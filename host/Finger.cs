@@ -1,0 +1,76 @@
+// A finger on the mission HUD's sticks: a press STICK:X,Y[:SECONDS] (STICK is move or shoot) puts
+// a finger down on that stick of the HUD's normal controls, drags it in the direction (X,Y), as
+// far as the stick's radius times the direction's length, and lifts it after SECONDS (1 by
+// default) of the game's own time, as NGUI hands a touch to the stick (OnPress, OnDrag).
+using System;
+using System.Globalization;
+using UnityEngine;
+
+public class Finger : MonoBehaviour
+{
+	static Finger held;
+
+	NGStickInputControl stick;
+	float left;
+
+	/// <summary>True while a finger holds a stick.</summary>
+	public static bool Holding
+	{
+		get { return held != null; }
+	}
+
+	/// <summary>The stick held and where, e.g. "shoot:1,0", or null.</summary>
+	public static string Held
+	{
+		get { return held != null ? held.stick.inputEvent == StickInput.InputEvent.Movement ? "move" : "shoot" : null; }
+	}
+
+	public static bool IsStickPress(string press)
+	{
+		return press.StartsWith("move:", StringComparison.Ordinal) || press.StartsWith("shoot:", StringComparison.Ordinal);
+	}
+
+	/// <summary>Puts the finger down, if the HUD shows its normal controls.</summary>
+	public static bool Hold(string press)
+	{
+		string[] parts = press.Split(':');
+		string[] xy = parts[1].Split(',');
+		if (xy.Length != 2)
+			return false;
+		Vector2 direction = new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
+		float seconds = parts.Length > 2 ? float.Parse(parts[2], CultureInfo.InvariantCulture) : 1f;
+		HUDController hud = HUDController.Instance;
+		StickInput controls = hud != null ? hud.NormalControls : null;
+		if (controls == null || !controls.gameObject.activeInHierarchy || held != null)
+			return false;
+		NGStickInputControl stick = controls.sticks[(int)(parts[0] == "move" ? StickInput.InputEvent.Movement : StickInput.InputEvent.Shooting)];
+		Finger finger = new GameObject("Finger").AddComponent<Finger>();
+		finger.stick = stick;
+		finger.left = seconds;
+		held = finger;
+		stick.SendMessage("OnPress", true);
+		stick.SendMessage("OnDrag", direction * stick.radius);
+		return true;
+	}
+
+	void Update()
+	{
+		left -= Time.deltaTime;
+		if (left <= 0f || stick == null || !stick.gameObject.activeInHierarchy)
+			Lift();
+	}
+
+	void OnDestroy()
+	{
+		if (held == this)
+			held = null;
+	}
+
+	void Lift()
+	{
+		if (stick != null)
+			stick.SendMessage("OnPress", false);
+		held = null;
+		Destroy(gameObject);
+	}
+}
