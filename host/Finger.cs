@@ -11,6 +11,7 @@ public class Finger : MonoBehaviour
 	static Finger held;
 
 	NGStickInputControl stick;
+	string stickName;
 	float left;
 
 	/// <summary>True while a finger holds a stick.</summary>
@@ -19,10 +20,10 @@ public class Finger : MonoBehaviour
 		get { return held != null; }
 	}
 
-	/// <summary>The stick held and where, e.g. "shoot:1,0", or null.</summary>
+	/// <summary>The stick held, move or shoot, or null.</summary>
 	public static string Held
 	{
-		get { return held != null ? held.stick.inputEvent == StickInput.InputEvent.Movement ? "move" : "shoot" : null; }
+		get { return held != null ? held.stickName : null; }
 	}
 
 	public static bool IsStickPress(string press)
@@ -46,6 +47,7 @@ public class Finger : MonoBehaviour
 		NGStickInputControl stick = controls.sticks[(int)(parts[0] == "move" ? StickInput.InputEvent.Movement : StickInput.InputEvent.Shooting)];
 		Finger finger = new GameObject("Finger").AddComponent<Finger>();
 		finger.stick = stick;
+		finger.stickName = parts[0];
 		finger.left = seconds;
 		held = finger;
 		stick.SendMessage("OnPress", true);

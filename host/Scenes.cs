@@ -49,21 +49,30 @@ public static class Scenes
 	}
 
 	/// <summary>
-	/// A mission scene: what every mission scene holds, with the player's spawn point. The level
-	/// itself is scene content and is not here; in its place the main sequence runs one wave of a
-	/// placeholder enemy.
+	/// A mission scene: what every mission scene holds, with the bros' spawn points (the player's,
+	/// then the AI partner's). The level itself is scene content and is not here; in its place the
+	/// main sequence runs two waves of one placeholder enemy each, which come in 20 units ahead of
+	/// the player (along +x, the sticks' right), and a placeholder pickup, the SC collectable, lies
+	/// on their way, 3 units ahead of the player's spawn point.
 	/// </summary>
 	static void Mission()
 	{
 		PlayerSpawnPointManager players = Screen<PlayerSpawnPointManager>(PlayerSpawnPointManager.PlayerSpawnObjectName);
-		players.spawnPoints = new[] { Child<Transform>(players.gameObject, "Point") };
-		SpawnPointSpawnManager enemies = Screen<SpawnPointSpawnManager>("EnemySpawner");
-		enemies.templateObject = (GameObject)Resources.Load("Enemy/Placeholder_Enemy");
-		enemies.maxActiveObjects = enemies.MaxSpawnCount = 1;
-		enemies.TrackKills = true;
-		enemies.SpawnPoints = new[] { Child<Transform>(enemies.gameObject, "Point") };
-		enemies.SpawnPoints[0].position = new Vector3(20f, 0f, 0f);
-		MissionObjects(Sequence("MainSequence", Sequence("MissionSequence", Sequence("Wave1", enemies.gameObject).gameObject).gameObject));
+		players.spawnPoints = new[] { Child<Transform>(players.gameObject, "Point"), Child<Transform>(players.gameObject, "PartnerPoint") };
+		players.spawnPoints[1].position = new Vector3(-3f, 0f, 0f);
+		GameObject[] waves = new GameObject[2];
+		for (int i = 0; i < waves.Length; i++)
+		{
+			SpawnPointSpawnManager enemies = Screen<SpawnPointSpawnManager>("EnemySpawner" + (i + 1));
+			enemies.templateObject = (GameObject)Resources.Load("Enemy/Placeholder_Enemy");
+			enemies.maxActiveObjects = enemies.MaxSpawnCount = 1;
+			enemies.TrackKills = true;
+			enemies.SpawnPoints = new[] { Child<Transform>(enemies.gameObject, "Point") };
+			enemies.SpawnPoints[0].position = new Vector3(20f, 0f, 0f);
+			waves[i] = Sequence("Wave" + (i + 1), enemies.gameObject).gameObject;
+		}
+		UnityEngine.Object.Instantiate(Resources.Load("Pickup/Collectable_SC_100"), new Vector3(3f, 0f, 0f), Quaternion.identity);
+		MissionObjects(Sequence("MainSequence", Sequence("MissionSequence", waves).gameObject));
 	}
 
 	/// <summary>
@@ -89,14 +98,27 @@ public static class Scenes
 		return sequence;
 	}
 
-	/// <summary>The mission's HUD: its sticks, its pause button, and the pause menu's resume and surrender.</summary>
+	/// <summary>
+	/// The mission's HUD: its sticks, its pause button, the pause menu's resume and surrender, and
+	/// the death popup's revive and quit.
+	/// </summary>
 	static void Hud()
 	{
 		HUDController hud = Fill(Screen<HUDController>("HUDController"), 2);
 		foreach (StickInput controls in new[] { hud.normalControls, hud.turretControls })
+		{
 			controls.sticks = new[] { Child<NGStickInputControl>(controls.gameObject, "MovementStick"), Child<NGStickInputControl>(controls.gameObject, "ShootStick") };
+			controls.sticks[1].inputEvent = StickInput.InputEvent.Shooting;
+		}
 		Buttons(hud.hud.gameObject, hud.gameObject, "PauseButtonPressed");
 		Buttons(hud.pauseMenu.gameObject, hud.gameObject, "ResumePressed", "SurrenderPressed");
+		// The death popup, brought in and out by its own controller, with the popups its revive
+		// asks through: revive with a health pack (bought with HC when the player has none) or quit.
+		PlayerDeathPopup death = hud.playerDeathPopup;
+		death.gameObject.AddComponent<ControlStateController>();
+		death.popupsManager = Popups(hud.gameObject);
+		death.iapFlowPrefab = (GameObject)Resources.Load("Prefabs/BankPopup/iapFlowPrefab");
+		Buttons(death.gameObject, null, "UsePressed", "QuitPressed");
 	}
 
 	static void Startup()
@@ -184,7 +206,7 @@ public static class Scenes
 		Child<UIXTable>(shell.brotherhoodMenu.gameObject, "BroList");
 		shell.planetV2Menu_SP = Menu<PlanetMenu>(shell, "PlanetMenu", shared);
 		shell.planetV2Menu_COOP = Menu<ArcadePlanetMenu>(shell, "ArcadePlanetMenu", shared);
-		shell.tournamentMenu = Menu<TournamentMenu>(shell, "TournamentMenu", shared);
+		shell.tournamentMenu = Menu<TournamentMenu>(shell, "TournamentMenu", shared, "PlayPressed");
 		shell.recommendationMenu = Menu<RecommendationMenu>(shell, "RecommendationMenu", shared, "StartMissionPressed");
 		shell.bankPopupPanel = Bank(shell, shared);
 		shell.bankPopupControl = shell.bankPopupPanel.GetComponent<ControlStateController>();
@@ -400,7 +422,7 @@ public static class Scenes
 	/// <summary>
 	/// True once no scene is loading and the player faces a screen of their own: a native text
 	/// dialog, the login screen or a popup at the start, bro select, the main menu brought in, an
-	/// error scene, or a mission started.
+	/// error scene, or a mission started (its player spawned, where the scene has spawn points); never while a finger holds a stick.
 	/// </summary>
 	public static bool WaitingForPlayer()
 	{
@@ -417,7 +439,10 @@ public static class Scenes
 		if (scene == "Startup_Scene" || scene == "Init_Scene" || scene == "Loading_Scene")
 			return false;
 		if (SingletonMonoBehavior<GameplayManager>.InstanceExists)
-			return GameplayManager.MissionActive && !settings.LoadingScreenOpen;
+		{
+			Player player = SingletonClass<EntityManager>.Instance.Player;
+			return GameplayManager.MissionActive && !settings.LoadingScreenOpen && (player == null || player.Spawned || GameObject.Find(PlayerSpawnPointManager.PlayerSpawnObjectName) == null);
+		}
 		if (settings.LoadingScreenOpen)
 			return false;
 		if (scene == "Menu_V2_Scene")
@@ -446,7 +471,8 @@ public static class Scenes
 		if (SingletonMonoBehavior<GameplayManager>.InstanceExists)
 		{
 			Player bro = SingletonClass<EntityManager>.Instance.Player;
-			state += " missionActive=" + GameplayManager.MissionActive + " player=" + bro + (bro != null ? " health=" + bro.Health + "/" + bro.healthMax : "") + " enemies=" + GameplayManager.Instance.MissionSequence?.GetSpawnCountActive() + " paused=" + (Time.timeScale == 0f);
+			PlayerDeathPopup death = HUDController.Instance != null ? HUDController.Instance.playerDeathPopup : null;
+			state += (death != null && death.gameObject.activeSelf ? " deathPopup=open" : "") + " missionActive=" + GameplayManager.MissionActive + " player=" + bro + (bro != null ? " health=" + bro.Health + "/" + bro.healthMax : "") + " enemies=" + GameplayManager.Instance.MissionSequence?.GetSpawnCountActive() + " paused=" + (Time.timeScale == 0f);
 		}
 		state += " loadingScreenOpen=" + SingletonClass<GameSettings>.Instance.LoadingScreenOpen;
 		LocalProfile player = GameApp.Instance != null ? GameApp.Instance.ProfileManager.PlayerProfile : null;

@@ -316,7 +316,16 @@ public class HUDController : SingletonMonoBehavior<HUDController>
 		SingletonMonoBehavior<GameplayManager>.Instance.OnPlayerDeath();
 		if (playerDeathPopup != null)
 		{
-			playerDeathPopup.gameObject.active = true;
+			// The popup comes in by its own controller, which its revive and quit dismiss it by.
+			ControlStateController control = playerDeathPopup.GetComponent<ControlStateController>();
+			if (control != null)
+			{
+				control.BringIn();
+			}
+			else
+			{
+				playerDeathPopup.gameObject.active = true;
+			}
 			playerDeathPopup.Init(OnPlayerRevive, SurrenderPressed);
 		}
 	}

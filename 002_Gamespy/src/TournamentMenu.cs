@@ -1,9 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// The tournament screen: it joins the player to a tournament they qualify for and shows their
-/// bracket's standings; after a tournament mission it stands in for the wrap-up and posts the
-/// mission's score to the player's bracket.
+/// The tournament screen: entered, it joins the player to a tournament they qualify for and shows
+/// their bracket's standings, and its play button starts the tournament's mission; after that
+/// mission it stands in for the wrap-up and posts the mission's score to the player's bracket.
 /// </summary>
 [AddComponentMenu("")]
 public class TournamentMenu : ShellMenu
@@ -12,12 +12,19 @@ public class TournamentMenu : ShellMenu
 	public TournamentLeaderboardTable leaderboardTable;
 
 	/// <summary>
-	/// Joins the first round of the tournament the player is in, or else of the first one they
-	/// qualify for, keeps its bracket in the ProfileManager and shows its standings.
+	/// The tournament's mission: the first of the tournament planet's, which every round plays.
 	/// </summary>
-	public override void Init()
+	public int planet = 0;
+	public int mission = 0;
+
+	/// <summary>
+	/// Entering the menu joins the player to the first round of the tournament they are in, or
+	/// else of the first one they qualify for, keeps its bracket in the ProfileManager and shows
+	/// its standings; nothing is joined before the player opens the menu.
+	/// </summary>
+	public override void OnEnter()
 	{
-		base.Init();
+		base.OnEnter();
 
 		ProfileManager profileManager = GameApp.Instance.ProfileManager;
 		WELBELIXTournamentManager manager = profileManager.tournamentManager;
@@ -42,6 +49,19 @@ public class TournamentMenu : ShellMenu
 		}
 		profileManager.tournamentBracket = round.GetMyBracket();
 		ShowStandings(profileManager.tournamentBracket);
+	}
+
+	/// <summary>
+	/// Plays the tournament's mission, through the mission briefing as a planet's missions do;
+	/// only for a player in a bracket.
+	/// </summary>
+	private void PlayPressed()
+	{
+		if (GameApp.Instance.ProfileManager.tournamentBracket == null)
+		{
+			return;
+		}
+		parent.MissionRecommendationPressed(planet, mission, PlanetGameMode.Tournament);
 	}
 
 	/// <summary>
