@@ -12,6 +12,7 @@ public class Finger : MonoBehaviour
 
 	NGStickInputControl stick;
 	string stickName;
+	Vector2 direction;
 	float left;
 
 	/// <summary>True while a finger holds a stick.</summary>
@@ -48,10 +49,10 @@ public class Finger : MonoBehaviour
 		Finger finger = new GameObject("Finger").AddComponent<Finger>();
 		finger.stick = stick;
 		finger.stickName = parts[0];
+		finger.direction = direction;
 		finger.left = seconds;
 		held = finger;
-		stick.SendMessage("OnPress", true);
-		stick.SendMessage("OnDrag", direction * stick.radius);
+		finger.Touch();
 		return true;
 	}
 
@@ -60,6 +61,19 @@ public class Finger : MonoBehaviour
 		left -= Time.deltaTime;
 		if (left <= 0f || stick == null || !stick.gameObject.activeInHierarchy)
 			Lift();
+		else if (!stick.ActiveInput)
+			Touch();
+	}
+
+	/// <summary>
+	/// The finger comes down and drags; again, as the player's finger would, if the game let go
+	/// of the stick under it (as a controller that reads the stick does when the state machine
+	/// turns it on at the player's spawn).
+	/// </summary>
+	void Touch()
+	{
+		stick.SendMessage("OnPress", true);
+		stick.SendMessage("OnDrag", direction * stick.radius);
 	}
 
 	void OnDestroy()

@@ -8,7 +8,7 @@ using Zenmetor.Plugins.AInAppPurchase;
 /// <summary>The game started through the host's scenes, its screens reached by pressing their buttons.</summary>
 public class SceneTests : World
 {
-	static void Boot()
+	internal static void Boot()
 	{
 		Scenes.Register();
 		Application.LoadLevel("Startup_Scene");
@@ -16,7 +16,7 @@ public class SceneTests : World
 	}
 
 	/// <summary>Presses each button in turn, as the host's --press does, once the game waits for the player.</summary>
-	static void Press(params string[] presses)
+	internal static void Press(params string[] presses)
 	{
 		foreach (string press in presses)
 		{
@@ -27,7 +27,7 @@ public class SceneTests : World
 	}
 
 	/// <summary>Quits as the game does and starts again through the host's scenes; the player's profile.</summary>
-	static LocalProfile Restart()
+	internal static LocalProfile Restart()
 	{
 		GameApp.Instance.GServeManager.HandleApplicationQuit();
 		Engine.Reset();
@@ -36,7 +36,7 @@ public class SceneTests : World
 	}
 
 	/// <summary>Makes a profile at the first start (Percy, whose first mission loads) and starts again, to the main menu.</summary>
-	static LocalProfile StartAtMainMenu()
+	internal static LocalProfile StartAtMainMenu()
 	{
 		Boot();
 		Press("PercyButtonPressed");
@@ -65,38 +65,6 @@ public class SceneTests : World
 		Assert.Same(ShellManager.Instance.armoryV2Menu, ShellManager.Instance.ActiveMenu);
 		Press("MenuButtonPressed");
 		Assert.Same(ShellManager.Instance.mainMenu, ShellManager.Instance.ActiveMenu);
-	}
-
-	[Fact]
-	public void TournamentJoinedInTheMenuGetsTheScoreOfATournamentMissionAtItsWrapUp()
-	{
-		// One tournament open to the player's level, in the server's tournaments file.
-		long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-		Directory.CreateDirectory(Path.Combine(dataDir, "ngserv"));
-		File.WriteAllText(Path.Combine(dataDir, "ngserv", "ngserv_tournaments.txt"), $"Weekly|x|0|100|{now - 1000}|{now + 86400000}|{now - 1000}|{now + 86400000}|1|1|8\n");
-		StartAtMainMenu();
-		WELBELIXTournamentBracket bracket = GameApp.Instance.ProfileManager.tournamentBracket;
-		Assert.Equal(1, bracket.GetNumParticipants());
-		Press("TournamentButtonPressed");
-		TournamentMenu menu = (TournamentMenu)ShellManager.Instance.tournamentMenu;
-		Assert.Equal(1, menu.leaderboardTable.tableInstance.GetRowCount(0));
-
-		// A tournament mission, whose one enemy the player kills, which ends it.
-		GameSettings settings = GameSettings.Instance;
-		settings.GameMode = PlanetGameMode.Tournament;
-		settings.Planet = settings.Mission = 0;
-		string scene = SingletonClass<PlanetDataManager>.Instance.GetSceneName(0, 0, PlanetGameMode.Tournament);
-		settings.LoadGameplayScene(scene, "HUD_Scene");
-		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == scene && Scenes.WaitingForPlayer() && GameplayManager.Instance.MissionSequence.GetSpawnCountActive() == 1, 600));
-		foreach (GameObject enemy in GameObject.Find("EnemySpawner").GetComponent<EntitySpawnManager>())
-			enemy.GetComponent<Actor>().HandleDamage(new DamagePayload { hitPoints = 100f }, EntityManager.Instance.Player);
-
-		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "Menu_V2_Scene" && Scenes.WaitingForPlayer(), 900));
-		Assert.Same(menu = (TournamentMenu)ShellManager.Instance.tournamentMenu, ShellManager.Instance.ActiveMenu);
-		long score = 0;
-		Assert.True(GameApp.Instance.ProfileManager.tournamentBracket.GetScoreOfParticipant(WELBELIX.LocalUser, ref score));
-		Assert.True(score > 0);
-		Assert.Equal(LeaderboardUtilities.FormatScore(score), menu.scoreLabel.text);
 	}
 
 	[Fact]

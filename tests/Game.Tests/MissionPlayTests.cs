@@ -1,0 +1,174 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Missions played from the start through the host's presses, as a player plays them: the HUD's
+/// sticks held (move:X,Y or shoot:X,Y, for a while), its buttons pressed. The bros, their guns and
+/// the placeholder enemies are the files under Resources, brought in by the game's own loaders.
+/// </summary>
+public class MissionPlayTests : World
+{
+	static Player Player
+	{
+		get { return EntityManager.Instance.Player; }
+	}
+
+	/// <summary>The enemy spawner of the mission's wave.</summary>
+	static SpawnPointSpawnManager Spawner(int wave)
+	{
+		GameObject waveSequence = GameplayManager.Instance.MissionSequence.spawnObjectsData[wave].target;
+		return waveSequence.GetComponent<SpawnSequenceManager>().spawnObjectsData[0].target.GetComponent<SpawnPointSpawnManager>();
+	}
+
+	/// <summary>
+	/// The first mission from bro select: the player walks onto the SC collectable ahead, then
+	/// holds the shoot stick towards the enemies coming in, whose kills pay their score, SC and XP;
+	/// both waves shot down win the mission, whose wrap-up credits the SC and the XP's level-up,
+	/// kept at the next start.
+	/// </summary>
+	[Fact]
+	public void FirstMissionIsWonWithTheShootStickAndItsRewardsAreKeptAtTheNextStart()
+	{
+		SceneTests.Boot();
+		SceneTests.Press("PercyButtonPressed");
+		LocalProfile profile = GameApp.Instance.ProfileManager.PlayerProfile;
+		MissionProgressManager progress = profile.MissionProgress;
+		GunManager guns = Player.GunManager;
+		Assert.Equal("GUN_rifle_005", guns.CurrentGun.name);
+		Assert.Same(Player.gameObject, guns.CurrentGun.transform.parent.parent.gameObject);
+
+		SceneTests.Press("move:1,0:0.25");
+		Assert.True(Player.transform.position.x > 2f);
+		Assert.Contains(progress.collectables, item => item.itemId == "Collectable_SC_100");
+
+		SceneTests.Press("shoot:1,0:3");
+		Assert.Equal(1, progress.CollectedKills);
+		Assert.Equal(5, progress.CollectedSC);
+		Assert.True(progress.ScoreManager.MissionScore >= 100);
+		Assert.Equal(100f, Player.Health);
+
+		SceneTests.Press("shoot:1,0:8");
+		Assert.Equal("Menu_V2_Scene", Application.loadedLevelName);
+		Assert.Same(ShellManager.Instance.wrapupV2Menu, ShellManager.Instance.ActiveMenu);
+		Assert.Equal(10, profile.PlayerData.GetSoftCurrency());
+		Assert.Equal(100, profile.PlayerData.XP);
+		Assert.Equal(1, profile.Level); // the second, counted from 0
+		Assert.Equal(1, profile.MissionStatusInfo.GetNumMissionsCompleted(0, PlanetGameMode.Campaign));
+
+		profile = SceneTests.Restart();
+		Assert.Equal(10, profile.PlayerData.GetSoftCurrency());
+		Assert.Equal(100, profile.PlayerData.XP);
+		Assert.Equal(1, profile.Level);
+	}
+
+	/// <summary>
+	/// The player who doesn't fight back is struck down by the enemy, which runs up to them; the
+	/// death popup's revive buys a health pack with HC and plays on where they fell.
+	/// </summary>
+	[Fact]
+	public void PlayerKilledByTheEnemyIsRevivedWithAHealthPackBoughtWithHCAndPlaysOn()
+	{
+		SceneTests.Boot();
+		SceneTests.Press("PercyButtonPressed");
+		LocalProfile profile = GameApp.Instance.ProfileManager.PlayerProfile;
+		int hc = profile.PlayerData.GetHardCurrency();
+
+		// A finger resting on the move stick, while the enemy comes.
+		SceneTests.Press("move:0,0:15");
+		Assert.True(Player.IsDead);
+		Assert.Contains("deathPopup=open", Scenes.State());
+		Actor enemy = null;
+		foreach (Entity entity in EntityManager.Instance.Entities)
+			if (entity is Actor actor && actor.IsEnemy && !actor.IsDead)
+				enemy = actor;
+		Assert.True((enemy.transform.position - Player.transform.position).magnitude < 3f);
+
+		SceneTests.Press("UsePressed");
+		Assert.False(Player.IsDead);
+		Assert.DoesNotContain("deathPopup=open", Scenes.State());
+		Assert.Equal(hc - 5, profile.PlayerData.GetHardCurrency());
+		Assert.Equal(0, profile.Inventory.GetItemCount("Health_Pack_1"));
+
+		SceneTests.Press("shoot:1,0:10");
+		Assert.Same(ShellManager.Instance.wrapupV2Menu, ShellManager.Instance.ActiveMenu);
+	}
+
+	/// <summary>
+	/// A mission left after its first wave (the game quits) resumes at its second at the next
+	/// start, paused until the player resumes it.
+	/// </summary>
+	[Fact]
+	public void MissionLeftAfterItsFirstWaveResumesAtItsSecondAtTheNextStart()
+	{
+		SceneTests.Boot();
+		SceneTests.Press("PercyButtonPressed", "shoot:1,0:3");
+		Assert.True(Engine.RunUntil(() => GameApp.Instance.ProfileManager.PlayerProfile.MissionProgress.Wave == 1, 300), Scenes.State());
+
+		SceneTests.Restart();
+		Assert.Equal("Planet01_Mission01", Application.loadedLevelName);
+		Assert.Equal(1, GameApp.Instance.ProfileManager.PlayerProfile.MissionProgress.Wave);
+		Assert.Equal(0f, Time.timeScale);
+		SceneTests.Press("ResumePressed");
+		SpawnPointSpawnManager first = Spawner(0), second = Spawner(1);
+		Assert.True(Engine.RunUntil(() => second.GetActiveObjectCount() == 1, 120));
+		Assert.Equal(0, first.GetActiveObjectCount());
+	}
+
+	/// <summary>
+	/// An arcade mission from the main menu: its kills' SC, cached in the arcade progress, is
+	/// credited by its wrap-up (whose leaderboard ranks the player's best), after a surrender too.
+	/// </summary>
+	[Fact]
+	public void ArcadeMissionsWrapUpCreditsTheSCOfItsKills()
+	{
+		LocalProfile profile = SceneTests.StartAtMainMenu();
+		SceneTests.Press("CooperativeButtonPressed", "SingleplayerSelected", "StartMissionPressed", "shoot:1,0:3");
+		Assert.Equal(PlanetGameMode.Arcade, GameSettings.Instance.GameMode);
+		int sc = profile.MissionProgress.CollectedSC;
+		Assert.True(sc >= 5, Scenes.State() + " " + profile.MissionProgress.CollectedKills);
+
+		SceneTests.Press("PauseButtonPressed", "SurrenderPressed");
+		Assert.Same(ShellManager.Instance.wrapupV2Menu, ShellManager.Instance.ActiveMenu);
+		Assert.Equal(sc, profile.PlayerData.GetSoftCurrency());
+		Assert.True(ShellManager.Instance.wrapupV2Menu.GetComponent<WrapupV2Menu>().leaderboardTable.tableInstance.GetRowCount(0) >= 1);
+		Assert.Equal(sc, SceneTests.Restart().PlayerData.GetSoftCurrency());
+	}
+
+	/// <summary>
+	/// The tournament menu joins the player to the round of the tournament open to their level
+	/// when they enter it, not before; its play button starts the tournament's mission through the
+	/// mission briefing, and the mission won submits its score to the player's bracket, which the
+	/// menu shows again as the mission's wrap-up.
+	/// </summary>
+	[Fact]
+	public void TournamentMissionStartedFromTheTournamentMenuSubmitsItsScore()
+	{
+		// One tournament open to the player's level, in the server's tournaments file.
+		long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+		Directory.CreateDirectory(Path.Combine(dataDir, "ngserv"));
+		File.WriteAllText(Path.Combine(dataDir, "ngserv", "ngserv_tournaments.txt"), $"Weekly|x|0|100|{now - 1000}|{now + 86400000}|{now - 1000}|{now + 86400000}|1|1|8\n");
+		SceneTests.StartAtMainMenu();
+		Assert.Null(GameApp.Instance.ProfileManager.tournamentBracket);
+
+		SceneTests.Press("TournamentButtonPressed");
+		TournamentMenu menu = (TournamentMenu)ShellManager.Instance.tournamentMenu;
+		Assert.Equal(1, GameApp.Instance.ProfileManager.tournamentBracket.GetNumParticipants());
+		Assert.Equal(1, menu.leaderboardTable.tableInstance.GetRowCount(0));
+
+		SceneTests.Press("PlayPressed");
+		Assert.Same(ShellManager.Instance.recommendationMenu, ShellManager.Instance.ActiveMenu);
+		SceneTests.Press("StartMissionPressed");
+		Assert.Equal(SingletonClass<PlanetDataManager>.Instance.GetSceneName(0, 0, PlanetGameMode.Tournament), Application.loadedLevelName);
+		Assert.Equal(PlanetGameMode.Tournament, GameSettings.Instance.GameMode);
+
+		SceneTests.Press("shoot:1,0:10");
+		Assert.True(Application.loadedLevelName == "Menu_V2_Scene", Scenes.State());
+		Assert.Same(menu = (TournamentMenu)ShellManager.Instance.tournamentMenu, ShellManager.Instance.ActiveMenu);
+		long score = 0;
+		Assert.True(GameApp.Instance.ProfileManager.tournamentBracket.GetScoreOfParticipant(WELBELIX.LocalUser, ref score));
+		Assert.True(score > 0);
+		Assert.Equal(LeaderboardUtilities.FormatScore(score), menu.scoreLabel.text);
+	}
+}
