@@ -38,6 +38,10 @@ public class MissionPlayTests : World
 		GunManager guns = Player.GunManager;
 		Assert.Equal("GUN_rifle_005", guns.CurrentGun.name);
 		Assert.Same(Player.gameObject, guns.CurrentGun.transform.parent.parent.gameObject);
+		// The AI partner, the other bro, armed with its own profile's gun.
+		AIPlayer partner = EntityManager.Instance.AIPlayer as AIPlayer;
+		Assert.True(partner.Spawned);
+		Assert.NotNull(partner.GunManager.CurrentGun);
 
 		SceneTests.Press("move:1,0:0.25");
 		Assert.True(Player.transform.position.x > 2f);
