@@ -1,7 +1,8 @@
 // The start: plays the engine's part. It registers the scenes of the start path (Scenes.cs),
 // loads Startup_Scene and runs the frame loop until the game waits for the player, printing each
 // scene load, the loading labels and the state reached; with --press NAME it then clicks the
-// button whose UIButtonMessage sends NAME (ROW/NAME: the one in that row of a list). Given a
+// button whose UIButtonMessage sends NAME (ROW/NAME: the one in that row of a list; move:X,Y or
+// shoot:X,Y[:SECONDS] holds that stick of the mission HUD, Finger.cs). Given a
 // script's class name instead, it runs that MonoBehaviour alone on one object in an empty scene,
 // as Unity runs a script placed in a scene, in real time, --press LABEL pressing its IMGUI controls.
 using System;
