@@ -1,7 +1,8 @@
 // A finger on the mission HUD's sticks: a press STICK:X,Y[:SECONDS] (STICK is move or shoot) puts
 // a finger down on that stick of the HUD's normal controls, drags it in the direction (X,Y), as
 // far as the stick's radius times the direction's length, and lifts it after SECONDS (1 by
-// default) of the game's own time, as NGUI hands a touch to the stick (OnPress, OnDrag).
+// default, counted in frames of the clock, paused or not), as NGUI hands a touch to the stick
+// (OnPress, OnDrag).
 using System;
 using System.Globalization;
 using UnityEngine;
@@ -37,10 +38,10 @@ public class Finger : MonoBehaviour
 	{
 		string[] parts = press.Split(':');
 		string[] xy = parts[1].Split(',');
-		if (xy.Length != 2)
+		float x, y, seconds = 1f;
+		if (parts.Length > 3 || xy.Length != 2 || !Number(xy[0], out x) || !Number(xy[1], out y) || (parts.Length > 2 && !Number(parts[2], out seconds)))
 			return false;
-		Vector2 direction = new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
-		float seconds = parts.Length > 2 ? float.Parse(parts[2], CultureInfo.InvariantCulture) : 1f;
+		Vector2 direction = new Vector2(x, y);
 		HUDController hud = HUDController.Instance;
 		StickInput controls = hud != null ? hud.NormalControls : null;
 		if (controls == null || !controls.gameObject.activeInHierarchy || held != null)
@@ -56,9 +57,14 @@ public class Finger : MonoBehaviour
 		return true;
 	}
 
+	static bool Number(string text, out float value)
+	{
+		return float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+	}
+
 	void Update()
 	{
-		left -= Time.deltaTime;
+		left -= Time.unscaledDeltaTime;
 		if (left <= 0f || stick == null || !stick.gameObject.activeInHierarchy)
 			Lift();
 		else if (!stick.ActiveInput)

@@ -422,7 +422,8 @@ public static class Scenes
 	/// <summary>
 	/// True once no scene is loading and the player faces a screen of their own: a native text
 	/// dialog, the login screen or a popup at the start, bro select, the main menu brought in, an
-	/// error scene, or a mission started (its player spawned, where the scene has spawn points); never while a finger holds a stick.
+	/// error scene, or a mission started (its player spawned, where the scene has spawn points);
+	/// never while a finger holds a stick.
 	/// </summary>
 	public static bool WaitingForPlayer()
 	{
