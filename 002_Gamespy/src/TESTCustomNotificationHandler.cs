@@ -17,12 +17,12 @@ public class TESTCustomNotificationHandler : CNotificationHandler, WELBELIXLocal
 	public bool[] loginState;
 	public string[] loginMessage;
 
-	public string contentText = "";
 	public string contentTestMessage = "";
 	public bool dataTestProccessing = false;
 	public bool loadAllFriendsData = false;
 
 	private bool contentRequested = false;
+	private string content = "";
 
 	/// <summary>
 	/// One login slot for each social interface added before the handler is made.
@@ -40,25 +40,46 @@ public class TESTCustomNotificationHandler : CNotificationHandler, WELBELIXLocal
 	}
 
 	/// <summary>
-	/// Set when a content request starts; reads false again once the content manager is idle, when
-	/// a get's response, the file, fills contentText (an upload's or a delete's is empty).
+	/// Set when a content request starts; reads false again once the content manager is idle.
 	/// </summary>
 	public bool contentProccessing
 	{
 		get
 		{
-			if (contentRequested && WELBELIXContentManager.GetContentManagerStatus() == WELBELIXContentManager.ContentManagerStatus.CMS_IDLE)
-			{
-				contentRequested = false;
-				contentTestMessage += " done";
-				byte[] data = new byte[WELBELIXContentManager.GetResponseLength()];
-				WELBELIXContentManager.GetResponseData(data);
-				if (data.Length > 0)
-					contentText = new string(Array.ConvertAll(data, b => (char)b));
-			}
+			FinishContentRequest();
 			return contentRequested;
 		}
 		set { contentRequested = value; }
+	}
+
+	/// <summary>
+	/// The content tab's text; once a get has ended, its response, the file.
+	/// </summary>
+	public string contentText
+	{
+		get
+		{
+			FinishContentRequest();
+			return content;
+		}
+		set { content = value; }
+	}
+
+	/// <summary>
+	/// Once the content manager is idle again, ends the request: a get's response fills the text
+	/// (an upload's or a delete's is empty).
+	/// </summary>
+	void FinishContentRequest()
+	{
+		if (contentRequested && WELBELIXContentManager.GetContentManagerStatus() == WELBELIXContentManager.ContentManagerStatus.CMS_IDLE)
+		{
+			contentRequested = false;
+			contentTestMessage += " done";
+			byte[] data = new byte[WELBELIXContentManager.GetResponseLength()];
+			WELBELIXContentManager.GetResponseData(data);
+			if (data.Length > 0)
+				content = new string(Array.ConvertAll(data, b => (char)b));
+		}
 	}
 
 	void AddMessage(string message)

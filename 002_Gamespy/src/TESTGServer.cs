@@ -400,8 +400,6 @@ public class TESTGServer : MonoBehaviour
 
 	void ContentTest()
     {
-		// Asked each frame, so that a request that has ended shows: a get fills the text in.
-		_ = notifier.contentProccessing;
 		GUI.Label( new Rect(100f, 500, Screen.width, 30), "File Name:");
 		tempFilename = GUI.TextField(new Rect(200, 500, 200, 30),tempFilename, 50);
 		GUI.Label( new Rect(100f, 540, Screen.width, 30), "File Content:");

@@ -27,26 +27,6 @@ public class EconomyTests : World
 	}
 
 	[Fact]
-	public void GunBoughtInTheArmoryIsOwnedAndPaidForAndStaysSoAtTheNextStart()
-	{
-		ProfileManager profiles = StartGame();
-		LocalProfile player = profiles.PlayerProfile;
-		player.PlayerData.AddSoftCurrency(800, "mission reward");
-		ItemData shotgun = Item("GUN_shotgun_001");
-		Assert.True(player.PlayerData.IsEnoughMoney(shotgun.BuyPrice));
-
-		// ArmoryV2Menu.ArmoryBuyYesPressed
-		InventoryItem bought = profiles.Buy("GUN_shotgun_001");
-
-		Assert.Same(bought, player.Inventory.GetItem("GUN_shotgun_001"));
-		Assert.Equal(300, player.PlayerData.GetSoftCurrency());
-
-		player = RestartGame().PlayerProfile;
-		Assert.Equal(1, player.Inventory.GetItemCount("GUN_shotgun_001"));
-		Assert.Equal(300, player.PlayerData.GetSoftCurrency());
-	}
-
-	[Fact]
 	public void CrateBoughtInTheBlackMarketGivesItsItemsAndCollectable()
 	{
 		ProfileManager profiles = StartGame();

@@ -100,7 +100,7 @@ public class SceneTests : World
 	}
 
 	[Fact]
-	public void GunBoughtInTheArmoryFromTheMainMenuIsOwnedAndPaidFor()
+	public void GunBoughtInTheArmoryFromTheMainMenuIsOwnedAndPaidForAndStaysSoAtTheNextStart()
 	{
 		LocalProfile player = StartAtMainMenu();
 		player.PlayerData.AddSoftCurrency(800, "mission reward");
@@ -108,6 +108,9 @@ public class SceneTests : World
 		Press("ArmoryButtonPressed", "GUN_shotgun_001/GunsBuyPressed", "YesPressed");
 
 		Assert.Same(ShellManager.Instance.armoryV2Menu, ShellManager.Instance.ActiveMenu);
+		Assert.Equal(1, player.Inventory.GetItemCount("GUN_shotgun_001"));
+		Assert.Equal(300, player.PlayerData.GetSoftCurrency());
+		player = Restart();
 		Assert.Equal(1, player.Inventory.GetItemCount("GUN_shotgun_001"));
 		Assert.Equal(300, player.PlayerData.GetSoftCurrency());
 	}

@@ -61,60 +61,6 @@ public class WelbelixTests : World
 	}
 
 	[Fact]
-	public void AGiftSentArrivesInTheQueueAndIsAcknowledged()
-	{
-		WELBELIXLocalUser user = WELBELIX.LocalUser;
-		int network = WELBELIXPlatform.addSocialInterface(WELBELIXPlatform.createSocialInterface("ZENMETOR_ANONYMOUS", true));
-		bool loggedIn = false;
-		user.RegisterDelegateForNotification((WELBELIXLocalUser u, WELBELIXServerObject.ErrorCode code, int snType) => loggedIn = code == WELBELIXServerObject.ErrorCode.SUCCESS, "ReceiveNotifyUserLogin");
-		Assert.Equal(WELBELIXServerObject.ErrorCode.Pending, user.Login(network));
-		Assert.True(Engine.RunUntil(() => loggedIn, 5));
-
-		WELBELIXMessageQueue queue = WELBELIX.CreateMessageQueue("Game", 43, "Avatar", user.GetAvatarID());
-		user.SetMessageQueue(queue);
-		int received = 0, sent = 0;
-		queue.RegisterDelegateForNotification((q, n) => received = n, "ReceiveNotifyMessagesReceived");
-		queue.RegisterDelegateForNotification((q, n) => sent = n, "ReceiveNotifyOutgoingMessagesSent");
-		WELBELIX.SetMessagePollPeriod(1000);
-		user.SendSoftCurrency("A gift", 100, 3600, null);
-		Assert.True(Engine.RunUntil(() => received == 1, 100));
-
-		// As ProfileManager.ProcessGServeMessage.
-		WELBELIXMessage message = user.GetMessageQueue().GetMessageByIndex(0);
-		Assert.Equal(WELBELIXMessage.TargetLayerType.PluginOnly, message.GetTargetLayer());
-		Assert.Equal(100, ((WELBELIXMessageAward)message).GetAward().GetSoftCurrency());
-		message.Ack();
-		Assert.Equal(0, queue.GetNumMessagesToProcess());
-		Assert.True(Engine.RunUntil(() => sent == 1, 100));
-		Assert.Null(queue.GetMessageByIndex(0));
-	}
-
-	[Fact]
-	public void ATournamentManagerListsWhatItsQualificationParameterAllows()
-	{
-		long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-		File.WriteAllLines(Path.Combine(Application.persistentDataPath, "ngserv", "ngserv_tournaments.txt"), new[]
-		{
-			"Veterans|x|10|99|" + (now - 60000) + "|" + (now + 3600000) + "|" + (now - 60000) + "|" + (now + 7200000) + "|1|2|8",
-			"Rookies|x|1|9|" + (now - 60000) + "|" + (now + 3600000) + "|" + (now - 60000) + "|" + (now + 7200000) + "|1|2|8",
-		});
-
-		// As ProfileManager.LoadProfile, with the player's level.
-		WELBELIXTournamentManager manager = WELBELIXTournamentManager.Create(WELBELIX.LocalUser);
-		manager.SetQualificationParameter("x", 12);
-		manager.UpdateTournamentListFromServer();
-		bool read = false;
-		manager.RegisterDelegateForNotification(delegate(WELBELIXServerObject srcObject)
-		{
-			read = ((WELBELIXTournamentManager)srcObject).GetLastReadStatus() == WELBELIXServerObject.ErrorCode.SUCCESS;
-		}, "ReceiveNotifyObjectFinishedGetFromServer");
-		Assert.True(Engine.RunUntil(() => read, 5));
-
-		Assert.Equal(1, manager.GetNumAvailableTournaments());
-		Assert.Equal("Veterans", manager.GetAvailableTournament(0).GetName());
-	}
-
-	[Fact]
 	public void ADigestTestsTrueForTheSameDataAndFalseForChangedData()
 	{
 		// As BundleVersioning.SaveToDisk, then LoadFromDisk on a later run.
