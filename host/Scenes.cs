@@ -144,6 +144,7 @@ public static class Scenes
 		shell.blockInputCollider = shell.gameObject.AddComponent<BoxCollider>();
 		shell.bro1 = Child<StateMachine>(shell.gameObject, "Bro1");
 		shell.bro2 = Child<StateMachine>(shell.gameObject, "Bro2");
+		shell.bro2.gameObject.tag = "NPC"; // the second bro, whom the brotherhood shows as the friend picked in its list
 		shell.menuInfoBar = InfoBar(shell.gameObject);
 		shell.popupManager = Popups(shell.gameObject);
 		Component[] shared = { shell, shell.popupManager, shell.menuInfoBar };
@@ -459,10 +460,7 @@ public static class Scenes
 	public static bool Press(string press)
 	{
 		if (DialogOpen())
-		{
-			GameApp.Instance.SendMessage("NativeInputDialogCallback", press);
-			return true;
-		}
+			return ZenmetorGServeUtil.Type(press);
 		int slash = press.LastIndexOf('/');
 		string row = slash < 0 ? null : press.Substring(0, slash), handler = press.Substring(slash + 1);
 		foreach (MonoBehaviour button in UnityEngine.Object.FindObjectsOfType(typeof(MonoBehaviour)))
@@ -482,7 +480,7 @@ public static class Scenes
 	/// <summary>True while the game's native text dialog (the GameSpy nick at a device's first start) waits for the player's text.</summary>
 	static bool DialogOpen()
 	{
-		return GameApp.Instance != null && typeof(GameApp).GetField("dialogCallback", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameApp.Instance) != null;
+		return ZenmetorGServeUtil.Dialog != null;
 	}
 
 	static bool InRow(Transform button, string row)

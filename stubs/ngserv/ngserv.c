@@ -1263,8 +1263,17 @@ EXPORT char *NGSUser_GetEmail(intptr_t h, char *buf, int buflen)
 	copyout(buf, buflen, u ? u->email : "");
 	return dupstr(u ? u->email : "");
 }
-/** Only the local user is the default user on this device. */
-EXPORT void NGSUser_SetAsDefaultUser(intptr_t h) { (void)h; }
+static void take_account(user_t *u, user_t *o);
+/**
+ * The device goes on as that user's account (the choice on an avatar conflict or a user change):
+ * the local user takes the account (take_account). The local user itself is the default already.
+ */
+EXPORT void NGSUser_SetAsDefaultUser(intptr_t h)
+{
+	user_t *o = user_of(h), *u = S.local;
+	if (!o || !u || o == u || o->local) return;
+	take_account(u, o);
+}
 EXPORT int NGSUser_IsLocked(intptr_t h) { user_t *u = user_of(h); return u ? u->locked : 0; }
 EXPORT void NGSUser_SetLocked(intptr_t h, int locked) { user_t *u = user_of(h); if (u) u->locked = locked; }
 EXPORT int NGSUser_IsLocalUser(intptr_t h) { user_t *u = user_of(h); return u ? u->local : 0; }
@@ -1630,26 +1639,41 @@ EXPORT int NGSLocalUser_ResolveConflict(intptr_t h, intptr_t other, int useLocal
 	user_t *u = local_of(h), *o = user_of(other);
 	link_t *l = network_link(u, network_id);
 	if (!u || !o) return SO_INVALID_OBJECT;
-	if (!useLocal && o != u) {
-		text_t t = { 0 };
-		user_json(&t, o, NULL, -1);
-		jv *v = jtext(&t);
-		u->ncolls = 0;
-		u->avatar = o->avatar;
-		u->client = o->client;
-		u->uploaded = o->uploaded;
-		user_collections_from_json(u, v, KIND_PRIVATE);
-		jfree(v);
-		S.dirty = 1;
+	if (!useLocal && o != u) take_account(u, o);
+	else {
+		if (useLocal) u->uploaded = (uint64_t)now_ms();
+		db_open();
+		if (useLocal) db_put(u);
+		for (int i = 0; i < u->nlinks; i++) if (u->links[i].id[0]) db_set_link(u->links[i].net, u->links[i].id, u->avatar);
+		db_close();
 	}
-	else if (useLocal)
-		u->uploaded = (uint64_t)now_ms();
-	db_open();
-	if (useLocal) db_put(u);
-	for (int i = 0; i < u->nlinks; i++) if (u->links[i].id[0]) db_set_link(u->links[i].net, u->links[i].id, u->avatar);
-	db_close();
 	if (l && !l->authenticated) logged_in(u, network_id);
 	return SO_SUCCESS;
+}
+/*
+ * The local user takes the other user's account: its ids, its save as the other user holds it (the
+ * server's, for a user the server answered with) and its network ids on the networks where the
+ * device has none. The device's own network ids then name that account on the server.
+ */
+static void take_account(user_t *u, user_t *o)
+{
+	text_t t = { 0 };
+	user_json(&t, o, NULL, -1);
+	jv *v = jtext(&t);
+	u->ncolls = 0;
+	u->avatar = o->avatar;
+	u->client = o->client;
+	u->uploaded = o->uploaded;
+	user_collections_from_json(u, v, KIND_PRIVATE);
+	jfree(v);
+	for (int i = 0; i < o->nlinks; i++) {
+		link_t *l = need_link(u, o->links[i].net);
+		if (!l->id[0]) { setstr(&l->id, o->links[i].id); setstr(&l->alias, o->links[i].alias); }
+	}
+	S.dirty = 1;
+	db_open();
+	for (int i = 0; i < u->nlinks; i++) if (u->links[i].id[0]) db_set_link(u->links[i].net, u->links[i].id, u->avatar);
+	db_close();
 }
 /** Gives up the login that waits on a conflict: the network is signed out, and the device forgets its id there. */
 EXPORT int NGSLocalUser_CancelLogin(intptr_t h, intptr_t other, int network_id)
@@ -1968,7 +1992,19 @@ EXPORT int WELBELIXMessageQ_MarkMessageForAck(intptr_t h, int64_t id)
 	return 0;
 }
 EXPORT int64_t WELBELIXMessageQ_GetRecipientId(intptr_t h) { queue_t *q = queue_of(h); return q ? q->recipient : 0; }
-EXPORT int WELBELIXMessageQ_RegisterDelegate(intptr_t h, const char *name) { (void)name; return queue_of(h) ? DE_NO_ERROR : DE_INVALID_OBJECT; }
+/**
+ * A delegate registered on a queue hears of the messages the queue holds and has not processed, as
+ * a server-backed queue reports what it holds: those that waited for the player before the game
+ * registered it (its first poll came at the login) are not missed. Later ones come with the polls.
+ */
+EXPORT int WELBELIXMessageQ_RegisterDelegate(intptr_t h, const char *name)
+{
+	queue_t *q = queue_of(h);
+	(void)name;
+	if (!q) return DE_INVALID_OBJECT;
+	if (WELBELIXMessageQ_GetNumMessagesToProcess(h)) notify_code(h, "ReceiveNotifyMessagesReceived", q->count);
+	return DE_NO_ERROR;
+}
 EXPORT intptr_t WELBELIXMessageQ_GetMessageByIndex(intptr_t h, int i)
 {
 	queue_t *q = queue_of(h);

@@ -9,11 +9,11 @@ using Xunit;
 /// </summary>
 public class AccountTests : World
 {
-	/// <summary>As InitScript: the profile loads once login has completed.</summary>
+	/// <summary>As InitScript: the profile loads once login has completed (the nick typed at the first start).</summary>
 	static ProfileManager StartAfterLogin()
 	{
 		GServeManager gserve = Launch();
-		Assert.True(Engine.RunUntil(() => gserve.IsLoggedIn() && !gserve.IsLoggingIn, 100));
+		Assert.True(RunTyping("Player", () => gserve.IsLoggedIn() && !gserve.IsLoggingIn, 600));
 		GameApp.Instance.ProfileManager.LoadAll();
 		return GameApp.Instance.ProfileManager;
 	}
@@ -26,22 +26,38 @@ public class AccountTests : World
 		return StartAfterLogin();
 	}
 
+	/// <summary>
+	/// A device with no account e-mail signs in to GameSpy as its own id at devices.example (the id
+	/// the maker's Java utility answers, kept in the device's data folder), under the nick typed in
+	/// the native dialog at its first start; the library signs in under the same id and opens the
+	/// avatar's message queue. The next start is the same device, its account and nick.
+	/// </summary>
 	[Fact]
-	public void FirstStartLogsInAnonymouslyAndOpensTheAvatarsMessageQueue()
+	public void FirstStartSignsInToGamespyAsTheDeviceAndOpensTheAvatarsMessageQueue()
 	{
 		GServeManager gserve = Launch();
 		Assert.False(gserve.IsLoggedIn());
+		Assert.True(RunTyping("Player", () => gserve.IsLoggedIn() && !gserve.IsLoggingIn, 600));
 
-		// GServeManager.Update takes the anonymous login queued by Init, and the library answers it.
-		Assert.True(Engine.RunUntil(() => gserve.IsLoggedIn() && !gserve.IsLoggingIn, 100));
-
-		int anonymous = gserve.GetAnonymousNetworkId();
-		Assert.True(WELBELIX.LocalUser.IsAuthenticated(anonymous));
-		Assert.False(gserve.IsLoggedInWithGameCenter());
-		Assert.Equal(WELBELIX.GetInstallID(), WELBELIX.LocalUser.GetIDForSocialNetwork(anonymous));
+		string email = GameApp.Instance.GetDeviceEmail();
+		Assert.Matches("^[0-9a-f]{16}@devices[.]example$", email);
+		Assert.Equal("Player", Gamespy_Authenticate.UniqueNick);
+		int gamespy = gserve.GetGameCenterNetworkId();
+		Assert.True(WELBELIX.LocalUser.IsAuthenticated(gamespy));
+		Assert.Equal(email, WELBELIX.LocalUser.GetIDForSocialNetwork(gamespy));
 		long avatar = WELBELIX.LocalUser.GetAvatarID();
 		Assert.NotEqual(0, avatar);
 		Assert.Equal(avatar, WELBELIX.LocalUser.GetMessageQueue().GetRecipientId());
+
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
+		Engine.Reset();
+		ForgetDevice();
+		gserve = Launch();
+		Assert.True(Engine.RunUntil(() => gserve.IsLoggedIn() && !gserve.IsLoggingIn, 600));
+		Assert.Null(ZenmetorGServeUtil.Dialog);
+		Assert.Equal(email, GameApp.Instance.GetDeviceEmail());
+		Assert.Equal("Player", Gamespy_Authenticate.UniqueNick);
+		Assert.Equal(avatar, WELBELIX.LocalUser.GetAvatarID());
 	}
 
 	[Fact]

@@ -70,8 +70,7 @@ public class AppTests : World
 	{
 		Scenes.Register();
 		Application.LoadLevel("Startup_Scene");
-		Assert.True(Engine.RunUntil(Scenes.WaitingForPlayer, 3000));
-		Assert.Equal("BroSelect_Scene", Application.loadedLevelName);
+		Assert.True(RunTyping("Player", () => Application.loadedLevelName == "BroSelect_Scene" && Scenes.WaitingForPlayer(), 3000));
 		GameApp app = GameApp.Instance;
 		LocalProfile before = app.ProfileManager.PlayerProfile;
 		int soft = before.PlayerData.GetSoftCurrency();
@@ -101,7 +100,7 @@ public class AppTests : World
 		gserve.versionInvalidNotification += () => gserve.ShowUpgradeDialog(popups);
 		Application.lastOpenedURL = null;
 
-		Assert.True(Engine.RunUntil(() => gserve.IsUpdateAvailable, 100));
+		Assert.True(RunTyping("Player", () => gserve.IsUpdateAvailable, 600));
 		Assert.True(gserve.ShouldIgnoreForcedUpdate);
 		Assert.False(WELBELIX.LocalUser.IsAuthenticated());
 		Engine.Run(3);

@@ -12,10 +12,17 @@ public class BootTests : World
 		return Application.loadedLevelName;
 	}
 
+	/// <summary>
+	/// A device's first start signs in to GameSpy, whose new account asks for its nick in the native
+	/// dialog; then the player picks a bro.
+	/// </summary>
 	[Fact]
 	public void FirstRunPicksABroAndTheNextStartOpensTheMainMenu()
 	{
-		Assert.Equal("BroSelect_Scene", Boot());
+		Assert.Equal("Init_Scene", Boot());
+		Assert.Equal("Gamespy_NickName_Input", ZenmetorGServeUtil.Dialog.Text);
+		Assert.True(Scenes.Press("Player"));
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "BroSelect_Scene" && Scenes.WaitingForPlayer(), 600));
 		Assert.True(Scenes.Press("PercyButtonPressed"));
 		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "Planet01_Mission01" && Scenes.WaitingForPlayer(), 600));
 		Assert.Equal(BroCharacterType.Percy, GameApp.Instance.ProfileManager.PlayerProfile.BroCharacter);

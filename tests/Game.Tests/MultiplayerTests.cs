@@ -169,34 +169,75 @@ public class MultiplayerTests : World
 	}
 
 	/// <summary>
-	/// The other player of GiftAndInviteFromAFriendsGameReachThePlayer, a GameSpy friend of the
-	/// player with the profile id and nick: the friend list comes at the next start, then the
-	/// player presses TESTGServer's "Send Gift" and the brotherhood's invite
-	/// (FriendBroListItem.InvitePressed, through RemoteProfile.SendMessage).
+	/// The other player of GiftAndInviteSentWhileThePlayersGameIsNotRunningReachItAtItsNextStart, a
+	/// GameSpy friend of the player with the profile id and nick. Its first start makes its account;
+	/// the friendship is the request it stores answered yes, as the player's approval leaves it
+	/// (FriendRequestFromAnotherPlayerIsFoundPendingAtTheNextCheck tests the approval). At its next
+	/// start the friend list comes with the login, and in the main menu's brotherhood it presses the
+	/// invite on the friend's row (FriendBroListItem.InvitePressed). The gift is the library's
+	/// WELBELIXRemoteUser.SendSoftCurrency, as the test harness TESTGServer's "Send Gift" sends it:
+	/// the game itself has no gift to send.
 	/// </summary>
 	static void SendGiftAndInvite(int friendId, string friendNick)
 	{
-		StartAfterGamespyLogin("GivingPlayer", "giver@example.com");
+		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", "giver@example.com");
+		SceneTests.Boot();
+		SceneTests.Press("GivingPlayer", "PercyButtonPressed");
 		StoreFriendRequest(Gamespy_Authenticate.Instance.Gamespy_Account.SecurityToken, "GivingPlayer", friendId, friendNick, "true");
-		RestartAfterGamespyLogin("GivingPlayer");
-		Assert.True(Engine.RunUntil(() => WELBELIX.LocalUser.GetFriendList().Size() == 1, 600));
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
+		Engine.Reset();
+
+		SceneTests.Boot();
+		SceneTests.Press("NoPressed", "BrotherhoodButtonPressed");
+		Assert.Equal(1, WELBELIX.LocalUser.GetFriendList().Size());
 		WELBELIXRemoteUser friend = WELBELIX.LocalUser.GetFriendList().GetElementAt(0);
+		// The list is built again two seconds after the friends' profiles come in, its selection on
+		// its last row. Then the player drags it until the friend's row is its selection, where a
+		// drag ends (UIXTable.OnPress); the rows around the selection show their buttons at the
+		// list's next refresh, twice a second; and presses the row's invite.
+		Engine.Run(90);
+		UIXTable list = ShellManager.Instance.brotherhoodMenu.GetComponentInChildren<UIXTable>();
+		list.SetSelection(0, Enumerable.Range(0, list.GetRowCount(0)).First(row =>
+			list.GetItemInstance(list.GetItemId(0, row)).GetComponentsInChildren<UILabel>().Any(label => label.text == friendNick)));
+		Engine.Run(30);
+		SceneTests.Press(friendNick + "/InvitePressed");
 		friend.SendSoftCurrency("Test Gift", 100, 24 * 3600, null);
-		friend.SendMessage("invite:" + Gamespy_Authenticate.UniqueNick, 180ul);
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
 	}
 
+	/// <summary>
+	/// A gift and an invite sent to a player whose game is not running wait on the server and reach
+	/// the game at its next start: the gift credited and its text shown in a native alert, the invite
+	/// asked in the main menu's popup, and both acknowledged.
+	/// </summary>
 	[Fact]
-	public void GiftAndInviteFromAFriendsGameReachThePlayer()
+	public void GiftAndInviteSentWhileThePlayersGameIsNotRunningReachItAtItsNextStart()
 	{
-		// The profile's message queue is listened to once a saved profile loads: from the second start on.
-		StartAfterGamespyLogin("GiftedPlayer");
-		LocalProfile player = RestartAfterGamespyLogin("GiftedPlayer").PlayerProfile;
-		RunOtherDevice("gift", Gamespy_Authenticate.Instance.Gamespy_Account.Authenticate_ProfileId.ToString(), "GiftedPlayer");
+		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", DeviceEmail);
+		SceneTests.Boot();
+		SceneTests.Press("GiftedPlayer", "PercyButtonPressed");
+		int profileId = Gamespy_Authenticate.Instance.Gamespy_Account.Authenticate_ProfileId;
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
+		Engine.Reset();
+		RunOtherDevice("gift", profileId.ToString(), "GiftedPlayer");
 
-		// The queue's next poll brings both.
-		Assert.True(Engine.RunUntil(() => player.PlayerData.GetSoftCurrency() == 100 && GameApp.Instance.isInviteAvailable, 30 * 40));
+		List<string> log = new List<string>();
+		Action<string> writer = UnityEngine.Debug.Writer;
+		UnityEngine.Debug.Writer = line => { log.Add(line); writer(line); };
+		try
+		{
+			SceneTests.Boot();
+			SceneTests.Press("NoPressed");
+		}
+		finally
+		{
+			UnityEngine.Debug.Writer = writer;
+		}
+		Assert.Equal(100, GameApp.Instance.ProfileManager.PlayerProfile.PlayerData.GetSoftCurrency());
+		Assert.Contains("AJavaTools alert:  | Test Gift [OK]", log);
 		Assert.Equal("GivingPlayer", GameApp.Instance.inviter);
-		Assert.True(Engine.RunUntil(() => WELBELIX.LocalUser.GetMessageQueue().GetNumMessagesToProcess() == 0, 30 * 40));
+		Assert.Contains("popup=mp_game_invite_body", Scenes.State());
+		Assert.Equal(0, WELBELIX.LocalUser.GetMessageQueue().GetNumMessagesToProcess());
 	}
 
 	/// <summary>

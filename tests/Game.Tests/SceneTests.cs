@@ -8,15 +8,18 @@ using Zenmetor.Plugins.AInAppPurchase;
 /// <summary>The game started through the host's scenes, its screens reached by pressing their buttons.</summary>
 public class SceneTests : World
 {
-	static void Boot()
+	internal static void Boot()
 	{
 		Scenes.Register();
 		Application.LoadLevel("Startup_Scene");
 		Assert.True(Engine.RunUntil(Scenes.WaitingForPlayer, 3000));
 	}
 
-	/// <summary>Presses each button in turn, as the host's --press does, once the game waits for the player.</summary>
-	static void Press(params string[] presses)
+	/// <summary>
+	/// Presses each button in turn, as the host's --press does (typing the text instead while the
+	/// game's native text dialog is open), once the game waits for the player.
+	/// </summary>
+	internal static void Press(params string[] presses)
 	{
 		foreach (string press in presses)
 		{
@@ -35,11 +38,14 @@ public class SceneTests : World
 		return GameApp.Instance.ProfileManager.PlayerProfile;
 	}
 
-	/// <summary>Makes a profile at the first start (Percy, whose first mission loads) and starts again, to the main menu.</summary>
+	/// <summary>
+	/// Makes a profile at the first start (the GameSpy nick typed into the native dialog, then Percy,
+	/// whose first mission loads) and starts again, to the main menu.
+	/// </summary>
 	static LocalProfile StartAtMainMenu()
 	{
 		Boot();
-		Press("PercyButtonPressed");
+		Press("Player", "PercyButtonPressed");
 		Restart();
 		Assert.Same(ShellManager.Instance.mainMenu, ShellManager.Instance.ActiveMenu);
 		Press("NoPressed"); // the notifications prompt of the first visit
@@ -50,7 +56,7 @@ public class SceneTests : World
 	public void FirstMissionStartsItsWaveAndASurrenderGoesThroughTheWrapUpToTheMainMenu()
 	{
 		Boot();
-		Press("PercyButtonPressed");
+		Press("Player", "PercyButtonPressed");
 		// The mission scene's level loader brought the bros in and the mission's start ran its wave.
 		Assert.Equal("Planet01_Mission01", Application.loadedLevelName);
 		Assert.True(EntityManager.Instance.Player.Spawned);
@@ -157,7 +163,7 @@ public class SceneTests : World
 	public void AlreadyPlayedOpensTheLoginScreenWhoseContinueLeadsBackToBroSelect()
 	{
 		Boot();
-		Press("AlreadyPlayedPressed");
+		Press("Player", "AlreadyPlayedPressed");
 		Assert.True(UnityEngine.Object.FindObjectOfType<LoginScreen>().isLoginScreenOpen);
 
 		Press("ContinuePressed");
@@ -238,6 +244,34 @@ public class SceneTests : World
 		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", "other@example.com");
 		Boot();
 		Assert.Equal(500, GameApp.Instance.ProfileManager.PlayerProfile.PlayerData.GetSoftCurrency());
+		Assert.Equal("other@example.com", WELBELIX.LocalUser.GetIDForSocialNetwork(GameApp.Instance.GServeManager.GetGameCenterNetworkId()));
+	}
+
+	/// <summary>
+	/// A device whose account is its own (its player gave no GameSpy nick at the first start and
+	/// signed in with Facebook on the login screen) signs in to GameSpy as another player whose
+	/// account the server holds: the avatar conflict. Logging out of Facebook there makes the device
+	/// go on as the other account (GServeManager.LogoutFacebook: SetAsDefaultUser), with its save.
+	/// </summary>
+	[Fact]
+	public void AvatarConflictLeftByTheFacebookLogoutGoesOnAsTheOtherAccountWithItsSave()
+	{
+		RunOtherDevice("save", "OtherPlayer", "other@example.com");
+		Boot();
+		Press("", "AlreadyPlayedPressed", "FacebookLoginPressed", "ContinuePressed", "PercyButtonPressed");
+		long own = WELBELIX.LocalUser.GetAvatarID();
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
+		Engine.Reset();
+		ForgetDevice();
+
+		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", "other@example.com");
+		Boot();
+		Assert.Contains("AvatarConflictScreen=open", Scenes.State());
+		Press("FacebookLogoutPressed");
+		// The game starts again and loads the other account's save, whose player has picked no bro yet.
+		Assert.Equal("BroSelect_Scene", Application.loadedLevelName);
+		Assert.Equal(500, GameApp.Instance.ProfileManager.PlayerProfile.PlayerData.GetSoftCurrency());
+		Assert.NotEqual(own, WELBELIX.LocalUser.GetAvatarID());
 		Assert.Equal("other@example.com", WELBELIX.LocalUser.GetIDForSocialNetwork(GameApp.Instance.GServeManager.GetGameCenterNetworkId()));
 	}
 }

@@ -55,22 +55,31 @@ public abstract class World : IDisposable
 
 	/// <summary>
 	/// Starts the game and loads the player's profile once the login is done, as InitScript does:
-	/// the GameSpy login that starts with the game on a device with an account, whose new GameSpy
-	/// account is asked for its nick in the native dialog, which the player answers as soon as it
-	/// shows. The game reads the device's e-mail once a run.
+	/// the GameSpy login that starts with the game, here on a device whose account has that e-mail,
+	/// whose new GameSpy account is asked for its nick in the native dialog, which the player
+	/// answers as soon as it shows. The game reads the device's e-mail once a run.
 	/// </summary>
 	protected static ProfileManager StartAfterGamespyLogin(string nick, string email = DeviceEmail)
 	{
 		Environment.SetEnvironmentVariable(EmailSetting, email);
 		GServeManager gserve = Launch();
-		Assert.True(Engine.RunUntil(() =>
-		{
-			GameApp.Instance.SendMessage("NativeInputDialogCallback", nick);
-			return Gamespy_Authenticate.Instance.AuthenticationSucessful && Gamespy_Authenticate.UniqueNick == nick
-				&& gserve.IsLoggedIn() && !gserve.IsLoggingIn;
-		}, 600));
+		Assert.True(RunTyping(nick, () => Gamespy_Authenticate.Instance.AuthenticationSucessful && Gamespy_Authenticate.UniqueNick == nick
+			&& gserve.IsLoggedIn() && !gserve.IsLoggingIn, 600));
 		GameApp.Instance.ProfileManager.LoadAll();
 		return GameApp.Instance.ProfileManager;
+	}
+
+	/// <summary>
+	/// Runs frames until the condition holds, at most that many; the player types the text into the
+	/// game's native text dialog (the maker's Java utility's, ZenmetorGServeUtil) as soon as it shows.
+	/// </summary>
+	protected static bool RunTyping(string text, Func<bool> condition, int frames)
+	{
+		return Engine.RunUntil(() =>
+		{
+			ZenmetorGServeUtil.Type(text);
+			return condition();
+		}, frames);
 	}
 
 	/// <summary>Quits as the game does and starts again on the same device.</summary>

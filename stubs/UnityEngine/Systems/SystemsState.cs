@@ -3,7 +3,7 @@ namespace UnityEngine
 {
 	internal static class SystemsState
 	{
-		// Closes any server or connection, forgets queued presses and keys, and restores the default screen, device and quality.
+		// Closes any server or connection, forgets queued presses and keys, restores the default screen, device and quality, and closes a Java stand-in's dialog.
 		internal static void Reset()
 		{
 			Network.ResetState();
@@ -12,6 +12,7 @@ namespace UnityEngine
 			Screen.ResetState();
 			SystemInfo.ResetState();
 			QualitySettings.ResetState();
+			AndroidJavaClass.ResetState();
 		}
 	}
 }
