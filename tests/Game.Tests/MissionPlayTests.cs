@@ -32,7 +32,7 @@ public class MissionPlayTests : World
 	public void FirstMissionIsWonWithTheShootStickAndItsRewardsAreKeptAtTheNextStart()
 	{
 		SceneTests.Boot();
-		SceneTests.Press("PercyButtonPressed");
+		SceneTests.Press("Player", "PercyButtonPressed");
 		LocalProfile profile = GameApp.Instance.ProfileManager.PlayerProfile;
 		MissionProgressManager progress = profile.MissionProgress;
 		GunManager guns = Player.GunManager;
@@ -75,7 +75,7 @@ public class MissionPlayTests : World
 	public void PlayerKilledByTheEnemyIsRevivedWithAHealthPackBoughtWithHCAndPlaysOn()
 	{
 		SceneTests.Boot();
-		SceneTests.Press("PercyButtonPressed");
+		SceneTests.Press("Player", "PercyButtonPressed");
 		LocalProfile profile = GameApp.Instance.ProfileManager.PlayerProfile;
 		int hc = profile.PlayerData.GetHardCurrency();
 
@@ -107,7 +107,7 @@ public class MissionPlayTests : World
 	public void MissionLeftAfterItsFirstWaveResumesAtItsSecondAtTheNextStart()
 	{
 		SceneTests.Boot();
-		SceneTests.Press("PercyButtonPressed", "shoot:1,0:3");
+		SceneTests.Press("Player", "PercyButtonPressed", "shoot:1,0:3");
 		Assert.True(Engine.RunUntil(() => GameApp.Instance.ProfileManager.PlayerProfile.MissionProgress.Wave == 1, 300), Scenes.State());
 
 		SceneTests.Restart();
