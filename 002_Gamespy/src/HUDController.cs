@@ -316,16 +316,7 @@ public class HUDController : SingletonMonoBehavior<HUDController>
 		SingletonMonoBehavior<GameplayManager>.Instance.OnPlayerDeath();
 		if (playerDeathPopup != null)
 		{
-			// The popup comes in by its own controller, which its revive and quit dismiss it by.
-			ControlStateController control = playerDeathPopup.GetComponent<ControlStateController>();
-			if (control != null)
-			{
-				control.BringIn();
-			}
-			else
-			{
-				playerDeathPopup.gameObject.active = true;
-			}
+			playerDeathPopup.GetComponent<ControlStateController>().BringIn();
 			playerDeathPopup.Init(OnPlayerRevive, SurrenderPressed);
 		}
 	}

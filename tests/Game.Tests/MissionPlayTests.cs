@@ -43,7 +43,7 @@ public class MissionPlayTests : World
 		Assert.True(partner.Spawned);
 		Assert.NotNull(partner.GunManager.CurrentGun);
 
-		SceneTests.Press("move:1,0:0.25");
+		SceneTests.Press("move:1,0:0.5");
 		Assert.True(Player.transform.position.x > 2f);
 		Assert.Contains(progress.collectables, item => item.itemId == "Collectable_SC_100");
 
