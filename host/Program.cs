@@ -48,7 +48,9 @@ public static class Program
 			Console.WriteLine("No MonoBehaviour named " + name);
 			return 2;
 		}
-		// A new Unity scene holds a Main Camera, and the script's object.
+		// The game's scenes, for a script that loads one; and a new Unity scene, holding a Main
+		// Camera and the script's object.
+		Scenes.Register();
 		Engine.RegisterScene(name + "_Scene", () =>
 		{
 			new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
