@@ -1,7 +1,8 @@
 // The start: plays the engine's part. It registers the scenes of the start path (Scenes.cs),
 // loads Startup_Scene and runs the frame loop until the game waits for the player, printing each
 // scene load, the loading labels and the state reached; with --press NAME it then clicks the
-// button whose UIButtonMessage sends NAME (ROW/NAME: the one in that row of a list). Given a
+// button whose UIButtonMessage sends NAME (ROW/NAME: the one in that row of a list; @NAME: the
+// device's own, e.g. @pause, @resume, @back), and it ends when the app quits. Given a
 // script's class name instead, it runs that MonoBehaviour alone on one object in an empty scene,
 // as Unity runs a script placed in a scene, in real time, --press LABEL pressing its IMGUI controls.
 using System;
@@ -82,7 +83,13 @@ public static class Program
 		int idle = 0;
 		for (int frame = 0; frame < maxFrames; frame++)
 		{
-			Engine.Step();
+			if (Engine.QuitRequested)
+			{
+				Console.WriteLine(Stamp() + "QUIT " + Scenes.State());
+				return Engine.Exceptions.Count == 0 ? 0 : 1;
+			}
+			if (!Scenes.InBackground)
+				Engine.Step();
 			string text = Scenes.LoadingLabel;
 			if (!string.IsNullOrEmpty(text) && text != label)
 			{

@@ -11,9 +11,13 @@ public static class Scenes
 	static InitScript initScript;
 	static bool missionScenesRegistered;
 
+	/// <summary>True while the app is in the background, where the device runs none of its frames.</summary>
+	public static bool InBackground { get; private set; }
+
 	public static void Register()
 	{
 		missionScenesRegistered = false;
+		InBackground = false;
 		Engine.RegisterScene("Startup_Scene", Startup);
 		Engine.RegisterScene("Init_Scene", Init);
 		Engine.RegisterScene("Loading_Scene", () => new GameObject("LoadingScript").AddComponent<LoadingScript>());
@@ -406,6 +410,8 @@ public static class Scenes
 	{
 		GameSettings settings = SingletonClass<GameSettings>.Instance;
 		string scene = Application.loadedLevelName;
+		if (InBackground || AJavaTools.UI.ExitPromptOpen)
+			return true;
 		if (Application.isLoadingLevel || settings.SceneLoading)
 			return false;
 		if (DialogOpen())
@@ -441,6 +447,10 @@ public static class Scenes
 			state += " popup=" + popups.GetActivePopup().GetComponentInChildren<UILabel>()?.text;
 		if (DialogOpen())
 			state += " dialog=open";
+		if (AJavaTools.UI.ExitPromptOpen)
+			state += " exitPrompt=open";
+		if (InBackground)
+			state += " app=background";
 		if (SingletonMonoBehavior<GameplayManager>.InstanceExists)
 			state += " missionActive=" + GameplayManager.MissionActive + " player=" + SingletonClass<EntityManager>.Instance.Player + " enemies=" + GameplayManager.Instance.MissionSequence?.GetSpawnCountActive() + " paused=" + (Time.timeScale == 0f);
 		state += " loadingScreenOpen=" + SingletonClass<GameSettings>.Instance.LoadingScreenOpen;
@@ -454,10 +464,13 @@ public static class Scenes
 	/// Clicks the active button that sends handler, as a player taps it; given as ROW/HANDLER, the
 	/// one in that row of a list: ROW is the item id the button carries, the name of an object
 	/// above it, or a text shown beside it (a label under the button's parent). While the game's
-	/// native text dialog is open, the text is typed into it instead.
+	/// native text dialog is open, the text is typed into it instead. A press of the device's own
+	/// starts with @ (Device).
 	/// </summary>
 	public static bool Press(string press)
 	{
+		if (press.StartsWith("@"))
+			return Device(press);
 		if (DialogOpen())
 		{
 			GameApp.Instance.SendMessage("NativeInputDialogCallback", press);
@@ -475,6 +488,34 @@ public static class Scenes
 				button.gameObject.SendMessage("OnClick");
 				return true;
 			}
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// The device's own presses: the app going to the background (@pause) and coming back
+	/// (@resume), the Android back key (@back), and the answer to the exit prompt (@yes, @no).
+	/// </summary>
+	static bool Device(string press)
+	{
+		switch (press)
+		{
+			case "@pause":
+			case "@resume":
+				if (InBackground == (press == "@pause"))
+					return false;
+				InBackground = press == "@pause";
+				Engine.Pause(InBackground);
+				return true;
+			case "@back":
+				Input.QueueKeyUp(KeyCode.Escape);
+				return true;
+			case "@yes":
+			case "@no":
+				if (!AJavaTools.UI.ExitPromptOpen)
+					return false;
+				AJavaTools.UI.AnswerExitPrompt(press == "@yes");
+				return true;
 		}
 		return false;
 	}

@@ -1,8 +1,9 @@
 // Stand-in for the maker's Java tools plug-in (AJavaTools) of the Android player: the build's
 // properties are settings (GAME_BUILD_TYPE: google, amazon or tstore, google by default;
-// GAME_BUILD_TAG, the build type by default; GAME_IAP_ORDERING; GAME_PACKAGE_NAME); native alerts,
-// the exit prompt and the progress spinner are logged, with no one to answer them; the device's
-// locale comes from this machine. The game names it as a class (AJavaTools.Init) and, in two files,
+// GAME_BUILD_TAG, the build type by default; GAME_IAP_ORDERING; GAME_PACKAGE_NAME); native alerts
+// and the progress spinner are logged, with no one to answer them; the exit prompt stays open until
+// the player answers it (AnswerExitPrompt), yes quitting the app; the device's locale comes from
+// this machine. The game names it as a class (AJavaTools.Init) and, in two files,
 // imports it (`using static AJavaTools;`).
 using System.Globalization;
 using UnityEngine;
@@ -74,9 +75,21 @@ public static class AJavaTools
 			ShowExitPrompt(string.Empty, string.Empty);
 		}
 
+		/// <summary>True while the exit prompt waits for the player's answer.</summary>
+		public static bool ExitPromptOpen { get; private set; }
+
 		public static void ShowExitPrompt(string title, string message)
 		{
 			Debug.Log("AJavaTools exit prompt: " + title + " | " + message);
+			ExitPromptOpen = true;
+		}
+
+		/// <summary>For the host or a test: the player's answer to the exit prompt; yes quits the app, as the device does.</summary>
+		public static void AnswerExitPrompt(bool yes)
+		{
+			ExitPromptOpen = false;
+			if (yes)
+				Application.Quit();
 		}
 
 		public static void StartIndeterminateProgress(int style)

@@ -141,6 +141,25 @@ public class SceneTests : World
 	}
 
 	[Fact]
+	public void TapjoyPointsEarnedInTheBackgroundAreHCOnResumeAndKeptWhenTheExitPromptQuits()
+	{
+		LocalProfile player = StartAtMainMenu();
+
+		// Off to the offer wall and back: GameApp.OnApplicationPause asks Tapjoy, which answers onTapjoyPointsReceived.
+		Press("@pause");
+		AAds.Tapjoy.GrantPoints(25);
+		Press("@resume");
+		Assert.Equal(32 + 25, player.PlayerData.GetHardCurrency());
+		Assert.Equal(32 + 25, Restart().PlayerData.GetHardCurrency());
+
+		// The back key on the main menu asks whether to exit: no goes on, yes quits the app.
+		Press("@back", "@no");
+		Assert.False(Engine.QuitRequested);
+		Press("@back", "@yes");
+		Assert.True(Engine.QuitRequested);
+	}
+
+	[Fact]
 	public void DefaultBroHiredInTheBrotherhoodIsTheAIPartnerAtTheNextStart()
 	{
 		StartAtMainMenu();

@@ -2,9 +2,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Shell jobs on the profile the game starts with: notifications, Tapjoy's free currency and the
-/// armor collection; each test calls what the menu's handler calls, then starts the game again to
-/// see what was kept.
+/// Shell jobs on the profile the game starts with: notifications and the armor collection; each
+/// test calls what the menu's handler calls, then starts the game again to see what was kept.
 /// </summary>
 public class ShellJobTests : World
 {
@@ -30,20 +29,6 @@ public class ShellJobTests : World
 		ANotificationManager.SetEnabled(true);
 		RestartGame();
 		Assert.False(ANotificationManager.IsEnabled());
-	}
-
-	[Fact]
-	public void TapjoyPointsEarnedAreAddedAsHCWhenTheGameComesBack()
-	{
-		ProfileManager profiles = StartGame();
-		AAds.Tapjoy.GrantPoints(25);
-
-		// Back from the offer wall: GameApp.OnApplicationPause asks Tapjoy, which answers onTapjoyPointsReceived.
-		Engine.Pause(true);
-		Engine.Pause(false);
-
-		Assert.Equal(32 + 25, profiles.PlayerProfile.PlayerData.GetHardCurrency());
-		Assert.Equal(32 + 25, RestartGame().PlayerProfile.PlayerData.GetHardCurrency());
 	}
 
 	/// <summary>

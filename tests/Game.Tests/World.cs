@@ -23,8 +23,9 @@ public abstract class World : IDisposable
 	}
 
 	/// <summary>
-	/// Ends the run as the process would, the native library and the game's plain singletons with
-	/// it, and fails the test if a script threw, which Unity would only have logged.
+	/// Ends the run as the process would, the native library and the game's singletons with it (the
+	/// plain ones, and the quit that a MonoBehaviour one saw), and fails the test if a script threw,
+	/// which Unity would only have logged.
 	/// </summary>
 	public virtual void Dispose()
 	{
@@ -33,8 +34,13 @@ public abstract class World : IDisposable
 		WELBELIX.Destroy();
 		ForgetDevice();
 		foreach (Type type in typeof(GameApp).Assembly.GetTypes())
-			if (type.BaseType != null && type.BaseType.IsGenericType && type.BaseType.GetGenericTypeDefinition() == typeof(SingletonClass<>))
+		{
+			Type singleton = type.BaseType != null && type.BaseType.IsGenericType ? type.BaseType.GetGenericTypeDefinition() : null;
+			if (singleton == typeof(SingletonClass<>))
 				type.BaseType.GetMethod("ResetInstance").Invoke(null, null);
+			else if (singleton == typeof(SingletonMonoBehavior<>))
+				type.BaseType.GetField("appTerminated", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		}
 		if (Directory.Exists(dataDir))
 			Directory.Delete(dataDir, true);
 		Assert.True(thrown.Length == 0, thrown);
