@@ -81,6 +81,7 @@ public static class Program
 		Application.LoadLevel("Startup_Scene");
 		string label = null;
 		int idle = 0;
+		Stopwatch clock = Stopwatch.StartNew();
 		for (int frame = 0; frame < maxFrames; frame++)
 		{
 			if (Engine.QuitRequested)
@@ -90,6 +91,11 @@ public static class Program
 			}
 			if (!Scenes.InBackground)
 				Engine.Step();
+			// An online match runs a frame each frame time of the clock, as its peers' timers need.
+			TimeSpan ahead = TimeSpan.FromSeconds(Engine.FrameTime) - clock.Elapsed;
+			if (Scenes.InMatch() && ahead > TimeSpan.Zero)
+				Thread.Sleep(ahead);
+			clock.Restart();
 			string text = Scenes.LoadingLabel;
 			if (!string.IsNullOrEmpty(text) && text != label)
 			{

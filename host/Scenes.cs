@@ -404,7 +404,7 @@ public static class Scenes
 	/// <summary>
 	/// True once no scene is loading and the player faces a screen of their own: a native text
 	/// dialog, the login screen or a popup at the start, bro select, the main menu brought in, an
-	/// error scene, or a mission started.
+	/// error scene, or a mission started; not while an online match is searched for or readied.
 	/// </summary>
 	public static bool WaitingForPlayer()
 	{
@@ -418,7 +418,7 @@ public static class Scenes
 			return true;
 		if (scene == "Init_Scene" && initScript && (initScript.loginScreen.isLoginScreenOpen || !PopupsQueueManager.Instance.IsEmpty() || State().Contains("Screen=open")))
 			return true;
-		if (scene == "Startup_Scene" || scene == "Init_Scene" || scene == "Loading_Scene")
+		if (scene == "Startup_Scene" || scene == "Init_Scene" || scene == "Loading_Scene" || InMatch() && !Multiplayer.Instance.IsGameplay())
 			return false;
 		if (SingletonMonoBehavior<GameplayManager>.InstanceExists)
 			return GameplayManager.MissionActive && !settings.LoadingScreenOpen;
@@ -430,6 +430,12 @@ public static class Scenes
 			return shell != null && shell.ActiveMenu != null && shell.ActiveMenu.Controller.State == ControlStateController.ControlState.Active;
 		}
 		return true;
+	}
+
+	/// <summary>True while the game is in an online match: searching for it, exchanging the players' info, loading or playing it.</summary>
+	public static bool InMatch()
+	{
+		return SingletonMonoBehavior<Multiplayer>.InstanceExists && Multiplayer.Instance.State >= Multiplayer.MultiplayerState.FINDING_MATCH;
 	}
 
 	public static string State()

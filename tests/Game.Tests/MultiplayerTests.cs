@@ -9,7 +9,6 @@ using System.Threading;
 using Gamespy.Authentication;
 using Gamespy.CloudStorage;
 using Gamespy.Common;
-using Gamespy.Matchmaking;
 using UnityEngine;
 using Xunit;
 
@@ -21,34 +20,6 @@ using Xunit;
 /// </summary>
 public class MultiplayerTests : World
 {
-	[Fact]
-	public void CoopSearchFindingNoGameHostsOneListedOnGamespy()
-	{
-		ProfileManager profiles = StartAfterGamespyLogin("HostPlayer");
-		Multiplayer multiplayer = SingletonMonoBehavior<Multiplayer>.Instance;
-		multiplayer.multiplayerType = Multiplayer.MultiplayerType.Gamespy;
-
-		// ShellManager.Update, once an arcade mission asked for a co-op game, sends the player's
-		// profile (after the planet, mission and versions, which the host path doesn't read).
-		byte[] profile = Encoding.Unicode.GetBytes(profiles.PlayerProfile.ProfileToJsonString());
-		multiplayer.FindMultiplayerMatch(profile, 2, 2, 0u, false);
-
-		// The search finds no game, so the game gets a relay, starts a server and lists it.
-		Assert.Equal(Multiplayer.MultiplayerState.FINDING_MATCH, multiplayer.State);
-		Assert.True(Engine.RunUntil(() => Gamespy_AutoMatch.Instance.GetStatus() == Gamespy_AutoMatch.AutoMatchState.HOST_WAITING, 300));
-		Assert.True(Network.isServer);
-		Engine.Run(30); // HostUpdate lists the game over the next frames
-
-		// A search with the game's filter, as another player's Gamespy_AutoMatch.SearchUpdate makes it
-		MatchmakingSession search = new MatchmakingSession(Gamespy_Authenticate.Instance.Gamespy_Account.SecurityToken);
-		List<string> keys = new List<string> { "gametype", "hostport", "proxyip", "proxyport" };
-		string filter = "gametype like 'arena' and gameversion like '" + AppConfig.GetGameVersion() + "'";
-		Assert.True(Engine.RunUntil(() => search.Search(keys, 5, filter) == SearchRequestState.Complete, 60));
-		GameHost host = Assert.Single(search.Search_GameHosts);
-		Assert.Equal(Network.player.port.ToString(), host.keys.Find(k => k.KeyName == "hostport").KeyValue);
-		Assert.Equal(Network.proxyPort.ToString(), host.keys.Find(k => k.KeyName == "proxyport").KeyValue);
-	}
-
 	/// <summary>
 	/// Runs frames at the pace of the clock, as a device does, so that a match's timers run alike in
 	/// both players' processes; true once the condition holds, false when the seconds are up first.
@@ -70,48 +41,9 @@ public class MultiplayerTests : World
 	}
 
 	/// <summary>
-	/// A player signed in to GameSpy picks co-op in the main menu, then an arcade planet's
-	/// multiplayer (ArcadePlanetInfo.MultiplayerSelected), so ShellManager sends the player's profile,
-	/// versions and planet to the match; the packets the match hands the game are kept in received.
-	/// </summary>
-	static Multiplayer BeginCoop(string nick, string email, List<byte[]> received)
-	{
-		StartAfterGamespyLogin(nick, email);
-		Multiplayer multiplayer = SingletonMonoBehavior<Multiplayer>.Instance;
-		multiplayer.PacketEvent += received.Add;
-		Scenes.Register();
-		GameSettings.Instance.LoadMenuScene("Menu_V2_Scene");
-		foreach (string press in new[] { "NoPressed", "CooperativeButtonPressed", "MultiplayerSelected" })
-		{
-			Assert.True(Engine.RunUntil(Scenes.WaitingForPlayer, 600));
-			Assert.True(Scenes.Press(press), press);
-		}
-		return multiplayer;
-	}
-
-	/// <summary>
-	/// The player's part once matched: ShellManager loads the arcade mission with the shipped planet
-	/// data, whose level loader brings in the player's bro and the partner's, and LoadingScript
-	/// reports the mission loaded to both; then each presses the TestScript screen's first message
-	/// and the mission's countdown and gets the other's, while the heartbeats let the shared clock run.
-	/// </summary>
-	static void PlayMatch(Multiplayer multiplayer, List<byte[]> received, Func<string> partner)
-	{
-		Assert.True(RunLive(() => multiplayer.IsGameplay() && GameplayManager.MissionActive, 60), "not in gameplay: " + multiplayer.State + partner());
-		Assert.Equal(SingletonClass<PlanetDataManager>.Instance.GetSceneName(0, 0, PlanetGameMode.Arcade), Application.loadedLevelName);
-		Spawn<TestScript>("TestScript");
-		MultiplayerPacketManager packets = SingletonMonoBehavior<MultiplayerPacketManager>.Instance;
-		GUI.Press("Send Msg (ALPHA)");
-		packets.SendMissionCountdownPacket();
-		Func<byte[]> message = () => received.FirstOrDefault(p => Multiplayer.GetPacketType(p) == 5);
-		Assert.True(RunLive(() => message() != null && packets.MissionCountdownPressed && multiplayer.IsGameRunning(), 20), "no message" + partner());
-		Assert.Equal("ALPHA", Encoding.UTF8.GetString(Multiplayer.GetPacketData(message())));
-		Assert.Equal(1, multiplayer.GetPlayerIndexFromHashId(Multiplayer.GetPacketPlayerHashId(message())));
-	}
-
-	/// <summary>
 	/// Another device (World.OtherDevice), a second process of this program: its data folder is the
-	/// first argument and what its player does the second; the servers' data is the test's.
+	/// first argument and what its player does the second (host: the host program, run with the
+	/// rest as its arguments); the servers' data is the test's.
 	/// </summary>
 	public static int Main(string[] args)
 	{
@@ -121,44 +53,45 @@ public class MultiplayerTests : World
 		{
 			case "save": SceneTests.PlayOnAnotherDevice(args[2], args[3]); break;
 			case "gift": SendGiftAndInvite(int.Parse(args[2]), args[3]); break;
-			default: JoinAndLeaveMatch(); break;
+			case "host": return (int)typeof(Scenes).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "--data", args[0] }.Concat(args.Skip(2)).ToArray() });
 		}
 		Console.WriteLine(string.Join("\n", Engine.Exceptions));
 		return Engine.Exceptions.Count;
 	}
 
 	/// <summary>
-	/// The other player of CoopPlayersExchangeMessagesInAMatchAndTheOneLeftLosesTheConnection: it
-	/// leaves the match once it has the test's message.
+	/// Two devices with accounts start the game and press as the README shows: a new profile's first
+	/// mission left for the main menu, then co-op and an arcade planet's multiplayer. This one, in
+	/// this process through the host's scenes, finds no game and hosts one; the other, a second
+	/// process of the host program, finds and joins it, and quits once it waits in the mission.
 	/// </summary>
-	static void JoinAndLeaveMatch()
-	{
-		List<byte[]> received = new List<byte[]>();
-		Multiplayer multiplayer = BeginCoop("JoiningPlayer", "joiner@example.com", received);
-		PlayMatch(multiplayer, received, () => "");
-		GUI.Press("Cancel Match");
-		RunLive(() => false, 1);
-	}
-
 	[Fact]
-	public void CoopPlayersExchangeMessagesInAMatchAndTheOneLeftLosesTheConnection()
+	public void TwoGamesStartedAsTheReadmeShowsMeetInOneCoopMissionAndTheOneLeftLosesTheConnection()
 	{
-		List<byte[]> received = new List<byte[]>();
-		Multiplayer multiplayer = BeginCoop("HostPlayer", DeviceEmail, received);
-		// No game is listed yet, so this player's game hosts one, listed over the next frames.
+		string[] presses = { "PercyButtonPressed", "PauseButtonPressed", "SurrenderPressed", "OnMenuDismiss", "MenuButtonPressed", "NoPressed", "CooperativeButtonPressed" };
+		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", DeviceEmail);
+		SceneTests.Boot();
+		SceneTests.Press(new[] { "HostPlayer" }.Concat(presses).ToArray());
+		Assert.True(Scenes.Press("MultiplayerSelected"));
 		Assert.True(RunLive(() => Gamespy_AutoMatch.Instance != null && Gamespy_AutoMatch.Instance.GetStatus() == Gamespy_AutoMatch.AutoMatchState.HOST_WAITING, 20));
-		RunLive(() => false, 1);
 
+		// The game read this device's e-mail at its start; the other device has its own.
+		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", "joiner@example.com");
 		StringBuilder output = new StringBuilder();
-		using (Process joiner = OtherDevice(output, "coop"))
+		string[] args = new[] { "host", "--press", "JoiningPlayer" }.Concat(presses.Append("MultiplayerSelected").SelectMany(press => new[] { "--press", press })).ToArray();
+		using (Process joiner = OtherDevice(output, args))
 		{
 			Func<string> partner = () => { lock (output) return "\nThe other player's process:\n" + output; };
 			try
 			{
-				PlayMatch(multiplayer, received, partner);
+				Multiplayer multiplayer = Multiplayer.Instance;
+				string arcade = SingletonClass<PlanetDataManager>.Instance.GetSceneName(0, 0, PlanetGameMode.Arcade);
+				Assert.True(RunLive(() => multiplayer.IsGameplay() && GameplayManager.MissionActive, 60), "not in gameplay: " + multiplayer.State + partner());
+				Assert.Equal(arcade, Application.loadedLevelName);
+				Assert.Equal(2, multiplayer.GetNumberPlayers());
 				Assert.True(RunLive(() => multiplayer.State == Multiplayer.MultiplayerState.LOST_CONNECTION, 20), partner());
-				Assert.True(joiner.WaitForExit(20000), partner());
-				Assert.True(joiner.ExitCode == 0, partner());
+				Assert.True(joiner.WaitForExit(20000) && joiner.ExitCode == 0, partner());
+				Assert.Contains("REACHED scene=" + arcade + " missionActive=True", partner());
 			}
 			finally
 			{

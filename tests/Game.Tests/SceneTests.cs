@@ -8,21 +8,21 @@ using Zenmetor.Plugins.AInAppPurchase;
 /// <summary>The game started through the host's scenes, its screens reached by pressing their buttons.</summary>
 public class SceneTests : World
 {
-	static void Boot()
+	internal static void Boot()
 	{
 		Scenes.Register();
 		Application.LoadLevel("Startup_Scene");
 		Assert.True(Engine.RunUntil(Scenes.WaitingForPlayer, 3000));
 	}
 
-	/// <summary>Presses each button in turn, as the host's --press does, once the game waits for the player.</summary>
-	static void Press(params string[] presses)
+	/// <summary>Presses each button in turn, as the host's --press does, once the game has waited for the player 30 frames.</summary>
+	internal static void Press(params string[] presses)
 	{
 		foreach (string press in presses)
 		{
 			Assert.True(Scenes.Press(press), press);
-			Engine.Run(30);
-			Assert.True(Engine.RunUntil(Scenes.WaitingForPlayer, 600));
+			int idle = 0;
+			Assert.True(Engine.RunUntil(() => (idle = Scenes.WaitingForPlayer() ? idle + 1 : 0) > 30, 900));
 		}
 	}
 
@@ -155,7 +155,8 @@ public class SceneTests : World
 		// The back key on the main menu asks whether to exit: no goes on, yes quits the app.
 		Press("@back", "@no");
 		Assert.False(Engine.QuitRequested);
-		Press("@back", "@yes");
+		Press("@back");
+		Assert.True(Scenes.Press("@yes"));
 		Assert.True(Engine.QuitRequested);
 	}
 

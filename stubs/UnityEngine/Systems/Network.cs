@@ -81,7 +81,10 @@ namespace UnityEngine
 			Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 			try
 			{
-				socket.Bind(new IPEndPoint(IPAddress.Loopback, listenPort));
+				// Where another game on this machine (another device) listens already, this one gets a
+				// port of its own, which its player reports, as two devices each have their address.
+				try { socket.Bind(new IPEndPoint(IPAddress.Loopback, listenPort)); }
+				catch (SocketException) { socket.Bind(new IPEndPoint(IPAddress.Loopback, 0)); }
 				socket.Listen(connections + 1);
 			}
 			catch (SocketException)
@@ -93,7 +96,7 @@ namespace UnityEngine
 			listener = socket;
 			maxConnections = connections;
 			lastIndex = 0;
-			self = MakePlayer(0, LocalAddress, listenPort);
+			self = MakePlayer(0, LocalAddress, ((IPEndPoint)socket.LocalEndPoint).Port);
 			SendToScripts("OnServerInitialized", self);
 			return NetworkConnectionError.NoError;
 		}
