@@ -467,11 +467,11 @@ public static class Scenes
 	}
 
 	/// <summary>
-	/// Clicks the active button that sends handler, as a player taps it; given as ROW/HANDLER, the
-	/// one in that row of a list: ROW is the item id the button carries, the name of an object
-	/// above it, or a text shown beside it (a label under the button's parent). While the game's
-	/// native text dialog is open, the text is typed into it instead. A press of the device's own
-	/// starts with @ (Device).
+	/// Clicks the active button that sends handler, as a player taps it (while a popup is on
+	/// screen, one of the popup's own); given as ROW/HANDLER, the one in that row of a list: ROW
+	/// is the item id the button carries, the name of an object above it, or a text shown beside
+	/// it (a label under the button's parent). While the game's native text dialog is open, the
+	/// text is typed into it instead. A press of the device's own starts with @ (Device).
 	/// </summary>
 	public static bool Press(string press)
 	{
@@ -484,18 +484,31 @@ public static class Scenes
 		}
 		int slash = press.LastIndexOf('/');
 		string row = slash < 0 ? null : press.Substring(0, slash), handler = press.Substring(slash + 1);
+		MonoBehaviour button = Button(row, handler);
+		if (button != null)
+			button.gameObject.SendMessage("OnClick");
+		return button != null;
+	}
+
+	/// <summary>True unless a popup is on screen that the object is not in: the popup takes the player's touches.</summary>
+	static bool Reachable(Component component)
+	{
+		PopupsQueueManager popups = PopupsQueueManager.Instance;
+		ControlStateController popup = popups != null ? popups.GetActivePopup() : null;
+		return popup == null || component.transform.IsChildOf(popup.transform);
+	}
+
+	/// <summary>The active button that sends handler, in the row if one is named, that the player can reach.</summary>
+	static MonoBehaviour Button(string row, string handler)
+	{
 		foreach (MonoBehaviour button in UnityEngine.Object.FindObjectsOfType(typeof(MonoBehaviour)))
 		{
 			UIButtonMessageWithParam withParam = button as UIButtonMessageWithParam;
-			if (((button as UIButtonMessage)?.functionName ?? withParam?.functionName) != handler)
-				continue;
-			if (row == null || withParam?.userParam?.ToString() == row || InRow(button.transform, row))
-			{
-				button.gameObject.SendMessage("OnClick");
-				return true;
-			}
+			if (((button as UIButtonMessage)?.functionName ?? withParam?.functionName) == handler && Reachable(button)
+				&& (row == null || withParam?.userParam?.ToString() == row || InRow(button.transform, row)))
+				return button;
 		}
-		return false;
+		return null;
 	}
 
 	/// <summary>
