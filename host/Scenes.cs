@@ -468,10 +468,11 @@ public static class Scenes
 
 	/// <summary>
 	/// Clicks the active button that sends handler, as a player taps it (while a popup is on
-	/// screen, one of the popup's own); given as ROW/HANDLER, the one in that row of a list: ROW
-	/// is the item id the button carries, the name of an object above it, or a text shown beside
-	/// it (a label under the button's parent). While the game's native text dialog is open, the
-	/// text is typed into it instead. A press of the device's own starts with @ (Device).
+	/// screen, one of the popup's own); given as ROW/HANDLER, the one in that row of a list, once
+	/// the list is brought to the row: ROW is the item id the button carries, the name of an object
+	/// above it, or a text shown beside it (a label under the button's parent). While the game's
+	/// native text dialog is open, the text is typed into it instead. A press of the device's own
+	/// starts with @ (Device).
 	/// </summary>
 	public static bool Press(string press)
 	{
@@ -484,6 +485,8 @@ public static class Scenes
 		}
 		int slash = press.LastIndexOf('/');
 		string row = slash < 0 ? null : press.Substring(0, slash), handler = press.Substring(slash + 1);
+		if (row != null && ToRow(row))
+			Engine.RunUntil(() => Button(row, handler) != null, 30);
 		MonoBehaviour button = Button(row, handler);
 		if (button != null)
 			button.gameObject.SendMessage("OnClick");
@@ -509,6 +512,30 @@ public static class Scenes
 				return button;
 		}
 		return null;
+	}
+
+	/// <summary>
+	/// Brings a list (UIXTable) that holds the row to it, as the player's drag does, since a list
+	/// shows and refreshes the rows near its selection; false if no list the player can reach holds
+	/// the row away from its selection.
+	/// </summary>
+	static bool ToRow(string row)
+	{
+		foreach (UIXTable table in UnityEngine.Object.FindObjectsOfType(typeof(UIXTable)))
+			for (int column = 0; Reachable(table) && column < table.GetColumnsCount(); column++)
+				for (int i = 0; i < table.GetRowCount(column); i++)
+				{
+					GameObject item = table.GetItemInstance(column, i);
+					if (table.GetItemId(column, i)?.ToString() != row && item.name != row && !item.GetComponentsInChildren<UILabel>(true).Any(label => label.text == row))
+						continue;
+					int selectedColumn = 0, selected = 0;
+					table.GetSelection(ref selectedColumn, ref selected);
+					if (selectedColumn == column && selected == i)
+						return false;
+					table.SetSelection(column, i);
+					return true;
+				}
+		return false;
 	}
 
 	/// <summary>
