@@ -29,6 +29,11 @@ public static class Scenes
 		Engine.RegisterScene("AvatarConflict_Scene", () => AvatarConflict(null));
 		Engine.RegisterScene("ProfileLoadError_Scene", () => new GameObject("ProfileLoadError"));
 		Engine.RegisterScene("HUD_Scene", Hud);
+		Engine.RegisterScene("Debug_Scene", () =>
+		{
+			new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
+			new GameObject("DebugSceneScript").AddComponent<DebugSceneScript>();
+		});
 		Engine.SceneLoaded += (scene, index) => RegisterMissionScenes();
 	}
 
@@ -71,9 +76,9 @@ public static class Scenes
 	}
 
 	/// <summary>
-	/// What every mission scene holds: the gameplay cameras, the GameplayManager, and the level
-	/// loader with the mission's main sequence, if any, whose MissionSettings name its first target
-	/// as the mission sequence.
+	/// What every mission scene holds: the gameplay cameras, the GameplayManager, the level loader
+	/// with the mission's main sequence, if any, whose MissionSettings name its first target as the
+	/// mission sequence, and the testers' debug menu (it removes itself in other builds).
 	/// </summary>
 	public static void MissionObjects(SpawnSequenceManager main)
 	{
@@ -83,6 +88,7 @@ public static class Scenes
 		if (main != null)
 			main.gameObject.AddComponent<MissionSettings>().missionSequence = main.spawnObjectsData[0].target.GetComponent<SpawnSequenceManager>();
 		Screen<LevelLoader>("LevelLoader").mainSequence = main;
+		UnityEngine.Object.Instantiate(Resources.Load("Prefabs/DebugMenu"));
 	}
 
 	/// <summary>A sequence of the targets, in order.</summary>
@@ -470,9 +476,9 @@ public static class Scenes
 	/// Clicks the active button that sends handler, as a player taps it (while a popup is on
 	/// screen, one of the popup's own); given as ROW/HANDLER, the one in that row of a list, once
 	/// the list is brought to the row: ROW is the item id the button carries, the name of an object
-	/// above it, or a text shown beside it (a label under the button's parent). While the game's
-	/// native text dialog is open, the text is typed into it instead. A press of the device's own
-	/// starts with @ (Device).
+	/// above it, or a text shown beside it (a label under the button's parent). With no such
+	/// button, the IMGUI control with that label. While the game's native text dialog is open, the
+	/// text is typed into it instead. A press of the device's own starts with @ (Device).
 	/// </summary>
 	public static bool Press(string press)
 	{
@@ -489,8 +495,14 @@ public static class Scenes
 			Engine.RunUntil(() => Button(row, handler) != null, 30);
 		MonoBehaviour button = Button(row, handler);
 		if (button != null)
+		{
 			button.gameObject.SendMessage("OnClick");
-		return button != null;
+			return true;
+		}
+		// Else an IMGUI control (a testers' build's debug menu) with that label, drawn in the next frame.
+		GUI.Press(press);
+		Engine.Step();
+		return !GUI.TakeBack(press);
 	}
 
 	/// <summary>True unless a popup is on screen that the object is not in: the popup takes the player's touches.</summary>

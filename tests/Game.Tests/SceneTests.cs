@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Text;
 using UnityEngine;
 using Xunit;
 using Zenmetor.Plugins.AInAppPurchase;
@@ -138,6 +140,25 @@ public class SceneTests : World
 
 		Assert.Equal(32 + 50, player.PlayerData.GetHardCurrency());
 		Assert.Equal(32 + 50, Restart().PlayerData.GetHardCurrency());
+	}
+
+	/// <summary>
+	/// A testers' build (GAME_CHEATS_ENABLED, read once a run: a process of the host program of its
+	/// own) has the debug menu over a mission, whose items are pressed as IMGUI controls.
+	/// </summary>
+	[Fact]
+	public void TestersBuildsDebugMenuOverTheFirstMissionAddsSC()
+	{
+		Environment.SetEnvironmentVariable("GAME_CHEATS_ENABLED", "true");
+		StringBuilder output = new StringBuilder();
+		using (Process tester = OtherDevice(output, "host", "--press", "PercyButtonPressed", "--press", "Debug Menu", "--press", "Add 10000 SC"))
+		{
+			Environment.SetEnvironmentVariable("GAME_CHEATS_ENABLED", null);
+			Assert.True(tester.WaitForExit(60000) && tester.ExitCode == 0, output.ToString());
+			tester.WaitForExit();
+		}
+		Assert.Contains("REACHED scene=Planet01_Mission01 missionActive=True", output.ToString());
+		Assert.Contains("SC=10000 ", output.ToString());
 	}
 
 	[Fact]

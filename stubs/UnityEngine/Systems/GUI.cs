@@ -31,6 +31,9 @@ namespace UnityEngine
 		// Queues a press of the control with this label; the first enabled control drawn with it takes the press.
 		public static void Press(string text) { presses.Add(text ?? ""); }
 
+		// Takes back a queued press of this label that no control has taken; false if none was left.
+		public static bool TakeBack(string text) { return presses.Remove(text ?? ""); }
+
 		// Takes the first queued press if it is of this label, labels compared without surrounding
 		// whitespace: presses are taken in the order they were queued.
 		internal static bool TakePress(string text)
