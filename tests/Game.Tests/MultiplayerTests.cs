@@ -60,23 +60,20 @@ public class MultiplayerTests : World
 	}
 
 	/// <summary>
-	/// Two devices with accounts start the game and press as the README shows: a new profile's first
-	/// mission left for the main menu, then co-op and an arcade planet's multiplayer. This one, in
-	/// this process through the host's scenes, finds no game and hosts one; the other, a second
-	/// process of the host program, finds and joins it, and quits once it waits in the mission.
+	/// Two devices, each with its account, start the game and press as the README shows: a new
+	/// profile's first mission left for the main menu, then co-op and an arcade planet's
+	/// multiplayer. This one, in this process through the host's scenes, finds no game and hosts
+	/// one; the other, a second process of the host program, finds and joins it, and quits once it
+	/// waits in the mission.
 	/// </summary>
 	[Fact]
 	public void TwoGamesStartedAsTheReadmeShowsMeetInOneCoopMissionAndTheOneLeftLosesTheConnection()
 	{
 		string[] presses = { "PercyButtonPressed", "PauseButtonPressed", "SurrenderPressed", "OnMenuDismiss", "MenuButtonPressed", "NoPressed", "CooperativeButtonPressed" };
-		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", DeviceEmail);
 		SceneTests.Boot();
 		SceneTests.Press(new[] { "HostPlayer" }.Concat(presses).ToArray());
 		Assert.True(Scenes.Press("MultiplayerSelected"));
 		Assert.True(RunLive(() => Gamespy_AutoMatch.Instance != null && Gamespy_AutoMatch.Instance.GetStatus() == Gamespy_AutoMatch.AutoMatchState.HOST_WAITING, 20));
-
-		// The game read this device's e-mail at its start; the other device has its own.
-		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", "joiner@example.com");
 		StringBuilder output = new StringBuilder();
 		string[] args = new[] { "host", "--press", "JoiningPlayer" }.Concat(presses.Append("MultiplayerSelected").SelectMany(press => new[] { "--press", press })).ToArray();
 		using (Process joiner = OtherDevice(output, args))
@@ -102,34 +99,70 @@ public class MultiplayerTests : World
 	}
 
 	/// <summary>
-	/// The other player of GiftAndInviteFromAFriendsGameReachThePlayer, a GameSpy friend of the
-	/// player with the profile id and nick: the friend list comes at the next start, then the
-	/// player presses TESTGServer's "Send Gift" and the brotherhood's invite
-	/// (FriendBroListItem.InvitePressed, through RemoteProfile.SendMessage).
+	/// The other player of GiftAndInviteSentWhileThePlayersGameIsNotRunningReachItAtItsNextStart, a
+	/// GameSpy friend of the player with the profile id and nick. Its first start makes its account;
+	/// the friendship is the request it stores answered yes, as the player's approval leaves it
+	/// (FriendRequestFromAnotherPlayerIsFoundPendingAtTheNextCheck tests the approval). At its next
+	/// start the friend list comes with the login, and in the main menu's brotherhood it presses the
+	/// invite on the friend's row (FriendBroListItem.InvitePressed). The gift is the library's
+	/// WELBELIXRemoteUser.SendSoftCurrency, as the test harness TESTGServer's "Send Gift" sends it:
+	/// the game itself has no gift to send.
 	/// </summary>
 	static void SendGiftAndInvite(int friendId, string friendNick)
 	{
-		StartAfterGamespyLogin("GivingPlayer", "giver@example.com");
+		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", "giver@example.com");
+		SceneTests.Boot();
+		SceneTests.Press("GivingPlayer", "PercyButtonPressed");
 		StoreFriendRequest(Gamespy_Authenticate.Instance.Gamespy_Account.SecurityToken, "GivingPlayer", friendId, friendNick, "true");
-		RestartAfterGamespyLogin("GivingPlayer");
-		Assert.True(Engine.RunUntil(() => WELBELIX.LocalUser.GetFriendList().Size() == 1, 600));
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
+		Engine.Reset();
+
+		SceneTests.Boot();
+		SceneTests.Press("NoPressed", "BrotherhoodButtonPressed");
+		Assert.Equal(1, WELBELIX.LocalUser.GetFriendList().Size());
 		WELBELIXRemoteUser friend = WELBELIX.LocalUser.GetFriendList().GetElementAt(0);
+		// The list is built again two seconds after the friends' profiles come in, its selection on
+		// its last row. The press of the friend's row's invite brings the list to that row first, as
+		// the player's drag does, where the row shows its buttons; then the game hosts the invited game.
+		Engine.Run(90);
+		Assert.True(Scenes.Press(friendNick + "/InvitePressed"));
 		friend.SendSoftCurrency("Test Gift", 100, 24 * 3600, null);
-		friend.SendMessage("invite:" + Gamespy_Authenticate.UniqueNick, 180ul);
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
 	}
 
+	/// <summary>
+	/// A gift and an invite sent to a player whose game is not running wait on the server and reach
+	/// the game at its next start: the gift credited and its text shown in a native alert, the invite
+	/// asked in the main menu's popup, and both acknowledged.
+	/// </summary>
 	[Fact]
-	public void GiftAndInviteFromAFriendsGameReachThePlayer()
+	public void GiftAndInviteSentWhileThePlayersGameIsNotRunningReachItAtItsNextStart()
 	{
-		// The profile's message queue is listened to once a saved profile loads: from the second start on.
-		StartAfterGamespyLogin("GiftedPlayer");
-		LocalProfile player = RestartAfterGamespyLogin("GiftedPlayer").PlayerProfile;
-		RunOtherDevice("gift", Gamespy_Authenticate.Instance.Gamespy_Account.Authenticate_ProfileId.ToString(), "GiftedPlayer");
+		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", DeviceEmail);
+		SceneTests.Boot();
+		SceneTests.Press("GiftedPlayer", "PercyButtonPressed");
+		int profileId = Gamespy_Authenticate.Instance.Gamespy_Account.Authenticate_ProfileId;
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
+		Engine.Reset();
+		RunOtherDevice("gift", profileId.ToString(), "GiftedPlayer");
 
-		// The queue's next poll brings both.
-		Assert.True(Engine.RunUntil(() => player.PlayerData.GetSoftCurrency() == 100 && GameApp.Instance.isInviteAvailable, 30 * 40));
+		List<string> log = new List<string>();
+		Action<string> writer = UnityEngine.Debug.Writer;
+		UnityEngine.Debug.Writer = line => { log.Add(line); writer(line); };
+		try
+		{
+			SceneTests.Boot();
+			SceneTests.Press("NoPressed");
+		}
+		finally
+		{
+			UnityEngine.Debug.Writer = writer;
+		}
+		Assert.Equal(100, GameApp.Instance.ProfileManager.PlayerProfile.PlayerData.GetSoftCurrency());
+		Assert.Contains("AJavaTools alert:  | Test Gift [OK]", log);
 		Assert.Equal("GivingPlayer", GameApp.Instance.inviter);
-		Assert.True(Engine.RunUntil(() => WELBELIX.LocalUser.GetMessageQueue().GetNumMessagesToProcess() == 0, 30 * 40));
+		Assert.Contains("popup=mp_game_invite_body", Scenes.State());
+		Assert.Equal(0, WELBELIX.LocalUser.GetMessageQueue().GetNumMessagesToProcess());
 	}
 
 	/// <summary>
