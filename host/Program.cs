@@ -2,7 +2,8 @@
 // loads Startup_Scene and runs the frame loop until the game waits for the player, printing each
 // scene load, the loading labels and the state reached; with --press NAME it then clicks the
 // button whose UIButtonMessage sends NAME (ROW/NAME: the one in that row of a list; move:X,Y or
-// shoot:X,Y[:SECONDS] holds that stick of the mission HUD, Finger.cs). Given a
+// shoot:X,Y[:SECONDS] holds that stick of the mission HUD, Finger.cs; @NAME: the device's own,
+// e.g. @pause, @resume, @back), and it ends when the app quits. Given a
 // script's class name instead, it runs that MonoBehaviour alone on one object in an empty scene,
 // as Unity runs a script placed in a scene, in real time, --press LABEL pressing its IMGUI controls.
 using System;
@@ -49,7 +50,9 @@ public static class Program
 			Console.WriteLine("No MonoBehaviour named " + name);
 			return 2;
 		}
-		// A new Unity scene holds a Main Camera, and the script's object.
+		// The game's scenes, for a script that loads one; and a new Unity scene, holding a Main
+		// Camera and the script's object.
+		Scenes.Register();
 		Engine.RegisterScene(name + "_Scene", () =>
 		{
 			new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
@@ -79,9 +82,21 @@ public static class Program
 		Application.LoadLevel("Startup_Scene");
 		string label = null;
 		int idle = 0;
+		Stopwatch clock = Stopwatch.StartNew();
 		for (int frame = 0; frame < maxFrames; frame++)
 		{
-			Engine.Step();
+			if (Engine.QuitRequested)
+			{
+				Console.WriteLine(Stamp() + "QUIT " + Scenes.State());
+				return Engine.Exceptions.Count == 0 ? 0 : 1;
+			}
+			if (!Scenes.InBackground)
+				Engine.Step();
+			// An online match runs a frame each frame time of the clock, as its peers' timers need.
+			TimeSpan ahead = TimeSpan.FromSeconds(Engine.FrameTime) - clock.Elapsed;
+			if (Scenes.InMatch() && ahead > TimeSpan.Zero)
+				Thread.Sleep(ahead);
+			clock.Restart();
 			string text = Scenes.LoadingLabel;
 			if (!string.IsNullOrEmpty(text) && text != label)
 			{

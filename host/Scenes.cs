@@ -11,9 +11,13 @@ public static class Scenes
 	static InitScript initScript;
 	static bool missionScenesRegistered;
 
+	/// <summary>True while the app is in the background, where the device runs none of its frames.</summary>
+	public static bool InBackground { get; private set; }
+
 	public static void Register()
 	{
 		missionScenesRegistered = false;
+		InBackground = false;
 		Engine.RegisterScene("Startup_Scene", Startup);
 		Engine.RegisterScene("Init_Scene", Init);
 		Engine.RegisterScene("Loading_Scene", () => new GameObject("LoadingScript").AddComponent<LoadingScript>());
@@ -25,6 +29,11 @@ public static class Scenes
 		Engine.RegisterScene("AvatarConflict_Scene", () => AvatarConflict(null));
 		Engine.RegisterScene("ProfileLoadError_Scene", () => new GameObject("ProfileLoadError"));
 		Engine.RegisterScene("HUD_Scene", Hud);
+		Engine.RegisterScene("Debug_Scene", () =>
+		{
+			new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
+			new GameObject("DebugSceneScript").AddComponent<DebugSceneScript>();
+		});
 		Engine.SceneLoaded += (scene, index) => RegisterMissionScenes();
 	}
 
@@ -76,9 +85,9 @@ public static class Scenes
 	}
 
 	/// <summary>
-	/// What every mission scene holds: the gameplay cameras, the GameplayManager, and the level
-	/// loader with the mission's main sequence, if any, whose MissionSettings name its first target
-	/// as the mission sequence.
+	/// What every mission scene holds: the gameplay cameras, the GameplayManager, the level loader
+	/// with the mission's main sequence, if any, whose MissionSettings name its first target as the
+	/// mission sequence, and the testers' debug menu (it removes itself in other builds).
 	/// </summary>
 	public static void MissionObjects(SpawnSequenceManager main)
 	{
@@ -88,6 +97,7 @@ public static class Scenes
 		if (main != null)
 			main.gameObject.AddComponent<MissionSettings>().missionSequence = main.spawnObjectsData[0].target.GetComponent<SpawnSequenceManager>();
 		Screen<LevelLoader>("LevelLoader").mainSequence = main;
+		UnityEngine.Object.Instantiate(Resources.Load("Prefabs/DebugMenu"));
 	}
 
 	/// <summary>A sequence of the targets, in order.</summary>
@@ -424,12 +434,14 @@ public static class Scenes
 	/// True once no scene is loading and the player faces a screen of their own: a native text
 	/// dialog, the login screen or a popup at the start, bro select, the main menu brought in, an
 	/// error scene, or a mission started (its player spawned, where the scene has spawn points);
-	/// never while a finger holds a stick.
+	/// never while a finger holds a stick, nor while an online match is searched for or readied.
 	/// </summary>
 	public static bool WaitingForPlayer()
 	{
 		GameSettings settings = SingletonClass<GameSettings>.Instance;
 		string scene = Application.loadedLevelName;
+		if (InBackground || AJavaTools.UI.ExitPromptOpen)
+			return true;
 		if (Application.isLoadingLevel || settings.SceneLoading)
 			return false;
 		if (DialogOpen())
@@ -438,7 +450,7 @@ public static class Scenes
 			return false;
 		if (scene == "Init_Scene" && initScript && (initScript.loginScreen.isLoginScreenOpen || !PopupsQueueManager.Instance.IsEmpty() || State().Contains("Screen=open")))
 			return true;
-		if (scene == "Startup_Scene" || scene == "Init_Scene" || scene == "Loading_Scene")
+		if (scene == "Startup_Scene" || scene == "Init_Scene" || scene == "Loading_Scene" || InMatch() && !Multiplayer.Instance.IsGameplay())
 			return false;
 		if (SingletonMonoBehavior<GameplayManager>.InstanceExists)
 		{
@@ -453,6 +465,12 @@ public static class Scenes
 			return shell != null && shell.ActiveMenu != null && shell.ActiveMenu.Controller.State == ControlStateController.ControlState.Active;
 		}
 		return true;
+	}
+
+	/// <summary>True while the game is in an online match: searching for it, exchanging the players' info, loading or playing it.</summary>
+	public static bool InMatch()
+	{
+		return SingletonMonoBehavior<Multiplayer>.InstanceExists && Multiplayer.Instance.State >= Multiplayer.MultiplayerState.FINDING_MATCH;
 	}
 
 	public static string State()
@@ -470,6 +488,10 @@ public static class Scenes
 			state += " popup=" + popups.GetActivePopup().GetComponentInChildren<UILabel>()?.text;
 		if (DialogOpen())
 			state += " dialog=open";
+		if (AJavaTools.UI.ExitPromptOpen)
+			state += " exitPrompt=open";
+		if (InBackground)
+			state += " app=background";
 		if (SingletonMonoBehavior<GameplayManager>.InstanceExists)
 		{
 			Player bro = SingletonClass<EntityManager>.Instance.Player;
@@ -484,30 +506,107 @@ public static class Scenes
 	}
 
 	/// <summary>
-	/// Clicks the active button that sends handler, as a player taps it (or, given as
-	/// STICK:X,Y[:SECONDS], holds a HUD stick, see Finger); given as ROW/HANDLER, the
-	/// one in that row of a list: ROW is the item id the button carries, the name of an object
-	/// above it, or a text shown beside it (a label under the button's parent). While the game's
-	/// native text dialog is open, the text is typed into it instead.
+	/// Clicks the active button that sends handler, as a player taps it (while a popup is on
+	/// screen, one of the popup's own; given as STICK:X,Y[:SECONDS], holds a HUD stick, see Finger);
+	/// given as ROW/HANDLER, the one in that row of a list, once the list is brought to the row:
+	/// ROW is the item id the button carries, the name of an object above it, or a text shown
+	/// beside it (a label under the button's parent). With no such button, the IMGUI control with
+	/// that label. While the game's native text dialog is open, the text is typed into it instead.
+	/// A press of the device's own starts with @ (Device).
 	/// </summary>
 	public static bool Press(string press)
 	{
+		if (press.StartsWith("@"))
+			return Device(press);
 		if (DialogOpen())
 			return ZenmetorGServeUtil.Type(press);
 		if (Finger.IsStickPress(press))
 			return Finger.Hold(press);
 		int slash = press.LastIndexOf('/');
 		string row = slash < 0 ? null : press.Substring(0, slash), handler = press.Substring(slash + 1);
+		if (row != null && ToRow(row))
+			Engine.RunUntil(() => Button(row, handler) != null, 30);
+		MonoBehaviour button = Button(row, handler);
+		if (button != null)
+		{
+			button.gameObject.SendMessage("OnClick");
+			return true;
+		}
+		// Else an IMGUI control (a testers' build's debug menu) with that label, drawn in the next frame.
+		GUI.Press(press);
+		Engine.Step();
+		return !GUI.TakeBack(press);
+	}
+
+	/// <summary>True unless a popup is on screen that the object is not in: the popup takes the player's touches.</summary>
+	static bool Reachable(Component component)
+	{
+		PopupsQueueManager popups = PopupsQueueManager.Instance;
+		ControlStateController popup = popups != null ? popups.GetActivePopup() : null;
+		return popup == null || component.transform.IsChildOf(popup.transform);
+	}
+
+	/// <summary>The active button that sends handler, in the row if one is named, that the player can reach.</summary>
+	static MonoBehaviour Button(string row, string handler)
+	{
 		foreach (MonoBehaviour button in UnityEngine.Object.FindObjectsOfType(typeof(MonoBehaviour)))
 		{
 			UIButtonMessageWithParam withParam = button as UIButtonMessageWithParam;
-			if (((button as UIButtonMessage)?.functionName ?? withParam?.functionName) != handler)
-				continue;
-			if (row == null || withParam?.userParam?.ToString() == row || InRow(button.transform, row))
-			{
-				button.gameObject.SendMessage("OnClick");
+			if (((button as UIButtonMessage)?.functionName ?? withParam?.functionName) == handler && Reachable(button)
+				&& (row == null || withParam?.userParam?.ToString() == row || InRow(button.transform, row)))
+				return button;
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// Brings a list (UIXTable) that holds the row to it, as the player's drag does, since a list
+	/// shows and refreshes the rows near its selection; false if no list the player can reach holds
+	/// the row away from its selection.
+	/// </summary>
+	static bool ToRow(string row)
+	{
+		foreach (UIXTable table in UnityEngine.Object.FindObjectsOfType(typeof(UIXTable)))
+			for (int column = 0; Reachable(table) && column < table.GetColumnsCount(); column++)
+				for (int i = 0; i < table.GetRowCount(column); i++)
+				{
+					GameObject item = table.GetItemInstance(column, i);
+					if (table.GetItemId(column, i)?.ToString() != row && item.name != row && !item.GetComponentsInChildren<UILabel>(true).Any(label => label.text == row))
+						continue;
+					int selectedColumn = 0, selected = 0;
+					table.GetSelection(ref selectedColumn, ref selected);
+					if (selectedColumn == column && selected == i)
+						return false;
+					table.SetSelection(column, i);
+					return true;
+				}
+		return false;
+	}
+
+	/// <summary>
+	/// The device's own presses: the app going to the background (@pause) and coming back
+	/// (@resume), the Android back key (@back), and the answer to the exit prompt (@yes, @no).
+	/// </summary>
+	static bool Device(string press)
+	{
+		switch (press)
+		{
+			case "@pause":
+			case "@resume":
+				if (InBackground == (press == "@pause"))
+					return false;
+				InBackground = press == "@pause";
+				Engine.Pause(InBackground);
 				return true;
-			}
+			case "@back":
+				Input.QueueKeyUp(KeyCode.Escape);
+				return true;
+			case "@yes":
+			case "@no":
+				if (!AJavaTools.UI.ExitPromptOpen)
+					return false;
+				AJavaTools.UI.AnswerExitPrompt(press == "@yes");
+				return true;
 		}
 		return false;
 	}

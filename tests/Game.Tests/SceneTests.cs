@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Text;
 using UnityEngine;
 using Xunit;
 using Zenmetor.Plugins.AInAppPurchase;
@@ -17,15 +19,15 @@ public class SceneTests : World
 
 	/// <summary>
 	/// Presses each button in turn, as the host's --press does (typing the text instead while the
-	/// game's native text dialog is open), once the game waits for the player.
+	/// game's native text dialog is open), once the game has waited for the player 30 frames.
 	/// </summary>
 	internal static void Press(params string[] presses)
 	{
 		foreach (string press in presses)
 		{
 			Assert.True(Scenes.Press(press), press);
-			Engine.Run(30);
-			Assert.True(Engine.RunUntil(Scenes.WaitingForPlayer, 600));
+			int idle = 0;
+			Assert.True(Engine.RunUntil(() => (idle = Scenes.WaitingForPlayer() ? idle + 1 : 0) > 30, 900));
 		}
 	}
 
@@ -115,6 +117,45 @@ public class SceneTests : World
 
 		Assert.Equal(32 + 50, player.PlayerData.GetHardCurrency());
 		Assert.Equal(32 + 50, Restart().PlayerData.GetHardCurrency());
+	}
+
+	/// <summary>
+	/// A testers' build (GAME_CHEATS_ENABLED, read once a run: a process of the host program of its
+	/// own) has the debug menu over a mission, whose items are pressed as IMGUI controls.
+	/// </summary>
+	[Fact]
+	public void TestersBuildsDebugMenuOverTheFirstMissionAddsSC()
+	{
+		Environment.SetEnvironmentVariable("GAME_CHEATS_ENABLED", "true");
+		StringBuilder output = new StringBuilder();
+		using (Process tester = OtherDevice(output, "host", "--press", "Tester", "--press", "PercyButtonPressed", "--press", "Debug Menu", "--press", "Add 10000 SC"))
+		{
+			Environment.SetEnvironmentVariable("GAME_CHEATS_ENABLED", null);
+			Assert.True(tester.WaitForExit(60000) && tester.ExitCode == 0, output.ToString());
+			tester.WaitForExit();
+		}
+		Assert.Contains("REACHED scene=Planet01_Mission01 missionActive=True", output.ToString());
+		Assert.Contains("SC=10000 ", output.ToString());
+	}
+
+	[Fact]
+	public void TapjoyPointsEarnedInTheBackgroundAreHCOnResumeAndKeptWhenTheExitPromptQuits()
+	{
+		LocalProfile player = StartAtMainMenu();
+
+		// Off to the offer wall and back: GameApp.OnApplicationPause asks Tapjoy, which answers onTapjoyPointsReceived.
+		Press("@pause");
+		AAds.Tapjoy.GrantPoints(25);
+		Press("@resume");
+		Assert.Equal(32 + 25, player.PlayerData.GetHardCurrency());
+		Assert.Equal(32 + 25, Restart().PlayerData.GetHardCurrency());
+
+		// The back key on the main menu asks whether to exit: no goes on, yes quits the app.
+		Press("@back", "@no");
+		Assert.False(Engine.QuitRequested);
+		Press("@back");
+		Assert.True(Scenes.Press("@yes"));
+		Assert.True(Engine.QuitRequested);
 	}
 
 	[Fact]
