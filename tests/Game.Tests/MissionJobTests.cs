@@ -84,16 +84,10 @@ public class MissionJobTests : World
 		// The game ships no language file; the player's, as it loads it, groups with dots.
 		Localization.instance.Load(new TextAsset("Arcade_Score_Thousand_Separator = ."));
 
-		GameObject row = Template<LeaderboardItem>("LeaderboardItem", item =>
-		{
-			item.rankLabel = Label(item, "Rank");
-			item.scoreLabel = Label(item, "Score");
-		});
-		GameObject loginRow = Template<UISprite>("SocialLoginItem", null);
 		LeaderboardTable leaderboard = Spawn<LeaderboardTable>("Leaderboard", table =>
 		{
-			table.leaderboardItemPrefab = row;
-			table.socialItemPrefab = loginRow;
+			table.leaderboardItemPrefab = (GameObject)Resources.Load("Prefabs/LeaderboardTable/leaderboardItemPrefab");
+			table.socialItemPrefab = (GameObject)Resources.Load("Prefabs/LeaderboardTable/socialItemPrefab");
 			table.tableInstance = table.gameObject.AddComponent<UIXTable>();
 		});
 		Engine.Step();
@@ -108,13 +102,6 @@ public class MissionJobTests : World
 		Assert.Equal("12.345", player.scoreLabel.text);
 		Assert.Equal((Color32)Color.green, (Color32)player.scoreLabel.color);
 		Assert.NotNull(rows.GetItemInstance(0, 1).GetComponent<UISprite>());
-	}
-
-	static UILabel Label(LeaderboardItem item, string name)
-	{
-		GameObject label = new GameObject(name);
-		label.transform.parent = item.transform;
-		return label.AddComponent<UILabel>();
 	}
 
 	static float Percent(AchievementManager achievements, string id)
