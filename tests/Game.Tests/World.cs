@@ -170,33 +170,19 @@ public abstract class World : IDisposable
 
 	/// <summary>
 	/// Starts the game as its first scene does, GameApp cloning its manager prefabs, and loads the
-	/// player's profile; then a mission, whose GameplayManager begins it.
+	/// player's profile; then loads a mission scene as the game does (GameSettings.LoadGameplayScene,
+	/// then LoadingScript and the HUD, through the host's scenes), holding what every mission scene
+	/// holds, and waits until its GameplayManager has begun it.
 	/// </summary>
-	protected static MissionProgressManager StartMission(Func<SpawnSequenceManager> level = null)
+	protected static MissionProgressManager StartMission()
 	{
 		StartGame();
-		return BeginMission(level);
-	}
-
-	/// <summary>Loads a mission (LoadMission) and waits until it has begun.</summary>
-	protected static MissionProgressManager BeginMission(Func<SpawnSequenceManager> level = null)
-	{
-		LoadMission(level);
-		Assert.True(Engine.RunUntil(() => SingletonMonoBehavior<GameplayManager>.InstanceExists && Scenes.WaitingForPlayer(), 600));
-		return GameApp.Instance.ProfileManager.PlayerProfile.MissionProgress;
-	}
-
-	/// <summary>
-	/// Loads a mission scene as the game does (GameSettings.LoadGameplayScene, then LoadingScript
-	/// and the HUD, through the host's scenes): what every mission scene holds, and the main
-	/// sequence that level builds, which the level loader hands on once the bros are in.
-	/// </summary>
-	protected static void LoadMission(Func<SpawnSequenceManager> level)
-	{
 		Scenes.Register();
-		Engine.RegisterScene("Test_Mission", () => Scenes.MissionObjects(level?.Invoke()));
+		Engine.RegisterScene("Test_Mission", () => Scenes.MissionObjects(null));
 		GameSettings.Instance.Planet = GameSettings.Instance.Mission = 0;
 		GameSettings.Instance.LoadGameplayScene("Test_Mission", "HUD_Scene");
+		Assert.True(Engine.RunUntil(() => SingletonMonoBehavior<GameplayManager>.InstanceExists && Scenes.WaitingForPlayer(), 600));
+		return GameApp.Instance.ProfileManager.PlayerProfile.MissionProgress;
 	}
 
 	/// <summary>
