@@ -7,7 +7,7 @@ using Xunit;
 
 /// <summary>
 /// The app's own jobs, its boot, content and lifecycle: the content version list it fetches, a
-/// reboot, the forced update the server asks for, and the request to rate the game.
+/// reboot and the forced update the server asks for.
 /// </summary>
 public class AppTests : World
 {
@@ -108,48 +108,5 @@ public class AppTests : World
 		popup.transform.Find("Main/YesButton").gameObject.SendMessage("OnClick");
 		Assert.True(Engine.RunUntil(() => popups.IsEmpty(), 30));
 		Assert.Equal(AppConfig.GetAppStoreUrl(), Application.lastOpenedURL);
-	}
-
-	[Fact]
-	public void FinishingAPlanetAsksForARatingWhichIsSavedAndRewardedWith5HC()
-	{
-		ProfileManager profiles = StartGame();
-		// As InitScript: the planets' mission lists load through the Loader.
-		SingletonClass<PlanetDataManager>.Instance.LoadPlanetData();
-		Assert.True(Engine.RunUntil(() => SingletonClass<PlanetDataManager>.Instance.Initialized, 300));
-		MissionStatus status = profiles.PlayerProfile.MissionStatusInfo;
-		RateGameManager rating = GameApp.Instance.RateGameManager;
-		GameSettings.Instance.GameMode = PlanetGameMode.Campaign;
-		GameSettings.Instance.Planet = 0;
-		int missions = SingletonClass<PlanetDataManager>.Instance.GetNumMissions(0, PlanetGameMode.Campaign);
-		for (int mission = 0; mission < missions - 1; mission++)
-			status.SetMissionCompleted(0, mission, PlanetGameMode.Campaign);
-
-		// PlanetMissionInfo.MissionSelected, then GameplayManager at the start and the win of the last mission.
-		rating.SetRecentNumMissions(missions);
-		rating.OnMissionStart();
-		status.SetMissionCompleted(0, missions - 1, PlanetGameMode.Campaign);
-		rating.OnMissionFinish();
-		// The way back to the menu (GameSettings.LoadMenuScene) leaves the mission.
-		GameSettings.Instance.Planet = GameSettings.Instance.Mission = -1;
-
-		// WrapupV2Menu, when the player leaves it.
-		PopupsQueueManager popups = Spawn<PopupsQueueManager>("Popups", m =>
-		{
-			m.okPopupPrefab = (GameObject)Resources.Load("Prefabs/Popups/OkPopup");
-			m.yesNoPopupPrefab = (GameObject)Resources.Load("Prefabs/Popups/YesNoPopup");
-		});
-		Application.lastOpenedURL = null;
-		rating.OnWrapupDismissed(popups);
-		Engine.Run(3);
-		popups.GetActivePopup().transform.Find("Main/YesButton").gameObject.SendMessage("OnClick");
-
-		Assert.Equal(AppConfig.GetRateGameUrl(), Application.lastOpenedURL);
-		Assert.True(Engine.RunUntil(() => profiles.PlayerProfile.PlayerData.GetHardCurrency() == 32 + 5, 200));
-
-		profiles = RestartGame();
-		Assert.Equal(32 + 5, profiles.PlayerProfile.PlayerData.GetHardCurrency());
-		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
-		Assert.Equal(AppConfig.GetGameVersion(), GServeUtil.GetStringAttributeValue(WELBELIX.LocalUser, "LastRatedVersion", GServeUtil.COLLECTION_PLAYER_DATA, null, ref error));
 	}
 }

@@ -100,6 +100,30 @@ public class MissionPlayTests : World
 	}
 
 	/// <summary>
+	/// The first planet's one mission won from the planet menu completes the planet: once the
+	/// wrap-up is left and its level-up closed, the game asks for a rating, whose yes opens the
+	/// store's rate page and, on a Google build, pays 5 HC, kept with the rated version at the next
+	/// start.
+	/// </summary>
+	[Fact]
+	public void PlanetCompletedFromThePlanetMenuAsksForARatingWhichIsSavedAndRewardedWith5HC()
+	{
+		LocalProfile profile = SceneTests.StartAtMainMenu();
+		SceneTests.Press("SinglePlayerButtonPressed", "Mission1/MissionSelected", "StartMissionPressed", "move:1,0:0.5", "shoot:1,0:8", "OnMenuDismiss", "ClosePressed");
+		Assert.Contains("popup=Rate_Game_Popup_Android", Scenes.State());
+		int hc = profile.PlayerData.GetHardCurrency();
+		Application.lastOpenedURL = null;
+
+		SceneTests.Press("YesPressed");
+		Assert.Equal(AppConfig.GetRateGameUrl(), Application.lastOpenedURL);
+		Assert.True(Engine.RunUntil(() => profile.PlayerData.GetHardCurrency() == hc + 5, 200));
+		SceneTests.Restart();
+		Assert.Equal(hc + 5, GameApp.Instance.ProfileManager.PlayerProfile.PlayerData.GetHardCurrency());
+		WELBELIXAttribute.ErrorCode error = WELBELIXAttribute.ErrorCode.None;
+		Assert.Equal(AppConfig.GetGameVersion(), GServeUtil.GetStringAttributeValue(WELBELIX.LocalUser, "LastRatedVersion", GServeUtil.COLLECTION_PLAYER_DATA, null, ref error));
+	}
+
+	/// <summary>
 	/// A mission left after its first wave (the game quits) resumes at its second at the next
 	/// start, paused until the player resumes it.
 	/// </summary>
