@@ -12,7 +12,6 @@ public class Finger : MonoBehaviour
 	static Finger held;
 
 	NGStickInputControl stick;
-	string stickName;
 	Vector2 direction;
 	float left;
 
@@ -20,12 +19,6 @@ public class Finger : MonoBehaviour
 	public static bool Holding
 	{
 		get { return held != null; }
-	}
-
-	/// <summary>The stick held, move or shoot, or null.</summary>
-	public static string Held
-	{
-		get { return held != null ? held.stickName : null; }
 	}
 
 	public static bool IsStickPress(string press)
@@ -49,7 +42,6 @@ public class Finger : MonoBehaviour
 		NGStickInputControl stick = controls.sticks[(int)(parts[0] == "move" ? StickInput.InputEvent.Movement : StickInput.InputEvent.Shooting)];
 		Finger finger = new GameObject("Finger").AddComponent<Finger>();
 		finger.stick = stick;
-		finger.stickName = parts[0];
 		finger.direction = direction;
 		finger.left = seconds;
 		held = finger;
