@@ -852,6 +852,14 @@ static void db_put(user_t *u)
 	jpush(D.users, jtext(&t));
 	D.changed = 1;
 }
+/* The user's network ids, each naming the user's account on the server; with save, its save too. */
+static void db_put_account(user_t *u, int save)
+{
+	db_open();
+	if (save) db_put(u);
+	for (int i = 0; i < u->nlinks; i++) if (u->links[i].id[0]) db_set_link(u->links[i].net, u->links[i].id, u->avatar);
+	db_close();
+}
 /* The account's save was sent from another device after this device's copy. */
 static int saved_elsewhere(jv *rec, user_t *u)
 {
@@ -1266,13 +1274,15 @@ EXPORT char *NGSUser_GetEmail(intptr_t h, char *buf, int buflen)
 static void take_account(user_t *u, user_t *o);
 /**
  * The device goes on as that user's account (the choice on an avatar conflict or a user change):
- * the local user takes the account (take_account). The local user itself is the default already.
+ * the local user takes the account (take_account), and its network ids name that account on the
+ * server. The local user itself is the default already.
  */
 EXPORT void NGSUser_SetAsDefaultUser(intptr_t h)
 {
 	user_t *o = user_of(h), *u = S.local;
 	if (!o || !u || o == u || o->local) return;
 	take_account(u, o);
+	db_put_account(u, 0);
 }
 EXPORT int NGSUser_IsLocked(intptr_t h) { user_t *u = user_of(h); return u ? u->locked : 0; }
 EXPORT void NGSUser_SetLocked(intptr_t h, int locked) { user_t *u = user_of(h); if (u) u->locked = locked; }
@@ -1640,20 +1650,15 @@ EXPORT int NGSLocalUser_ResolveConflict(intptr_t h, intptr_t other, int useLocal
 	link_t *l = network_link(u, network_id);
 	if (!u || !o) return SO_INVALID_OBJECT;
 	if (!useLocal && o != u) take_account(u, o);
-	else {
-		if (useLocal) u->uploaded = (uint64_t)now_ms();
-		db_open();
-		if (useLocal) db_put(u);
-		for (int i = 0; i < u->nlinks; i++) if (u->links[i].id[0]) db_set_link(u->links[i].net, u->links[i].id, u->avatar);
-		db_close();
-	}
+	else if (useLocal) u->uploaded = (uint64_t)now_ms();
+	db_put_account(u, useLocal);
 	if (l && !l->authenticated) logged_in(u, network_id);
 	return SO_SUCCESS;
 }
 /*
  * The local user takes the other user's account: its ids, its save as the other user holds it (the
  * server's, for a user the server answered with) and its network ids on the networks where the
- * device has none. The device's own network ids then name that account on the server.
+ * device has none.
  */
 static void take_account(user_t *u, user_t *o)
 {
@@ -1671,9 +1676,6 @@ static void take_account(user_t *u, user_t *o)
 		if (!l->id[0]) { setstr(&l->id, o->links[i].id); setstr(&l->alias, o->links[i].alias); }
 	}
 	S.dirty = 1;
-	db_open();
-	for (int i = 0; i < u->nlinks; i++) if (u->links[i].id[0]) db_set_link(u->links[i].net, u->links[i].id, u->avatar);
-	db_close();
 }
 /** Gives up the login that waits on a conflict: the network is signed out, and the device forgets its id there. */
 EXPORT int NGSLocalUser_CancelLogin(intptr_t h, intptr_t other, int network_id)
