@@ -6,9 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
-using Gamespy.Authentication;
-using Gamespy.CloudStorage;
-using Gamespy.Common;
 using UnityEngine;
 using Xunit;
 
@@ -52,7 +49,7 @@ public class MultiplayerTests : World
 		switch (args[1])
 		{
 			case "save": SceneTests.PlayOnAnotherDevice(args[2], args[3]); break;
-			case "gift": SendGiftAndInvite(int.Parse(args[2]), args[3]); break;
+			case "gift": SendGiftAndInvite(args[2]); break;
 			case "host": return (int)typeof(Scenes).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "--data", args[0] }.Concat(args.Skip(2)).ToArray() });
 		}
 		Console.WriteLine(string.Join("\n", Engine.Exceptions));
@@ -99,26 +96,17 @@ public class MultiplayerTests : World
 	}
 
 	/// <summary>
-	/// The other player of GiftAndInviteSentWhileThePlayersGameIsNotRunningReachItAtItsNextStart, a
-	/// GameSpy friend of the player with the profile id and nick. Its first start makes its account;
-	/// the friendship is the request it stores answered yes, as the player's approval leaves it
-	/// (FriendRequestFromAnotherPlayerIsFoundPendingAtTheNextCheck tests the approval). At its next
-	/// start the friend list comes with the login, and in the main menu's brotherhood it presses the
-	/// invite on the friend's row (FriendBroListItem.InvitePressed). The gift is the library's
+	/// The other player of GiftAndInviteSentWhileThePlayersGameIsNotRunningReachItAtItsNextStart,
+	/// whose friend request the player approved: at its next start the friend list comes with the
+	/// login, and in the main menu's brotherhood it presses the invite on the friend's row
+	/// (FriendBroListItem.InvitePressed). The gift is the library's
 	/// WELBELIXRemoteUser.SendSoftCurrency, as the test harness TESTGServer's "Send Gift" sends it:
 	/// the game itself has no gift to send.
 	/// </summary>
-	static void SendGiftAndInvite(int friendId, string friendNick)
+	static void SendGiftAndInvite(string friendNick)
 	{
-		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", "giver@example.com");
 		SceneTests.Boot();
-		SceneTests.Press("GivingPlayer", "PercyButtonPressed");
-		StoreFriendRequest(Gamespy_Authenticate.Instance.Gamespy_Account.SecurityToken, "GivingPlayer", friendId, friendNick, "true");
-		GameApp.Instance.GServeManager.HandleApplicationQuit();
-		Engine.Reset();
-
-		SceneTests.Boot();
-		SceneTests.Press("NoPressed", "BrotherhoodButtonPressed");
+		SceneTests.Press("BrotherhoodButtonPressed");
 		Assert.Equal(1, WELBELIX.LocalUser.GetFriendList().Size());
 		WELBELIXRemoteUser friend = WELBELIX.LocalUser.GetFriendList().GetElementAt(0);
 		// The list is built again two seconds after the friends' profiles come in, its selection on
@@ -131,20 +119,36 @@ public class MultiplayerTests : World
 	}
 
 	/// <summary>
-	/// A gift and an invite sent to a player whose game is not running wait on the server and reach
-	/// the game at its next start: the gift credited and its text shown in a native alert, the invite
-	/// asked in the main menu's popup, and both acknowledged.
+	/// Another player asks the player to be friends from the brotherhood (the GameSpy invite, the
+	/// player's nick typed), and the player says yes in the main menu's popup, once the game checks
+	/// for requests again (at most once a minute: here back from another app a minute on). A gift
+	/// and an invite the friend then sends while the player's game is not running wait on the server
+	/// and reach the game at its next start: the gift credited and its text shown in a native alert,
+	/// the invite asked in the main menu's popup, and both acknowledged.
 	/// </summary>
 	[Fact]
 	public void GiftAndInviteSentWhileThePlayersGameIsNotRunningReachItAtItsNextStart()
 	{
-		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", DeviceEmail);
 		SceneTests.Boot();
 		SceneTests.Press("GiftedPlayer", "PercyButtonPressed");
-		int profileId = Gamespy_Authenticate.Instance.Gamespy_Account.Authenticate_ProfileId;
 		GameApp.Instance.GServeManager.HandleApplicationQuit();
 		Engine.Reset();
-		RunOtherDevice("gift", profileId.ToString(), "GiftedPlayer");
+		string[] presses = { "GivingPlayer", "PercyButtonPressed", "PauseButtonPressed", "SurrenderPressed", "OnMenuDismiss", "MenuButtonPressed", "NoPressed", "BrotherhoodButtonPressed", "InviteGameCenterPressed", "GiftedPlayer" };
+		RunOtherDevice(new[] { "host" }.Concat(presses.SelectMany(press => new[] { "--press", press })).ToArray());
+
+		// The friend requests are checked as the main menu opens or the app comes back, a minute
+		// after the check before at least: the player is back from another app a minute on.
+		SceneTests.Boot();
+		SceneTests.Press("NoPressed");
+		Engine.Run((int)(60 / Engine.FrameTime));
+		SceneTests.Press("@pause", "@resume");
+		Assert.Contains("popup=Gamespy_ACCEPT_REQUEST", Scenes.State());
+		Assert.Equal("GivingPlayer", Assert.Single(Gamespy_FriendManager.Instance.GetPendingFriends()).uniqueNick);
+		SceneTests.Press("YesPressed");
+		Assert.Empty(Gamespy_FriendManager.Instance.GetPendingFriends());
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
+		Engine.Reset();
+		RunOtherDevice("gift", "GiftedPlayer");
 
 		List<string> log = new List<string>();
 		Action<string> writer = UnityEngine.Debug.Writer;
@@ -152,7 +156,7 @@ public class MultiplayerTests : World
 		try
 		{
 			SceneTests.Boot();
-			SceneTests.Press("NoPressed");
+			Assert.True(Engine.RunUntil(() => Scenes.State().Contains("popup=mp_game_invite_body"), 30), Scenes.State());
 		}
 		finally
 		{
@@ -161,66 +165,6 @@ public class MultiplayerTests : World
 		Assert.Equal(100, GameApp.Instance.ProfileManager.PlayerProfile.PlayerData.GetSoftCurrency());
 		Assert.Contains("AJavaTools alert:  | Test Gift [OK]", log);
 		Assert.Equal("GivingPlayer", GameApp.Instance.inviter);
-		Assert.Contains("popup=mp_game_invite_body", Scenes.State());
 		Assert.Equal(0, WELBELIX.LocalUser.GetMessageQueue().GetNumMessagesToProcess());
-	}
-
-	/// <summary>
-	/// Another player's device, signed in to GameSpy with its own account (partner 101, namespace
-	/// 103, the e-mail as the account's nick, as Gamespy_Authenticate makes it), asks the player with the profile id to be
-	/// friends: the request its Gamespy_FriendManager.AddFriend2 stores.
-	/// </summary>
-	static void FriendRequestFrom(string email, string nick, int friendId, string friendNick)
-	{
-		Account account = new Account();
-		account.SetGameCredentials(Gamespy_Authenticate.gameName, Gamespy_Authenticate.gameId, Gamespy_Authenticate.secretKey, Gamespy_Authenticate.accessKey);
-		Assert.True(Engine.RunUntil(() => account.Create(101, 103, email, email, "password") == RequestState.Complete, 60));
-		Assert.True(Engine.RunUntil(() => account.Authenticate(101, 103, email, "password") == RequestState.Complete, 60));
-		StoreFriendRequest(account.SecurityToken, nick, friendId, friendNick, "false");
-	}
-
-	/// <summary>
-	/// The request a player's Gamespy_FriendManager.AddFriend2 stores, answered yes when accept is
-	/// "true" as the friend's ApproveFriend leaves it.
-	/// </summary>
-	static void StoreFriendRequest(Gamespy.Auth.AuthSecurityToken securityToken, string nick, int friendId, string friendNick, string accept)
-	{
-		GameDataTable table = new GameDataTable(securityToken, Gamespy_PendingApprovalManager.PendingApprovalTableName);
-		Gamespy.Common.Record request = new Gamespy.Common.Record(new List<Field>
-		{
-			new Field("uniquenick", FieldType.asciiStringValue, nick),
-			new Field("friendid", FieldType.intValue, friendId.ToString()),
-			new Field("friendUniqueNick", FieldType.asciiStringValue, friendNick),
-			new Field("accept", FieldType.asciiStringValue, accept),
-			new Field("block", FieldType.asciiStringValue, "false"),
-		});
-		Assert.True(Engine.RunUntil(() => table.CreateRecord(request) == RequestState.Complete, 60));
-		Assert.Equal(Result.NoError, table.Result);
-	}
-
-	[Fact]
-	public void FriendRequestFromAnotherPlayerIsFoundPendingAtTheNextCheck()
-	{
-		StartAfterGamespyLogin("AskedPlayer");
-		FriendRequestFrom("asker@example.com", "AskingPlayer", Gamespy_Authenticate.Instance.Gamespy_Account.Authenticate_ProfileId, "AskedPlayer");
-
-		// The main menu checks for requests each time it opens (MainV2Menu), at most once a minute.
-		List<Gamespy_Friend> pending = null;
-		Assert.True(Engine.RunUntil(() =>
-		{
-			GameApp.CheckGamespyPendingRequest();
-			pending = Gamespy_FriendManager.Instance.GetPendingFriends();
-			return pending.Count > 0;
-		}, 30 * 200));
-		Gamespy_Friend asker = Assert.Single(pending);
-		Assert.Equal("AskingPlayer", asker.uniqueNick);
-
-		// The player says yes in the main menu's popup (MainV2Menu.OnFriendRequestYes).
-		bool? approved = null;
-		Gamespy_FriendManager.Instance.ApproveFriend(asker.recordId, ok => approved = ok);
-		Gamespy_FriendManager.Instance.RemovePendingFriend(asker);
-		Assert.True(Engine.RunUntil(() => approved.HasValue, 60));
-		Assert.True(approved.Value);
-		Assert.Empty(Gamespy_FriendManager.Instance.GetPendingFriends());
 	}
 }

@@ -41,6 +41,10 @@ public abstract class World : IDisposable
 			else if (singleton == typeof(SingletonMonoBehavior<>))
 				type.BaseType.GetField("appTerminated", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		}
+		// The GameSpy friends' managers: the run's friends, requests under way and last check.
+		foreach (Type type in new[] { typeof(Gamespy_FriendManager), typeof(Gamespy_PendingApprovalManager) })
+			type.GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		typeof(Gamespy_PendingApprovalManager).GetField("timeSinceLastPoll", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
 		if (Directory.Exists(dataDir))
 			Directory.Delete(dataDir, true);
 		Assert.True(thrown.Length == 0, thrown);
