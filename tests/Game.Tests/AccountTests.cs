@@ -9,23 +9,6 @@ using Xunit;
 /// </summary>
 public class AccountTests : World
 {
-	/// <summary>As InitScript: the profile loads once login has completed (the nick typed at the first start).</summary>
-	static ProfileManager StartAfterLogin()
-	{
-		GServeManager gserve = Launch();
-		Assert.True(RunTyping("Player", () => gserve.IsLoggedIn() && !gserve.IsLoggingIn, 600));
-		GameApp.Instance.ProfileManager.LoadAll();
-		return GameApp.Instance.ProfileManager;
-	}
-
-	/// <summary>Quits as the game does (GameApp hands the quit to GServeManager) and starts again.</summary>
-	static ProfileManager RestartAfterLogin()
-	{
-		GameApp.Instance.GServeManager.HandleApplicationQuit();
-		Engine.Reset();
-		return StartAfterLogin();
-	}
-
 	/// <summary>
 	/// A device with no account e-mail signs in to GameSpy as its own id at devices.example (the id
 	/// the maker's Java utility answers, kept in the device's data folder), under the nick typed in
@@ -68,20 +51,21 @@ public class AccountTests : World
 		// The server's tournaments file, in its folder.
 		File.WriteAllLines(Path.Combine(Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "ngserv")).FullName, "ngserv_tournaments.txt"), new[]
 		{
-			"Rookies|x|0|4" + open,
-			"Veterans|x|5|99" + open,
+			"Rookies|x|0|0" + open,
+			"Veterans|x|1|99" + open,
 		});
 
-		// A new profile (SetupNewProfile) asks at level 0, a loaded one (LoadProfile) at its level.
-		ProfileManager profiles = StartAfterLogin();
+		// A new profile (SetupNewProfile) asks at level 0, a loaded one (LoadProfile) at its level,
+		// here the next, to which the first mission won brings the player.
+		SceneTests.Boot();
+		SceneTests.Press("Player", "PercyButtonPressed");
+		ProfileManager profiles = GameApp.Instance.ProfileManager;
 		Assert.Equal(1, profiles.tournamentManager.GetNumAvailableTournaments());
 		Assert.Equal("Rookies", profiles.tournamentManager.GetAvailableTournament(0).GetName());
 
-		// The xp table that levels the player up is a downloaded data bundle, not in the repo: the
-		// level is set as a level-up sets it.
-		profiles.PlayerProfile.Level = 5;
-		profiles.SaveProfile();
-		profiles = RestartAfterLogin();
+		SceneTests.Press("move:1,0:0.5", "shoot:1,0:8");
+		SceneTests.Restart();
+		profiles = GameApp.Instance.ProfileManager;
 		Assert.Equal(1, profiles.tournamentManager.GetNumAvailableTournaments());
 		Assert.Equal("Veterans", profiles.tournamentManager.GetAvailableTournament(0).GetName());
 	}
