@@ -4,15 +4,11 @@ using Xunit;
 
 /// <summary>
 /// The armory, black market and inventory jobs on the profile the game starts with: each test
-/// calls what the menu's handler calls, then starts the game again to see what was saved.
+/// presses the menu's buttons through the host's scenes or calls what the menu's handler calls,
+/// then starts the game again to see what was saved.
 /// </summary>
 public class EconomyTests : World
 {
-	static ItemData Item(string itemId)
-	{
-		return GameApp.Instance.ItemDataManager.GetItem(itemId);
-	}
-
 	[Fact]
 	public void NewProfileStartsWithTheRifleAndArmorEquippedAnd32HC()
 	{
@@ -26,35 +22,33 @@ public class EconomyTests : World
 		Assert.Equal(3f, player.GetCollectedStat("DEF"));
 	}
 
+	/// <summary>
+	/// The black market from the main menu: a gun bought there is paid for and equipped in the
+	/// second slot. The specials drawn at that visit, saved with the purchase, are in the market
+	/// from the next start: the crate bought there gives its items, each shown in a popup, its
+	/// collectable paid out in SC and the rest to the inventory, kept at the next start.
+	/// </summary>
 	[Fact]
-	public void CrateBoughtInTheBlackMarketGivesItsItemsAndCollectable()
+	public void GunAndCrateBoughtInTheBlackMarketArePaidForAndKeptAtTheNextStart()
 	{
-		ProfileManager profiles = StartGame();
-		LocalProfile player = profiles.PlayerProfile;
-		GameApp.Instance.SpecialsManager.InitSpecialItems();
-		Assert.Contains("Crate_Common", GameApp.Instance.SpecialsManager.CurrentItems);
-		player.PlayerData.AddSoftCurrency(200, "mission reward");
-		ItemDataBundle crate = (ItemDataBundle)Item("Crate_Common");
+		LocalProfile player = SceneTests.StartAtMainMenu();
+		player.PlayerData.AddSoftCurrency(800, "mission reward");
 
-		// BlackMarketMenu.BuyYesPressed: a collectable is paid out, anything else goes to the inventory.
-		foreach (BundleItem bundleItem in profiles.GetBundleItems(crate))
-		{
-			ItemData item = Item(bundleItem.itemId);
-			int experience;
-			GameCurrency reward;
-			if (!player.CollectableAwarded(item, out experience, out reward))
-				player.AddItem(item, 1);
-		}
-		player.PlayerData.RemoveCurrency(crate.BuyPrice, crate.itemId);
-		player.SaveProfile();
+		SceneTests.Press("BlackMarketPressed", "GUN_shotgun_001/BuyPressed", "YesPressed");
+		Assert.Equal("GUN_shotgun_001", player.Inventory.GetEquippedItemOnPlayerAtIndex("GUNS", 1).ItemId);
+		Assert.Equal(300, player.PlayerData.GetSoftCurrency());
 
+		player = SceneTests.Restart();
+		Assert.Equal("GUN_shotgun_001", player.Inventory.GetEquippedItemOnPlayerAtIndex("GUNS", 1).ItemId);
+		SceneTests.Press("BlackMarketPressed", "Crate_Common/BuyPressed", "YesPressed", "YesPressed", "YesPressed");
+		Assert.DoesNotContain("popup=", Scenes.State());
 		Assert.Equal(1, player.Inventory.GetItemCount("Health_Pack_1"));
 		Assert.False(player.Inventory.Contains("Collectable_SC_100"));
-		Assert.Equal(200 - 150 + 100, player.PlayerData.GetSoftCurrency());
+		Assert.Equal(300 - 150 + 100, player.PlayerData.GetSoftCurrency());
 
-		player = RestartGame().PlayerProfile;
+		player = SceneTests.Restart();
 		Assert.Equal(1, player.Inventory.GetItemCount("Health_Pack_1"));
-		Assert.Equal(150, player.PlayerData.GetSoftCurrency());
+		Assert.Equal(250, player.PlayerData.GetSoftCurrency());
 	}
 
 	[Fact]
@@ -97,17 +91,18 @@ public class EconomyTests : World
 		Assert.False(player.Inventory.GetItem("GUN_rifle_005").IsEquippedToAnything);
 	}
 
+	/// <summary>
+	/// A gun the player can't pay for: the armory's buy asks whether to go to the bank instead
+	/// (Low_Funds), whose yes opens the bank.
+	/// </summary>
 	[Fact]
-	public void TooLittleCurrencyOffersTheCheapestPackThatCoversThePrice()
+	public void TooLittleCurrencyForAGunInTheArmoryOffersTheBankInstead()
 	{
-		ProfileManager profiles = StartGame();
-		LocalProfile player = profiles.PlayerProfile;
-		ItemData shotgun = Item("GUN_shotgun_001");
+		SceneTests.StartAtMainMenu();
 
-		// ArmoryV2Menu.GunsBuyPressed sends the player to the bank instead of buying.
-		Assert.False(player.PlayerData.IsEnoughMoney(shotgun.BuyPrice));
-		Assert.Equal("com.zenmetor.gb2.sc_1", profiles.GetMinimalSuitableIAPForBuying(shotgun).itemId);
-		Assert.False(player.Inventory.Contains("GUN_shotgun_001"));
-		Assert.Equal(0, player.PlayerData.GetSoftCurrency());
+		SceneTests.Press("ArmoryButtonPressed", "GUN_shotgun_001/GunsBuyPressed");
+		Assert.Contains("popup=Low_Funds", Scenes.State());
+		SceneTests.Press("YesPressed");
+		Assert.False(ShellManager.Instance.bankPopupControl.Dismissed());
 	}
 }
