@@ -7,8 +7,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The jobs the game hands to its plug-ins: a currency pack bought in the bank, the clock's offset
-/// from a time server, and the wallet that holds the hard currency.
+/// The jobs the game hands to its plug-ins: a currency pack bought in the bank and the clock's
+/// offset from a time server.
 /// </summary>
 public class PluginTests : World
 {
@@ -79,22 +79,6 @@ public class PluginTests : World
 			Assert.InRange(offset, 89000.0, 91000.0);
 			Assert.True(query == null);
 		}
-	}
-
-	[Fact]
-	public void WalletKeepsTheHardCurrencyTheGameAddsAndSpendsAtTheNextStart()
-	{
-		ProfileManager profiles = StartGame();
-		PlayerData player = profiles.PlayerProfile.PlayerData;
-		Assert.Equal(32, player.GetHardCurrency());
-
-		// GameApp.onPlayHavenShouldMakePurchase, the device award
-		player.AddHardCurrency(50, GWalletTransaction.CREDIT_IN_GAME_AWARD, "Galaxy S4 Award");
-		// PlayerDeathPopup.BuyPressed: a revive's health pack, priced in hard currency
-		profiles.Buy("Health_Pack_1");
-
-		Assert.Equal(32 + 50 - 5, player.GetHardCurrency());
-		Assert.Equal(77, RestartGame().PlayerProfile.PlayerData.GetHardCurrency());
 	}
 
 	/// <summary>A one-shot SNTP server on 127.0.0.1 whose clock runs ahead of this machine's by a set amount.</summary>

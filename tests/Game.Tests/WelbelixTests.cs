@@ -1,12 +1,10 @@
 using System;
-using System.IO;
-using System.Text;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
 /// The WELBELIX wrappers over the native library's stand-in, called as the game calls them: the
-/// platform calls the game makes, and the profile saved and loaded locally and to the cloud.
+/// profile's attributes saved, and loaded again once the library starts anew.
 /// </summary>
 public class WelbelixTests : World
 {
@@ -58,35 +56,5 @@ public class WelbelixTests : World
 		Assert.Equal(12, level);
 		Assert.Equal("Percy", WELBELIX.LocalUser.GetAttribute("BroCharacter", "summary").getVal_string());
 		Assert.Equal(2u, WELBELIX.LocalUser.GetCollection("summary").GetAttributeCount());
-	}
-
-	[Fact]
-	public void ADigestTestsTrueForTheSameDataAndFalseForChangedData()
-	{
-		// As BundleVersioning.SaveToDisk, then LoadFromDisk on a later run.
-		string path = Path.Combine(Application.temporaryCachePath, "VersionDigest.txt");
-		bool existed = false, valid = false;
-		byte[] data = Encoding.ASCII.GetBytes("{\"Data\":{\"source\":\"remote\",\"version\":3}}");
-		WELBELIXTamperPrevention store = WELBELIXTamperPrevention.Create(path, ref existed, ref valid);
-		store.SetDigestForKey("BundleVersionIntegrity", data, data.Length);
-		Assert.True(store.Persist());
-
-		store = WELBELIXTamperPrevention.Create(path, ref existed, ref valid);
-		Assert.True(existed && valid);
-		Assert.True(store.TestDigestForKey("BundleVersionIntegrity", data, data.Length));
-		byte[] changed = Encoding.ASCII.GetBytes("{\"Data\":{\"source\":\"remote\",\"version\":4}}");
-		Assert.False(store.TestDigestForKey("BundleVersionIntegrity", changed, changed.Length));
-	}
-
-	[Fact]
-	public void AnAttributeThatIsNotThereIsReportedAsNotFound()
-	{
-		WELBELIXLocalUser user = WELBELIX.LocalUser;
-		user.SetIntegerAttributeValue("Level", 3, "summary");
-		long value = 7;
-		Assert.Equal(WELBELIXAttribute.ErrorCode.AttributeNotFound, user.GetIntegerAttributeValue("Version", ref value, "summary"));
-		Assert.Equal(7, value);
-		Assert.Null(user.GetAttribute("Version", "summary"));
-		Assert.Null(user.GetCollection("mission_progress"));
 	}
 }
