@@ -84,6 +84,12 @@ public static class AJavaTools
 			ExitPromptOpen = true;
 		}
 
+		/// <summary>A new start of the player: no exit prompt is open.</summary>
+		internal static void ResetState()
+		{
+			ExitPromptOpen = false;
+		}
+
 		/// <summary>For the host or a test: the player's answer to the exit prompt; yes quits the app, as the device does.</summary>
 		public static void AnswerExitPrompt(bool yes)
 		{

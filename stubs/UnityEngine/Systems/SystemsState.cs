@@ -3,7 +3,7 @@ namespace UnityEngine
 {
 	internal static class SystemsState
 	{
-		// Closes any server or connection, forgets queued presses and keys, restores the default screen, device and quality, and closes a Java stand-in's dialog.
+		// Closes any server or connection, forgets queued presses and keys, restores the default screen, device and quality, and closes a Java stand-in's dialog and the exit prompt.
 		internal static void Reset()
 		{
 			Network.ResetState();
@@ -13,6 +13,7 @@ namespace UnityEngine
 			SystemInfo.ResetState();
 			QualitySettings.ResetState();
 			AndroidJavaClass.ResetState();
+			AJavaTools.UI.ResetState();
 		}
 	}
 }
