@@ -496,7 +496,9 @@ public static class Scenes
 		{
 			Player bro = SingletonClass<EntityManager>.Instance.Player;
 			PlayerDeathPopup death = HUDController.Instance != null ? HUDController.Instance.playerDeathPopup : null;
-			state += (death != null && death.gameObject.activeSelf ? " deathPopup=open" : "") + " missionActive=" + GameplayManager.MissionActive + " player=" + bro + (bro != null ? " health=" + bro.Health + "/" + bro.healthMax : "") + " enemies=" + GameplayManager.Instance.MissionSequence?.GetSpawnCountActive() + " paused=" + (Time.timeScale == 0f);
+			state += (death != null && death.gameObject.activeSelf ? " deathPopup=open" : "") + " missionActive=" + GameplayManager.MissionActive
+				+ " player=" + bro + (bro != null ? " health=" + bro.Health + "/" + bro.healthMax : "")
+				+ " enemies=" + GameplayManager.Instance.MissionSequence?.GetSpawnCountActive() + " paused=" + (Time.timeScale == 0f);
 		}
 		state += " loadingScreenOpen=" + SingletonClass<GameSettings>.Instance.LoadingScreenOpen;
 		LocalProfile player = GameApp.Instance != null ? GameApp.Instance.ProfileManager.PlayerProfile : null;

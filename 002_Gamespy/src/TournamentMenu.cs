@@ -12,9 +12,12 @@ public class TournamentMenu : ShellMenu
 	public TournamentLeaderboardTable leaderboardTable;
 
 	/// <summary>
-	/// The tournament's mission: the first of the tournament planet's, which every round plays.
+	/// The tournament planet, whose mission every round plays.
 	/// </summary>
 	public int planet = 0;
+	/// <summary>
+	/// The tournament's mission: the planet's first.
+	/// </summary>
 	public int mission = 0;
 
 	/// <summary>
