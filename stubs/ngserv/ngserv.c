@@ -1925,8 +1925,18 @@ EXPORT int WELBELIXMessage_Apply(intptr_t h)
 	m->applied = 1;
 	return 1;
 }
+/* An acknowledged message leaves the server with its acknowledgement: it is received once, however soon the game quits. */
+static void ack(msg_t *m)
+{
+	if (m->acked) return;
+	m->acked = 1;
+	db_open();
+	for (int i = 0; i < D.messages->count; i++)
+		if ((int64_t)jnum(D.messages->items[i], "id") == m->id) { jremove(D.messages, i); D.changed = 1; break; }
+	db_close();
+}
 EXPORT int WELBELIXMessage_IsAcked(intptr_t h) { msg_t *m = msg_of(h); return m ? m->acked : 0; }
-EXPORT void WELBELIXMessage_Ack(intptr_t h) { msg_t *m = msg_of(h); if (m) m->acked = 1; }
+EXPORT void WELBELIXMessage_Ack(intptr_t h) { msg_t *m = msg_of(h); if (m) ack(m); }
 EXPORT int64_t WELBELIXMessage_GetId(intptr_t h) { msg_t *m = msg_of(h); return m ? m->id : 0; }
 EXPORT char *WELBELIXMessage_GetMsgAsString(intptr_t h) { msg_t *m = msg_of(h); return dupstr(m ? m->text : ""); }
 EXPORT char *WELBELIXMessage_GetMessageText(intptr_t h) { msg_t *m = msg_of(h); return dupstr(m ? m->text : ""); }
@@ -1990,7 +2000,7 @@ EXPORT int WELBELIXMessageQ_MarkMessageForAck(intptr_t h, int64_t id)
 {
 	queue_t *q = queue_of(h);
 	for (int i = 0; q && i < q->count; i++)
-		if (q->msgs[i]->id == id) { q->msgs[i]->acked = 1; return 1; }
+		if (q->msgs[i]->id == id) { ack(q->msgs[i]); return 1; }
 	return 0;
 }
 EXPORT int64_t WELBELIXMessageQ_GetRecipientId(intptr_t h) { queue_t *q = queue_of(h); return q ? q->recipient : 0; }
@@ -2020,8 +2030,9 @@ EXPORT intptr_t WELBELIXMessageQ_GetMessageById(intptr_t h, int64_t id)
 }
 
 /*
- * One poll of a queue: the acknowledged messages go back to the server, which drops them, and the
- * recipient's new messages come in; each is reported to the queue's delegates.
+ * One poll of a queue: the server drops the expired messages, the acknowledged ones (which left the
+ * server with their acknowledgement) leave the queue, and the recipient's new messages come in;
+ * each is reported to the queue's delegates.
  */
 static void poll_queue(queue_t *q)
 {
@@ -2030,9 +2041,7 @@ static void poll_queue(queue_t *q)
 	db_open();
 	for (int i = 0; i < D.messages->count; i++) {
 		jv *m = D.messages->items[i];
-		int expired = jnum(m, "duration") && now > jnum(m, "sent") + jnum(m, "duration");
-		for (int k = 0; k < q->count && !expired; k++) expired = q->msgs[k]->acked && q->msgs[k]->id == (int64_t)jnum(m, "id");
-		if (expired) { jremove(D.messages, i--); D.changed = 1; }
+		if (jnum(m, "duration") && now > jnum(m, "sent") + jnum(m, "duration")) { jremove(D.messages, i--); D.changed = 1; }
 	}
 	for (int i = 0; i < q->count; ) {
 		if (q->msgs[i]->acked) { q->msgs[i] = q->msgs[--q->count]; acked++; }

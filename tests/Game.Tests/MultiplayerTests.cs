@@ -163,6 +163,12 @@ public class MultiplayerTests : World
 		Assert.Equal("GivingPlayer", GameApp.Instance.inviter);
 		Assert.Contains("popup=mp_game_invite_body", Scenes.State());
 		Assert.Equal(0, WELBELIX.LocalUser.GetMessageQueue().GetNumMessagesToProcess());
+
+		// Acknowledged, the gift has left the server: a start after a quick quit pays nothing more.
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
+		Engine.Reset();
+		SceneTests.Boot();
+		Assert.Equal(100, GameApp.Instance.ProfileManager.PlayerProfile.PlayerData.GetSoftCurrency());
 	}
 
 	/// <summary>
