@@ -498,6 +498,8 @@ public static class Scenes
 			PlayerDeathPopup death = HUDController.Instance != null ? HUDController.Instance.playerDeathPopup : null;
 			state += (death != null && death.gameObject.activeSelf ? " deathPopup=open" : "") + " missionActive=" + GameplayManager.MissionActive + " player=" + bro + (bro != null ? " health=" + bro.Health + "/" + bro.healthMax : "") + " enemies=" + GameplayManager.Instance.MissionSequence?.GetSpawnCountActive() + " paused=" + (Time.timeScale == 0f);
 		}
+		if (SingletonMonoBehavior<Multiplayer>.InstanceExists && Multiplayer.Instance.State != Multiplayer.MultiplayerState.IDLE)
+			state += " match=" + Multiplayer.Instance.State;
 		state += " loadingScreenOpen=" + SingletonClass<GameSettings>.Instance.LoadingScreenOpen;
 		LocalProfile player = GameApp.Instance != null ? GameApp.Instance.ProfileManager.PlayerProfile : null;
 		if (player != null)

@@ -63,8 +63,8 @@ public class MultiplayerTests : World
 	/// Two devices, each with its account, start the game and press as the README shows: a new
 	/// profile's first mission left for the main menu, then co-op and an arcade planet's
 	/// multiplayer. This one, in this process through the host's scenes, finds no game and hosts
-	/// one; the other, a second process of the host program, finds and joins it, and quits once it
-	/// waits in the mission.
+	/// one; the other, a second process of the host program, finds and joins it. Once both play,
+	/// this one, the match's server, surrenders, and the other, left in the mission, hears it.
 	/// </summary>
 	[Fact]
 	public void TwoGamesStartedAsTheReadmeShowsMeetInOneCoopMissionAndTheOneLeftLosesTheConnection()
@@ -75,7 +75,7 @@ public class MultiplayerTests : World
 		Assert.True(Scenes.Press("MultiplayerSelected"));
 		Assert.True(RunLive(() => Gamespy_AutoMatch.Instance != null && Gamespy_AutoMatch.Instance.GetStatus() == Gamespy_AutoMatch.AutoMatchState.HOST_WAITING, 20));
 		StringBuilder output = new StringBuilder();
-		string[] args = new[] { "host", "--press", "JoiningPlayer" }.Concat(presses.Append("MultiplayerSelected").SelectMany(press => new[] { "--press", press })).ToArray();
+		string[] args = new[] { "host", "--press", "JoiningPlayer" }.Concat(presses.Append("MultiplayerSelected").Append("move:0,0:6").SelectMany(press => new[] { "--press", press })).ToArray();
 		using (Process joiner = OtherDevice(output, args))
 		{
 			Func<string> partner = () => { lock (output) return "\nThe other player's process:\n" + output; };
@@ -86,9 +86,11 @@ public class MultiplayerTests : World
 				Assert.True(RunLive(() => multiplayer.IsGameplay() && GameplayManager.MissionActive, 60), "not in gameplay: " + multiplayer.State + partner());
 				Assert.Equal(arcade, Application.loadedLevelName);
 				Assert.Equal(2, multiplayer.GetNumberPlayers());
-				Assert.True(RunLive(() => multiplayer.State == Multiplayer.MultiplayerState.LOST_CONNECTION, 20), partner());
-				Assert.True(joiner.WaitForExit(20000) && joiner.ExitCode == 0, partner());
-				Assert.Contains("REACHED scene=" + arcade + " missionActive=True", partner());
+				int idle = 0;
+				Assert.True(RunLive(() => (idle = Scenes.WaitingForPlayer() ? idle + 1 : 0) > 30, 10));
+				SceneTests.Press("PauseButtonPressed", "SurrenderPressed");
+				Assert.True(joiner.WaitForExit(30000) && joiner.ExitCode == 0, partner());
+				Assert.Matches("REACHED scene=" + arcade + " missionActive=True .* match=LOST_CONNECTION", partner());
 			}
 			finally
 			{

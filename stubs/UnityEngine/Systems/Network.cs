@@ -25,6 +25,7 @@ namespace UnityEngine
 		{
 			public Socket socket;
 			public NetworkPlayer player;
+			public bool lost;
 			public readonly List<byte> inbox = new List<byte>();
 		}
 
@@ -126,7 +127,7 @@ namespace UnityEngine
 		public static void Disconnect() { Disconnect(200); }
 		public static void Disconnect(int timeout)
 		{
-			if (listener == null && server == null && joining == null)
+			if (listener == null && (server == null || server.lost) && joining == null)
 				return;
 			foreach (Link link in clients.Concat(new[] { server, joining }).Where(l => l != null))
 				Close(link, true);
@@ -289,9 +290,12 @@ namespace UnityEngine
 			if (open || server == null)
 				return;
 			Close(server, false);
-			server = null;
+			server.lost = true;
 			bool told = frames.Any(f => f[0] == Bye);
+			// As in Unity, the scripts hear of it while the peer type still stands (isClient); a
+			// Disconnect of theirs there finds nothing more to close.
 			SendToScripts("OnDisconnectedFromServer", told ? NetworkDisconnection.Disconnected : NetworkDisconnection.LostConnection);
+			server = null;
 		}
 
 		static void PollClients()
