@@ -103,7 +103,7 @@ public static class Program
 				label = text;
 				Console.WriteLine(Stamp() + "loading label: " + text);
 			}
-			idle = Scenes.WaitingForPlayer() ? idle + 1 : 0;
+			idle = Scenes.WaitingForPlayer() || presses.Count > 0 && Scenes.SearchTakes(presses[0]) ? idle + 1 : 0;
 			if (idle < 30)
 				continue;
 			if (presses.Count == 0)

@@ -467,6 +467,13 @@ public static class Scenes
 		return true;
 	}
 
+	/// <summary>True while an online match is searched for and the popup on screen has a button that sends the press, as the player may tap it then.</summary>
+	public static bool SearchTakes(string press)
+	{
+		PopupsQueueManager popups = PopupsQueueManager.Instance;
+		return InMatch() && !Multiplayer.Instance.IsGameplay() && popups != null && popups.GetActivePopup() != null && Button(null, press) != null;
+	}
+
 	/// <summary>True while the game is in an online match: searching for it, exchanging the players' info, loading or playing it.</summary>
 	public static bool InMatch()
 	{
