@@ -5,7 +5,8 @@
 // shoot:X,Y[:SECONDS] holds that stick of the mission HUD, Finger.cs; @NAME: the device's own,
 // e.g. @pause, @resume, @back), and it ends when the app quits. Given a
 // script's class name instead, it runs that MonoBehaviour alone on one object in an empty scene,
-// as Unity runs a script placed in a scene, in real time, --press LABEL pressing its IMGUI controls.
+// as Unity runs a script placed in a scene, in real time, --press LABEL pressing its IMGUI controls
+// (LABEL=TEXT typing TEXT into the text field after that label).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -4,14 +4,16 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
 	// A button answers true once for each press of its label that a host or a test queued with
-	// GUI.Press, a toggle flips, and a toolbar or grid answers the index of the label pressed;
-	// every other control hands back the value it was given.
+	// GUI.Press, a toggle flips, and a toolbar or grid answers the index of the label pressed; a
+	// press LABEL=TEXT is typed into the first text field drawn after the label LABEL, which answers
+	// TEXT; every other control hands back the value it was given.
 	public static class GUI
 	{
 		static readonly List<string> presses = new List<string>();
 		static GUISkin currentSkin;
 		static GUISkin defaultSkin;
 		static int scrollDepth;
+		static string typing;
 
 		public static bool enabled = true;
 
@@ -44,8 +46,8 @@ namespace UnityEngine
 			return true;
 		}
 
-		public static void Label(Rect position, string text) { }
-		public static void Label(Rect position, string text, GUIStyle style) { }
+		public static void Label(Rect position, string text) { typing = (text ?? "").Trim() + "="; }
+		public static void Label(Rect position, string text, GUIStyle style) { Label(position, text); }
 		public static void Label(Rect position, Texture image) { }
 		public static void Box(Rect position, string text) { }
 
@@ -55,8 +57,20 @@ namespace UnityEngine
 		public static bool Toggle(Rect position, bool value, string text) { return TakePress(text) ? !value : value; }
 
 		public static string TextField(Rect position, string text) { return TextField(position, text, -1); }
-		public static string TextField(Rect position, string text, int maxLength) { return Limit(text, maxLength); }
-		public static string TextArea(Rect position, string text, int maxLength) { return Limit(text, maxLength); }
+		public static string TextField(Rect position, string text, int maxLength) { return Limit(Typed() ?? text, maxLength); }
+		public static string TextArea(Rect position, string text, int maxLength) { return Limit(Typed() ?? text, maxLength); }
+
+		// The text of the first queued press LABEL=TEXT, taken, when the last label drawn was LABEL.
+		static string Typed()
+		{
+			string label = typing;
+			typing = null;
+			if (!enabled || label == null || presses.Count == 0 || !presses[0].StartsWith(label))
+				return null;
+			string text = presses[0].Substring(label.Length);
+			presses.RemoveAt(0);
+			return text;
+		}
 
 		// A text control cuts its text to maxLength when one is given, as Unity's does.
 		static string Limit(string text, int maxLength)
@@ -106,12 +120,14 @@ namespace UnityEngine
 			}
 			enabled = true;
 			currentSkin = null;
+			typing = null;
 		}
 
 		// Forgets queued presses and the skin, as a new start of the player.
 		internal static void ResetState()
 		{
 			presses.Clear();
+			typing = null;
 			scrollDepth = 0;
 			enabled = true;
 			currentSkin = null;
