@@ -30,6 +30,7 @@ public class Collectable : MonoBehaviour
 		CollectableItem item = new CollectableItem();
 		item.valueType = valueType;
 		item.itemId = itemId;
+		item.hiddenItemId = itemId;
 		item.quantity = quantity;
 		GameApp.Instance.ProfileManager.PlayerProfile.MissionProgress.CacheItem(item);
 	}

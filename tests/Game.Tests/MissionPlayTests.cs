@@ -25,8 +25,8 @@ public class MissionPlayTests : World
 	/// <summary>
 	/// The first mission from bro select: the player walks onto the SC collectable ahead, then
 	/// holds the shoot stick towards the enemies coming in, whose kills pay their score, SC and XP;
-	/// both waves shot down win the mission, whose wrap-up credits the SC and the XP's level-up,
-	/// kept at the next start.
+	/// both waves shot down win the mission, whose wrap-up credits the SC, the pickup's SC and the
+	/// XP's level-up, kept at the next start.
 	/// </summary>
 	[Fact]
 	public void FirstMissionIsWonWithTheShootStickAndItsRewardsAreKeptAtTheNextStart()
@@ -60,16 +60,19 @@ public class MissionPlayTests : World
 		Assert.Equal(100, profile.PlayerData.XP);
 		Assert.Equal(1, profile.Level); // the second, counted from 0
 		Assert.Equal(1, profile.MissionStatusInfo.GetNumMissionsCompleted(0, PlanetGameMode.Campaign));
+		// The wrap-up left awards its loot, the pickup's 100 SC.
+		SceneTests.Press("OnMenuDismiss");
+		Assert.Equal(110, profile.PlayerData.GetSoftCurrency());
 
 		profile = SceneTests.Restart();
-		Assert.Equal(10, profile.PlayerData.GetSoftCurrency());
+		Assert.Equal(110, profile.PlayerData.GetSoftCurrency());
 		Assert.Equal(100, profile.PlayerData.XP);
 		Assert.Equal(1, profile.Level);
 	}
 
 	/// <summary>
 	/// The player who doesn't fight back is struck down by the enemy, which runs up to them; the
-	/// death popup's revive buys a health pack with HC and plays on where they fell.
+	/// death popup's revive buys a health pack with HC and plays on where they fell, twice in a row.
 	/// </summary>
 	[Fact]
 	public void PlayerKilledByTheEnemyIsRevivedWithAHealthPackBoughtWithHCAndPlaysOn()
@@ -101,15 +104,15 @@ public class MissionPlayTests : World
 
 	/// <summary>
 	/// The first planet's one mission won from the planet menu completes the planet: once the
-	/// wrap-up is left and its level-up closed, the game asks for a rating, whose yes opens the
-	/// store's rate page and, on a Google build, pays 5 HC, kept with the rated version at the next
-	/// start.
+	/// wrap-up is left and its level-up and the pickup's item popup closed, the game asks for a
+	/// rating, whose yes opens the store's rate page and, on a Google build, pays 5 HC, kept with
+	/// the rated version at the next start.
 	/// </summary>
 	[Fact]
 	public void PlanetCompletedFromThePlanetMenuAsksForARatingWhichIsSavedAndRewardedWith5HC()
 	{
 		LocalProfile profile = SceneTests.StartAtMainMenu();
-		SceneTests.Press("SinglePlayerButtonPressed", "Mission1/MissionSelected", "StartMissionPressed", "move:1,0:0.5", "shoot:1,0:8", "OnMenuDismiss", "ClosePressed");
+		SceneTests.Press("SinglePlayerButtonPressed", "Mission1/MissionSelected", "StartMissionPressed", "move:1,0:0.5", "shoot:1,0:8", "OnMenuDismiss", "ClosePressed", "YesPressed");
 		Assert.Contains("popup=Rate_Game_Popup_Android", Scenes.State());
 		int hc = profile.PlayerData.GetHardCurrency();
 		Application.lastOpenedURL = null;
