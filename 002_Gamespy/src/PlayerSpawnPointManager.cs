@@ -77,6 +77,12 @@ public class PlayerSpawnPointManager : MonoBehaviour
 				direction = point.forward;
 			}
 
+			// A dead bro is still one of the mission's entities until it is removed.
+			if (actor.Spawned)
+			{
+				actor.RemoveEntity();
+			}
+
 			// Bros wait parented under the loader, inactive.
 			actor.transform.parent = null;
 			actor.gameObject.active = true;

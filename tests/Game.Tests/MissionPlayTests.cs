@@ -98,7 +98,20 @@ public class MissionPlayTests : World
 		Assert.Equal(hc - 5, profile.PlayerData.GetHardCurrency());
 		Assert.Equal(0, profile.Inventory.GetItemCount("Health_Pack_1"));
 
-		SceneTests.Press("shoot:1,0:10");
+		// Struck down again and revived again: each bro is one of the mission's entities still.
+		SceneTests.Press("move:0,0:15", "UsePressed");
+		Assert.False(Player.IsDead);
+		Assert.Equal(hc - 10, profile.PlayerData.GetHardCurrency());
+		int players = 0, partners = 0;
+		foreach (Entity entity in EntityManager.Instance.Entities)
+		{
+			players += entity == Player ? 1 : 0;
+			partners += entity == EntityManager.Instance.AIPlayer ? 1 : 0;
+		}
+		Assert.Equal((1, 1), (players, partners));
+
+		// The enemy, which went for the partner, is now behind the player.
+		SceneTests.Press("shoot:-1,0:10");
 		Assert.Same(ShellManager.Instance.wrapupV2Menu, ShellManager.Instance.ActiveMenu);
 	}
 
