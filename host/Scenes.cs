@@ -114,7 +114,9 @@ public static class Scenes
 	/// </summary>
 	static void Hud()
 	{
-		HUDController hud = Fill(Screen<HUDController>("HUDController"), 2);
+		HUDController hud = Screen<HUDController>("HUDController");
+		// The HUD's one popups manager, which the death popup's revive asks through.
+		Fill(hud, 2, Popups(hud.gameObject));
 		foreach (StickInput controls in new[] { hud.normalControls, hud.turretControls })
 		{
 			controls.sticks = new[] { Child<NGStickInputControl>(controls.gameObject, "MovementStick"), Child<NGStickInputControl>(controls.gameObject, "ShootStick") };
@@ -122,11 +124,10 @@ public static class Scenes
 		}
 		Buttons(hud.hud.gameObject, hud.gameObject, "PauseButtonPressed");
 		Buttons(hud.pauseMenu.gameObject, hud.gameObject, "ResumePressed", "SurrenderPressed");
-		// The death popup, brought in and out by its own controller, with the popups its revive
-		// asks through: revive with a health pack (bought with HC when the player has none) or quit.
+		// The death popup, brought in and out by its own controller: revive with a health pack
+		// (bought with HC when the player has none) or quit.
 		PlayerDeathPopup death = hud.playerDeathPopup;
 		death.gameObject.AddComponent<ControlStateController>();
-		death.popupsManager = Popups(hud.gameObject);
 		death.iapFlowPrefab = (GameObject)Resources.Load("Prefabs/BankPopup/iapFlowPrefab");
 		Buttons(death.gameObject, null, "UsePressed", "QuitPressed");
 	}

@@ -262,7 +262,9 @@ public class PopupsQueueManager : SingletonMonoBehavior<PopupsQueueManager>
 
 	private void BringInFirst()
 	{
-		while (popups.Count > 0 && popups[0] == null)
+		// A popup dismissed while it waited (a purchase's progress panel whose store answered at
+		// once) plays out its dismiss where it is, and is not brought in.
+		while (popups.Count > 0 && (popups[0] == null || popups[0].State == ControlStateController.ControlState.Dismiss))
 		{
 			popups.RemoveAt(0);
 		}
