@@ -184,7 +184,7 @@ public class MissionPlayTests : World
 	/// The tournament menu joins the player to the round of the tournament open to their level
 	/// when they enter it, not before; its play button starts the tournament's mission through the
 	/// mission briefing, and the mission won submits its score to the player's bracket, which the
-	/// menu shows again as the mission's wrap-up.
+	/// menu shows again as the mission's wrap-up, in its standings' row too.
 	/// </summary>
 	[Fact]
 	public void TournamentMissionStartedFromTheTournamentMenuSubmitsItsScore()
@@ -214,5 +214,8 @@ public class MissionPlayTests : World
 		Assert.True(GameApp.Instance.ProfileManager.tournamentBracket.GetScoreOfParticipant(WELBELIX.LocalUser, ref score));
 		Assert.True(score > 0);
 		Assert.Equal(LeaderboardUtilities.FormatScore(score), menu.scoreLabel.text);
+		// The standings' row, the player's: rank and score.
+		TournamentLeaderboardItem row = menu.leaderboardTable.tableInstance.GetItemInstance(0, 0).GetComponent<TournamentLeaderboardItem>();
+		Assert.Equal(("1", LeaderboardUtilities.FormatScore(score)), (row.rankLabel.text, row.scoreLabel.text));
 	}
 }
