@@ -136,9 +136,7 @@ public class BroListManager
     {
         WELBELIXAttribute.ErrorCode errorCode = 0;
 
-        // The value is read as a long and then cast to int, so an id outside the int range would
-        // change here.
-        this.activeAiBroAvatarId = (int)GServeUtil.GetIntegerAttributeValue(localUser, ATTR_ACTIVE_AI_BRO_AVATAR_ID, GServeUtil.COLLECTION_HIRED_BROS,  -1, ref errorCode);
+        this.activeAiBroAvatarId = GServeUtil.GetIntegerAttributeValue(localUser, ATTR_ACTIVE_AI_BRO_AVATAR_ID, GServeUtil.COLLECTION_HIRED_BROS,  -1, ref errorCode);
         this.hasBeenUsedInGame = GServeUtil.GetBoolAttributeValue(localUser, ATTR_HAS_BEEN_USED_IN_GAME, GServeUtil.COLLECTION_HIRED_BROS, false, ref errorCode);
 
 		long hiredBroCount = GServeUtil.GetIntegerAttributeValue(localUser, ATTR_HIRED_BRO_COUNT, 

@@ -49,7 +49,7 @@ public class HireInfo
 		
 		// Attributes are keyed by name plus slot index, so each hired slot has its own pair in the
 		// collection; a missing value reads as 0.
-		avatarId    	            = (int)GServeUtil.GetIntegerAttributeValue(user, ATTR_AVATAR_ID + "_" + index, GServeUtil.COLLECTION_HIRED_BROS, 0, ref error);
+		avatarId    	            = GServeUtil.GetIntegerAttributeValue(user, ATTR_AVATAR_ID + "_" + index, GServeUtil.COLLECTION_HIRED_BROS, 0, ref error);
 		hiredOnNetworkTimeSeconds   = GServeUtil.GetIntegerAttributeValue(user, ATTR_HIRED_ON_NETWORK_TIME_SECONDS + "_" + index, GServeUtil.COLLECTION_HIRED_BROS, 0, ref error);
 		
 		return error;

@@ -53,10 +53,25 @@ public class MultiplayerTests : World
 		{
 			case "save": SceneTests.PlayOnAnotherDevice(args[2], args[3]); break;
 			case "gift": SendGiftAndInvite(int.Parse(args[2]), args[3]); break;
+			case "friend": BefriendPlayer(args[2], args[3], int.Parse(args[4]), args[5]); break;
 			case "host": return (int)typeof(Scenes).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "--data", args[0] }.Concat(args.Skip(2)).ToArray() });
 		}
 		Console.WriteLine(string.Join("\n", Engine.Exceptions));
 		return Engine.Exceptions.Count;
+	}
+
+	/// <summary>
+	/// A player of the game (nick, e-mail; Percy picked at the first start) and GameSpy friend of
+	/// the player with the profile id and nick: the friendship is the request it stores answered
+	/// yes, as in SendGiftAndInvite.
+	/// </summary>
+	static void BefriendPlayer(string nick, string email, int friendId, string friendNick)
+	{
+		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", email);
+		SceneTests.Boot();
+		SceneTests.Press(nick, "PercyButtonPressed");
+		StoreFriendRequest(Gamespy_Authenticate.Instance.Gamespy_Account.SecurityToken, nick, friendId, friendNick, "true");
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
 	}
 
 	/// <summary>

@@ -159,7 +159,7 @@ public class SceneTests : World
 	}
 
 	[Fact]
-	public void DefaultBroHiredInTheBrotherhoodIsTheAIPartnerAtTheNextStart()
+	public void DefaultBroOrGameSpyFriendHiredInTheBrotherhoodIsTheAIPartnerAtTheNextStart()
 	{
 		StartAtMainMenu();
 
@@ -169,6 +169,20 @@ public class SceneTests : World
 		Restart();
 		Assert.Equal("Bro_Ace", GameApp.Instance.ProfileManager.AiProfile.GetAlias());
 		Assert.Equal("GUN_shotgun_001", GameApp.Instance.ProfileManager.AiProfile.Inventory.GetEquippedItemOnPlayerAtIndex("GUNS", 0).ItemId);
+
+		// A GameSpy friend who plays the game on their own device, hired in Bro_Ace's place: the
+		// server's avatar ids are 12 digits.
+		int profileId = Gamespy_Authenticate.Instance.Gamespy_Account.Authenticate_ProfileId;
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
+		Engine.Reset();
+		RunOtherDevice("friend", "FriendOne", "friendone@example.com", profileId.ToString(), "Player");
+		Boot();
+		Press("BrotherhoodButtonPressed", "FriendOne/HirePressed");
+		long friend = GameApp.Instance.ProfileManager.AiProfile.GetAvatarId();
+		Assert.True(friend > int.MaxValue);
+		Restart();
+		Assert.Equal(friend, GameApp.Instance.ProfileManager.AiProfile.GetAvatarId());
+		Assert.Equal("FriendOne", GameApp.Instance.ProfileManager.AiProfile.GetAlias());
 	}
 
 	[Fact]
