@@ -5,7 +5,8 @@
 // shoot:X,Y[:SECONDS] holds that stick of the mission HUD, Finger.cs; @NAME: the device's own,
 // e.g. @pause, @resume, @back), and it ends when the app quits. Given a
 // script's class name instead, it runs that MonoBehaviour alone on one object in an empty scene,
-// as Unity runs a script placed in a scene, in real time, --press LABEL pressing its IMGUI controls.
+// as Unity runs a script placed in a scene, in real time, --press LABEL pressing its IMGUI controls
+// (LABEL=TEXT typing TEXT into the text field after that label).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -103,7 +104,7 @@ public static class Program
 				label = text;
 				Console.WriteLine(Stamp() + "loading label: " + text);
 			}
-			idle = Scenes.WaitingForPlayer() ? idle + 1 : 0;
+			idle = Scenes.WaitingForPlayer() || presses.Count > 0 && Scenes.SearchTakes(presses[0]) ? idle + 1 : 0;
 			if (idle < 30)
 				continue;
 			if (presses.Count == 0)

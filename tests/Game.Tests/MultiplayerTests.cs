@@ -6,6 +6,8 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using Gamespy.CloudStorage;
+using Gamespy.Common;
 using UnityEngine;
 using Xunit;
 
@@ -50,6 +52,7 @@ public class MultiplayerTests : World
 		{
 			case "save": SceneTests.PlayOnAnotherDevice(args[2], args[3]); break;
 			case "gift": SendGiftAndInvite(args[2]); break;
+			case "friend": BefriendPlayer(args[2], args[3], int.Parse(args[4]), args[5]); break;
 			case "host": return (int)typeof(Scenes).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "--data", args[0] }.Concat(args.Skip(2)).ToArray() });
 		}
 		Console.WriteLine(string.Join("\n", Engine.Exceptions));
@@ -57,11 +60,25 @@ public class MultiplayerTests : World
 	}
 
 	/// <summary>
+	/// A player of the game (nick, e-mail; Percy picked at the first start) and GameSpy friend of
+	/// the player with the profile id and nick: the friendship is the request it stores answered
+	/// yes, as the player's approval leaves it.
+	/// </summary>
+	static void BefriendPlayer(string nick, string email, int friendId, string friendNick)
+	{
+		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", email);
+		SceneTests.Boot();
+		SceneTests.Press(nick, "PercyButtonPressed");
+		StoreFriendRequest(Gamespy_Authenticate.Instance.Gamespy_Account.SecurityToken, nick, friendId, friendNick, "true");
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
+	}
+
+	/// <summary>
 	/// Two devices, each with its account, start the game and press as the README shows: a new
 	/// profile's first mission left for the main menu, then co-op and an arcade planet's
 	/// multiplayer. This one, in this process through the host's scenes, finds no game and hosts
-	/// one; the other, a second process of the host program, finds and joins it, and quits once it
-	/// waits in the mission.
+	/// one; the other, a second process of the host program, finds and joins it. Once both play,
+	/// this one, the match's server, surrenders, and the other, left in the mission, hears it.
 	/// </summary>
 	[Fact]
 	public void TwoGamesStartedAsTheReadmeShowsMeetInOneCoopMissionAndTheOneLeftLosesTheConnection()
@@ -72,7 +89,7 @@ public class MultiplayerTests : World
 		Assert.True(Scenes.Press("MultiplayerSelected"));
 		Assert.True(RunLive(() => Gamespy_AutoMatch.Instance != null && Gamespy_AutoMatch.Instance.GetStatus() == Gamespy_AutoMatch.AutoMatchState.HOST_WAITING, 20));
 		StringBuilder output = new StringBuilder();
-		string[] args = new[] { "host", "--press", "JoiningPlayer" }.Concat(presses.Append("MultiplayerSelected").SelectMany(press => new[] { "--press", press })).ToArray();
+		string[] args = new[] { "host", "--press", "JoiningPlayer" }.Concat(presses.Append("MultiplayerSelected").Append("move:0,0:6").SelectMany(press => new[] { "--press", press })).ToArray();
 		using (Process joiner = OtherDevice(output, args))
 		{
 			Func<string> partner = () => { lock (output) return "\nThe other player's process:\n" + output; };
@@ -83,9 +100,11 @@ public class MultiplayerTests : World
 				Assert.True(RunLive(() => multiplayer.IsGameplay() && GameplayManager.MissionActive, 60), "not in gameplay: " + multiplayer.State + partner());
 				Assert.Equal(arcade, Application.loadedLevelName);
 				Assert.Equal(2, multiplayer.GetNumberPlayers());
-				Assert.True(RunLive(() => multiplayer.State == Multiplayer.MultiplayerState.LOST_CONNECTION, 20), partner());
-				Assert.True(joiner.WaitForExit(20000) && joiner.ExitCode == 0, partner());
-				Assert.Contains("REACHED scene=" + arcade + " missionActive=True", partner());
+				int idle = 0;
+				Assert.True(RunLive(() => (idle = Scenes.WaitingForPlayer() ? idle + 1 : 0) > 30, 10));
+				SceneTests.Press("PauseButtonPressed", "SurrenderPressed");
+				Assert.True(joiner.WaitForExit(30000) && joiner.ExitCode == 0, partner());
+				Assert.Matches("REACHED scene=" + arcade + " missionActive=True .* match=LOST_CONNECTION", partner());
 			}
 			finally
 			{
@@ -166,5 +185,30 @@ public class MultiplayerTests : World
 		Assert.Contains("AJavaTools alert:  | Test Gift [OK]", log);
 		Assert.Equal("GivingPlayer", GameApp.Instance.inviter);
 		Assert.Equal(0, WELBELIX.LocalUser.GetMessageQueue().GetNumMessagesToProcess());
+
+		// Acknowledged, the gift has left the server: a start after a quick quit pays nothing more.
+		GameApp.Instance.GServeManager.HandleApplicationQuit();
+		Engine.Reset();
+		SceneTests.Boot();
+		Assert.Equal(100, GameApp.Instance.ProfileManager.PlayerProfile.PlayerData.GetSoftCurrency());
+	}
+
+	/// <summary>
+	/// The request a player's Gamespy_FriendManager.AddFriend2 stores, answered yes when accept is
+	/// "true" as the friend's ApproveFriend leaves it.
+	/// </summary>
+	static void StoreFriendRequest(Gamespy.Auth.AuthSecurityToken securityToken, string nick, int friendId, string friendNick, string accept)
+	{
+		GameDataTable table = new GameDataTable(securityToken, Gamespy_PendingApprovalManager.PendingApprovalTableName);
+		Gamespy.Common.Record request = new Gamespy.Common.Record(new List<Field>
+		{
+			new Field("uniquenick", FieldType.asciiStringValue, nick),
+			new Field("friendid", FieldType.intValue, friendId.ToString()),
+			new Field("friendUniqueNick", FieldType.asciiStringValue, friendNick),
+			new Field("accept", FieldType.asciiStringValue, accept),
+			new Field("block", FieldType.asciiStringValue, "false"),
+		});
+		Assert.True(Engine.RunUntil(() => table.CreateRecord(request) == RequestState.Complete, 60));
+		Assert.Equal(Result.NoError, table.Result);
 	}
 }
