@@ -6,8 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
-using Gamespy.CloudStorage;
-using Gamespy.Common;
 using UnityEngine;
 using Xunit;
 
@@ -52,25 +50,10 @@ public class MultiplayerTests : World
 		{
 			case "save": SceneTests.PlayOnAnotherDevice(args[2], args[3]); break;
 			case "gift": SendGiftAndInvite(args[2]); break;
-			case "friend": BefriendPlayer(args[2], args[3], int.Parse(args[4]), args[5]); break;
 			case "host": return (int)typeof(Scenes).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "--data", args[0] }.Concat(args.Skip(2)).ToArray() });
 		}
 		Console.WriteLine(string.Join("\n", Engine.Exceptions));
 		return Engine.Exceptions.Count;
-	}
-
-	/// <summary>
-	/// A player of the game (nick, e-mail; Percy picked at the first start) and GameSpy friend of
-	/// the player with the profile id and nick: the friendship is the request it stores answered
-	/// yes, as the player's approval leaves it.
-	/// </summary>
-	static void BefriendPlayer(string nick, string email, int friendId, string friendNick)
-	{
-		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", email);
-		SceneTests.Boot();
-		SceneTests.Press(nick, "PercyButtonPressed");
-		StoreFriendRequest(Gamespy_Authenticate.Instance.Gamespy_Account.SecurityToken, nick, friendId, friendNick, "true");
-		GameApp.Instance.GServeManager.HandleApplicationQuit();
 	}
 
 	/// <summary>
@@ -138,36 +121,19 @@ public class MultiplayerTests : World
 	}
 
 	/// <summary>
-	/// Another player asks the player to be friends from the brotherhood (the GameSpy invite, the
-	/// player's nick typed), and the player says yes in the main menu's popup, once the game checks
-	/// for requests again (at most once a minute: here back from another app a minute on). A gift
-	/// and an invite the friend then sends while the player's game is not running wait on the server
-	/// and reach the game at its next start: the gift credited and its text shown in a native alert,
-	/// the invite asked in the main menu's popup, and both acknowledged.
+	/// Another player asks the player to be friends, and the player says yes (World.BefriendedBy).
+	/// A gift and an invite the friend then sends while the player's game is not running wait on
+	/// the server and reach the game at its next start: the gift credited and its text shown in a
+	/// native alert, the invite asked in the main menu's popup, and both acknowledged.
 	/// </summary>
 	[Fact]
 	public void GiftAndInviteSentWhileThePlayersGameIsNotRunningReachItAtItsNextStart()
 	{
-		SceneTests.Boot();
-		SceneTests.Press("GiftedPlayer", "PercyButtonPressed");
+		SceneTests.StartAtMainMenu();
+		BefriendedBy("GivingPlayer", "Player");
 		GameApp.Instance.GServeManager.HandleApplicationQuit();
 		Engine.Reset();
-		string[] presses = { "GivingPlayer", "PercyButtonPressed", "PauseButtonPressed", "SurrenderPressed", "OnMenuDismiss", "MenuButtonPressed", "NoPressed", "BrotherhoodButtonPressed", "InviteGameCenterPressed", "GiftedPlayer" };
-		RunOtherDevice(new[] { "host" }.Concat(presses.SelectMany(press => new[] { "--press", press })).ToArray());
-
-		// The friend requests are checked as the main menu opens or the app comes back, a minute
-		// after the check before at least: the player is back from another app a minute on.
-		SceneTests.Boot();
-		SceneTests.Press("NoPressed");
-		Engine.Run((int)(60 / Engine.FrameTime));
-		SceneTests.Press("@pause", "@resume");
-		Assert.Contains("popup=Gamespy_ACCEPT_REQUEST", Scenes.State());
-		Assert.Equal("GivingPlayer", Assert.Single(Gamespy_FriendManager.Instance.GetPendingFriends()).uniqueNick);
-		SceneTests.Press("YesPressed");
-		Assert.Empty(Gamespy_FriendManager.Instance.GetPendingFriends());
-		GameApp.Instance.GServeManager.HandleApplicationQuit();
-		Engine.Reset();
-		RunOtherDevice("gift", "GiftedPlayer");
+		RunOtherDevice("gift", "Player");
 
 		List<string> log = new List<string>();
 		Action<string> writer = UnityEngine.Debug.Writer;
@@ -191,24 +157,5 @@ public class MultiplayerTests : World
 		Engine.Reset();
 		SceneTests.Boot();
 		Assert.Equal(100, GameApp.Instance.ProfileManager.PlayerProfile.PlayerData.GetSoftCurrency());
-	}
-
-	/// <summary>
-	/// The request a player's Gamespy_FriendManager.AddFriend2 stores, answered yes when accept is
-	/// "true" as the friend's ApproveFriend leaves it.
-	/// </summary>
-	static void StoreFriendRequest(Gamespy.Auth.AuthSecurityToken securityToken, string nick, int friendId, string friendNick, string accept)
-	{
-		GameDataTable table = new GameDataTable(securityToken, Gamespy_PendingApprovalManager.PendingApprovalTableName);
-		Gamespy.Common.Record request = new Gamespy.Common.Record(new List<Field>
-		{
-			new Field("uniquenick", FieldType.asciiStringValue, nick),
-			new Field("friendid", FieldType.intValue, friendId.ToString()),
-			new Field("friendUniqueNick", FieldType.asciiStringValue, friendNick),
-			new Field("accept", FieldType.asciiStringValue, accept),
-			new Field("block", FieldType.asciiStringValue, "false"),
-		});
-		Assert.True(Engine.RunUntil(() => table.CreateRecord(request) == RequestState.Complete, 60));
-		Assert.Equal(Result.NoError, table.Result);
 	}
 }

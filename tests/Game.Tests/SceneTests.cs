@@ -170,13 +170,10 @@ public class SceneTests : World
 		Assert.Equal("Bro_Ace", GameApp.Instance.ProfileManager.AiProfile.GetAlias());
 		Assert.Equal("GUN_shotgun_001", GameApp.Instance.ProfileManager.AiProfile.Inventory.GetEquippedItemOnPlayerAtIndex("GUNS", 0).ItemId);
 
-		// A GameSpy friend who plays the game on their own device, hired in Bro_Ace's place: the
-		// server's avatar ids are 12 digits.
-		int profileId = Gamespy_Authenticate.Instance.Gamespy_Account.Authenticate_ProfileId;
-		GameApp.Instance.GServeManager.HandleApplicationQuit();
-		Engine.Reset();
-		RunOtherDevice("friend", "FriendOne", "friendone@example.com", profileId.ToString(), "Player");
-		Boot();
+		// A GameSpy friend who plays the game on their own device, hired in Bro_Ace's place at the
+		// next start, whose login brings the friends: the server's avatar ids are 12 digits.
+		BefriendedBy("FriendOne", "Player");
+		Restart();
 		Press("BrotherhoodButtonPressed", "FriendOne/HirePressed");
 		long friend = GameApp.Instance.ProfileManager.AiProfile.GetAvatarId();
 		Assert.True(friend > int.MaxValue);

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using UnityEngine;
@@ -124,6 +125,25 @@ public abstract class World : IDisposable
 			Assert.True(process.WaitForExit(120000) && process.ExitCode == 0, "The other device:\n" + output);
 			process.WaitForExit();
 		}
+	}
+
+	/// <summary>
+	/// Another player (OtherDevice: the host program, a new profile's first mission left for the
+	/// main menu) asks the player in this device's main menu, whose nick is given, to be friends from
+	/// the brotherhood: the GameSpy invite, the nick typed. The player says yes in the main menu's
+	/// popup once the game checks for requests again, at most once a minute: here as the app comes
+	/// back from another a minute on.
+	/// </summary>
+	protected void BefriendedBy(string otherNick, string nick)
+	{
+		string[] presses = { otherNick, "PercyButtonPressed", "PauseButtonPressed", "SurrenderPressed", "OnMenuDismiss", "MenuButtonPressed", "NoPressed", "BrotherhoodButtonPressed", "InviteGameCenterPressed", nick };
+		RunOtherDevice(new[] { "host" }.Concat(presses.SelectMany(press => new[] { "--press", press })).ToArray());
+		Engine.Run((int)(60 / Engine.FrameTime));
+		SceneTests.Press("@pause", "@resume");
+		Assert.Contains("popup=Gamespy_ACCEPT_REQUEST", Scenes.State());
+		Assert.Equal(otherNick, Assert.Single(Gamespy_FriendManager.Instance.GetPendingFriends()).uniqueNick);
+		SceneTests.Press("YesPressed");
+		Assert.Empty(Gamespy_FriendManager.Instance.GetPendingFriends());
 	}
 
 	/// <summary>Makes objects as a scene holds them: Awake runs when the build ends.</summary>
