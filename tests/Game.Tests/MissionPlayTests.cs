@@ -72,7 +72,8 @@ public class MissionPlayTests : World
 
 	/// <summary>
 	/// The player who doesn't fight back is struck down by the enemy, which runs up to them; the
-	/// death popup's revive buys a health pack with HC and plays on where they fell, twice in a row.
+	/// death popup's revive buys a health pack with HC and plays on where they fell, twice in a row;
+	/// the HC spent stays spent at the next start.
 	/// </summary>
 	[Fact]
 	public void PlayerKilledByTheEnemyIsRevivedWithAHealthPackBoughtWithHCAndPlaysOn()
@@ -113,6 +114,7 @@ public class MissionPlayTests : World
 		// The enemy, which went for the partner, is now behind the player.
 		SceneTests.Press("shoot:-1,0:10");
 		Assert.Same(ShellManager.Instance.wrapupV2Menu, ShellManager.Instance.ActiveMenu);
+		Assert.Equal(hc - 10, SceneTests.Restart().PlayerData.GetHardCurrency());
 	}
 
 	/// <summary>
