@@ -57,7 +57,7 @@ public static class ZenmetorGServeUtil
 	}
 
 	/// <summary>A new start of the player: no dialog is open.</summary>
-	static void ResetState()
+	internal static void ResetState()
 	{
 		Dialog = null;
 	}

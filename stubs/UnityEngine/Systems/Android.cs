@@ -64,12 +64,5 @@ namespace UnityEngine
 			}
 			return standIns;
 		}
-
-		/// <summary>A new start of the player: each stand-in forgets what it kept for the run before (its static ResetState).</summary>
-		internal static void ResetState()
-		{
-			foreach (Type type in StandIns().Values)
-				type.GetMethod("ResetState", BindingFlags.NonPublic | BindingFlags.Static)?.Invoke(null, null);
-		}
 	}
 }

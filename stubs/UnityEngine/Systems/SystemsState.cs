@@ -12,7 +12,7 @@ namespace UnityEngine
 			Screen.ResetState();
 			SystemInfo.ResetState();
 			QualitySettings.ResetState();
-			AndroidJavaClass.ResetState();
+			ZenmetorGServeUtil.ResetState();
 			AJavaTools.UI.ResetState();
 		}
 	}
