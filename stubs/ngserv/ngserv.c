@@ -1485,12 +1485,16 @@ static void notify_user(intptr_t h, const char *name, user_t *other, int network
 	snprintf(args, sizeof args, "%ld:%d", (long)HANDLE(other), network);
 	notify(h, name, args);
 }
-/* The login of the network is done: the server knows its id as the local user's. */
+/*
+ * The login of the network is done: the server knows its id as the local user's, and the user's
+ * nick is the alias it signed in with when nothing set one.
+ */
 static void logged_in(user_t *u, int network_id)
 {
 	iface_t *f = network(network_id);
 	link_t *l = need_link(u, f->token);
 	l->authenticated = 1;
+	if (!u->nick[0]) setstr(&u->nick, l->alias);
 	f->state = SC_COMPLETE;
 	S.dirty = 1;
 	db_open();
