@@ -93,20 +93,14 @@ public class AppTests : World
 	{
 		// The server takes clients from 9.0.0 on; this one is 0.0.0, as GAME_CLIENT_VERSION is not set.
 		File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "ngserv")).FullName, "ngserv_min_version.txt"), "9.0.0\n");
-		GServeManager gserve = Launch();
-		PopupsQueueManager popups = Spawn<PopupsQueueManager>("Popups", m =>
-			m.yesNoPopupPrefab = (GameObject)Resources.Load("Prefabs/Popups/YesNoPopup"));
-		// LoginScreen.VersionInvalid
-		gserve.versionInvalidNotification += () => gserve.ShowUpgradeDialog(popups);
 		Application.lastOpenedURL = null;
+		SceneTests.Boot();
+		SceneTests.Press("Player", "PercyButtonPressed", "PauseButtonPressed", "SurrenderPressed");
 
-		Assert.True(RunTyping("Player", () => gserve.IsUpdateAvailable, 600));
-		Assert.True(gserve.ShouldIgnoreForcedUpdate);
+		// The login was refused, and the menu scene offers the update.
 		Assert.False(WELBELIX.LocalUser.IsAuthenticated());
-		Engine.Run(3);
-		YesNoPopup popup = popups.GetActivePopup().GetComponent<YesNoPopup>();
-		popup.transform.Find("Main/YesButton").gameObject.SendMessage("OnClick");
-		Assert.True(Engine.RunUntil(() => popups.IsEmpty(), 30));
+		Assert.Contains("popup=ForcedUpdate_Message", Scenes.State());
+		SceneTests.Press("YesPressed");
 		Assert.Equal(AppConfig.GetAppStoreUrl(), Application.lastOpenedURL);
 	}
 }

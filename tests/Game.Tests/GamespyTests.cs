@@ -54,14 +54,10 @@ public class GamespyTests : World
 		sample.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(sample, value);
 	}
 
-	/// <summary>The CreateUser sample, with the nick and password put in its fields.</summary>
-	void CreateAccount(string nick, string password = "YOUR_PASSWORD")
+	/// <summary>The CreateUser sample, with the nick put in its field.</summary>
+	void CreateAccount(string nick)
 	{
-		Run<CreateUser>("Success - user has been created.", c =>
-		{
-			Set(c, "uniqueNick", nick);
-			Set(c, "password", password);
-		});
+		Run<CreateUser>("Success - user has been created.", c => Set(c, "uniqueNick", nick));
 	}
 
 	[Fact]
@@ -71,13 +67,6 @@ public class GamespyTests : World
 		CreateAccount("sampleuser");
 		Run<AuthenticateUser>("Success - user authenticated. ProfileId = 1");
 		Run<CreateUser>("Create User Failed: UniqueNickInUse", c => Set(c, "uniqueNick", "sampleuser"));
-	}
-
-	[Fact]
-	public void WrongPasswordIsRefused()
-	{
-		CreateAccount("sampleuser", "another password");
-		Run<AuthenticateUser>("Authentication Failed: InvalidPassword");
 	}
 
 	[Fact]

@@ -3,8 +3,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The mission jobs around the fight: a turret manned in a mission, achievements the profile keeps,
-/// and the leaderboard that ranks the endless mode's scores.
+/// The mission jobs around the fight: a turret manned in a mission and achievements the profile
+/// keeps.
 /// </summary>
 public class MissionJobTests : World
 {
@@ -66,42 +66,6 @@ public class MissionJobTests : World
 		achievements.CheckCampaignAchievements(0, 4);
 		RestartGame();
 		Assert.Equal(100f, Percent(GameApp.Instance.AchievementManager, "GB2_ACHIEVE_COMPLETE_C1M5"));
-	}
-
-	/// <summary>
-	/// No friend can be had here: friends come only with a Facebook or Game Center login, which
-	/// this device can't make, so the wrap-up's table ranks the player's own saved arcade best
-	/// among none, unranked, with the social network's login row under it.
-	/// </summary>
-	[Fact]
-	public void LeaderboardWithoutASocialLoginShowsThePlayersSavedArcadeBestAndTheLoginRow()
-	{
-		ProfileManager profiles = StartGame();
-		// GameplayManager.TerminateMission at the end of an arcade mission.
-		profiles.PlayerProfile.PlayerStatistics.ReportMissionPoints(12345, 0, 0, PlanetGameMode.Arcade);
-		profiles.SaveProfile();
-		RestartGame();
-		// The game ships no language file; the player's, as it loads it, groups with dots.
-		Localization.instance.Load(new TextAsset("Arcade_Score_Thousand_Separator = ."));
-
-		LeaderboardTable leaderboard = Spawn<LeaderboardTable>("Leaderboard", table =>
-		{
-			table.leaderboardItemPrefab = (GameObject)Resources.Load("Prefabs/LeaderboardTable/leaderboardItemPrefab");
-			table.socialItemPrefab = (GameObject)Resources.Load("Prefabs/LeaderboardTable/socialItemPrefab");
-			table.tableInstance = table.gameObject.AddComponent<UIXTable>();
-		});
-		Engine.Step();
-
-		// WrapupV2Menu shows the last mission's table.
-		leaderboard.Init(0, 0);
-
-		UIXTable rows = leaderboard.tableInstance;
-		Assert.Equal(2, rows.GetRowCount(0));
-		LeaderboardItem player = rows.GetItemInstance(0, 0).GetComponent<LeaderboardItem>();
-		Assert.Equal(string.Empty, player.rankLabel.text);
-		Assert.Equal("12.345", player.scoreLabel.text);
-		Assert.Equal((Color32)Color.green, (Color32)player.scoreLabel.color);
-		Assert.NotNull(rows.GetItemInstance(0, 1).GetComponent<UISprite>());
 	}
 
 	static float Percent(AchievementManager achievements, string id)

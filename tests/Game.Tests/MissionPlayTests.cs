@@ -178,7 +178,15 @@ public class MissionPlayTests : World
 		SceneTests.Press("PauseButtonPressed", "SurrenderPressed");
 		Assert.Same(ShellManager.Instance.wrapupV2Menu, ShellManager.Instance.ActiveMenu);
 		Assert.Equal(sc, profile.PlayerData.GetSoftCurrency());
-		Assert.True(ShellManager.Instance.wrapupV2Menu.GetComponent<WrapupV2Menu>().leaderboardTable.tableInstance.GetRowCount(0) >= 1);
+		// The GameSpy sign-in is the game's Game Center login: the table ranks the player's saved
+		// best among their friends, none here, with no login row under it.
+		UIXTable rows = ShellManager.Instance.wrapupV2Menu.GetComponent<WrapupV2Menu>().leaderboardTable.tableInstance;
+		Assert.Equal(1, rows.GetRowCount(0));
+		LeaderboardItem best = rows.GetItemInstance(0, 0).GetComponent<LeaderboardItem>();
+		long score = profile.EndlessModeScore(GameSettings.Instance.LastPlanet, GameSettings.Instance.LastMission);
+		Assert.True(score > 0);
+		Assert.Equal(("1", LeaderboardUtilities.FormatScore(score)), (best.rankLabel.text, best.scoreLabel.text));
+		Assert.Equal((Color32)Color.green, (Color32)best.scoreLabel.color);
 		Assert.Equal(sc, SceneTests.Restart().PlayerData.GetSoftCurrency());
 	}
 

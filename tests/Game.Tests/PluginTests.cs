@@ -22,42 +22,17 @@ public class PluginTests : World
 	[Fact]
 	public void PackBoughtInTheBankEndsUnpaidAndAddsNoCurrency()
 	{
-		PlayerData player = StartGame().PlayerProfile.PlayerData;
-		int hard = player.GetHardCurrency();
-		int soft = player.GetSoftCurrency();
-
-		// The bank's purchase flow prefab: a popup holding the progress panel, its controller first,
-		// since the panel reads the controller's state in the frame the popup closes.
-		GameObject iapFlow = new GameObject("IAPFlow");
-		iapFlow.active = false;
-		iapFlow.AddComponent<ControlStateController>();
-		iapFlow.AddComponent<IAPProgressPanel>();
-		PopupsQueueManager popups = Spawn<PopupsQueueManager>("PopupsQueueManager");
-		BankPopup bank = Spawn<BankPopup>("BankPopup", b =>
-		{
-			b.gameObject.AddComponent<ControlStateController>();
-			b.popupsManager = popups;
-			b.iapFlowPrefab = iapFlow;
-		});
-		// A pack's buy button, as the bank fills it in for each tile.
-		UIButtonMessageWithParam buy = Spawn<UIButtonMessageWithParam>("Button", b =>
-		{
-			b.target = bank.gameObject;
-			b.functionName = "BuyPressed";
-			b.userParam = "com.zenmetor.gb2.hc_1";
-		});
+		PlayerData player = SceneTests.StartAtMainMenu().PlayerData;
 		List<string> log = new List<string>();
 		UnityEngine.Debug.Writer = log.Add;
 
-		buy.SendMessage("OnClick");
-		Assert.NotNull(IAPProgressPanel.Instance);
-		Assert.True(Engine.RunUntil(() => popups.IsEmpty() && IAPProgressPanel.Instance == null, 30));
+		SceneTests.Press("BankPressed", "com.zenmetor.gb2.hc_1/BuyPressed");
 
 		// The bank's handler heard that the purchase was cancelled, and credited nothing.
 		Assert.Contains(log, line => line.StartsWith("Analytics: IAP_Bank_Failed | com.zenmetor.gb2.hc_1 |") && line.Contains("| CANCELLED |"));
 		Assert.DoesNotContain(log, line => line.StartsWith("Analytics: IAP_Bank_Succeeded"));
-		Assert.Equal(hard, player.GetHardCurrency());
-		Assert.Equal(soft, player.GetSoftCurrency());
+		Assert.Equal(32, player.GetHardCurrency());
+		Assert.Equal(0, player.GetSoftCurrency());
 	}
 
 	[Fact]

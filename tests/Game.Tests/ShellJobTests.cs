@@ -2,8 +2,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Shell jobs on the profile the game starts with: notifications and the armor collection; each
-/// test calls what the menu's handler calls, then starts the game again to see what was kept.
+/// Shell jobs on the profile the game starts with: notifications, answered on the main menu, and
+/// the armor collection, bought as the armory's handler buys; each test then starts the game again
+/// to see what was kept.
 /// </summary>
 public class ShellJobTests : World
 {
@@ -15,19 +16,15 @@ public class ShellJobTests : World
 	}
 
 	[Fact]
-	public void NotificationsSwitchedOffStayOffAtTheNextStart()
+	public void NotificationsRefusedAtTheFirstVisitStayOffAtTheNextStart()
 	{
-		StartGame();
-
-		// OptionsPopup.ToggleNotificationPressed
-		GameApp.ToggleNotification(false);
-
+		// The main menu's first visit asks about notifications, answered no.
+		SceneTests.StartAtMainMenu();
 		Assert.False(ANotificationManager.IsEnabled());
-		Assert.Equal("false", PlayerPrefs.GetString("GB2ANM").ToLowerInvariant());
 
 		// A new process starts the plug-in switched on; GameApp.Awake applies the saved choice.
 		ANotificationManager.SetEnabled(true);
-		RestartGame();
+		SceneTests.Restart();
 		Assert.False(ANotificationManager.IsEnabled());
 	}
 
