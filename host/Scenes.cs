@@ -2,6 +2,7 @@
 // each scene's root objects with the inspector fields the game reads. What the game loads beyond
 // them it loads itself, from the files under 002_Gamespy/Resources/ and through the stand-ins.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -449,7 +450,7 @@ public static class Scenes
 			return true;
 		if (Finger.Holding)
 			return false;
-		if (scene == "Init_Scene" && initScript && (initScript.loginScreen.isLoginScreenOpen || !PopupsQueueManager.Instance.IsEmpty() || State().Contains("Screen=open")))
+		if (scene == "Init_Scene" && initScript && (initScript.loginScreen.isLoginScreenOpen || !PopupsQueueManager.Instance.IsEmpty() || OpenConflictScreens().Any()))
 			return true;
 		if (scene == "Startup_Scene" || scene == "Init_Scene" || scene == "Loading_Scene" || InMatch() && !Multiplayer.Instance.IsGameplay())
 			return false;
@@ -466,6 +467,12 @@ public static class Scenes
 			return shell != null && shell.ActiveMenu != null && shell.ActiveMenu.Controller.State == ControlStateController.ControlState.Active;
 		}
 		return true;
+	}
+
+	/// <summary>The Init scene's conflict screens that are open, asking the player which save to keep.</summary>
+	static IEnumerable<Component> OpenConflictScreens()
+	{
+		return new Component[] { initScript.sessionConflictScreen, initScript.avatarConflictScreen }.Where(screen => screen.gameObject.activeSelf);
 	}
 
 	/// <summary>True while an online match is searched for and the popup on screen has a button that sends the press, as the player may tap it then.</summary>
@@ -485,10 +492,12 @@ public static class Scenes
 	{
 		string state = "scene=" + Application.loadedLevelName;
 		if (Application.loadedLevelName == "Init_Scene" && initScript)
-			foreach (Component screen in new Component[] { initScript.sessionConflictScreen, initScript.avatarConflictScreen })
-				state += screen.gameObject.activeSelf ? " " + screen.name + "=open" : "";
-		if (Application.loadedLevelName == "Init_Scene" && initScript && initScript.loginScreen.isLoginScreenOpen)
-			state += " loginScreen=open";
+		{
+			foreach (Component screen in OpenConflictScreens())
+				state += " " + screen.name + "=open";
+			if (initScript.loginScreen.isLoginScreenOpen)
+				state += " loginScreen=open";
+		}
 		if (Application.loadedLevelName == "Menu_V2_Scene" && ShellManager.Instance != null && ShellManager.Instance.ActiveMenu != null)
 			state += " activeMenu=" + ShellManager.Instance.ActiveMenu.name + " state=" + ShellManager.Instance.ActiveMenu.Controller.State;
 		PopupsQueueManager popups = PopupsQueueManager.Instance;
