@@ -131,7 +131,9 @@ public class SceneTests : World
 		using (Process tester = OtherDevice(output, "host", "--press", "Tester", "--press", "PercyButtonPressed", "--press", "Debug Menu", "--press", "Add 10000 SC"))
 		{
 			Environment.SetEnvironmentVariable("GAME_CHEATS_ENABLED", null);
-			Assert.True(tester.WaitForExit(60000) && tester.ExitCode == 0, output.ToString());
+			bool ended = tester.WaitForExit(60000);
+			lock (output)
+				Assert.True(ended && tester.ExitCode == 0, output.ToString());
 			tester.WaitForExit();
 		}
 		Assert.Contains("REACHED scene=Planet01_Mission01 missionActive=True", output.ToString());

@@ -122,7 +122,10 @@ public abstract class World : IDisposable
 		StringBuilder output = new StringBuilder();
 		using (Process process = OtherDevice(output, args))
 		{
-			Assert.True(process.WaitForExit(120000) && process.ExitCode == 0, "The other device:\n" + output);
+			bool ended = process.WaitForExit(120000);
+			// Its output may still come in until the last wait, from the process's reader threads.
+			lock (output)
+				Assert.True(ended && process.ExitCode == 0, "The other device:\n" + output);
 			process.WaitForExit();
 		}
 	}
