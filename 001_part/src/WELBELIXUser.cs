@@ -408,9 +408,9 @@ public class WELBELIXUser : WELBELIXServerObject
         }
         else
         {
-            // Without notification details the caller's duration is ignored and replaced by
-            // 24*60*60 = 86400, which is one day if duration is in seconds.
-            NGSUser_SendGift(this.m_ptr, giftDescription, String.Empty, 0, quantity, 0, 0, 24*60*60, false, IntPtr.Zero );
+            // Without notification details the gift is sent with no push notification, using the
+            // caller's duration.
+            NGSUser_SendGift(this.m_ptr, giftDescription, String.Empty, 0, quantity, 0, 0, duration, false, IntPtr.Zero );
         }
     }
     
@@ -431,9 +431,9 @@ public class WELBELIXUser : WELBELIXServerObject
         }
         else
         {
-            // As in SendSoftCurrency, the duration falls back to 86400 whenever notifyDetails is
-            // null, whatever the caller passed.
-            NGSUser_SendGift(this.m_ptr, giftDescription, String.Empty, 0, 0, quantity, 0, 24*60*60, false, IntPtr.Zero );
+            // As in SendSoftCurrency, a null notifyDetails sends the gift with no push
+            // notification, using the caller's duration.
+            NGSUser_SendGift(this.m_ptr, giftDescription, String.Empty, 0, 0, quantity, 0, duration, false, IntPtr.Zero );
         }
     }
 
