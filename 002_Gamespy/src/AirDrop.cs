@@ -55,9 +55,8 @@ public class AirDrop : Entity
 			// the ground. With an altitude of 10 and yOffset 4, the curve is evaluated at 0.6.
 			speed = speedScale.Evaluate((startingAltitude - yOffset) / startingAltitude) * speedMax;
 			yOffset -= speed * Time.deltaTime;
-			// The release happens on the frame yOffset drops below zero. Landing on exactly 0
-			// skips the release, yet the crate still counts as having reached the drop zone.
-			if (yOffset < 0F)
+			// The release happens on the frame yOffset reaches or drops below zero.
+			if (yOffset <= 0F)
 			{				
 				if (entityToSpawn != null)
 				{
