@@ -795,7 +795,7 @@ public class AndroidMagnetWrapper : SingletonMonoBehavior<AndroidMagnetWrapper>
             // validate channel tracking
             string channelOld = uiw.userInfo != null ? uiw.prevChannel : null;
             
-            if (channelOld != userChannel)
+            if (channelOld != userChannel || (userChannel != null && !ciDict.ContainsKey(userChannel)))
             {
                 // remove from old channel
                 ChannelInfoWrapper ciwOld;
@@ -1322,8 +1322,8 @@ public class AndroidMagnetWrapper : SingletonMonoBehavior<AndroidMagnetWrapper>
     /// <summary>
     /// Splits on "____" and drops empty pieces, so a tag must yield exactly 4 or 5 pieces starting
     /// with "gb2". Empty node or data fields collapse, which shifts the count and makes the parse
-    /// fail. A fifth piece is Base64 of UTF-8 text, and Convert.FromBase64String throws on
-    /// malformed input rather than returning false.
+    /// fail. A fifth piece is Base64 of UTF-8 text, and malformed Base64 makes the parse return
+    /// false.
     /// </summary>
     private bool TryParseChannelTag(string tag, out ChannelTagType tagType, out string targetNode, out string fromNode, out string additionalData)
     {
@@ -1379,8 +1379,16 @@ public class AndroidMagnetWrapper : SingletonMonoBehavior<AndroidMagnetWrapper>
             }
             else
             {
-                byte[] byteString = Convert.FromBase64String(base64Data);
-                additionalData = Encoding.UTF8.GetString(byteString);
+                try
+                {
+                    byte[] byteString = Convert.FromBase64String(base64Data);
+                    additionalData = Encoding.UTF8.GetString(byteString);
+                }
+                catch (FormatException)
+                {
+                    additionalData = null;
+                    return false;
+                }
             }
         }
         else
