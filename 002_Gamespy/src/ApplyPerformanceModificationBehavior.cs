@@ -18,7 +18,7 @@ public class ApplyPerformanceModificationBehavior : StateBehavior
 	
 	public void OnEnable()
 	{
-		// An assigned aggregator takes precedence here, but OnDisable always looks up the one on
+		// An assigned aggregator takes precedence here and in OnDisable over the one on
 		// this GameObject.
 		PerformanceModificationAggregator mods = PerformanceMods ? PerformanceMods : GetComponent<PerformanceModificationAggregator>();
 		if (mods != null)
@@ -37,7 +37,7 @@ public class ApplyPerformanceModificationBehavior : StateBehavior
 	
 	public void OnDisable()
 	{
-		PerformanceModificationAggregator mods = GetComponent<PerformanceModificationAggregator>();
+		PerformanceModificationAggregator mods = PerformanceMods ? PerformanceMods : GetComponent<PerformanceModificationAggregator>();
 		if (mods != null)
 		{
 			mods.RemovePersistentModifications(performanceModifications);
