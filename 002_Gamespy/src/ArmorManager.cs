@@ -159,9 +159,8 @@ public class ArmorManager : MonoBehaviour
 
 		if (torsoItem != null)
 		{
-			// An item swaps in the item data's own details object rather than copying into it,
-			// while a null item copies the editor config.
-			torsoArmorPieceBundleDetails = GameApp.Instance.ItemDataManager.GetItem(torsoItem.ItemId).itemDetails;
+			// An item copies the item data's details, while a null item copies the editor config.
+			torsoArmorPieceBundleDetails.Assign(GameApp.Instance.ItemDataManager.GetItem(torsoItem.ItemId).itemDetails);
 			torsoLevel = torsoItem.level;
 		}
 		else
@@ -171,7 +170,7 @@ public class ArmorManager : MonoBehaviour
 
 		if (legItem != null)
 		{
-			legArmorPieceBundleDetails = GameApp.Instance.ItemDataManager.GetItem(legItem.ItemId).itemDetails;
+			legArmorPieceBundleDetails.Assign(GameApp.Instance.ItemDataManager.GetItem(legItem.ItemId).itemDetails);
 			legLevel = legItem.level;
 		}
 		else
@@ -181,7 +180,7 @@ public class ArmorManager : MonoBehaviour
 
 		if (headItem != null)
 		{
-			headArmorPieceBundleDetails = GameApp.Instance.ItemDataManager.GetItem(headItem.ItemId).itemDetails;
+			headArmorPieceBundleDetails.Assign(GameApp.Instance.ItemDataManager.GetItem(headItem.ItemId).itemDetails);
 			headLevel = headItem.level;
 		}
 		else
