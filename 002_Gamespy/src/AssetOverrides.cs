@@ -141,9 +141,7 @@ public class AssetOverrides
 			{
 				if ( fieldName == "radius" )
 				{
-					// float.Parse follows the current culture, so values written with a '.'
-					// decimal separator may fail under other locales.
-					float val = float.Parse(valueString);
+					float val = float.Parse(valueString, System.Globalization.CultureInfo.InvariantCulture);
 					if ( navMeshAgent.radius != val )
 					{
 						navMeshAgent.radius = val;
@@ -152,7 +150,7 @@ public class AssetOverrides
 				}
 				else if ( fieldName == "acceleration" )
 				{
-					float val = float.Parse(valueString);
+					float val = float.Parse(valueString, System.Globalization.CultureInfo.InvariantCulture);
 					if ( navMeshAgent.acceleration != val )
 					{
 						navMeshAgent.acceleration = val;
@@ -161,7 +159,7 @@ public class AssetOverrides
 				}
 				else if ( fieldName == "angularSpeed" )
 				{
-					float val = float.Parse(valueString);
+					float val = float.Parse(valueString, System.Globalization.CultureInfo.InvariantCulture);
 					if ( navMeshAgent.angularSpeed != val )
 					{
 						navMeshAgent.angularSpeed = val;
@@ -170,7 +168,7 @@ public class AssetOverrides
 				}
 				else if ( fieldName == "height" )
 				{
-					float val = float.Parse(valueString);
+					float val = float.Parse(valueString, System.Globalization.CultureInfo.InvariantCulture);
 					if ( navMeshAgent.height != val )
 					{
 						navMeshAgent.height = val;
@@ -347,7 +345,7 @@ public class AssetOverrides
 		{
 			if ( fi.FieldType == typeof(float) )
 			{
-				float val = float.Parse(valueString);
+				float val = float.Parse(valueString, System.Globalization.CultureInfo.InvariantCulture);
 				float oldVal = (float)fi.GetValue(component);
 				if ( val != oldVal )
 				{
@@ -359,7 +357,7 @@ public class AssetOverrides
             // else chain below. Because of that, the else-if chain starts at double.
             if (fi.FieldType == typeof(double))
             {
-                double val = double.Parse(valueString);
+                double val = double.Parse(valueString, System.Globalization.CultureInfo.InvariantCulture);
                 double oldVal = (double)fi.GetValue(component);
                 if (val != oldVal)
                 {
@@ -394,7 +392,7 @@ public class AssetOverrides
 			}
 			else if ( fi.FieldType == typeof(float[]) )
 			{
-				var val = float.Parse(valueString);
+				var val = float.Parse(valueString, System.Globalization.CultureInfo.InvariantCulture);
 				var oldVals = (float[])fi.GetValue(component);
 				// arrayIndex is never set to -1 in the shown parsing, so only the indexed branch
 				// runs.
@@ -638,6 +636,10 @@ public class AssetOverrides
 					if ( subFields.Length > 0 )
 					{
 						changed = ProcessField(go,val,subFields,valueString);
+						if ( changed && fi.FieldType.IsValueType )
+						{
+							fi.SetValue(component,val);
+						}
 					}
 					else if ( fi.FieldType.IsEnum )
 					{
@@ -655,7 +657,7 @@ public class AssetOverrides
 				else
 				{
 					// Get the array and create it / resize it if necessary!
-					var vals = (System.Object[])fi.GetValue(component);
+					var vals = (System.Array)fi.GetValue(component);
 					if ( arrayIndex == -1 )
 					{
 						// Set all values in the array - only useful if subFields is non-zero
@@ -663,8 +665,10 @@ public class AssetOverrides
 						{
 							for ( int j = 0; j < vals.Length; j++ )
 							{
-								if ( ProcessField(go,vals[j],subFields,valueString) )
+								System.Object elem = vals.GetValue(j);
+								if ( ProcessField(go,elem,subFields,valueString) )
 								{
+									vals.SetValue(elem,j);
 									changed = true;
 								}
 							}
@@ -677,13 +681,15 @@ public class AssetOverrides
 							MethodInfo methodInfo = typeAssetOverride.GetMethod("ResizeArray").MakeGenericMethod(new Type[] { fi.FieldType.GetElementType( )} );
 							System.Object newVals = methodInfo.Invoke(null,BindingFlags.Static,null,new System.Object[] { vals, arrayIndex+1 },null);
 							fi.SetValue(component,newVals);
-							vals = (System.Object[])fi.GetValue(component);
+							vals = (System.Array)fi.GetValue(component);
 						}
 						
 						// If we have subfields then the value string is actually not a value string - it's the subfields and the array element needs processing!
 						if ( subFields.Length > 0 )
 						{
-							changed = ProcessField(go,vals[arrayIndex],subFields,valueString);
+							System.Object elem = vals.GetValue(arrayIndex);
+							changed = ProcessField(go,elem,subFields,valueString);
+							vals.SetValue(elem,arrayIndex);
 						}					
 					}
 				}
