@@ -71,7 +71,7 @@ public class AtlasManager : MonoBehaviour {
 			int numItemsPerAtlas = 0;
 			for (int i=0;i<numSources;i++)
 			{
-				if ( atlasMeList[i].enabled && atlasMeList[i].atlasType == (AtlasType)j )
+				if ( atlasMeList[i].enabled && atlasMeList[i].atlasType == (AtlasType)j && atlasMeList[i].GetTexture() != null )
 					numItemsPerAtlas++;
 			}
 			
@@ -85,9 +85,8 @@ public class AtlasManager : MonoBehaviour {
 					{
 						Texture texture2D = atlasMeList[i].GetTexture();
 						if (texture2D != null) {
-							// A null texture leaves its slot null while the entries after it shift
-							// forward. The rects then no longer line up with the sources counted
-							// at 1016.
+							// Sources without a texture are left out of the count, the packing
+							// and the rect assignment alike, so the rects line up with the sources.
 							texture[index] = (Texture2D)texture2D;
 							index++;
 						}
@@ -101,7 +100,7 @@ public class AtlasManager : MonoBehaviour {
 				int iii = 0;
 				for (int i=0;i<numSources;i++)
 				{
-					if ( atlasMeList[i].enabled && atlasMeList[i].atlasType == (AtlasType)j )
+					if ( atlasMeList[i].enabled && atlasMeList[i].atlasType == (AtlasType)j && atlasMeList[i].GetTexture() != null )
 					{
 						atlasMeList[i].SetAtlasMaterial(atlasMaterial[j],texturePositions[iii]);
 						iii++;
