@@ -21,7 +21,7 @@ public class AtlasMe : MonoBehaviour {
 	
 	private bool initialized = false;
 	
-	private bool copyMesh = false;
+	private bool copyMesh = true;
 	
 	// Use this for initialization
 	void Start () {
@@ -116,6 +116,8 @@ public class AtlasMe : MonoBehaviour {
 				{
 					return;
 				}
+				// Reset puts the original mesh back; the copy carries the atlas UVs.
+				skinnedMeshRenderer.sharedMesh = mesh;
 			}
 			
 			for (int i=0;i<uvLength;i++)
