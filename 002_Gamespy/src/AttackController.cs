@@ -239,6 +239,7 @@ public class AttackController : StateBehavior
 		if(newTarget == null)
 		{
 			target = null;
+			entityTarget = null;
 		}
 		else
 		{
@@ -280,7 +281,7 @@ public class AttackController : StateBehavior
 	
 	/// <summary>
 	/// Returns null once the target transform is cleared or destroyed, even though entityTarget is
-	/// kept.
+	/// kept for a destroyed target.
 	/// </summary>
 	public Entity GetEntityTarget()
 	{
