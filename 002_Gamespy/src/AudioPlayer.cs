@@ -170,8 +170,14 @@ public class AudioPlayer : SingletonMonoBehavior<AudioPlayer> {
 					}
 					else
 					{
+						// Start stinger if music was already silent
+						if( stingerObject.gameObject.active == false )
+						{
+							stingerObject.gameObject.active = true;
+							stingerObject.source[0].Play();
+						}
 						// Destroy stinger once played entirely
-						if( stingerObject.source[0].isPlaying == false )
+						else if( stingerObject.source[0].isPlaying == false )
 						{
 							Destroy( stingerObject.gameObject );
 							stingerObject = null;
@@ -216,7 +222,7 @@ public class AudioPlayer : SingletonMonoBehavior<AudioPlayer> {
 			if( stingerObject != null )
 			{
 				// Start stinger if it was blocked on music
-				if( stingerObject.gameObject.active == false && musicObject != null && musicObject.source[0].volume > 0.0f )
+				if( stingerObject.gameObject.active == false && music == true )
 				{
 					stingerObject.gameObject.active = true;
 					stingerObject.source[0].Play();
