@@ -171,9 +171,9 @@ public class BankPopup : MonoBehaviour
                 if (scAt < itemDataListAndroidSub.Count)
                 {
                     AddBankItemPanel(itemDataListAndroidSub[scAt++], col++);
-                    // If HC items finished before this subscription, the beginner pack goes right
-                    // after the sub so it is still added exactly once.
-                    if (hcAt == itemDataListAndroidHC.Count && GameApp.Instance.SpecialsManager.beginnersPackAvailable)
+                    // If HC items finished before the last subscription, the beginner pack goes right
+                    // after that sub so it is still added exactly once.
+                    if (hcAt >= itemDataListAndroidHC.Count && scAt == itemDataListAndroidSub.Count && GameApp.Instance.SpecialsManager.beginnersPackAvailable)
                     {
                         AddBeginnersPackItemPanel(col++);
                     }
