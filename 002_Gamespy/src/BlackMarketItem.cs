@@ -33,6 +33,8 @@ public class BlackMarketItem : MonoBehaviour
 
 	public Transform tutorialArrowPos ;
 	public float iconScale = 1f;
+	private Vector3 assetBundleIconBaseScale ;
+	private bool assetBundleIconBaseScaleSet = false ;
 	
 	private void Awake()
 	{
@@ -259,11 +261,16 @@ public class BlackMarketItem : MonoBehaviour
 			
 			assetBundleIconSprite.SetBundleDetails( targetItemData.iconBundleDetails ) ;
 			
-			// Multiplies the current scale, so each call with iconScale other than 1 scales the
-			// icon again; the sprite path resets size first with MakePixelPerfect.
+			// Multiplies the scale the icon had before the first call, so repeated calls do not
+			// compound; the sprite path resets size first with MakePixelPerfect.
 			if (iconScale != 1f)
 			{
-				var scale = assetBundleIconSprite.transform.localScale;
+				if (!assetBundleIconBaseScaleSet)
+				{
+					assetBundleIconBaseScale = assetBundleIconSprite.transform.localScale;
+					assetBundleIconBaseScaleSet = true;
+				}
+				var scale = assetBundleIconBaseScale;
 				scale.x *= iconScale;
 				scale.y *= iconScale;
 				assetBundleIconSprite.transform.localScale = scale;
