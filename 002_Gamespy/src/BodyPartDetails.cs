@@ -106,6 +106,7 @@ public class BodyPartDetails {
 	}
 	
 	public void SetPlaybackSpeed( float speed ) {
+		if (animation == null) return;
 		AnimationState animationState = animation[overrideAnimationName != null ? overrideAnimationName : animationName];
 		if (animationState != null) {
 			
@@ -113,12 +114,13 @@ public class BodyPartDetails {
 			if(overrideAnimationName == null || overridePlaybackTime == 0)
 			{
 				// A playbackSpeed of one means animate at the speed set by the state controller
-				animationState.speed = playbackSpeed == 1 ? speed : playbackSpeed * speed;
+				animationState.speed = (playbackSpeed == 1 ? speed : playbackSpeed * speed) * playBackDirection;
 			}
 		}
 	}
 	
 	public void SetLoopingMode(bool looping) {
+		if (animation == null) return;
 		AnimationState animationState = animation[overrideAnimationName != null ? overrideAnimationName : animationName];
 		
 		if (animationState != null) {
