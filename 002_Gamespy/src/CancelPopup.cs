@@ -36,6 +36,7 @@ public class CancelPopup : MonoBehaviour
 	public void Init(string message, OnCancelPressed cancelEvent, object userData)
 	{
 		messageLabel.text = message;
+		fired = false;
 		AssignPressDelegates(cancelEvent, userData);
 		control.DismissImmediate();
 	}
