@@ -111,7 +111,7 @@ public class CollectionCompletePopup : MonoBehaviour
 
 		// Before is the collected stat less queued bonuses; after adds this collection's value,
 		// e.g. 40 collected, 10 queued and a bonus of 5 shows 30 then 35.
-		float statBefore = profileManager.PlayerProfile.GetCollectedStat(mainStat) - ItemPopupsQueue.Instance.QueuedStat( mainStat );
+		float statBefore = profileManager.PlayerProfile.GetCollectedStat(mainStat) - (ItemPopupsQueue.Instance != null ? ItemPopupsQueue.Instance.QueuedStat( mainStat ) : 0f);
 		if(armorStatBeforeLabel != null)
 		{
 			armorStatBeforeLabel.text = string.Format(Localization.instance.Get("Stat_Format_" + mainStat), statBefore);
