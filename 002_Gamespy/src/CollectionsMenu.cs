@@ -63,6 +63,20 @@ public class CollectionsMenu : ShellMenu
 	void UpdatePage(CollectionsPageInfo page)
 	{
 		page.table.gameObject.BroadcastMessage("UpdateItem", SendMessageOptions.DontRequireReceiver);
+
+		if (page.progressLabel != null && itemDataManager != null && profileManager != null)
+		{
+			List<ItemData> items = itemDataManager.GetCategoryItems(page.category);
+			int collectedCount = 0;
+			foreach (ItemData item in items)
+			{
+				if (profileManager.PlayerProfile.ItemEverCollected(item))
+					collectedCount++;
+			}
+			page.progressLabel.text = string.Format(
+				Localization.instance.Get("Collections_Progress"),
+				collectedCount, items.Count);
+		}
 	}
 	
 	/// <summary>
