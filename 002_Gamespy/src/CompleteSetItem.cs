@@ -25,6 +25,12 @@ public class CompleteSetItem : MonoBehaviour
 		{
 			// Completion comes from the profile, not from the state of the item cells beside it.
 			collected = profileManager.PlayerProfile.CollectionComplete(targetCollection);
+			if (frameSprite != null)
+				frameSprite.enabled = true;
+			if (titleLabel != null)
+				titleLabel.enabled = true;
+			if (descriptionLabel != null)
+				descriptionLabel.enabled = true;
 		}
 		else
 		{
