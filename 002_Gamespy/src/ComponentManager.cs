@@ -180,9 +180,8 @@ public class ComponentManager<BehaviorType> : IEnumerable, IEnumerable<BehaviorT
 		bool success = true;
 		for(int i = 0; i < components.Length; i++)
 		{
-			// success ends false when any component was removed and true only when none were
-			// found, the reverse of what the name suggests.
-			if( RemoveComponent(components[i]) )
+			// success ends false when any component was not found in the pool.
+			if( !RemoveComponent(components[i]) )
 			{
 				success = false;
 			}
