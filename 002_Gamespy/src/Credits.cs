@@ -80,6 +80,7 @@ public class Credits : MonoBehaviour
 			if (pauseMenuControl.enabled)
 			{
 				pauseMenuControl.Dismiss();
+				Time.timeScale = 1;
 			}
 			else
 			{
