@@ -612,6 +612,7 @@ public class EntitySpawnManager : StateBehavior, IEnumerable
 
          // preserve as used in our own pool
          newData.Free = false;
+         newData.TimeOfLastSpawn = Time.time;
          activeObjectCount++;
          spawnedCount++;
 
