@@ -268,7 +268,12 @@ public class FriendBroListItem : BroListItem, BroStatusListener, ListSelectionLi
 			
 			// Drops the old avatar texture, so UpdateAvailabilityInfo builds one for the new
 			// profile.
-			GameObject.Destroy( gserveUserPic );
+			if( gserveUserPic != null )
+			{
+				if( gserveUserPic.material != null )
+					GameObject.Destroy( gserveUserPic.material );
+				GameObject.Destroy( gserveUserPic.gameObject );
+			}
 			gserveUserPic = null;
 			
 			SetAliasLabel(StringUtils.Truncate(remoteProfile.GetAlias(), 12));
@@ -391,8 +396,11 @@ public class FriendBroListItem : BroListItem, BroStatusListener, ListSelectionLi
 			UpdateAvailabilityInfo();
 		}
 
-		// canInvite is only ever set to true here. Loading a profile without invite rights does
-		// not turn it back off.
+		// canInvite is recomputed here for every profile. The button is hidden now and shown
+		// again on the next availability update if canInvite is set.
+		canInvite = false;
+		if (inviteBtn != null && inviteBtn.active)
+			inviteBtn.SetActiveRecursively(false);
 		if (inviteBtn != null && remoteProfile != null)
 		{
 			if (remoteProfile.IsFromSocialNetwork(GameApp.Instance.GServeManager.GetGameCenterNetworkId()))
@@ -628,9 +636,15 @@ public class FriendBroListItem : BroListItem, BroStatusListener, ListSelectionLi
 			{
 				if( gserveAliasLabel != null )
 				{
-					// The old texture widget is only disabled, not destroyed, so each rebuild adds
-					// another widget under the label's parent.
+					// The old texture widget is disabled and destroyed along with its material and
+					// texture before the new one is built.
 					gserveAliasLabel.enabled = false;
+					if( gserveAliasLabel.material != null )
+					{
+						GameObject.Destroy( gserveAliasLabel.material.mainTexture );
+						GameObject.Destroy( gserveAliasLabel.material );
+					}
+					GameObject.Destroy( gserveAliasLabel.gameObject );
 					gserveAliasLabel = null;
 				}
 				
