@@ -331,6 +331,7 @@ public class GServeGameCenter : GServeSocialNetwork
 
         if (friendCount == 0)
         {
+            SetState(GServeGameCenterState.LoggedIn);
             return;
         }
 
