@@ -293,6 +293,7 @@ public class GServeGameSpy : GServeSocialNetwork
         {
             if (list.Count == 0)
             {
+                SetState(GServeGameSpyState.LoggedIn);
                 return;
             }
             
@@ -305,11 +306,13 @@ public class GServeGameSpy : GServeSocialNetwork
             
             if(loadResult != WELBELIXServerObject.ErrorCode.Pending)
             {
+                SetState(GServeGameSpyState.LoggedIn);
             }
             
         }
         else
         {
+            SetState(GServeGameSpyState.LoggedIn);
         }
     }
     

@@ -175,6 +175,10 @@ public class SceneTests : World
 		// A GameSpy friend who plays the game on their own device, hired in Bro_Ace's place at the
 		// next start, whose login brings the friends: the server's avatar ids are 12 digits.
 		BefriendedBy("FriendOne", "Player");
+		// The friend approved is in the Brotherhood in the same run too, once the friends reload.
+		Engine.Run((int)(25 / Engine.FrameTime));
+		Press("BrotherhoodButtonPressed");
+		Assert.Contains(UnityEngine.Object.FindObjectsOfType<UILabel>(), label => label.text == "FriendOne");
 		Restart();
 		Press("BrotherhoodButtonPressed", "FriendOne/HirePressed");
 		long friend = GameApp.Instance.ProfileManager.AiProfile.GetAvatarId();
