@@ -827,6 +827,8 @@ public class GServeManager : MonoBehaviour, WELBELIXLocalUserDelegateInterface
                 EndResolvingAvatarConflict();
             }
 
+            conflictLocalUser = null;
+            conflictRemoteUser = null;
             conflictSnType = -1;
             SetState(GServeState.Normal);
             GameApp.Instance.Reboot(true);
