@@ -104,10 +104,9 @@ public class GameplayCameraManager : SingletonMonoBehavior<GameplayCameraManager
 			{
 				cameras[i].Initialize();
 
-				if(i != (int)activeCamera)
+				if(i != (int)activeCamera && cameras[i] != cameras[(int)activeCamera])
 				{
-					// A shared camera that fills the active slot too ends up hidden, depending on
-					// the order slots are visited.
+					// A shared camera that also fills the active slot stays visible.
 					cameras[i].gameObject.SetActive(false);
 				}
 			}
@@ -144,7 +143,7 @@ public class GameplayCameraManager : SingletonMonoBehavior<GameplayCameraManager
 				// over from its state.
 				newCamera.OnCameraChange(cameras[(int)activeCamera], newTarget, false);
 
-				if(cameraType != activeCamera)
+				if(cameraType != activeCamera && cameras[(int)activeCamera] != newCamera)
 				{
 					cameras[(int)activeCamera].gameObject.SetActive(false);
 				}
