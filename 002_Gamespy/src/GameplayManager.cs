@@ -812,7 +812,7 @@ public class GameplayManager : SingletonMonoBehavior<GameplayManager>
                 secondaryStr = primary;
             }
         }
-        else if (weap2 == null || weap1.GetStatValue("Power") >= weap2.GetStatValue("Power"))
+        else if (weap2 == null || (weap1 != null && weap1.GetStatValue("Power") >= weap2.GetStatValue("Power")))
         {
             eventStr = primary;
             secondaryStr = secondary;
