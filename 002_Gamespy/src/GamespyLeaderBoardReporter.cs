@@ -230,6 +230,8 @@ public class GamespyLeaderBoardReporter : MonoBehaviour
 					submitMatchDataState = gameSession.Submit(new List<GameSession.Key>(), players );
 					if (Time.timeScale != 0)
 						yield return new WaitForSeconds(0.1f);
+					else
+						yield return null;
 				}
 			}
 		}
