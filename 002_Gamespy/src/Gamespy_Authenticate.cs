@@ -144,7 +144,7 @@ public class Gamespy_Authenticate : MonoBehaviour
     public void Authenticate(LoginSuccessCallback onLoginSuccess)
     {
         int? value = onLoginSucessCallBacksHT[onLoginSuccess] as Nullable<int>;
-        if(value!=null && value.Value == 1)
+        if(value!=null && value.Value == 1 && auth_state != Authentication_State.Not_Authenticated && auth_state != Authentication_State.Error)
         {
             // we are already authenticatong with this callback
             return;
@@ -154,6 +154,10 @@ public class Gamespy_Authenticate : MonoBehaviour
             if(authenticationSuccess && account.Authenticate_ProfileId > 0)
             {
                 onLoginSuccess();
+            }
+            else
+            {
+                onLoginSucessCallBacksHT[onLoginSuccess] = 1;
             }
             return;
         }
@@ -166,7 +170,7 @@ public class Gamespy_Authenticate : MonoBehaviour
         StringBuilder nickbuilder = new StringBuilder();
         foreach (char c in PlayerEmail)
         {
-            int ch = Convert.ToInt16(c);
+            int ch = c;
             if ( nickbuilder.Length == 0 && (ch==64 || ch==43 || ch==35 || ch==58) )
             {
                 continue;
@@ -233,7 +237,7 @@ public class Gamespy_Authenticate : MonoBehaviour
         StringBuilder retVal = new StringBuilder();
         foreach (char c in nick)
         {
-            int ch = Convert.ToInt16(c);
+            int ch = c;
             //0-9,a-z,A-Z,_,- and . allowed in the nick
             if((ch>=48 && ch<=57) || ( ch>=65 && ch<=90 )||(ch>=97 && ch<=122) || ch==95 || ch==45 || ch == 46)
             {
@@ -383,6 +387,7 @@ public class Gamespy_Authenticate : MonoBehaviour
         {
             if(result!=GripNetwork.Result.Success)
             {
+                RecordError((int)result);
                 return;
             }
 
@@ -409,6 +414,7 @@ public class Gamespy_Authenticate : MonoBehaviour
             {
                 if (data.GetLength(1) != FieldCount)
                 {
+                    RecordError((int)result);
                     return;
                 }
                 int ownerid = data[0, 0].mInt.Value;
@@ -417,10 +423,12 @@ public class Gamespy_Authenticate : MonoBehaviour
 
                 if (ownerid != Gamespy_Account.Authenticate_ProfileId)
                 {
+                    RecordError((int)result);
                     return;
                 }
                 if (string.IsNullOrEmpty(same))
                 {
+                    RecordError((int)result);
                     return;
                 }
                 uniqueNick = same;
@@ -432,9 +440,20 @@ public class Gamespy_Authenticate : MonoBehaviour
             }
 
         }
+        else
+        {
+            RecordError((int)result);
+        }
     }
     private void OnRecordDeleted(GripNetwork.Result result, int recordid)
     {
+    }
+
+    private void RecordError(int code)
+    {
+        auth_error = Gamespy_ErrorHandler.ErrorType.AUTH_ERROR;
+        auth_state = Authentication_State.Error;
+        Gamespy_ErrorHandler.DoError("Record Error", auth_error, code, ErrorPopUpClosed);
     }
 
 	private void ErrorPopUpClosed(System.Object data)

@@ -208,7 +208,10 @@ public class SceneTests : World
 	{
 		Environment.SetEnvironmentVariable("DEVICE_ACCOUNT_EMAIL", "first@example.com");
 		Boot();
-		Press("Bro");
+		// A nick in letters that a GameSpy nick can't hold (Korean) is refused with the popup too.
+		Press("브로");
+		Assert.Equal("Gamespy_NickName_Already_InUse", PopupsQueueManager.Instance.GetActivePopup().GetComponent<YesNoPopup>().MessageLabel);
+		Press("YesPressed", "Bro");
 		Assert.Equal("Bro", Gamespy_Authenticate.UniqueNick);
 		GameApp.Instance.GServeManager.HandleApplicationQuit();
 		Engine.Reset();
