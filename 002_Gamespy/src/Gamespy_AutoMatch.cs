@@ -604,6 +604,8 @@ public class Gamespy_AutoMatch : MonoBehaviour
                 if (autoMatchState == AutoMatchState.AUTHORIZED)
                 {
                     autoMatchState = AutoMatchState.HOSTING_STARTED;
+                    serverStarted = false;
+                    serverInitialized = false;
                 }
 
                 if (autoMatchState == AutoMatchState.HOSTING_STARTED)
@@ -794,6 +796,10 @@ public class Gamespy_AutoMatch : MonoBehaviour
                 {
                     yield return new WaitForSeconds(0.1f);
                 }
+                else
+                {
+                    yield return null;
+                }
             }
 
             if (gameSession.Result == Result.NoError)
@@ -813,6 +819,10 @@ public class Gamespy_AutoMatch : MonoBehaviour
             if(Time.timeScale  != 0)
             {
                 yield return new WaitForSeconds(0.1f);
+            }
+            else
+            {
+                yield return null;
             }
         }
 
