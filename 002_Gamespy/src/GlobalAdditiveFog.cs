@@ -26,6 +26,8 @@ public class GlobalAdditiveFog : MonoBehaviour
                 Shader.DisableKeyword(FOG_TYPE_KEYWORDS[(int)m_Type]);
                 m_Type = value;
                 Shader.EnableKeyword(FOG_TYPE_KEYWORDS[(int)m_Type]);
+                UpdateFogParams();
+                UpdateFogColor();
             }
         }
     }
