@@ -514,8 +514,8 @@ public class Gun : AttackBehaviorInterface
     /// </summary>
     public void UnEquipAttachments()
     {
-        // Slots become null afterwards, so accessors that read attachments.Length throw until
-        // LoadAttachments runs again.
+        // Slots become null afterwards, so code that reads attachments without a null check throws
+        // until LoadAttachments runs again.
         if (attachments != null)
         {
             foreach (var item in attachments)
@@ -592,7 +592,7 @@ public class Gun : AttackBehaviorInterface
     {
         // Returns the full remaining lockout when activation succeeds, and 0 when the slot is
         // empty or still cooling down.
-        if ((int)slotIdx < attachments.Length && attachments[(int)slotIdx] != null)
+        if (attachments != null && (int)slotIdx < attachments.Length && attachments[(int)slotIdx] != null)
         {
             if (attachments[(int)slotIdx].Activate() == true)
             {
@@ -608,7 +608,7 @@ public class Gun : AttackBehaviorInterface
     /// </summary>
     public float GetGunAttachmentCoolDownRemaining(AttachmentIndexes slotIdx)
     {
-        if ((int)slotIdx < attachments.Length && attachments[(int)slotIdx] != null)
+        if (attachments != null && (int)slotIdx < attachments.Length && attachments[(int)slotIdx] != null)
         {
             return attachments[(int)slotIdx].CoolDownTime;
         }
@@ -621,7 +621,7 @@ public class Gun : AttackBehaviorInterface
     /// </summary>
     public float GetGunAttachmentCoolDown(AttachmentIndexes slotIdx)
     {
-        if ((int)slotIdx < attachments.Length && attachments[(int)slotIdx] != null)
+        if (attachments != null && (int)slotIdx < attachments.Length && attachments[(int)slotIdx] != null)
         {
             return attachments[(int)slotIdx].activationDuration + attachments[(int)slotIdx].coolDownTime;
         }
@@ -630,7 +630,7 @@ public class Gun : AttackBehaviorInterface
 
     public float GetGunAttachmentExclusiveDuration(AttachmentIndexes slotIdx)
     {
-        if ((int)slotIdx < attachments.Length && attachments[(int)slotIdx] != null)
+        if (attachments != null && (int)slotIdx < attachments.Length && attachments[(int)slotIdx] != null)
         {
             return attachments[(int)slotIdx].exclusiveDuration;
         }
@@ -639,7 +639,7 @@ public class Gun : AttackBehaviorInterface
 
     public string GetGunAttachmentName(AttachmentIndexes slotIdx)
     {
-        if ((int)slotIdx < attachments.Length && attachments[(int)slotIdx] != null)
+        if (attachments != null && (int)slotIdx < attachments.Length && attachments[(int)slotIdx] != null)
         {
             return attachments[(int)slotIdx].name;
         }
