@@ -48,8 +48,11 @@ public class GunAttachment : MonoBehaviour
         set
         {
             owner = value;
-            // Throws if the object has no AttackBehaviorInterface.
-            attackInterface.Owner = value;
+            // Skipped if the object has no AttackBehaviorInterface.
+            if (attackInterface != null)
+            {
+                attackInterface.Owner = value;
+            }
         }
         get { return owner; }
     }
