@@ -301,7 +301,7 @@ public class GunManager : AttackBehaviorInterface
 				return true;
 				
 			case GunManagerStateVariables.IdleWhenOverHeated:
-				numericValue = IdleWhenOverHeated ? 1 : 0;
+				numericValue = (OverHeated && IdleWhenOverHeated) ? 1 : 0;
 				return true;
 
 			default:
@@ -373,9 +373,9 @@ public class GunManager : AttackBehaviorInterface
 	public void Configure( InventoryManager inventory, List<InventoryItem> gunItems)
 	{
 		
-		// Counts every item passed in, including ones not equipped to the player. IsLoadComplete
+		// Counts the items equipped to the player, in the loop below. IsLoadComplete
 		// compares against this count.
-		numGunsToLoad = gunItems.Count;
+		numGunsToLoad = 0;
 		numGunsLoaded = 0;
 		
 		// Slots with no equipped item keep null details, and Load then unequips those slots.
@@ -391,6 +391,7 @@ public class GunManager : AttackBehaviorInterface
 		{
 			if( item.IsEquippedToPlayer() )
 			{
+				numGunsToLoad++;
 				// EquippedIndex must be below NumGuns, or the arrays indexed here throw.
 				int index = item.EquippedIndex;
 				gunInventoryItem[index] = item;
@@ -493,9 +494,9 @@ public class GunManager : AttackBehaviorInterface
 			{
 				SetGunVisibility( enabled );
 			}
-			// Only the current slot's gun is equipped. The other slot is equipped when it is
-			// switched to.
-			if( currentGunIndex == slotIdx )
+			// Only the gun in the current slot, which may be shared, is equipped. The other slot is
+			// equipped when it is switched to.
+			if( gun[currentGunIndex] == gun[slotIdx] )
 			{
 				Equip();
 			}
@@ -544,7 +545,7 @@ public class GunManager : AttackBehaviorInterface
 	
 	public float GetGunAttachmentExclusiveDuration(Gun.AttachmentIndexes slotIdx)
 	{
-		return gun[currentGunIndex].GetGunAttachmentExclusiveDuration(slotIdx);
+		return gun[currentGunIndex] != null ? gun[currentGunIndex].GetGunAttachmentExclusiveDuration(slotIdx) : 0f;
 	}
 	
 	public float ActivateGunAttachment(Gun.AttachmentIndexes slotIdx)
@@ -561,9 +562,9 @@ public class GunManager : AttackBehaviorInterface
 	
 	public bool CanActivateGunAttachment(Gun.AttachmentIndexes slotIdx)
 	{
-		// No null check on the current gun. Attachments cannot be fired during a switch, and a
+		// Attachments cannot be fired with the current slot empty or during a switch, and a
 		// cooldown must be exactly 0 before one can fire again.
-		return enabled && !switchingGun && gun[currentGunIndex].GetGunAttachmentCoolDownRemaining(slotIdx) == 0;
+		return enabled && !switchingGun && gun[currentGunIndex] != null && gun[currentGunIndex].GetGunAttachmentCoolDownRemaining(slotIdx) == 0;
 	}
 	
 	public void SetInitialGunIndex(int index)
@@ -703,10 +704,19 @@ public class GunManager : AttackBehaviorInterface
 	{
 		if( gun[currentGunIndex] == null ) return;
 		
+		int dataIndex = currentGunIndex;
+		for( int i = 0; i < gun.Length && !SlotHasOwnConfig( dataIndex ); ++i )
+		{
+			if( gun[i] == gun[currentGunIndex] && SlotHasOwnConfig( i ) )
+			{
+				dataIndex = i;
+			}
+		}
+		
 		LevelController levelController = gun[currentGunIndex].GetComponent<LevelController>();
 		if(levelController)
 		{
-			levelController.level = gunLevel[currentGunIndex];
+			levelController.level = gunLevel[dataIndex];
 			levelController.ApplyLevel();
 		}
 		
@@ -719,17 +729,17 @@ public class GunManager : AttackBehaviorInterface
 				LevelController attachmentLevelController = attachment.GetComponent<LevelController>();
 				// The bounds check keeps this safe when a gun has more attachments than there are
 				// recorded levels, which can be as few as none before Configure runs.
-				if(attachmentLevelController != null && i < attachmentLevel[currentGunIndex].Length) {
-					attachmentLevelController.level = attachmentLevel[currentGunIndex][i];
+				if(attachmentLevelController != null && i < attachmentLevel[dataIndex].Length) {
+					attachmentLevelController.level = attachmentLevel[dataIndex][i];
 				}
 			}
 		}
 
 		gun[currentGunIndex].Owner = Owner;
 		
-		if(gunInventoryItem[currentGunIndex] != null) 
+		if(gunInventoryItem[dataIndex] != null) 
 		{
-			gun[currentGunIndex].ShieldRingLayer = (ShieldRingLayerType)gunInventoryItem[currentGunIndex].shieldColor;
+			gun[currentGunIndex].ShieldRingLayer = (ShieldRingLayerType)gunInventoryItem[dataIndex].shieldColor;
 		}
 
 		if( ownerSM != null )
@@ -762,6 +772,11 @@ public class GunManager : AttackBehaviorInterface
 			gunPlayerSpeedModification.persistentModifications[0].modification = gun[currentGunIndex].playerSpeedModifier;
 			modAggregator.ApplyPerformanceModification( gunPlayerSpeedModification );
 		}
+	}
+	
+	private bool SlotHasOwnConfig( int index )
+	{
+		return gunBundleDetails[index].gunBundleDetails != null && gunBundleDetails[index].gunBundleDetails.IsValid();
 	}
 	
 	public void SetHarmless(bool harmless)
