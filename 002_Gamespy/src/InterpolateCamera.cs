@@ -111,16 +111,16 @@ public class InterpolateCamera : MonoBehaviour
 			return;
 		}
 
-		float t = 0;
-		if(duration > 0.0f)
+		float t = 1.0f;
+		if(duration > 0.0f || transitionCamera)
 		{
 			time += Time.deltaTime;
-			t = time / duration;
+			t = duration > 0.0f ? time / duration : 1.0f;
 			
 			if(t > 1.0f)
 			{
 				t = 1.0f;
-				// Zeroing duration stops later Updates, so the handover below runs once.
+				// Zeroing duration, with the temporary camera destroyed below, stops later Updates, so the handover below runs once.
 				duration = 0;
 			}
 
