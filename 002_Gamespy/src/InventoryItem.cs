@@ -477,7 +477,7 @@ public class InventoryItem
 			}
 			
 			// validate that the upgraded level stays within the level data values
-			if (nextLevel + 1 >= thisItemData.levelData[i].fieldValue.Length)
+			if (nextLevel >= thisItemData.levelData[i].fieldValue.Length)
 			{
 				return false;
 			}

@@ -105,6 +105,12 @@ public class SceneTests : World
 		player = Restart();
 		Assert.Equal(1, player.Inventory.GetItem("GUN_rifle_005").level);
 		Assert.Equal(100, player.PlayerData.GetSoftCurrency());
+
+		// The next upgrade reaches the gun's last level.
+		player.PlayerData.AddSoftCurrency(400, "mission reward");
+		Press("ArmoryButtonPressed", "PrimaryGunSelected", "UpgradeWeaponPressed", "UpgradePowerPressed");
+		Assert.Equal(2, player.Inventory.GetItem("GUN_rifle_005").level);
+		Assert.Equal(100, player.PlayerData.GetSoftCurrency());
 	}
 
 	[Fact]
