@@ -59,7 +59,7 @@ public class LaserDamageBehavior : AttackBehaviorInterface {
 			
 			lineRendererInstance = loadedObject.GetComponent<LineRenderer>();
 			lineRendererInstance.useWorldSpace = true;
-			lineRendererInstance.enabled = false;
+			lineRendererInstance.enabled = attacking;
 			
 			lineMaterial = lineRendererInstance.material;
 			
@@ -70,7 +70,7 @@ public class LaserDamageBehavior : AttackBehaviorInterface {
 
         if (impactEffect != null) {
             impactEffectInstance = SingletonMonoBehavior<Loader>.Instance.InstantiateObject(impactEffect) as GameObject;
-            impactEffectInstance.active = false;
+            impactEffectInstance.active = attacking;
 
             impactEffectInstance.transform.parent = transform;
         }
