@@ -129,6 +129,10 @@ public class LoadingScreen : MonoBehaviour
                     initiatedLoading = true;
                     Application.LoadLevel(loadingScene);
                 }
+                else if (Application.loadedLevelName == loadingScene)
+                {
+                    initiatedLoading = true;
+                }
             }
             else
             {
