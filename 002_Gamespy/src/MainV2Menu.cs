@@ -228,7 +228,7 @@ public class MainV2Menu : ShellMenu
 			List<Gamespy_Friend> friends = Gamespy_FriendManager.Instance.GetPendingFriends();
 			// Only the first pending request is prompted. It must be removed from the pending list
 			// in the answer handlers, or it is prompted again on a later frame.
-			if (friends != null && friends.Count > 0 && !Gamespy_FriendManager.Instance.IsBusy(null))
+			if (popupsManager != null && friends != null && friends.Count > 0 && !Gamespy_FriendManager.Instance.IsBusy(null))
 			{
 				Gamespy_Friend friend = friends[0];
 				string nickname = friend.uniqueNick;
@@ -250,10 +250,10 @@ public class MainV2Menu : ShellMenu
 			featuredItemIcon.spriteName = spriteName;
 			
 			// Scale is taken after MakePixelPerfect, so the icon ends at 75% of its pixel-perfect
-			// size. For example, 64x64 becomes 48x48 when the parent scale is 1. lossyScale is
-			// world scale, which is written back as local scale.
+			// size. For example, 64x64 becomes 48x48 when the parent scale is 1. The local
+			// scale is read and written back as local scale.
 			featuredItemIcon.MakePixelPerfect();
-			Vector3 newScale = featuredItemIcon.gameObject.transform.lossyScale;
+			Vector3 newScale = featuredItemIcon.gameObject.transform.localScale;
 			newScale.x *= 0.75f;
 			newScale.y *= 0.75f;
 			featuredItemIcon.gameObject.transform.localScale = newScale;
