@@ -77,6 +77,8 @@ public class MeleeAttackBehavior : AttackBehaviorInterface
 	public override void StartAttacking ()
 	{
 		if(!attacking) {
+			attacking = true;
+			attackSucceeded = false;
             meleeCollider.Active = true;
             // Re-enables every collider object, since each one that hit something was switched off
             // in OnSimpleCollision.
