@@ -33,9 +33,9 @@ public class MeteorShadow : Shadow
             shadow.transform.rotation = staticRot;
 
             // Height & scale
-            float curHeight = meteor.transform.position.y - staticPos.y;
+            float curHeight = meteor ? meteor.transform.position.y - staticPos.y : 0.0f;
             // Run impact test
-            if (curHeight < 1.0f)
+            if (meteor && curHeight < 1.0f)
             {
                 meteor.OnImpact();
             }
