@@ -206,13 +206,17 @@ public class MissionProgressManager
 			List<int> destroyedSaveableIds = new List<int>();
 			long destroyedSaveablesCount = GServeUtil.GetIntegerAttributeValue( user, ATTR_DESTROYED_SAVEABLES_COUNT, GServeUtil.COLLECTION_MISSION_PROGRESS, 0, ref error );
 			
-			// Ids read here are only applied to the scene; they are not copied into
-			// destroyedSaveables, so a later save lists only objects destroyed after this load.
+			// Ids read here are applied to the scene and also copied into destroyedSaveables,
+			// so a later save keeps listing them along with objects destroyed after this load.
 			destroyedSaveableIds.Clear();
 			for ( int i = 0; i < destroyedSaveablesCount; ++i )
 			{
 				long saveableId = GServeUtil.GetIntegerAttributeValue( user, ATTR_DESTROYED_SAVEABLE_ID + i.ToString(), GServeUtil.COLLECTION_MISSION_PROGRESS, 0, ref error );
 				destroyedSaveableIds.Add( (int)saveableId );
+				if ( !destroyedSaveables.Contains( (int)saveableId ) )
+				{
+					destroyedSaveables.Add( (int)saveableId );
+				}
 			}
 
 			foreach ( int destroyedId in destroyedSaveableIds )
