@@ -112,11 +112,14 @@ public class MissionScoreManager
         // Update time based streak
         if (currentStreak > 0)
         {
-            // A streak runs out once more than streakBreakTimeSec has passed since the last kill.
-            // Here only the count resets; currentStreakScore is left as it is.
+            // A streak runs out once more than streakBreakTimeSec has passed since the last kill;
+            // it then ends as on a hit: its bonus is added and kept for LastStreakBonus.
             if (previousKillTime + streakBreakTimeSec < Time.time)
             {
                 currentStreak = 0;
+                missionScore += currentStreakScore;
+                lastStreakScore = currentStreakScore;
+                currentStreakScore = 0;
                 UpdateStreakMultiplier();
             }
         }
@@ -165,9 +168,10 @@ public class MissionScoreManager
                 killer == SingletonClass<EntityManager>.Instance.Player.Parent)
             {
                 // Multiplier is read before currentStreak++, so the streak as it stood before this
-                // kill applies. Example: victim score 100 with streak 3 adds 300 to missionScore,
-                // 100 to the no-streak score and 200 to currentStreakScore.
-                missionScore += (int)(victim.score * Multiplier);
+                // kill applies. Example: victim score 100 with streak 3 adds 100 to missionScore
+                // and the no-streak score and 200 to currentStreakScore, which is added to
+                // missionScore when the streak ends.
+                missionScore += (int)victim.score;
                 missionScoreNoStreak += (int)victim.score;
                 currentStreakScore += (int)(victim.score * (Multiplier - 1));
                 currentStreak++;
