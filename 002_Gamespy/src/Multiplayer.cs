@@ -1152,9 +1152,12 @@ public class Multiplayer : SingletonMonoBehavior<Multiplayer>
 	public void SendPacket(uint channel, uint type, byte[] data, bool reliable)
 	{
 		SendPacket(channel, type, timeStamp, data, reliable);
-		// Any outgoing packet counts as a heartbeat and postpones the next one by a full period.
+		// Only an outgoing heartbeat postpones the next one by a full period.
 		// During gameplay, though, this overload stamps the packet with timeStamp.
-		heartBeatTimer = heartBeatPeriod;
+		if (channel == (uint) PacketChannel.ADMIN && type == (uint) PacketType.HEART_BEAT)
+		{
+			heartBeatTimer = heartBeatPeriod;
+		}
 	}
 
 	/// <summary>
