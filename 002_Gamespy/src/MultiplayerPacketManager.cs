@@ -197,9 +197,11 @@ public class MultiplayerPacketManager : SingletonMonoBehavior<MultiplayerPacketM
 							if(subSubSequence != null) {
 								for(int n = 0; n < subSubSequence.spawnObjectsData.Length; n++) {
 									ProximitySpawnManager proximitySpawn = subSubSequence.spawnObjectsData[n].manager as ProximitySpawnManager;
-									proximitySpawner.Add(proximitySpawn);
-									proximitySpawn.id = id;
-									id++;
+									if(proximitySpawn != null) {
+										proximitySpawner.Add(proximitySpawn);
+										proximitySpawn.id = id;
+										id++;
+									}
 								}
 							}
 						}
