@@ -77,7 +77,7 @@ public class NickNamePopUp : MonoBehaviour
         float scaleX = (Screen.width / 800f);
         float scaleY = (Screen.height / 480f);
 
-        // An empty nickname skips drawing the field entirely, so clearing it all hides the input.
+        // An empty nickname skips the filtering; the field is always drawn.
         if (!string.IsNullOrEmpty(textFieldNickName))
         {
             // Remove Space Character
@@ -89,7 +89,7 @@ public class NickNamePopUp : MonoBehaviour
                 // Only printable ASCII 0x20 to 0x7E is kept, except backslash and comma; '#', '+'
                 // and ':' are dropped only as the first kept character; '@' is dropped while
                 // limitInput is on.
-                int k = System.Convert.ToInt16(c);
+                int k = (int)c;
 
                 // '#', '+', ':' does not allow to use for first character.
                 if (sb.Length == 0 && (k == 0x2B || k == 0x23 || k == 0x3A))
@@ -110,11 +110,11 @@ public class NickNamePopUp : MonoBehaviour
             // Over 15 characters is cut to 14, e.g. a 16-character name becomes 14 characters.
             if ((textFieldNickName.Length > 15) && limitInput)
                 textFieldNickName = textFieldNickName.Substring(0, 14);
-
-            // Centered box 400x120 in design units, top edge 60 units above screen center.
-            textFieldNickName = GUI.TextField(new Rect(
-                    Screen.width / 2 - 400.0f * scaleX / 2, Screen.height / 2 - 60.0f * scaleY, 400.0f * scaleX, 120f * scaleY), textFieldNickName);
         }
+
+        // Centered box 400x120 in design units, top edge 60 units above screen center.
+        textFieldNickName = GUI.TextField(new Rect(
+                Screen.width / 2 - 400.0f * scaleX / 2, Screen.height / 2 - 60.0f * scaleY, 400.0f * scaleX, 120f * scaleY), textFieldNickName);
     }
     #endregion
 
