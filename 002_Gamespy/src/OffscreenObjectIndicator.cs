@@ -192,7 +192,8 @@ public class OffscreenObjectIndicator : MonoBehaviour
 		Camera cam = GameplayManager.Instance.MainCamera.CameraComponent;
 		if (cam != null)
 		{
-			// Flashing only changes sprite colors at the moment the flicker phase flips; with
+			// Flashing changes sprite colors at the moment the flicker phase flips and restores them
+			// when the timer runs out; with
 			// flickerRate 0.1 the phase flips every 0.1 seconds, giving a 0.2 second cycle.
 			if (flashTimer > 0f)
 			{
@@ -238,6 +239,17 @@ public class OffscreenObjectIndicator : MonoBehaviour
 						}
 					}
 				}
+				else
+				{
+					if (activeArrow >= 0)
+					{
+						arrowSprite[activeArrow].color = initialArrowColor[activeArrow];
+					}
+					if (activeIcon >= 0)
+					{
+						iconSprite[activeIcon].color = initialIconColor[activeIcon];
+					}
+				}
 			}
 
 			// Screen centre in pixel-perfect units; arrow direction and curve positions are
@@ -250,8 +262,8 @@ public class OffscreenObjectIndicator : MonoBehaviour
 			{
 				// A point behind the camera projects mirrored, so flipping x and y makes the arrow
 				// point toward the side the object really lies on.
-				fromCam.x *= -1;
-				fromCam.y *= -1;
+				fromCam.x = 1f - fromCam.x;
+				fromCam.y = 1f - fromCam.y;
 			}
 			
 			fromCam.x *= PixelPerfectCamera.width;
