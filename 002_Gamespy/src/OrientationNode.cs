@@ -127,7 +127,7 @@ public class OrientationNode : MonoBehaviour {
 	public void SetInitialForward() {
 		// With a parent, stores the offset from the parent's forward so the rest direction follows
 		// the parent as it turns.
-		initialForward = (objectToOrient.parent != null) ? objectToOrient.parent.forward - objectToOrient.forward : objectToOrient.forward;
+		initialForward = (objectToOrient.parent != null) ? objectToOrient.forward - objectToOrient.parent.forward : objectToOrient.forward;
 	}
 	
 	Vector3 GetInitialForward() {
