@@ -114,9 +114,8 @@ public class PlaneCollisionObject : SimpleCollisionObject
 	{
 		Quaternion rotation = GetRotation(owner);
 		
-		// Uses up, but UpdatePointsAndNormal stores forward as the normal, so this value can
-		// differ from Normal.
-		return rotation * Vector3.up;
+		// Uses forward, matching the normal stored by UpdatePointsAndNormal.
+		return rotation * Vector3.forward;
 	}
 
 	/// <summary>
