@@ -262,6 +262,7 @@ public class PlanetDataManager : SingletonClass<PlanetDataManager>
                 // Pending loads are cancelled before the arrays their callbacks write into are
                 // cleared.
                 SingletonMonoBehavior<Loader>.Instance.Cancel(pData.OnLoadComplete);
+                pData.loadCount = 0;
             }
             pData.Reset();
         }
