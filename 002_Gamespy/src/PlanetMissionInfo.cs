@@ -99,6 +99,9 @@ public class PlanetMissionInfo : MonoBehaviour {
                 AJavaTools.UI.StartIndeterminateProgress(17);
                 return;
             }
+            // Already signed in: go on as the sign-in's callback does.
+            OnLoginSuccess();
+            return;
         }
 
         if (SingletonMonoBehavior<AudioPlayer>.Instance != null)
