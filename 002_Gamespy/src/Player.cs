@@ -132,8 +132,8 @@ public class Player : Actor
 		
 		// find / init guns
 		gunManager = GetComponent<GunManager>();
-        // Missing GunManager is allowed here, but SwitchWeapon, ActivateGunAttachment and the
-        // attachment getters still use gunManager directly.
+        // Missing GunManager is allowed here; SwitchWeapon and the fire buttons then do nothing,
+        // but ActivateGunAttachment and the attachment getters still use gunManager directly.
         if (gunManager == null)
         {
             // soft error, no guns is ok for bro.
@@ -482,7 +482,7 @@ public class Player : Actor
 				{
                     // if our celebration behavior exists and is
                     // currently active, we are showing our victory animation.
-                    if (celebration == null || !celebration.Active)
+                    if (gunManager != null && (celebration == null || !celebration.Active))
                     {
                         // Assumes ShootButton0 to ShootButton3 are consecutive enum values, so
                         // button N maps to attachment slot N (0 to 3).
@@ -506,6 +506,11 @@ public class Player : Actor
 	/// </summary>
 	public bool SwitchWeapon()
     {		
+		if (gunManager == null)
+		{
+			return false;
+		}
+		
 		// A dead player cannot switch, but the profile is still updated with the current index.
 		bool retVal = !IsDead ? gunManager.SwitchGun() : false;
 		
@@ -556,7 +561,7 @@ public class Player : Actor
 					gun = profileManager.PlayerProfile.Inventory.GetEquippedItemOnPlayerAtIndex("GUNS", 0);
 				}
 			}						
-			InventoryItem attachment = gun.GetEquippedItemAtIndex((int)slot);
+			InventoryItem attachment = (gun != null) ? gun.GetEquippedItemAtIndex((int)slot) : null;
 			// Slots with no equipped attachment are logged as "Unknown".
 			string attachmentString = (attachment != null) ? attachment.ItemData.itemName : "Unknown";
 			AnalyticsWrapper.LogEvent("MOD_USED", "GAMEPLAY_MOD", attachmentString, string.Empty, SingletonClass<GameSettings>.Instance.GetProgressId(), 0);
