@@ -969,7 +969,10 @@ public class ProfileManager
         {
             List<ItemData> itemsUpForGrabsList = itemDataManager.GetCategoryItems( category );
 
-            // No check for an empty category here, so an empty list makes the indexing fail.
+            // An empty category adds nothing to the bundle.
+            if ( itemsUpForGrabsList.Count == 0 )
+                continue;
+
             int itemPosition = UnityEngine.Random.Range( 0, itemsUpForGrabsList.Count );
             ItemData itemFound = itemsUpForGrabsList[itemPosition];
 
