@@ -82,7 +82,7 @@ public class ProximitySpawnManager : MissionSpawnManager
 						// distance to the player may fall outside the min to max band.
 						spawnLocation = navHit.position;
 
-						if (!isFlying && !NavMesh.CalculatePath(spawnLocation, ((Component)player[targetIndex]).transform.position, navMask, path))
+						if (!isFlying && (!NavMesh.CalculatePath(spawnLocation, ((Component)player[targetIndex]).transform.position, navMask, path) || path.status != NavMeshPathStatus.PathComplete))
 						{
 							validPoint = false;
 						}
