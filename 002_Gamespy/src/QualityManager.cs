@@ -317,6 +317,8 @@ public class QualityManager : SingletonClass<QualityManager>
 		string path = string.Empty;
 		// A null folder adds nothing to the path, e.g. "Texture/LowRes/" + name.
 		string subFolder = folder != null ? folder + "/" : null;
+		if( material.mainTexture == null )
+			return;
 
 		//Path.
 		if( switchQuality == Quality.LOW_RES )
