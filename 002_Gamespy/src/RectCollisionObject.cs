@@ -122,13 +122,12 @@ public class RectCollisionObject : SimpleCollisionObject
 	/// <param name="rect">Rect.</param>
 	public bool OverlapTest(RectCollisionObject rect)
 	{
-		// Compares center distance with full extents, not half extents, so this box test is twice
-		// as loose per axis as Min and Max.
+		// Compares center distance with half the summed extents, matching Min and Max per axis.
 		Vector3 direction = rect.center - center;
 		return 
-			Mathf.Abs(direction.x) <= (extentScaled.x + rect.extentScaled.x) &&
-			Mathf.Abs(direction.y) <= (extentScaled.y + rect.extentScaled.y) &&
-			Mathf.Abs(direction.z) <= (extentScaled.z + rect.extentScaled.z);
+			Mathf.Abs(direction.x) <= (extentScaled.x + rect.extentScaled.x)/2.0f &&
+			Mathf.Abs(direction.y) <= (extentScaled.y + rect.extentScaled.y)/2.0f &&
+			Mathf.Abs(direction.z) <= (extentScaled.z + rect.extentScaled.z)/2.0f;
 	}
 
 	/// <summary>
