@@ -354,6 +354,10 @@ using System;
 		}
 		
 		collisionCount = 0;
+		if (testAgainstEnvironment && collisionCount < SimpleCollision.simultaneousCollisionsMax)
+		{
+			TestEnvironmentCollision();
+		}
 		if (testAgainstObjects && collidersToTest != null && collisionCount < SimpleCollision.simultaneousCollisionsMax)
 		{
 			TestObjectCollision();
