@@ -129,9 +129,9 @@ public static class SimpleCollision
 	public static bool QuadraticFormula(float a, float b, float c, ref float r1, ref float r2)
 	{
 		float d = b*b - 4.0f * (a*c);
-		// Rejects a near-zero discriminant as well as any above 1, so tangent touches and large
-		// discriminants both report no roots.
-		if (d < 0.000001f || d > 1.0f) return false;
+		// Rejects a clearly negative discriminant; a tiny negative one from rounding is clamped
+		// to zero so tangent touches still report a root.
+		if (d < -0.000001f) return false;
 		else if (d < 0.0f) d = 0.0f;
 
 		float sqrtd = Mathf.Sqrt(d);
@@ -184,7 +184,7 @@ public static class SimpleCollision
 			if (collision0 > 0) // Careful of behind ray cast. 
 			{
 				// cool way to be sure current collision is done at end of frame movement.
-				if (collision0*collision0 > P0.sqrMagnitude) // Out of bounds of last frame movement
+				if (collision0 > 1.0f) // Out of bounds of last frame movement
 				{
 					return false;
 				}
@@ -244,7 +244,7 @@ public static class SimpleCollision
 			if (collision0 > 0) // Careful of behind ray cast. 
 			{
 				// cool way to be sure current collision is done at end of frame movement.
-				if (collision0*collision0 > P0.sqrMagnitude) // Out of bounds of last frame movement
+				if (collision0 > 1.0f) // Out of bounds of last frame movement
 				{
 					return false;
 				}
