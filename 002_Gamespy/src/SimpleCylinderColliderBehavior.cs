@@ -120,14 +120,14 @@ public class SimpleCylinderColliderBehavior : SimpleColliderBehavior
             cc.RayCastHit = SimpleCollision.CircleLine(cc, ray.origin, ray.origin + delta, ref rayCollisionU0, ref rayCollisionU1);
             if (cc.RayCastHit) {
                 Vector3 start = ray.origin + delta * rayCollisionU0;
-                Vector3 end = ray.origin + delta * rayCollisionU1;
-                // A hit counts when either end of the circle crossing lies within half the height
-                // of the centre.
-                if (SimpleCollision.BoundsCheck(start.y, cc.Center.y, cc.Height / 2) || SimpleCollision.BoundsCheck(end.y, cc.Center.y, cc.Height / 2)) {
-                    // The comparison uses the fraction d, while the stored distance is d * length.
+                Vector3 end = ray.origin + delta * Mathf.Min(rayCollisionU1, 1f);
+                // A hit counts when the vertical span of the circle crossing overlaps half the
+                // height around the centre.
+                if (Mathf.Min(start.y, end.y) <= cc.Center.y + cc.Height / 2 && Mathf.Max(start.y, end.y) >= cc.Center.y - cc.Height / 2) {
+                    // The comparison and the stored distance both use d * length.
                     // Length 10 and d 0.3 store 3.
                     d = Mathf.Min(rayCollisionU0, rayCollisionU1);
-                    if (d < distance) {
+                    if (d * length < distance) {
                         distance = d * length;
                         result = true;
                         rayCastHitCount++;
