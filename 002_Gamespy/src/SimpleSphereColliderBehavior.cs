@@ -96,9 +96,10 @@ public class SimpleSphereColliderBehavior : SimpleColliderBehavior
 					// starting position itself is never tested.
 					div = (float)(s + 1) / invSteps;
 					center = Vector3.Lerp(sphereObj.CenterLast, sphereObj.Center, div);
-					hit = TestEnvironmentCollision(center, sphereObj.Radius, ref impact);
-					if(hit)
+					bool sampleHit = TestEnvironmentCollision(center, sphereObj.Radius, ref impact);
+					if(sampleHit)
 					{
+						hit = true;
 						// collisionCount is not checked against the list size here, unlike in
 						// TestObjectCollision.
 						collisionList[collisionCount].gameObject = SingletonClass<EnvironmentManager>.Instance.GetHeightObject(center);
@@ -114,8 +115,7 @@ public class SimpleSphereColliderBehavior : SimpleColliderBehavior
 		
 		}
 		
-		// Returns only the result of the last tested sample, so an earlier sphere's hit can be
-		// reported as false while collisionCount still grew.
+		// Returns true if any sphere recorded a hit.
 		return hit;
 	}
 	
@@ -185,7 +185,7 @@ public class SimpleSphereColliderBehavior : SimpleColliderBehavior
 	}
 	
 	/// <summary>
-	/// distance is read as a fraction of length for the comparison but written back in world units,
+	/// distance is compared and written back in world units,
 	/// so callers pass in the current nearest distance.
 	/// </summary>
 	public override bool TestAgainstRay(Ray ray, float length, ref float distance)
@@ -210,7 +210,7 @@ public class SimpleSphereColliderBehavior : SimpleColliderBehavior
 				//has an intersect - use smaller
 				t = Mathf.Min(tEnter, tExit);
 				
-				if(t < distance)
+				if(t * length < distance)
 				{
 					distance = t*length;
 					hit = true;
