@@ -151,6 +151,7 @@ public class SpawnSequenceManager : MissionStartupObjectInterface
     void InitSpawn()
     {
         DeactivateChildren();
+        activated = true;
 
         if (spawnObjectsData.Length == 0)
         {
@@ -176,10 +177,30 @@ public class SpawnSequenceManager : MissionStartupObjectInterface
         }
         else if (spawnMode == SpawnTiming.Random)
         {
-            // Random mode does not honour skip. A skipped entry can still be picked and activated.
-            currentSpawnIndex = Random.Range(0, spawnObjectsData.Length);
+            // Pick one of the entries not marked skip.
+            int candidates = 0;
+            foreach (SpawnSequenceObjectData spawnData in spawnObjectsData)
+            {
+                if (!spawnData.skip)
+                {
+                    candidates++;
+                }
+            }
 
-            Activate(spawnObjectsData[currentSpawnIndex]);
+            if (candidates == 0)
+            {
+                Finish();
+            }
+            else
+            {
+                int pick = Random.Range(0, candidates);
+                currentSpawnIndex = 0;
+                while (spawnObjectsData[currentSpawnIndex].skip || pick-- > 0)
+                {
+                    currentSpawnIndex++;
+                }
+                Activate(spawnObjectsData[currentSpawnIndex]);
+            }
         }
         else if (spawnMode == SpawnTiming.Looping)
         {
@@ -220,9 +241,6 @@ public class SpawnSequenceManager : MissionStartupObjectInterface
             }
         }
 
-        // Set even when Finish ran above. Finish then leaves activated true, though the object is
-        // already inactive.
-        activated = true;
     }
 
     void Update()
@@ -235,6 +253,10 @@ public class SpawnSequenceManager : MissionStartupObjectInterface
         if (!activated)
         {
             InitSpawn();
+            if (!activated)
+            {
+                return;
+            }
         }
 
         if (spawnMode == SpawnTiming.Serial || spawnMode == SpawnTiming.Looping)
