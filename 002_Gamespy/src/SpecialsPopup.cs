@@ -156,9 +156,9 @@ public class SpecialsPopup : MonoBehaviour
     {
         if (item != null)
         {
-            // Starts from lossyScale, the world scale, and writes it as local scale; x and y are
+            // Starts from localScale and writes it back as local scale; x and y are
             // multiplied, z is kept.
-            Vector3 scale = item.itemIcon.gameObject.transform.lossyScale;
+            Vector3 scale = item.itemIcon.gameObject.transform.localScale;
             scale.x *= scaleFactor;
             scale.y *= scaleFactor;
             item.itemIcon.gameObject.transform.localScale = scale;
