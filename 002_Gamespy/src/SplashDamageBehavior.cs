@@ -38,7 +38,7 @@ using UnityEngine;
  
      void Start()
      {
-         damageTimer = duration;
+         damageTimer = attackOnEnable ? duration : 0;
          if (node == null) {
              node = transform;
          }
@@ -50,7 +50,7 @@ using UnityEngine;
  
      void OnEnable()
      {
-         damageTimer = duration;
+         damageTimer = 0;
          if (node == null) {
              node = transform;
          }
