@@ -409,7 +409,8 @@ public class StateLogicTransition
         destinationStates.RemoveAt(index);
     }
     /// <summary>
-    /// Returns null when there are no destinations. With several, it walks them in a cycle and
+    /// Returns null when there are no destinations, or when there are several and none has a
+    /// probability above zero. With several, it walks them in a cycle and
     /// stops at the first one whose probability is at least a random draw in [0,1]. Earlier entries
     /// therefore win more often than their probability alone suggests, and one with probability 1
     /// always stops the walk.
@@ -422,7 +423,7 @@ public class StateLogicTransition
         {
             newState = destinationStates[0].state;
         }
-        else if (destinationStates.Count > 1)
+        else if (destinationStates.Count > 1 && destinationStates.Exists(d => d.stateProbability > 0f))
         {
             int stateIndex = 0;
             while (newState == null)
