@@ -88,7 +88,7 @@ public class StateMachineBodyPartDetails
                         animState.speed = (playbackReversed ? -1f : 1f);
                     }
                 }
-                else animState.speed = playbackSpeed;
+                else animState.speed = playbackSpeed * (playbackReversed ? -1f : 1f);
 
                 animState.wrapMode = loop ? WrapMode.Loop : WrapMode.ClampForever;
                 // Reversed playback starts at the end of the clip.
