@@ -29,7 +29,7 @@ public class StateTransitionRandom : MonoBehaviour
 	public bool disableOnTransition = true;
 
 	private StateController stateController;
-	private int stateIndexOrigin;
+	private int stateIndexOrigin = -1;
 	
 	private void Start()
 	{
@@ -81,9 +81,13 @@ public class StateTransitionRandom : MonoBehaviour
 			stateIndexOrigin = stateController.GetStateIndexWithWarning(originStateName, "StateTransition");
 			if(stateIndexOrigin != -1 && valid)
 			{
-				// Only a valid setup registers here, but OnEnable re-adds the listener whenever
-				// the origin index is set, even for an invalid setup.
+				// Only a valid setup registers here; an invalid setup clears the origin index so
+				// OnEnable does not re-add the listener either.
 				stateController.AddStateCompleteListener(stateIndexOrigin, OnOriginStateComplete);
+			}
+			else
+			{
+				stateIndexOrigin = -1;
 			}
 		}
 	}
