@@ -24,7 +24,7 @@ public class StateTransitionTargetProximity : MonoBehaviour
 	public bool disableOnTransition = true;
 	
 	/// <summary>
-	/// Stays null if the object has no StateController; Update then throws on the first call.
+	/// Stays null if the object has no StateController; the component then disables itself in Start.
 	/// </summary>
 	private StateController stateController;
 	private int stateIndexDestination;
@@ -36,6 +36,8 @@ public class StateTransitionTargetProximity : MonoBehaviour
 		if(stateController == null)
 		{
 			GameDebug.LogWarning("Cannot find StateController for StateTransitionTargetProximity. Name = " + name);
+			enabled = false;
+			return;
 		}
 
 		//Have to have SOME type of target
@@ -54,8 +56,8 @@ public class StateTransitionTargetProximity : MonoBehaviour
 
 	private void Update()
 	{
-		// Stays 0 when the target has been destroyed since Start, and 0 is below any positive
-		// proximity, so the transition fires.
+		// Update returns early when the target has been destroyed since Start, so no
+		// transition fires without a target.
 		float proximityCheck = 0.0f;
 		if(targetingInterface != null)
 		{
@@ -65,6 +67,10 @@ public class StateTransitionTargetProximity : MonoBehaviour
 		else if(target != null)
 		{
 			proximityCheck = (target.position - transform.position).magnitude;
+		}
+		else
+		{
+			return;
 		}
 		
 		if(proximityCheck < proximity)
