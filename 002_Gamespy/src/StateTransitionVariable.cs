@@ -36,6 +36,7 @@ public class StateTransitionVariable : MonoBehaviour
 		if(stateController == null)
 		{
 			GameDebug.LogWarning("Cannot find StateController for StateTransitionTargetProximity. Name = " + name);
+			return;
 		}
 	
 		//Get destination state index
@@ -45,6 +46,7 @@ public class StateTransitionVariable : MonoBehaviour
 		if(script == null)
 		{
 			GameDebug.LogWarning("Cannot find Actor script for StateTransitionVariable. Name = " + name);
+			return;
 		}
 
 		//get the type and fieldinfo #
