@@ -250,6 +250,7 @@ public class TurretController : Entity {
                     if (currentTemp > 1.0f) {
                         currentTemp = 1.0f;
                         bulletBehavior.StopAttacking();
+                        StopShooting();
                         // Firing is forced to stop. Until the temperature reaches 0 again,
                         // StartShooting and StopShooting are refused.
                         state = TURRETSTATE.COOLDOWN;
@@ -478,9 +479,9 @@ public class TurretController : Entity {
     }
 
     public bool StartShooting() {
-        // Shooting is refused while cooling down or after the turret is destroyed. The caller gets
-        // false.
-        if (state == TURRETSTATE.COOLDOWN || health<=0f) {
+        // Shooting is refused while cooling down, entering, exiting or after the turret is destroyed.
+        // The caller gets false.
+        if (state == TURRETSTATE.COOLDOWN || state == TURRETSTATE.ENTERING || state == TURRETSTATE.EXITING || health<=0f) {
             return false;
         }
 
@@ -523,7 +524,7 @@ public class TurretController : Entity {
         }
         SingletonMonoBehavior<AudioPlayer>.Instance.PlayAudioClip(ref stopFiringAudio, transform.position);
         // Making sure it's not destroyed in order to allow the use of the stopFiringAudio
-        if (state != TURRETSTATE.DESTROYED) {
+        if (state != TURRETSTATE.DESTROYED && state != TURRETSTATE.ENTERING && state != TURRETSTATE.EXITING) {
             state = TURRETSTATE.READY;
         }
     }
