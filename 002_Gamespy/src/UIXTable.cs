@@ -470,7 +470,7 @@ public class UIXTable : MonoBehaviour
 		{
 			Destroy (tableColumn.rows[row].entryTransform.gameObject);
 			tableColumn.rows.RemoveAt(row);
-			if (tableColumn.rows.Count <= row)
+			if (tableColumn.selection >= tableColumn.rows.Count)
 			{
 				tableColumn.selection = tableColumn.rows.Count - 1;
                 if (tableColumn.selection < 0)
@@ -554,20 +554,23 @@ public class UIXTable : MonoBehaviour
         }
 
         // Reposition rows
-		TableColumn col = columns[selectedCol];
-        for (int i = 0; i < col.rows.Count; i++)
+        foreach (TableColumn c in columns)
         {
-            Transform t = col.rows[i].entryTransform;
-            if (t.gameObject.active)
+            for (int i = 0; i < c.rows.Count; i++)
             {
-                SpringPosition sp = SpringPosition.Begin(t.gameObject, new Vector3(0, spacingY * i, 0), 13f);
-                sp.ignoreTimeScale = true;
-            }
-            else
-            {
-                t.localPosition = new Vector3(0, spacingY * i, 0);
+                Transform t = c.rows[i].entryTransform;
+                if (t.gameObject.active)
+                {
+                    SpringPosition sp = SpringPosition.Begin(t.gameObject, new Vector3(0, spacingY * i, 0), 13f);
+                    sp.ignoreTimeScale = true;
+                }
+                else
+                {
+                    t.localPosition = new Vector3(0, spacingY * i, 0);
+                }
             }
         }
+		TableColumn col = columns[selectedCol];
 		
 		// Spring position it to the exact location in an instant
 		pos = col.pivot.transform.localPosition;
