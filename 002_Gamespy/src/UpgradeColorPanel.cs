@@ -34,6 +34,8 @@ public class UpgradeColorPanel : MonoBehaviour
 		{
 			this.control.DismissImmediate();
 		}
+		
+		this.UpdateItem();
 	}
 
 	
