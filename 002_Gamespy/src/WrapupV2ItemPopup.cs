@@ -225,7 +225,7 @@ public class WrapupV2ItemPopup : YesNoPopup
 			// Before-value is the collected stat minus bonuses still queued by undismissed popups,
 			// so each popup shows its own step. Example: collected DEF 30 with 10 queued gives
 			// before 20, and an item worth 5 gives after 25.
-			float num = profileManager.PlayerProfile.GetCollectedStat(mainStat) - ItemPopupsQueue.Instance.QueuedStat(mainStat);
+			float num = profileManager.PlayerProfile.GetCollectedStat(mainStat) - ((null != ItemPopupsQueue.Instance) ? ItemPopupsQueue.Instance.QueuedStat(mainStat) : 0f);
 			if (null != armorStatBeforeLabel)
 			{
 				armorStatBeforeLabel.text = string.Format(Localization.instance.Get("Stat_Format_" + mainStat), num);
