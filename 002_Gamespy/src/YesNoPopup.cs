@@ -98,6 +98,7 @@ public class YesNoPopup : MonoBehaviour
 		messageLabel.text = message;
 		AssignPressDelegates(yesEvent, noEvent, userData);
 		control.DismissImmediate();
+		fired = false;
 		EnableColliders(true);	
 	}
 
@@ -175,8 +176,8 @@ public class YesNoPopup : MonoBehaviour
 	/// </summary>
 	protected virtual void YesPressed()
 	{
-		// Blocks a double answer, for example a tap and the back key in the same frame. Init does
-		// not reset this flag, so each instance answers only once.
+		// Blocks a double answer, for example a tap and the back key in the same frame. Init
+		// resets this flag, so each Init answers only once.
 		if(fired)
 		{
 			return;
