@@ -243,7 +243,7 @@ public class TeleportBehavior : StateBehavior
 
                         // Only walkers need a reachable path to the player. Flying entities skip
                         // this check.
-                        if (!isFlying && !NavMesh.CalculatePath(teleportLocation, playerPos, navMask, path))
+                        if (!isFlying && (!NavMesh.CalculatePath(teleportLocation, playerPos, navMask, path) || path.status != NavMeshPathStatus.PathComplete))
                         {
                             validPoint = false;
                         }
