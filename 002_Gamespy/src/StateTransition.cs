@@ -27,6 +27,7 @@ public class StateTransition : MonoBehaviour
 		if(stateController == null)
 		{
 			GameDebug.LogWarning("Cannot find StateController for StateTransition. Name = " + name);
+			return;
 		}
 
 		if(originStateName == destinationStateName)
