@@ -40,6 +40,8 @@ public class UpgradeItemPanel : MonoBehaviour
 		{
 			this.upgradePanel.DismissImmediate();
 		}
+		
+		this.UpdateItem();
 	}
 	
 	public void UpdateItem()
