@@ -165,7 +165,7 @@ public class StateMachineBodyPartDetails
         AnimationCullingType newCull = (loop && animCulling) ? AnimationCullingType.BasedOnRenderers : AnimationCullingType.AlwaysAnimate;
         if (newCull == AnimationCullingType.AlwaysAnimate && animation.cullingType != AnimationCullingType.AlwaysAnimate)
         {
-            // Disable the animation before assigning a new CullingType.  This fixes issue #81.
+            // Disable the animation before assigning a new CullingType.
             animation.cullingType = newCull;
             // Toggling enabled off and on after the switch to AlwaysAnimate makes the component
             // use the new culling type.
