@@ -97,13 +97,13 @@ public class AtlasManager : MonoBehaviour {
 				Rect[] texturePositions = atlasTexture[j].PackTextures(texture,0);
 				atlasMaterial[j].mainTexture = atlasTexture[j];
 				
-				int iii = 0;
+				int rectIndex = 0;
 				for (int i=0;i<numSources;i++)
 				{
 					if ( atlasMeList[i].enabled && atlasMeList[i].atlasType == (AtlasType)j && atlasMeList[i].GetTexture() != null )
 					{
-						atlasMeList[i].SetAtlasMaterial(atlasMaterial[j],texturePositions[iii]);
-						iii++;
+						atlasMeList[i].SetAtlasMaterial(atlasMaterial[j],texturePositions[rectIndex]);
+						rectIndex++;
 					}
 				}
 			}
