@@ -138,10 +138,10 @@ public class MainV2Menu : ShellMenu
 		
 		if(AJavaTools.Properties.GetBuildType() == "tstore" )
 		{
-			GameObject obj3 = GameApp.FindChildObject(gameObject, "MoreGamesButton");
-			if(obj3 != null)
+			GameObject moreGamesButton = GameApp.FindChildObject(gameObject, "MoreGamesButton");
+			if(moreGamesButton != null)
 			{
-				obj3.SetActiveRecursively(false);
+				moreGamesButton.SetActiveRecursively(false);
 			}
 		}
 		
