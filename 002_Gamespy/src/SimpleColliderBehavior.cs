@@ -354,7 +354,7 @@ using System;
 		}
 		
 		collisionCount = 0;
-		if (testAgainstEnvironment && collisionCount < SimpleCollision.simultaneousCollisionsMax)
+		if (testAgainstEnvironment)
 		{
 			TestEnvironmentCollision();
 		}
