@@ -120,7 +120,8 @@ public class InterpolateCamera : MonoBehaviour
 			if(t > 1.0f)
 			{
 				t = 1.0f;
-				// Zeroing duration, with the temporary camera destroyed below, stops later Updates, so the handover below runs once.
+				// Zeroing duration, with the temporary camera destroyed below, stops later Updates,
+				// so the handover below runs once.
 				duration = 0;
 			}
 

@@ -193,8 +193,8 @@ public class OffscreenObjectIndicator : MonoBehaviour
 		if (cam != null)
 		{
 			// Flashing changes sprite colors at the moment the flicker phase flips and restores them
-			// when the timer runs out; with
-			// flickerRate 0.1 the phase flips every 0.1 seconds, giving a 0.2 second cycle.
+			// when the timer runs out; with flickerRate 0.1 the phase flips every 0.1 seconds,
+			// giving a 0.2 second cycle.
 			if (flashTimer > 0f)
 			{
 				float prevFlashTimer = flashTimer;
