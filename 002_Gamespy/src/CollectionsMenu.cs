@@ -64,16 +64,23 @@ public class CollectionsMenu : ShellMenu
 	{
 		page.table.gameObject.BroadcastMessage("UpdateItem", SendMessageOptions.DontRequireReceiver);
 
-		if (page.progressLabel != null && itemDataManager != null && profileManager != null)
+		// OnEnable can run before Init has the managers.
+		if (itemDataManager != null && profileManager != null)
+			ShowProgress(itemDataManager.GetCategoryItems(page.category), page.progressLabel);
+	}
+
+	/// <summary>Shows how many of the category's items the player has ever collected.</summary>
+	void ShowProgress(List<ItemData> items, UILabel collectedCountLabel)
+	{
+		if (collectedCountLabel != null)
 		{
-			List<ItemData> items = itemDataManager.GetCategoryItems(page.category);
 			int collectedCount = 0;
 			foreach (ItemData item in items)
 			{
 				if (profileManager.PlayerProfile.ItemEverCollected(item))
 					collectedCount++;
 			}
-			page.progressLabel.text = string.Format(
+			collectedCountLabel.text = string.Format(
 				Localization.instance.Get("Collections_Progress"),
 				collectedCount, items.Count);
 		}
@@ -93,14 +100,10 @@ public class CollectionsMenu : ShellMenu
 		
 		// Loose items begin in a fresh column so they never share one with the last collection.
 		int column = table.AddColumn();
-		int collectedCount = 0;
 		
 		List<ItemData> items = itemDataManager.GetCategoryItems(category);
 		foreach (ItemData item in items)
 		{
-			if (profileManager.PlayerProfile.ItemEverCollected(item))
-				collectedCount++;
-		
 			// A CollectionId of 0 marks an item that belongs to no set; set members were already
 			// placed by AddCollection.
 			if (item.CollectionId == 0)
@@ -140,12 +143,7 @@ public class CollectionsMenu : ShellMenu
 			}
 		}
 		
-		if (collectedCountLabel != null)
-		{
-			collectedCountLabel.text = string.Format(
-				Localization.instance.Get("Collections_Progress"),
-				collectedCount, items.Count);
-		}
+		ShowProgress(items, collectedCountLabel);
 	}
 	
 	void AddCollection(CollectionData collection, UIXTable table)
