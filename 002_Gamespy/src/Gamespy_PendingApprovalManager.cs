@@ -81,9 +81,9 @@ public class Gamespy_PendingApprovalManager
 	}
 
 	/// <summary>
-	/// Set when the type is first used, so a call within 60 seconds of that time is throttled too.
+	/// The time of the last poll; a minute before the start at first, so the first call goes on.
 	/// </summary>
-	private static float timeSinceLastPoll = Time.realtimeSinceStartup;
+	private static float timeSinceLastPoll = -60.0f;
 
 	//
 	// Methods

@@ -121,6 +121,21 @@ public class MultiplayerTests : World
 	}
 
 	/// <summary>
+	/// A friend request made while the player plays the first mission is asked in the main menu as
+	/// soon as the player first comes to it: the first check of a run is not held off.
+	/// </summary>
+	[Fact]
+	public void FriendRequestMadeBeforeTheFirstVisitToTheMainMenuIsAskedThere()
+	{
+		SceneTests.Boot();
+		SceneTests.Press("Player", "PercyButtonPressed");
+		AskedToBeFriendsBy("AskingPlayer", "Player");
+		SceneTests.Press("PauseButtonPressed", "SurrenderPressed", "OnMenuDismiss", "MenuButtonPressed", "NoPressed");
+		Assert.Contains("popup=Gamespy_ACCEPT_REQUEST", Scenes.State());
+		Assert.Equal("AskingPlayer", Assert.Single(Gamespy_FriendManager.Instance.GetPendingFriends()).uniqueNick);
+	}
+
+	/// <summary>
 	/// Another player asks the player to be friends, and the player says yes (World.BefriendedBy).
 	/// A gift and an invite the friend then sends while the player's game is not running wait on
 	/// the server and reach the game at its next start: the gift credited and its text shown in a

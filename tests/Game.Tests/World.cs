@@ -45,7 +45,7 @@ public abstract class World : IDisposable
 		// The GameSpy friends' managers: the run's friends, requests under way and last check.
 		foreach (Type type in new[] { typeof(Gamespy_FriendManager), typeof(Gamespy_PendingApprovalManager) })
 			type.GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		typeof(Gamespy_PendingApprovalManager).GetField("timeSinceLastPoll", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
+		typeof(Gamespy_PendingApprovalManager).GetField("timeSinceLastPoll", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -60f);
 		if (Directory.Exists(dataDir))
 			Directory.Delete(dataDir, true);
 		Assert.True(thrown.Length == 0, thrown);
@@ -132,15 +132,23 @@ public abstract class World : IDisposable
 
 	/// <summary>
 	/// Another player (OtherDevice: the host program, a new profile's first mission left for the
-	/// main menu) asks the player in this device's main menu, whose nick is given, to be friends from
-	/// the brotherhood: the GameSpy invite, the nick typed. The player says yes in the main menu's
-	/// popup once the game checks for requests again, at most once a minute: here as the app comes
-	/// back from another a minute on.
+	/// main menu) asks the player, whose nick is given, to be friends from the brotherhood: the
+	/// GameSpy invite, the nick typed.
 	/// </summary>
-	protected void BefriendedBy(string otherNick, string nick)
+	protected void AskedToBeFriendsBy(string otherNick, string nick)
 	{
 		string[] presses = { otherNick, "PercyButtonPressed", "PauseButtonPressed", "SurrenderPressed", "OnMenuDismiss", "MenuButtonPressed", "NoPressed", "BrotherhoodButtonPressed", "InviteGameCenterPressed", nick };
 		RunOtherDevice(new[] { "host" }.Concat(presses.SelectMany(press => new[] { "--press", press })).ToArray());
+	}
+
+	/// <summary>
+	/// Another player asks the player in this device's main menu to be friends (AskedToBeFriendsBy).
+	/// The player says yes in the main menu's popup once the game checks for requests again, at
+	/// most once a minute: here as the app comes back from another a minute on.
+	/// </summary>
+	protected void BefriendedBy(string otherNick, string nick)
+	{
+		AskedToBeFriendsBy(otherNick, nick);
 		Engine.Run((int)(60 / Engine.FrameTime));
 		SceneTests.Press("@pause", "@resume");
 		Assert.Contains("popup=Gamespy_ACCEPT_REQUEST", Scenes.State());
