@@ -802,6 +802,7 @@ public class TESTGServer : MonoBehaviour
 					friendStatus[i] = "<offline>";
 					toggleFriends[i] = false;
 					WELBELIXRemoteUser friend = friendList.GetElementAt(i);
+					int row = i;
 					friend.RegisterDelegateObject(testNotifier);
 					// Summary data is requested only when freshness is 0, which appears to mean
 					// nothing has been loaded yet. This avoids re-fetching friends that already
@@ -819,14 +820,13 @@ public class TESTGServer : MonoBehaviour
 					{
 						ulong freshness = 0;
 						Debug.Log("Friend changed status: "+user.GetNickName()+"to"+user.PresenceGetStatus(ref freshness));
-						WELBELIXPlatform.ShowGenericAlertPopup("Friend "+i+"("+user.GetNickName()+") "+user.PresenceGetStatus(ref freshness));
-						// The status is written to the slot at selectedFriend, not to the row that
-						// raised the notification. The closure also captures the loop variable i,
-						// which it uses only in the popup text.
-						friendStatus[selectedFriend] = user.PresenceGetStatus(ref freshness);
-						if(friendStatus[selectedFriend] == string.Empty)
+						WELBELIXPlatform.ShowGenericAlertPopup("Friend "+row+"("+user.GetNickName()+") "+user.PresenceGetStatus(ref freshness));
+						// The status is written to the row of the friend that raised the
+						// notification, kept in row as the loop's i changes on.
+						friendStatus[row] = user.PresenceGetStatus(ref freshness);
+						if(friendStatus[row] == string.Empty)
 						{
-							friendStatus[selectedFriend] = "<offline>";
+							friendStatus[row] = "<offline>";
 						}
 					}, "ReceiveNotifyFriendChangedPresenceStatus") != WELBELIXServerObject.DelegateErrorCode.NO_ERROR)
 					{
@@ -865,15 +865,16 @@ public class TESTGServer : MonoBehaviour
 						}
 					}
 					
-					// The completion delegate is registered only when the load request itself
-					// returned SUCCESS. Otherwise the flag stays false and the button can be
-					// pressed again.
-					notifier.loadAllFriendsData =
-						(loadList.LoadPublicDataFromServer() == WELBELIXServerObject.ErrorCode.SUCCESS);
+					// The completion delegate is registered on the list that loads, only when its
+					// load request was taken (SUCCESS, or Pending while it runs). Otherwise the
+					// flag stays false and the button can be pressed again.
+					WELBELIXServerObject.ErrorCode loadResult = loadList.LoadPublicDataFromServer();
+					notifier.loadAllFriendsData = (loadResult == WELBELIXServerObject.ErrorCode.SUCCESS ||
+						loadResult == WELBELIXServerObject.ErrorCode.Pending);
 
 					if (notifier.loadAllFriendsData)
 					{
-						((WELBELIXServerObject) friendList).RegisterDelegateForNotification(
+						((WELBELIXServerObject) loadList).RegisterDelegateForNotification(
 																						(WELBELIXServerObject obj) => 
 						{
 							Debug.Log(" ***In notification delegate method*** for " + obj);

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -22,5 +25,33 @@ public class HarnessTests : World
 		GUI.Press("Gift/Message");
 		GUI.Press("[" + queue.GetMessageByIndex(0).GetSender().GetNickName() + "]Test Gift");
 		Assert.True(Engine.RunUntil(() => queue.GetNumMessagesToProcess() == 0, 5));
+	}
+
+	/// <summary>
+	/// The Friends tab's load of the selected friends' data ends with the alert of its completion
+	/// delegate, on the list that loads, after which the button loads again.
+	/// </summary>
+	[Fact]
+	public void TheFriendsTabsLoadOfTheSelectedFriendsDataReportsItsEnd()
+	{
+		Spawn<TESTGServer>("TESTGServer");
+		GUI.Press("Login GameCenter");
+		Assert.True(Engine.RunUntil(() => WELBELIX.LocalUser.GetMessageQueue() != null, 30));
+		List<string> log = new List<string>();
+		Action<string> writer = UnityEngine.Debug.Writer;
+		UnityEngine.Debug.Writer = line => { log.Add(line); writer(line); };
+		try
+		{
+			GUI.Press("Friends");
+			for (int load = 1; load <= 2; load++)
+			{
+				GUI.Press("Load All Selected Friends Data");
+				Assert.True(Engine.RunUntil(() => log.Count(line => line.StartsWith(" ***In notification delegate method***")) == load, 5));
+			}
+		}
+		finally
+		{
+			UnityEngine.Debug.Writer = writer;
+		}
 	}
 }
