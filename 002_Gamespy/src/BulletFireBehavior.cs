@@ -346,9 +346,6 @@ public class BulletFireBehavior : AttackBehaviorInterface
 
 	private Vector3 OrientBulletDirectionAtTarget(Vector3 origin, Vector3 direction)
 	{
-		// Drops the vertical part of the aim first, so the adjustment always starts from a
-		// horizontal direction.
-		direction.y = 0f;
 		if (targetingInterface != null && targetingInterface.HasValidTarget() && angleAdjustmentMax > 0f)
 		{
 			if (!restrictAngleAdjustToYAxis)
@@ -386,7 +383,7 @@ public class BulletFireBehavior : AttackBehaviorInterface
 				vector.y = 0f;
 				vector.Normalize();
 				// Rotates the horizontal direction by the target pitch, which is absolute rather
-				// than relative to the barrel because the barrel pitch was flattened.
+				// than relative to the barrel because the barrel pitch is flattened above.
 				return Quaternion.AngleAxis(yAxisAngle2, vector) * direction;
 			}
 		}
