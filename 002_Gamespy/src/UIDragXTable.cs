@@ -8,13 +8,13 @@ public class UIDragXTable : MonoBehaviour {
 	
 	// Use this for initialization
 	void Start () {
-	    // The table is searched for only when none is set in the Inspector, so a table set there
-	    // never gets a forward target.
+	    // The table is searched for only when none is set in the Inspector; either way its
+	    // forward target is looked up.
 	    if (draggableTable == null) {
 			draggableTable = NGUITools.FindInParents<UIXTable>(this.gameObject);
-			if (draggableTable != null) {
-			    forward = draggableTable.GetComponent<ForwardDragEvents>();
-			}
+		}
+		if (draggableTable != null) {
+		    forward = draggableTable.GetComponent<ForwardDragEvents>();
 		}
 	}
 	
