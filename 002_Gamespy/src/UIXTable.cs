@@ -502,8 +502,8 @@ public class UIXTable : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Only the column objects are destroyed. The item objects are left as they are and are no
-	/// longer tracked by the table.
+	/// Only the column objects are destroyed. The item objects are moved under the table and are
+	/// no longer tracked by it.
 	/// </summary>
 	public void RemoveColumnKeepItems(int col)
 	{
@@ -960,6 +960,14 @@ public class UIXTable : MonoBehaviour
 		
 	protected void RemoveColumnKeepItems(TableColumn col)
 	{
+        // The items are children of the column's pivot: they move to the table before it goes.
+        foreach (TableRow row in col.rows)
+        {
+            if (row != null && row.entryTransform != null)
+            {
+                row.entryTransform.parent = transform;
+            }
+        }
         col.rows.Clear();
         Destroy(col.pivot);
         Destroy(col.scale);
