@@ -24,6 +24,7 @@ public class ShopItem : MonoBehaviour
     public UILabel powerLabel;
 
     public UIAtlas unknownItemsAtlas;
+    private UIAtlas itemsAtlas;
 
     public ItemData target;
     private GameObject itemModelInstance;
@@ -40,6 +41,8 @@ public class ShopItem : MonoBehaviour
 	{
 		// Cached in Awake so that UpdateItem, which Start calls, already has the profile manager.
 		profileManager = GameApp.Instance.ProfileManager;
+		// The icon's own atlas, which an owned item's icon is looked up in.
+		itemsAtlas = itemIcon.atlas;
 	}
 
     // Use this for initialization
@@ -63,11 +66,12 @@ public class ShopItem : MonoBehaviour
             InventoryManager invManager = profileManager.PlayerProfile.Inventory;
             int itemCount = invManager.GetItemCount(target.itemId);
 
-            // Owned items show their own icon and count. Unowned items switch to the locked atlas
-            // and get a per-category placeholder.
+            // Owned items show their own icon, from the icon's own atlas, and count. Unowned items
+            // switch to the locked atlas and get a per-category placeholder.
             if (itemCount > 0)
             {
                 itemCountLabel.text = itemCount.ToString();
+                itemIcon.atlas = itemsAtlas;
                 // Only uses the item's icon when the current atlas really has that sprite;
                 // otherwise it falls back to "unknown".
                 if (itemIcon.atlas != null && itemIcon.atlas.GetSprite(target.itemIconName) != null)
@@ -86,8 +90,6 @@ public class ShopItem : MonoBehaviour
             else
             {
                 itemCountLabel.text = string.Empty;
-                // The atlas is replaced for good here; if the item is owned later, the owned
-                // branch looks the sprite up in this atlas.
                 itemIcon.atlas = unknownItemsAtlas;
 
                 // Order matters: the first category that matches picks the locked sprite, so an
@@ -126,15 +128,15 @@ public class ShopItem : MonoBehaviour
             }
 
             InventoryItem item = invManager.GetItem(target.itemId);
-            // The label is hidden when the item is equipped to anything and shown otherwise,
+            // The label is shown when the item is equipped to anything and hidden otherwise,
             // including when it is not in the inventory.
             if (item != null && item.IsEquippedToAnything)
             {
-                equippedLabel.enabled = false;
+                equippedLabel.enabled = true;
             }
             else
             {
-                equippedLabel.enabled = true;
+                equippedLabel.enabled = false;
             }
 
             if (target.RelatesToCategory("GUNS") || target.RelatesToCategory("ATTACHMENTS"))
