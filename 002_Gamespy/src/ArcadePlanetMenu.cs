@@ -57,25 +57,32 @@ public class ArcadePlanetMenu : ShellMenu
 		string text = Localization.instance.Get("Mission");
 		planetListPanel.AddColumn();
 		int numPlanets = data.GetNumPlanets(PlanetGameMode.Arcade);
-		planetInfo = new ArcadePlanetInfo[numPlanets + 1];
+		// One entry for each mission of each planet.
+		int numEntries = 0;
+		for (int i = 0; i < numPlanets; i++)
+		{
+			numEntries += data.GetNumMissions(i, PlanetGameMode.Arcade);
+		}
+		planetInfo = new ArcadePlanetInfo[numEntries];
 		int columnIndex = 0;
+		int entry = 0;
 		for (int i = 0; i < numPlanets; i++)
 		{
 			int numMissions = data.GetNumMissions(i, PlanetGameMode.Arcade);
-			for (int j = 0; j < numMissions; j++)
+			for (int j = 0; j < numMissions; j++, entry++)
 			{
 				MissionStatus.Status missionStatus = GameApp.Instance.ProfileManager.PlayerProfile.MissionStatusInfo.GetMissionStatus(i, j, PlanetGameMode.Arcade);
 				if (missionStatus == MissionStatus.Status.Locked && !data.IsMissionUnlocked(i, j, PlanetGameMode.Arcade))
 				{
-					planetInfo[i] = SingletonMonoBehavior<Loader>.Instance.InstantiateObject(lockedPlanetPrefab) as ArcadePlanetInfo;
+					planetInfo[entry] = SingletonMonoBehavior<Loader>.Instance.InstantiateObject(lockedPlanetPrefab) as ArcadePlanetInfo;
 				}
 				else
 				{
-					planetInfo[i] = SingletonMonoBehavior<Loader>.Instance.InstantiateObject(planetInfoPrefab) as ArcadePlanetInfo;
+					planetInfo[entry] = SingletonMonoBehavior<Loader>.Instance.InstantiateObject(planetInfoPrefab) as ArcadePlanetInfo;
 				}
-				planetListPanel.AddItem(planetInfo[i].gameObject, 0, "Planet" + i + "Mission" + j);
-				planetInfo[i].SetPlanetInfo(data.GetPlanetName(i, PlanetGameMode.Arcade), data.GetPlanetIconName(i, PlanetGameMode.Arcade), i, j, data.GetSceneName(i, j, PlanetGameMode.Arcade), base.parent);
-				planetInfo[i].currentMatchesLabel.text = string.Empty;
+				planetListPanel.AddItem(planetInfo[entry].gameObject, 0, "Planet" + i + "Mission" + j);
+				planetInfo[entry].SetPlanetInfo(data.GetPlanetName(i, PlanetGameMode.Arcade), data.GetPlanetIconName(i, PlanetGameMode.Arcade), i, j, data.GetSceneName(i, j, PlanetGameMode.Arcade), base.parent);
+				planetInfo[entry].currentMatchesLabel.text = string.Empty;
 			}
 		}
 		planetListPanel.SetSelection(0, columnIndex);
@@ -84,7 +91,8 @@ public class ArcadePlanetMenu : ShellMenu
 	public override void OnEnter()
 	{
 		base.OnEnter();
-		for (int i = 0; i < planetInfo.Length; i++)
+		// Before the planet data is loaded there are no entries yet.
+		for (int i = 0; planetInfo != null && i < planetInfo.Length; i++)
 		{
 			if (planetInfo[i] != null)
 			{
